@@ -1,0 +1,23 @@
+using System;
+
+
+namespace Torretec.Common.FormBuilder.Models
+{
+    /// <summary>
+    /// Numbering starts at one, so a default zero matches no member.
+    /// </summary>
+    public enum TorretecValueType
+    {
+        Int = 1,
+        Text = 2,
+        Decimal = 3,
+        Email = 4,
+
+        Telephone=5,
+        Bool=6,
+        DateTime=7,
+        Guid=8,
+        String=9,
+        FileCabinet = 10
+    }
+}

@@ -1,0 +1,14 @@
+using Newtonsoft.Json;
+
+namespace Torretec.Common.Sync
+{
+    /// <summary>
+    /// Byte-backed with explicit values, so numbers stay fixed if members are reordered.
+    /// </summary>
+    public enum MessageActionType : byte
+    {
+        Update = 0,
+        Insert = 1,
+        Delete = 2
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+using Torretec.Common;
+using PropertyChanged;
+using Torretec.Interfaces;
+using static System.DateTimeOffset;
+using static Torretec.Common.Constants;
+
+namespace CYVOVAN.Core.Models.Mobile {
+	[AddINotifyPropertyChangedInterface]
+	public class Employee : IGuidPrimaryKey, ISyncTable {
+		[SQLite.PrimaryKey]
+		public Guid Id { get; set; }
+		/// <summary>
+		/// With this second PrimaryKey attribute, Status is also marked as a key column; SQLite-net
+		/// builds tables around a single primary key, so changing either attribute changes how rows
+		/// are keyed.
+		/// </summary>
+		[SQLite.PrimaryKey]
+		public byte Status { get; set; }
+		public DateTime Datestamp { get; set; }
+		public Guid ChangedById { get; set; }
+		public Guid? EmployerId { get; set; }
+		public bool? EmailVerified { get; set; }
+		public string EmployerName { get; set; }
+		public bool? IsPatient { get; set; }
+		public bool ServerCreated { get; set; }
+
+		public Employee() { }
+	}
+}

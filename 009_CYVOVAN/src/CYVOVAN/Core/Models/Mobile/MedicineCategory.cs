@@ -1,0 +1,30 @@
+using System;
+using CYVOVAN.Common.Log;
+using Torretec.Interfaces;
+using SQLite;
+using SQLiteNetExtensions.Attributes;
+
+namespace CYVOVAN.Core.Models.Mobile
+{
+    /// <summary>
+    /// Synced medicine grouping referenced by Medicine.MedicineCategoryId.
+    /// </summary>
+    public class MedicineCategory : IGuidPrimaryKey, ISyncTable
+    {
+        public MedicineCategory()
+        {
+
+
+        }
+
+        [PrimaryKey]
+        public Guid Id { get; set; }
+        public string Name { get; set; }
+        public byte Status { get; set; }
+        public DateTime Datestamp { get; set; }
+        public Guid ChangedBy { get; set; }
+
+        public bool ServerCreated { get; set; }
+
+    }
+}

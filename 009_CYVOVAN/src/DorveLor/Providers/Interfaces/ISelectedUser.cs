@@ -1,0 +1,58 @@
+using CYVOVAN.Core.Models.Mobile;
+using DorveLor.Core.Providers;
+using Torretec.Interfaces;
+using Repository.Models.ViewModels;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace DorveLor.Providers.Interfaces
+{
+    /// <summary>
+    /// Holds the current patient and consultation context shared across screens. Nullable ids mean
+    /// nothing is selected.
+    /// </summary>
+    public interface ISelectedUser
+    {
+        Guid? SelectedPatientId { get; set; }
+        Guid SelectedPersonId { get; }
+        Guid? LatestPatientChecked { get; set; }
+        Guid? ConsultationId { get; set; }
+        Guid? QuestionnaireGroupAnswerId { get; set; }
+        Guid ProjectId { get; set; }
+        Guid? WoundcareProgressId { get; set; }
+        Guid? WoundcareWoundId { get; set; }
+        bool ConsultationReadOnly { get; set; }
+        bool IsPatientApp { get; set; }
+        Guid? ConsultationTypeId { get; set; }
+
+        CYVOVAN.Core.Models.Mobile.Consultation Consultation { get; set; }
+        ConsultationBatch ConsultationBatch { get; set; }
+        /// <summary>
+        /// Builds the patient banners from the given repository connection.
+        /// </summary>
+        Task<List<Banner>> GetBanners(IRepoService<SQLite.SQLiteAsyncConnection> _repo);
+
+        Repository.WorkFlows? PrependWorkflow { get; set; }
+        Task<string> GetPatientDisplayName(bool multiple = false);
+        /// <summary>
+        /// A consultation queued to open later. Null means none is pending.
+        /// </summary>
+        SelectedConsultationModel? PendingConsultationToOpen { get; set; }
+        Guid? ConsultationBatchTypeId { get; set; }
+        Guid? ConsultationBatchId { get; set; }
+        /// <summary>
+        /// The questionnaire group instance number as a double. GetQuestionnaireGroupInstance shows
+        /// null as 0.
+        /// </summary>
+        double? QuestionnaireGroupInstance { get; set;}
+
+        List<Banner> CustomBanners { get; set; }
+        /// <summary>
+        /// Raised after the banners change so views can refresh.
+        /// </summary>
+        event EventHandler? OnBannersUpdated;
+
+        void UpdateBannerNotification();
+    }
+}
