@@ -2,17 +2,13 @@ using DLToolkit.Forms.Controls;
 using FFImageLoading.Forms;
 using DorveLor.Core.Controls;
 using DorveLor.Core.Pages;
-using Torretec.Interfaces.Database;
-using Torretec.Interfaces.Session;
 using Plugin.Permissions;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using Torretec.APIManager;
 using Xamarin.Forms.Xaml;
-using Torretec.Interfaces.Data;
 using Plugin.Media;
 using SQLite;
 

@@ -2,8 +2,6 @@ using CYVOVAN.Core.Models.Mobile;
 using Torretec.Common.Repo;
 using Torretec.Common.Sync;
 using Torretec.Interfaces;
-using Torretec.Interfaces.Strategy;
-using MobileDataGateway;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,4 +1,3 @@
-using CYVOVAN.Shared.Models.OfflineSyncV2;
 
 namespace DorveLor.Bootstrap
 {

@@ -3,8 +3,6 @@ using System.Threading.Tasks;
 using Repository;
 using Torretec.Common.PushNotifications;
 using FreshTinyIoC;
-using Torretec.Interfaces;
-using MobileDataGateway;
 using Acr.UserDialogs;
 
 

@@ -1,11 +1,7 @@
 using Acr.UserDialogs;
 using FreshMvvm;
-using CYVOVAN.Shared.Helpers;
 using Torretec.Common.Sync;
 using DorveLor.Bootstrap.Constants;
-using DorveLor.Bootstrap.Extensions;
-using DorveLor.Bootstrap.Strategy;
-using DorveLor.ViewModels;
 using Torretec.Interfaces;
 using Torretec.Interfaces.Strategy;
 using Newtonsoft.Json;
@@ -15,8 +11,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using CYVOVAN.Core.Models.Mobile;
 using Repository;
-using Formatting = CYVOVAN.Shared.Models.OfflineSyncV2.Formatting;
-using CYVOVAN.Core.Models.Bases;
 using Newtonsoft.Json.Linq;
 
 namespace DorveLor.Bootstrap

@@ -8,8 +8,6 @@ using System.Threading.Tasks;
 using CYVOVAN.Core.Models.Mobile;
 using DorveLor.Bootstrap.Constants;
 using DorveLor.Core.Controls.Models.Custom;
-using DorveLor.Core.Controls.Models.Custom.Audit;
-using Torretec.Common.Enums;
 using Torretec.Common.Sync;
 using Torretec.Interfaces;
 using Torretec.Interfaces.Strategy;

@@ -1,6 +1,5 @@
 using FreshMvvm;
 using CYVOVAN.Core.Models.Mobile;
-using Torretec.Interfaces;
 using Torretec.Interfaces.Strategy;
 using Repository.Models;
 using Repository.Models.BackendModels;

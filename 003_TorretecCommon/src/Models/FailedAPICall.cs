@@ -1,4 +1,3 @@
-using Torretec.Interfaces;
 using System;
 
 namespace Torretec.Common.Models {

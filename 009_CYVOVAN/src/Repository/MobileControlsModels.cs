@@ -7,7 +7,6 @@ using SQLite;
 using System;
 using Xamarin.Forms;
 using Repository.Interfaces;
-using Torretec.Interfaces;
 using DorveLor.Providers.Interfaces;
 using Telerik.XamarinForms.Input.Calendar;
 

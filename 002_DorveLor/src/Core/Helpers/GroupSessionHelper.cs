@@ -1,4 +1,3 @@
-using CYVOVAN.Core.Models.Logic;
 using CYVOVAN.Core.Models.Mobile;
 using Torretec.Interfaces;
 using SQLite;

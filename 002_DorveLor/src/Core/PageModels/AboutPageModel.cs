@@ -1,16 +1,7 @@
-using DorveLor.Core.Extensions;
 using DorveLor.Core.Models;
-using DorveLor.Core.Models.Weavers;
-using DorveLor.Core.Interfaces;
-using DorveLor.Core.ModelsDTO;
-using DorveLor.Core.Popups;
-using DorveLor.Core.Repository.Filters;
-using DorveLor.Core.Resources;
-using DorveLor.Core.Validators;
 using Torretec.Common;
 using Torretec.Common.Models;
 using Torretec.Interfaces;
-using Torretec.Interfaces.AudioService;
 using Plugin.Media.Abstractions;
 
 using Rg.Plugins.Popup.Extensions;

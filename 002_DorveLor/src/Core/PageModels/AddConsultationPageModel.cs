@@ -6,20 +6,15 @@ using Acr.UserDialogs;
 using FreshMvvm;
 using CYVOVAN.Core.Models.Mobile;
 using DorveLor.Bootstrap.Constants;
-using DorveLor.Core.Interface;
 using DorveLor.Core.Navigation.Containers;
-using DorveLor.Core.Navigation.Models;
 using DorveLor.Providers.Interfaces;
-using Torretec.Common.DataManipulation;
 using Torretec.Common.FormBuilder.Models;
 using Torretec.Common.Sync;
-using Torretec.Common.Toast;
 using Torretec.Interfaces;
 using Repository;
 using Repository.Models.ViewModels;
 using SQLite;
 using Xamarin.Forms;
-using ToastState = Torretec.Common.Toast.ToastState;
 
 namespace DorveLor.Core.PageModels
 {

@@ -4,7 +4,6 @@ using System.Windows.Input;
 using Acr.UserDialogs;
 using CYVOVAN.Core.Models.Mobile;
 using DorveLor.Bootstrap.Constants;
-using DorveLor.Core.DbExtensions;
 using DorveLor.Core.Navigation.Containers;
 using Torretec.Common.Sync;
 using Torretec.Interfaces;

@@ -1,17 +1,14 @@
 using FreshMvvm;
 using DorveLor.Bootstrap.Constants;
-using DorveLor.Core.Constants;
 using DorveLor.Core.Navigation.Containers;
 using DorveLor.Providers.Interfaces;
 using CYVOVAN.Core.Models;
-using CYVOVAN.Core.Models.Base;
-using CYVOVAN.Core.Models.Identity;
 using CYVOVAN.Core.Models.Mobile;
 using Torretec.Common.FormBuilder.Models;
 using Torretec.Common.Sync;
 using Torretec.Interfaces;
 using Repository;
-using Repository.Constants;
+using static Repository.Constants;
 using Repository.Models;
 using SQLite;
 using System;

@@ -20,7 +20,6 @@ using Repository.Models.DbModels;
 using Repository.Models.ViewModels;
 using DorveLor.Bootstrap.Constants;
 using DorveLor.Providers.Interfaces;
-using static Repository.Models.ViewModels.TelerikViewModels;
 using Xamarin.Essentials;
 
 namespace DorveLor.Core.PageModels

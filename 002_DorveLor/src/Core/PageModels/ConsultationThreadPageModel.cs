@@ -1,7 +1,5 @@
 using FreshMvvm;
 using CYVOVAN.Core.Models.Mobile;
-using DorveLor.Core.MessageBuses;
-using DorveLor.Core.Resources;
 using DorveLor.Providers.Interfaces;
 using Torretec.Common;
 using Torretec.Common.Sync;
@@ -16,7 +14,6 @@ using Xamarin.Forms;
 using Telerik.XamarinForms.ConversationalUI;
 using System.Collections.ObjectModel;
 using Xamarin.Essentials;
-using DorveLor.Core.MessageBuses.Constants;
 using Acr.UserDialogs;
 using Consultation = CYVOVAN.Core.Models.Mobile.Consultation;
 using ConsultationThread = CYVOVAN.Core.Models.Mobile.ConsultationThread;

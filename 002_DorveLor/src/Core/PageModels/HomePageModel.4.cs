@@ -4,20 +4,12 @@ using System.Linq;
 using System.Threading.Tasks;
 using FreshMvvm;
 using CYVOVAN.Core.Models.Mobile;
-using CYVOVAN.Core.Models.MobileReporting;
 using Torretec.Common;
 using Torretec.Interfaces;
 using Repository;
 using Repository.Models.ViewModels;
-using CYVOVAN.Core.Models.Mobile.Beneficiary;
-using CYVOVAN.Core.Models.General.Insurar;
-using CYVOVAN.Core.Models.Mobile.Prospect;
-using CYVOVAN.Core.Models.General;
 using Xamarin.Forms;
 using Repository.Models;
-using DorveLor.Core.PageModels.Common;
-using DorveLor.Core.Views.Common;
-using DorveLor.Core.ViewModels;
 using Object = System.Object;
 
 namespace DorveLor.Core.PageModels

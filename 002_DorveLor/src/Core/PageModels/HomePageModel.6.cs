@@ -1,6 +1,4 @@
 using CYVOVAN.Core.Models.Mobile;
-using DorveLor.Interfaces;
-using Torretec.Common.Repositories;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections.Generic;
@@ -10,8 +8,6 @@ using System.Linq.Expressions;
 using DorveLor.Bootstrap.Constants;
 using Repository.Models.ViewModels;
 using Torretec.Common;
-using CYVOVAN.Core.Models.Mobile.Questionnaires;
-using Repository.Models.CustomQueryModels;
 
 namespace DorveLor.Core.PageModels
 {

@@ -1,9 +1,6 @@
-using ZENSAVIO.Core.Models.Mobile.ViewModels.Plugins;
 using FreshMvvm;
 using CYVOVAN.Core;
-using CYVOVAN.Core.Helpers;
 using CYVOVAN.Core.Models.Mobile;
-using CYVOVAN.Core.Services.Callofservice.Plugin.ViewModels;
 using DorveLor.Bootstrap.Constants;
 using Torretec.Interfaces;
 using Repository;
@@ -13,8 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using static ZENSAVIO.Core.Models.Mobile.ViewModels.Plugins.CallOfServicePluginPayloadView;
-using static ZENSAVIO.Core.Models.Mobile.ViewModels.Plugins.FordMiddleVehiclePluginPayloadView;
 
 namespace DorveLor.Core.PageModels
 {

@@ -4,13 +4,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using FreshMvvm;
 using DorveLor.Core.Models;
-using CYVOVAN.Core.Logic;
 using CYVOVAN.Core.Models;
 using CYVOVAN.Core.Models.Mobile;
 using Xamarin.Forms;
-using DorveLor.Core.StyleHelpers;
-using DorveLor.Core.Logging;
-using CYVOVAN.Core.Infrastructure;
 using Plugin.Connectivity;
 
 namespace DorveLor.Core.PageModels

@@ -16,18 +16,12 @@ using Repository;
 using SQLite;
 using System.Net.Http;
 using ZXing.Mobile;
-using DorveLor.Core.Enums;
 using ZXing.Net.Mobile;
 using Newtonsoft.Json;
-using Torretec.Common.Dto;
-using Torretec.Common.Enums;
 using Torretec.Common.Sync;
 using Plugin.FirebasePushNotification;
-using Torretec.Common.Constants;
 using Repository.Models.ViewModels;
-using DorveLor.Core.Components;
 using Microsoft.AppCenter.Analytics;
-using Torretec.Common.Extensions;
 using Plugin.FirebasePushNotification.Model;
 
 namespace DorveLor.Core.PageModels

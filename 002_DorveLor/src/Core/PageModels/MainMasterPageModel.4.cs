@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using CYVOVAN.Core.Enum;
 using CYVOVAN.Core.Models.Mobile;
 using DorveLor.Bootstrap.Constants;
 using DorveLor.Core.Navigation.Containers;

@@ -1,7 +1,6 @@
 using FreshMvvm;
 using CYVOVAN.Core.Models.Mobile;
 using Torretec.Interfaces;
-using Repository.Extensions;
 using Repository.Models;
 using Repository.Models.ViewModels;
 using System;

@@ -6,14 +6,11 @@ namespace DorveLor.Core.PageModels
     using System.Threading.Tasks;
     using global::CYVOVAN.Core.Models.Mobile;
     using global::Repository;
-    using global::CYVOVAN.Core.Models.Navigation;
     using global::Xamarin.Forms;
     using Acr.UserDialogs;
     using FreshMvvm;
     using DorveLor.Bootstrap.Constants;
-    using DorveLor.Core.Extensions;
     using DorveLor.Core.Helpers;
-    using DorveLor.Core.Interface;
     using DorveLor.Core.Navigation.Containers;
     using Torretec.Common.Sync;
 

@@ -21,20 +21,15 @@ using PCLStorage;
 using Newtonsoft.Json;
 
 using Repository;
-using Repository.Constants;
+using static Repository.Constants;
 using Repository.Models.DbModels;
 using Repository.Models;
 using Repository.Interfaces;
 
 using CYVOVAN.Core.Models.Mobile;
 using DorveLor.Core.Helpers;
-using DorveLor.Core.Helpers.Units;
-using DorveLor.Core.Planning;
-using DorveLor.Core.Planning.Interface;
-using DorveLor.Core.Planning.TextList;
 using DorveLor.Core.Pages;
 using DorveLor.Providers.Interfaces;
-using DorveLor.Utils;
 
 using Plugin.Connectivity;
 using Plugin.Geolocator;

@@ -1,8 +1,5 @@
 using CYVOVAN.Core.Models.Mobile;
-using DorveLor.Core.Ext;
 using DorveLor.Core.Navigation.Containers;
-using DorveLor.Core.Navigation.PhysicalMasterDetailHost;
-using DorveLorRepo.Data;
 using DorveLorRepo.StaticHelperLogic;
 using Telerik.XamarinForms.DataControls.ListView.Commands;
 using Torretec.Common.FormBuilder.Interfaces;

@@ -10,7 +10,6 @@ using Xamarin.Essentials;
 
 using FreshMvvm;
 using DorveLor.Core.Pages;
-using DorveLor.Helpers;
 using Acr.UserDialogs;
 using SQLite;
 using CYVOVAN.Core.Models.Mobile;
@@ -24,7 +23,6 @@ using Xamarin.Forms.PlatformConfiguration.TizenSpecific;
 using ZXing.Net.Mobile.Forms;
 using Acr.UserDialogs.Forms;
 using DLToolkit.Forms.Controls;
-using Torretec.Common.Converters;
 using Telerik.Windows.Documents.Spreadsheet.Expressions.Functions;
 using Torretec.Common.Sync;
 using Newtonsoft.Json;
@@ -44,7 +42,6 @@ using Plugin.Media.Abstractions;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.PlatformConfiguration;
 
-using DorveLor.Core.API;
 using System.Threading.Tasks;
 using System.Runtime.InteropServices;
 using ButtonCircle.FormsPlugin.Abstractions;
@@ -54,14 +51,10 @@ using System.Collections.ObjectModel;
 using Torretec.Common;
 using SkiaSharp;
 using CYVOVAN.Core.Models;
-using DorveLor.Core.Popups;
-using DorveLor.Core.Pages.Woundcare;
 using System.Threading.Tasks;
 
 using Repository;
 using Torretec.Common.Sync;
-using Repository.Helpers;
-using Repository.Attributes;
 using Repository.Interfaces;
 using Repository.Models;
 using DorveLor.Providers.Interfaces;

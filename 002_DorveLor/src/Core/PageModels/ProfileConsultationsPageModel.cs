@@ -1,10 +1,8 @@
 using Acr.UserDialogs;
 using CYVOVAN.Core.Models.Mobile;
 using DorveLor.Core.Controls.Models;
-using DorveLor.Model;
 using DorveLor.Providers.Interfaces;
 using Torretec.Interfaces;
-using Torretec.Interfaces.Common;
 using Repository.Models.ViewModels;
 using System;
 using System.Collections.ObjectModel;

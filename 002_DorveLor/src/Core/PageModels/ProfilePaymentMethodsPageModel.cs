@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using FreshMvvm;
 using DorveLor.Core.Controls.Models;
-using DorveLor.Core.Resources;
 using Torretec.Interfaces;
 using System;
 using System.Collections.Generic;

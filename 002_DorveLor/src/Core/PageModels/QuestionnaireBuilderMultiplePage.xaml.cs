@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
 using Repository.Models;
-using CYVOVAN.Core.Models.Interfaces;
 using Telerik.XamarinForms.Input;
 using Plugin.LocalNotifications;
 

@@ -10,7 +10,6 @@ using DorveLor.Providers.Interfaces;
 using Repository;
 using Repository.Models;
 using SQLite;
-using CYVOVAN.Core.Models.Interfaces;
 using CYVOVAN.Core.Models.Mobile;
 using System.Collections.ObjectModel;
 using IdentityModel.Client;

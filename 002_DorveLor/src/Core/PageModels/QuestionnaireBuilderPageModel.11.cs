@@ -3,36 +3,22 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using CYVOVAN.Core.Models;
-using CYVOVAN.Core.Models.Dtos;
-using CYVOVAN.Core.Models.Responses;
 using CYVOVAN.Core.Models.Mobile;
-using DorveLor.Messages;
 using Acr.UserDialogs;
 using FreshMvvm;
 using Torretec.Common.Sync;
 using Torretec.Interfaces;
-using Torretec.Common.DbFilterFactory.Models.Enum;
 using Newtonsoft.Json;
 using Repository.Models.ViewModels;
 using Xamarin.Forms;
-using Torretec.Messages;
-using CYVOVAN.Core.Models.Meds;
-using Repository.Constants;
-using Torretec.Common.Constants;
-using Torretec.Common.FormBuilder.Models.Enum;
+using static Repository.Constants;
 using Torretec.Common.FormBuilder.Models;
 using Torretec.Common.FormBuilder;
-using CYVOVAN.Core.Models.Lookups;
-using Torretec.Common.FormBuilder.Enums;
 using SQLite;
 using Xamarin.Essentials;
 using DorveLor.Bootstrap.Constants;
 using Repository.Interfaces;
-using DorveLor.Core.Containers;
 using DorveLor.Core.Navigation.Containers;
-using DorveLor.Core.Slots;
-using GroupType = Torretec.Common.FormBuilder.Enums.GroupType;
-using CYVOVAN.Core.Models.WorkManagement.Moz;
 
 namespace DorveLor.Core.PageModels
 {

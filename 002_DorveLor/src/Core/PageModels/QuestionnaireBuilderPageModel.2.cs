@@ -2,7 +2,6 @@ using FreshMvvm;
 using DorveLor.Core.Interfaces;
 using DorveLor.Core.Pages;
 using DorveLor.Models.Common.Enum;
-using DorveLor.Models.Mobile.Product;
 using DorveLor.Providers.Interfaces;
 using CYVOVAN.Core.Models.Mobile;
 using CYVOVAN.Core.Models.Mobile.Business;

@@ -13,20 +13,14 @@ using Torretec.Common.FormBuilder.Models;
 using Torretec.Common.FormBuilder.Interfaces;
 using CYVOVAN.Core.Models.Mobile;
 using Plugin.Connectivity;
-using Torretec.Common.FormBuilder.Security;
 using Newtonsoft.Json;
-using CYVOVAN.Core.Models.Mobile.SQLite;
 using Acr.UserDialogs;
-using DorveLor.Common.Enums;
 using DorveLor.Core.Controls;
 using DorveLor.Core.Navigation.Containers;
 using DorveLor.Providers.Interfaces;
 using Microsoft.AppCenter.Crashes;
 using Microsoft.AppCenter;
-using Torretec.Common.LoadingLoader.Models;
 using Rg.Plugins.Popup.Pages;
-using Torretec.Common.FormBuilder.Instance.Data;
-using DorveLor.Core.ContentPages;
 using Repository.Interfaces;
 
 namespace DorveLor.Core.PageModels

@@ -1,7 +1,6 @@
 using FreshMvvm;
 using CYVOVAN.Core.Models.Mobile;
 using DorveLor.Core.Pages;
-using DorveLor.Core.Pages.Patient;
 using DorveLor.Providers.Interfaces;
 using Torretec.Interfaces;
 using Repository.Models;
@@ -20,11 +19,9 @@ using System.Collections.ObjectModel;
 using Telerik.XamarinForms.Common;
 using Torretec.Common.MessagingCenterMessages;
 using Acr.UserDialogs;
-using DorveLor.Core.Pages.Consultation;
 using Torretec.Common.Sync;
 using DorveLor.Bootstrap.Constants;
 using Torretec.Common.Models;
-using DorveLor.Core.Services;
 
 namespace DorveLor.Core.PageModels
 {

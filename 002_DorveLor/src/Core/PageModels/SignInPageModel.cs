@@ -19,7 +19,6 @@ namespace DorveLor.Core.PageModels
     using Torretec.Common.Validations;
     using Torretec.Interfaces;
     using Repository;
-    using Repository.Consts;
     using System;
     using DorveLor.Core.Navigation.Containers;
     using DorveLor.Core.Views;

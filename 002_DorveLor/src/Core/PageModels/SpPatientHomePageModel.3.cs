@@ -5,8 +5,6 @@ using System;
 using System.Threading.Tasks;
 using System.Linq;
 using Torretec.Common;
-using Repository.Models.ViewModels.View;
-using CYVOVAN.Common.Enums;
 using FreshMvvm;
 using Xamarin.Essentials;
 using Connectivity = Xamarin.Essentials.Connectivity;

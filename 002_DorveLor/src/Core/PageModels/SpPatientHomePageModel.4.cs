@@ -1,6 +1,5 @@
 using FreshMvvm;
 using CYVOVAN.Core.Models.Mobile;
-using DorveLor.Core.Navigation.Navigation;
 using DorveLor.Core.Navigation.Containers;
 using DorveLor.Core.Models;
 using DorveLor.Core.Providers;
@@ -18,7 +17,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using CYVOVAN.Core.Models.Enums;
 
 namespace DorveLor.Core.PageModels
 {

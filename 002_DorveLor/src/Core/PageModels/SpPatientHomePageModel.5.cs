@@ -15,7 +15,6 @@ using System.Net.Http;
 using Newtonsoft.Json;
 using Plugin.FirebasePushNotification;
 using DorveLor.Bootstrap.Constants;
-using CYVOVAN.Core.Models.Batch;
 using Xamarin.Essentials;
 using ZXing.Net.Mobile.Forms;
 using Telerik.XamarinForms.ConversationalUI;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using BuildConfig;
 using FreshMvvm;
 using CYVOVAN.Core.Models.Mobile;
 using CYVOVAN.Core.Services;

@@ -1,37 +1,17 @@
 using FreshMvvm;
-using DorveLor.Core.Exceptions;
-using DorveLor.Core.Features;
 using DorveLor.Core.Models;
-using DorveLor.Core.PageModels.SingleConsultationWithDoctor;
-using DorveLor.Core.PageModels.SingleConsultationWithDoctor.PreSchool;
-using DorveLor.Core.PageModels.Triage;
-using DorveLor.Core.PageModels.DataCollection;
 using DorveLor.Core.Providers;
-using DorveLor.PageModels.Questionnaire;
-using DorveLor.PageModels.SmallGroupEducation;
-using DorveLor.Resources;
-using Torretec.Common.ModalDialogs;
 using PCLStorage;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Rg.Plugins.Popup.Extensions;
-using Repository.Certification;
-using Repository.Questionnaire;
-using Repository.Questionnaires;
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using DorveLor.Core.PageModels.SmallGroupEducation;
-using ConsultationTypes = Repository.Certification.ConsultationTypes;
 using System.Collections.ObjectModel;
-using Repository.Upload;
 using FFImageLoading;
 using FFImageLoading.Transformations;
-using FileUpload = Repository.Upload.FileUpload;
-using IFile = Repository.Upload.IFile;
-using DorveLor.Core.PageModels.HelpCentre;
-using IFolder = Repository.Upload.IFolder;
 
 namespace DorveLor.Core.PageModels
 {

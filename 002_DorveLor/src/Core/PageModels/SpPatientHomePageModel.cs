@@ -36,23 +36,19 @@ using DorveLor.Core.Helpers;
 
 using Repository.Models.ViewModels;
 
-using DorveLor.Core.Messages.Commands;
 
 
 using MainMasterPageModel = DorveLor.Core.PageModels.MainMasterPageModel;
 
-using DorveLor.Core.Auth;
 
 using Torretec.Common.Sync;
 
 
-using SP = Repository.StoredProcedures;
 using ConstantsMobile = DorveLor.Bootstrap.Constants.Constants;
 
 using QuestionnaireGroup = CYVOVAN.Core.Models.Mobile.QuestionnaireGroup;
 using QuestionnaireGroupAnswer = CYVOVAN.Core.Models.Mobile.QuestionnaireGroupAnswer;
 
-using DorveLor.Core.Auth;
 
 namespace DorveLor.Core.PageModels
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Torretec.Common.FormBuilder.Models;
 using Torretec.Common.Formbuiler.Controls;
-using Torretec.Common.Formbuiler.Model;
 using Telerik.XamarinForms.Common.Caching;
 using Telerik.XamarinForms.ShapefileReader;
 using Xamarin.Forms;

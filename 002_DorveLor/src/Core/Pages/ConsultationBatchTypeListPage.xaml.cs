@@ -1,5 +1,3 @@
-using DorveLor.Core.Enums;
-using DorveLor.Core.ViewModels;
 using Telerik.XamarinForms.DataControls.ListView;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using DorveLor.Core.Repository.Models.Employees;
 using FFImageLoading.Forms;
 
 using Telerik.XamarinForms.DataControls.ListView;

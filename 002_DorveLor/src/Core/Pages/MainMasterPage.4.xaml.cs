@@ -1,10 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DorveLor.Core;
-using DorveLor.Core.BusinessLogic;
-using DorveLor.Manager;
-using Torretec.Common.Repository.Content;
-using DorveLor.Core.PublicClasses;
 
 namespace DorveLor.Core.Pages
 {

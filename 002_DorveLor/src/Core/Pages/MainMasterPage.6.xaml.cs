@@ -1,8 +1,6 @@
 using FFImageLoading.Forms;
 using DorveLor.Core.Helpers;
-using DorveLor.Services;
 using Torretec.Common.PushNotifications;
-using Torretec.Common.PushNotifications.Models;
 using System.Collections.Generic;
 using Telerik.XamarinForms.DataControls.ListView;
 using Telerik.XamarinForms.Primitives;

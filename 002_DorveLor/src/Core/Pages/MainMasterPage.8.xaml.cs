@@ -1,5 +1,4 @@
 using FFImageLoading.Forms;
-using DorveLor.Core.Models.Api.Responses;
 using DorveLor.Core.ViewModels;
 using Telerik.XamarinForms.DataControls.ListView;
 using Telerik.XamarinForms.DataControls.ListView.Commands;

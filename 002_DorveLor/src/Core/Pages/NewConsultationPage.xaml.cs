@@ -1,4 +1,3 @@
-using DorveLor.Core.ViewModels;
 using Torretec.Common;
 using Torretec.Common.FormBuilder;
 using Torretec.Common.FormBuilder.CustomControls;

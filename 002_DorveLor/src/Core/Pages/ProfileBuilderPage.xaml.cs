@@ -1,5 +1,4 @@
 using DorveLor.Core.PageModels;
-using DorveLor.Core.ViewModels;
 using Torretec.Common.FormBuilder;
 using Torretec.Common.FormBuilder.Controls;
 using Torretec.Common.FormBuilder.Interfaces;

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Torretec.Common.FormBuilder.Models.Menu;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -6,11 +6,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Telerik.XamarinForms.DataControls.ListView;
 using DorveLor.Core.PageModels;
-using DorveLor.Core.Services;
 using DorveLor.Core.Models;
-using DorveLor.Core.Groups;
 using DorveLor.Core;
-using DorveLor.Core.EntityModels;
 using DorveLor.Core.Helpers;
 
 namespace DorveLor.Core.Pages

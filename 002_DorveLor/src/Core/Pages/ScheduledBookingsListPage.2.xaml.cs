@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Telerik.XamarinForms.DataControls;
 using DorveLor.Core.ViewModels;
 using Telerik.XamarinForms.DataControls.ListView;
-using DorveLor.Core.Services;
 using DorveLor.Core.Controls;
 using DorveLor.Core.Converters;
 using ButtonCircle.FormsPlugin.Abstractions;

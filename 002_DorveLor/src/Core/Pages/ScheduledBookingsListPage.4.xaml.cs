@@ -1,4 +1,3 @@
-using DorveLor.Core.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,12 +1,7 @@
 using DorveLor.Core.Models;
-using DorveLor.Core.Services;
-using DorveLor.Core.ViewModels;
 using FreshMvvm;
-using Torretec.Common.Formbuiler.ViewModels;
 using Telerik.XamarinForms.DataControls;
 using Xamarin.Forms;
-using Torretec.Common.Formbuiler.Classes;
-using static Torretec.Common.Formbuiler.CustomControls.Material.MaterialDateTimePicker;
 
 namespace DorveLor.Core.Pages
 {	

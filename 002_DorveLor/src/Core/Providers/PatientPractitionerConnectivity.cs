@@ -1,4 +1,3 @@
-using DorveLor.Core.Components.Extentions;
 using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;

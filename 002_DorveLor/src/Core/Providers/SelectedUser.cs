@@ -1,5 +1,4 @@
 using CYVOVAN.Core.Models.Mobile;
-using CYVOVAN.Helpers.Objects;
 using Torretec.Interfaces;
 using Repository;
 using Repository.Models;

@@ -1,4 +1,3 @@
-using Torretec.Common.Enums;
 using Torretec.Common.FormBuilder.Models;
 using Torretec.Common.Models;
 using System;

@@ -1,5 +1,4 @@
 using Torretec.Common.FormBuilder.Interfaces;
-using Torretec.Common.Formbuiler.Interfaces;
 using Telerik.XamarinForms.Primitives;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using Torretec.Common.FormBuilder.Interfaces;
-using Torretec.Common.Formbuiler.Interfaces;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

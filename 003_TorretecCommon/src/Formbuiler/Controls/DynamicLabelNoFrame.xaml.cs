@@ -1,7 +1,6 @@
 using System;
 using Torretec.Common.FormBuilder.Interfaces;
 using Torretec.Common.FormBuilder.Models;
-using Torretec.Common.Models.Configuration;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,12 +1,8 @@
 using System;
 using FreshTinyIoC;
-using Torretec.Common.Managers.Loggers;
 using Torretec.Common.Models;
-using Torretec.Common.Models.Extensions;
 using Torretec.Common.Models.Interfaces;
-using Torretec.Common.PCLTimers;
 using Torretec.Common.Validations;
-using Torretec.Interfaces;
 using Newtonsoft.Json;
 
 namespace DorveLor.Core.Controls.Models

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Torretec.Interfaces.Constants;
 using Xamarin.Forms;
 using DorveLor.Core.Navigation.CustomPages;
 using System.Collections.ObjectModel;

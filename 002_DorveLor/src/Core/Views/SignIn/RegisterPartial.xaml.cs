@@ -1,9 +1,7 @@
-using DalmeRa.Converter;
 using DalmeRa.CustomControls;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static DorveLor.Core.AppEnums;
 
 namespace DorveLor.Core.Views.SignIn
 {

@@ -7,7 +7,6 @@ using FreshTinyIoC;
 using Torretec.Common.FormBuilder.CustomControls.Material.Base;
 using Torretec.Common.FormBuilder.Models;
 using Torretec.Common.FormBuilder.PageModels;
-using Torretec.Common.FormBuilder.Validators;
 using Torretec.Common.Models;
 using Torretec.Interfaces;
 using Plugin.Geolocator.Abstractions;

@@ -7,7 +7,6 @@ using FreshTinyIoC;
 using Torretec.Common.FormBuilder.CustomControls.Material.Base;
 using Torretec.Common.FormBuilder.Controls;
 using Torretec.Common.FormBuilder.Models;
-using Torretec.Common.FormBuilder.ValueConverter;
 using Torretec.Interfaces;
 using Rg.Plugins.Popup.Services;
 using Telerik.XamarinForms.Common;

@@ -1,6 +1,5 @@
 using System;
 using Torretec.Interfaces;
-using Torretec.Helpers;
 using SQLite;
 
 namespace Repository.Models.DbModels

@@ -1,6 +1,5 @@
 using System;
 using CYVOVAN.Core.Models.Mobile;
-using Torretec.Common.Lists;
 
 namespace Repository.Models.ViewModels
 {

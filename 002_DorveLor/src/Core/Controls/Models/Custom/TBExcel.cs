@@ -1,6 +1,4 @@
 using Acr.UserDialogs;
-using DorveLor.Model;
-using Torretec.MobileDevice.Core.Controls.Pages.Custom;
 using Telerik.Windows.Documents.Spreadsheet.FormatProviders;
 using Telerik.Windows.Documents.Spreadsheet.FormatProviders.OpenXml.Xlsx;
 using Telerik.Windows.Documents.Spreadsheet.Model;
@@ -16,11 +14,9 @@ using System.Threading.Tasks;
 using System.Timers;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static Torretec.Common.ViewModels.ImagePreviewViewModel;
 using FreshMvvm;
 using DorveLor.Providers.Interfaces;
 using DorveLor.Core.Providers;
-using DorveLor.Model;
 using System.Drawing;
 using System.Net.Http;
 using Plugin.LocalNotifications;

@@ -1,6 +1,4 @@
 using System;
-using DorveLor.Core.Controls.Interfaces.Custom;
-using DorveLor.Models.Samba;
 using Telerik.Windows.Documents.Spreadsheet.FormatProviders.OpenXml.Xlsx;
 using Xamarin.Essentials;
 

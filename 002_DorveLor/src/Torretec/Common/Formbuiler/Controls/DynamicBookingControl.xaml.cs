@@ -10,7 +10,6 @@ using Torretec.Common.FormBuilder.CustomControls.Material.Base;
 using Torretec.Common.FormBuilder.Interfaces;
 using Torretec.Common.FormBuilder.Models;
 using Torretec.Common.Formbuiler.CustomControls.Material;
-using Torretec.Common.Formbuiler.Providers;
 using System.Globalization;
 using CYVOVAN.Core.Models.Mobile;
 using DorveLor.Providers.Interfaces;

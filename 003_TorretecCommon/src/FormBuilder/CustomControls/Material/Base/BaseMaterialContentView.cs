@@ -1,6 +1,5 @@
 using Acr.UserDialogs;
 using Torretec.Common.Models.Interfaces;
-using Torretec.Common.Models.Native;
 using FreshTinyIoC;
 using Xamarin.Forms;
 

@@ -1,7 +1,6 @@
 using System;
 using PropertyChanged;
 using Torretec.Interfaces;
-using CYVOVAN.Core.Repository;
 using SQLiteNetExtensions.Attributes;
 
 namespace CYVOVAN.Core.Models.Mobile {

@@ -1,7 +1,6 @@
 using System;
 using PropertyChanged;
 using Torretec.Interfaces;
-using CYVOVAN.Core.Repository;
 
 namespace CYVOVAN.Core.Models.Mobile {
 	[AddINotifyPropertyChangedInterface]

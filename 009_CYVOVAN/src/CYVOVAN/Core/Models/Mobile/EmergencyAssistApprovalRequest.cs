@@ -3,7 +3,6 @@ using Torretec.Common;
 using PropertyChanged;
 using Torretec.Interfaces;
 using static System.DateTimeOffset;
-using static Torretec.Common.Constants;
 
 namespace CYVOVAN.Core.Models.Mobile {
 	/// <summary>

@@ -4,7 +4,6 @@ using PropertyChanged;
 using Torretec.Interfaces;
 using Repository.Models.BackendModels;
 using static System.DateTimeOffset;
-using static Torretec.Common.Constants;
 
 namespace CYVOVAN.Core.Models.Mobile {
 	/// <summary>

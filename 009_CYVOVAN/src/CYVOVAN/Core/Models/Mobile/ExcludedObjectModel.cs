@@ -9,7 +9,7 @@ using SQLite;
 using SQLiteNetExtensions.Attributes;
 
 using Torretec.Common.FormBuilder.Models;
-using Repository.Constants;
+using static Repository.Constants;
 using Repository.Models.DbModels.Ext;
 using Torretec.Common.FormBuilder.Interfaces;
 using Torretec.Common.Formbuiler.Controls;

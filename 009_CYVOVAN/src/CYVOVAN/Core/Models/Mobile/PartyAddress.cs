@@ -1,5 +1,4 @@
 using System;
-using CYVOVAN.Common.Log;
 using Torretec.Interfaces;
 using SQLite;
 using SQLiteNetExtensions.Attributes;

@@ -1,6 +1,5 @@
 using System;
 using Torretec.Interfaces;
-using CYVOVAN.Common.Log;
 using SQLite;
 using SQLiteNetExtensions.Attributes;
 

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using BindingMode = Torretec.Common.FormBuilder.Models.BindingMode;
 
 namespace CYVOVAN.Core.Models.Mobile
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Torretec.Common.FormBuilder.Models;
 using Newtonsoft.Json;
-using CYVOVAN.Core.Models.Documents.Binders;
 using Torretec.Interfaces;
 
 namespace CYVOVAN.Core.Models.Mobile

@@ -1,7 +1,5 @@
-using CYVOVAN.Core.Models.Api;
 using DorveLor.Providers.Interfaces;
 using Torretec.Common;
-using Torretec.Common.FormBuilder.Extensions;
 using Torretec.Common.FormBuilder.Interfaces;
 using Torretec.Common.FormBuilder.Models;
 using Torretec.Interfaces;

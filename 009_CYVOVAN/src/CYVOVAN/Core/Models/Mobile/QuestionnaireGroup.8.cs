@@ -1,7 +1,7 @@
 using Torretec.Common.FormBuilder.Models;
 using Torretec.Interfaces;
 using Newtonsoft.Json;
-using Repository.Constants;
+using static Repository.Constants;
 using Repository.Models;
 using System;
 using System.Collections.Generic;

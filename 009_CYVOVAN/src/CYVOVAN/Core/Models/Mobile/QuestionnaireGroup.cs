@@ -1,9 +1,8 @@
 using Torretec.Common.FormBuilder;
 using Torretec.Common.FormBuilder.Models;
-using Torretec.Common.Patient;
 using Torretec.Interfaces;
 using Repository;
-using Repository.Constants;
+using static Repository.Constants;
 using Repository.Models;
 using Repository.Query;
 using Repository.Services;

@@ -1,13 +1,11 @@
 using CYVOVAN.Core.Models.Mobile;
 using Torretec.Interfaces;
-using Torretec.Interfaces.CommonViewModels;
 using System;
 using System.Collections.Generic;
 using SQLiteNetExtensions.Attributes;
 using SQLite;
 using System.ComponentModel;
 using Torretec.Common.FormBuilder.Models;
-using CYVOVAN.Core.Models.Mobile.ViewModels;
 using System.Threading.Tasks;
 using System.Linq;
 

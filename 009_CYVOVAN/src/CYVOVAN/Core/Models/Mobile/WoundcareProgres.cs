@@ -6,7 +6,6 @@ using SQLiteNetExtensions.Attributes;
 using SQLite;
 using System.ComponentModel;
 using Torretec.Common.FormBuilder.Models;
-using CYVOVAN.Core.Models.Mobile.ViewModels;
 using System.Threading.Tasks;
 using System.Collections.ObjectModel;
 

@@ -1,11 +1,8 @@
-using CYVOVAN.Core.Models.Interfaces.Mobile.Projects;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
-using CYVOVAN.Core.CustomSerializers;
 using System.Threading.Tasks;
-using CYVOVAN.Core.Fields;
 using SQLiteNetExtensions.Attributes;
 using Torretec.Common.FormBuilder;
 using Torretec.Interfaces;

@@ -1,13 +1,10 @@
-using CYVOVAN.Core.Models.DTO;
 using Torretec.Common;
-using Torretec.Common.Form;
-using Torretec.Common.DependencyServices;
 using Torretec.Common.FormBuilder;
 using Torretec.Common.FormBuilder.Models;
 using Torretec.Interfaces;
 using Newtonsoft.Json;
 using Plugin.Geolocator.Abstractions;
-using Repository.Constants;
+using static Repository.Constants;
 using SQLite;
 using SQLiteNetExtensions.Attributes;
 using System;
