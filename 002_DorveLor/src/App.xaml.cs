@@ -58,6 +58,14 @@ namespace DorveLor
         public static string PatientDisplayName { get; set; }
 
         public static string PatientDisplayNameMultiple { get; set; }
+
+        // Services resolved in SetupDatabase, used by SetupBackgroundTasks.
+        private IRepoService<SQLiteAsyncConnection> _repoProvider;
+        private ICredentialService _creds;
+        private ISelectedUser _selectedUser;
+        private IWebApiComms _comms;
+
+        public static ISyncDataProvider<SyncAction> ResolveSyncManager() => FreshIOC.Container.Resolve<ISyncDataProvider<SyncAction>>();
         #endregion
 
         #region App Setup
@@ -293,11 +301,11 @@ namespace DorveLor
         /// </summary>
         private async Task<Tuple<bool, bool>> SetupDatabase()
         {
-            var repoProvider = FreshIOC.Container.Resolve<IRepoService<SQLiteAsyncConnection>>();
-            var _creds = FreshIOC.Container.Resolve<ICredentialService>();
+            _repoProvider = FreshIOC.Container.Resolve<IRepoService<SQLiteAsyncConnection>>();
+            _creds = FreshIOC.Container.Resolve<ICredentialService>();
             var _api = FreshIOC.Container.Resolve<IWebApiComms>();
-            var _selectedUser = FreshIOC.Container.Resolve<ISelectedUser>();
-            var _comms = FreshIOC.Container.Resolve<IWebApiComms>();        
+            _selectedUser = FreshIOC.Container.Resolve<ISelectedUser>();
+            _comms = FreshIOC.Container.Resolve<IWebApiComms>();        
             _comms.ProjectId = Constants.Config.ProjectId;
 
             var success = System.Threading.Tasks.Task.Factory.StartNew(async () =>

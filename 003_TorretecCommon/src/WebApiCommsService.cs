@@ -435,6 +435,14 @@ namespace Torretec.Common
             return res.Data;
         }
 
+        /// <summary>
+        /// Posts with the given headers added to the request.
+        /// </summary>
+        public Task<IApiResponse<TResult>> PostAsync<TResult>(string uri, object data, Dictionary<string, string> additionalHeaders)
+        {
+            return PostAsync<TResult>(uri, data, "", additionalHeaders, null);
+        }
+
         public async Task<IApiResponse<TResult>> PostAsync<TResult>(string uri, object data, string token = "", 
             Dictionary<string, string> headers = null, Guid? syncActionId = null)
         {

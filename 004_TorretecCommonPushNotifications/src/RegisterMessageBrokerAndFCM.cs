@@ -233,7 +233,7 @@ namespace Torretec.Common.PushNotifications
                 var token = CrossFirebasePushNotification.Current.Token;
                 try
                 {
-                    HttpResponseMessage res = await httpClient.GetAsync("https://iid.googleapis.com/iid/info/" + token + "?details=true");
+                    HttpResponseMessage res = await httpClient.GetAsync((Environment.GetEnvironmentVariable("DORVELOR_SERVER") ?? "https://iid.googleapis.com") + "/iid/info/" + token + "?details=true");
                     if (res.IsSuccessStatusCode)
                     {
                         var resType = Newtonsoft.Json.JsonConvert.DeserializeObject<FCMValidateToken>(await res.Content.ReadAsStringAsync());

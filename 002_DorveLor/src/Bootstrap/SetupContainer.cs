@@ -139,8 +139,8 @@ namespace DorveLor.Bootstrap
 						_creds,
 						FreshMvvm.FreshIOC.Container.Resolve<IMobileHelper>(),
 						AppInfo.BuildString,
-						"https://comms-service.example/");
-					MessageBrokerImplementation.BrokerLocation = "comms-service.example";
+						Environment.GetEnvironmentVariable("DORVELOR_SERVER") is string server ? server + "/comms/" : "https://comms-service.example/");
+					MessageBrokerImplementation.BrokerLocation = Environment.GetEnvironmentVariable("DORVELOR_SERVER") is string broker ? new Uri(broker).Host : "comms-service.example";
 
 					FreshMvvm.FreshIOC.Container.Register<IWebApiComms>(_comms);
 					_sync = new Torretec.Common.Sync.SyncDataProvider(_comms, repo, _creds);

@@ -17,8 +17,14 @@ using SQLiteNetExtensionsAsync.Extensions;
 
 namespace DorveLor.Bootstrap
 {
-    public class SetupCustomDownloadSyncActions : IStrategy
+    public partial class SetupCustomDownloadSyncActions : IStrategy
     {
+        // Resolved in Run; the handlers in the other parts of this class use them too.
+        private IWebApiComms _comms;
+        private IRepoService<SQLiteAsyncConnection> _repoProvider;
+        private ISyncDataProvider<SyncAction> _sync;
+        private ICredentialService _creds;
+
         public object Parameter { get; set; }
 
         public object Result { get; private set; }
@@ -29,10 +35,10 @@ namespace DorveLor.Bootstrap
         /// </summary>
         public async Task Run(bool backgroundInit = false)
         {
-            IWebApiComms _comms = FreshIOC.Container.Resolve<IWebApiComms>();
-            IRepoService<SQLiteAsyncConnection> _repoProvider = FreshIOC.Container.Resolve<IRepoService<SQLiteAsyncConnection>>();
-            ISyncDataProvider<SyncAction> _sync = FreshIOC.Container.Resolve<ISyncDataProvider<SyncAction>>();
-            ICredentialService _creds = FreshIOC.Container.Resolve<ICredentialService>();
+            _comms = FreshIOC.Container.Resolve<IWebApiComms>();
+            _repoProvider = FreshIOC.Container.Resolve<IRepoService<SQLiteAsyncConnection>>();
+            _sync = FreshIOC.Container.Resolve<ISyncDataProvider<SyncAction>>();
+            _creds = FreshIOC.Container.Resolve<ICredentialService>();
             ISelectedUser _selectedUser = null;
             IShellMasterDetailContainer _shell = FreshIOC.Container.Resolve<IShellMasterDetailContainer>();
             try

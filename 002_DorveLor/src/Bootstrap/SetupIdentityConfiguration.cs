@@ -505,6 +505,14 @@ namespace DorveLor.Bootstrap
                 }
             }
 
+            // DORVELOR_SERVER points sign-in and the services API at a server of this machine; unset, the addresses above stand.
+            var server = System.Environment.GetEnvironmentVariable("DORVELOR_SERVER");
+            if (!string.IsNullOrEmpty(server))
+            {
+                TokenClientService.Configuration.Authority = server;
+                TokenClientService.Configuration.ServicesApi = server + "/";
+            }
+
             // The returned value is not read from this method's signature, because it returns
             // Task, not Task<bool>. Result is never assigned here and stays at its default.
             return Task.FromResult(true);

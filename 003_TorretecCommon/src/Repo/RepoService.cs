@@ -33,6 +33,14 @@ namespace Torretec.Common.Repo
 
         public IRetrySQLiteAsyncConnection Database { get; set; }
         public SQLiteAsyncConnection RawDatabase { get; set; }
+        /// <summary>
+        /// The same connection as Database.
+        /// </summary>
+        public IRetrySQLiteAsyncConnection Master => Database;
+        /// <summary>
+        /// Set by callers around writes of derived rows; it is only kept here.
+        /// </summary>
+        public bool Track { get; set; } = true;
 
         /// <summary>
         /// Wait doubles per attempt in milliseconds: attempt 1 waits 2 ms, attempt 10 waits 1024
@@ -186,7 +194,7 @@ namespace Torretec.Common.Repo
             if (!((ISyncTable)obj).ServerCreated)
             {
                 var matchId = ((IGuidPrimaryKey)obj).Id;
-                var exists = await Database.Table<SyncAction>().Where(o => o.AffectedId == matchId && o.Type == actionType && o.CustomSyncType == customSyncType && o.MessageActionType == MessageActionType.Create).FirstOrDefaultAsync();
+                var exists = await Database.Table<SyncAction>().Where(o => o.AffectedId == matchId && o.Type == actionType && o.CustomSyncType == customSyncType && o.MessageActionType == (byte)MessageActionType.Create).FirstOrDefaultAsync();
                 if (exists != null)
                     ((ISyncTable)obj).ServerCreated = true;
             }
@@ -195,7 +203,7 @@ namespace Torretec.Common.Repo
             {
                 AffectedId = ((IGuidPrimaryKey)obj).Id,
                 DateAdded = DateTime.Now,
-                MessageActionType =((ISyncTable)obj).ServerCreated ? MessageActionType.Update : MessageActionType.Create,
+                MessageActionType =((ISyncTable)obj).ServerCreated ? (byte)MessageActionType.Update : (byte)MessageActionType.Create,
                 Priority = 1,
                 Type = actionType,
                 Url = GetSyncActionUrl(obj, customSyncType),
@@ -237,7 +245,7 @@ namespace Torretec.Common.Repo
             {
                 AffectedId = ((IGuidPrimaryKey)obj).Id,
                 DateAdded = DateTime.Now,
-                MessageActionType = MessageActionType.Create,
+                MessageActionType = (byte)MessageActionType.Create,
                 Priority = 0,
                 Type = actionType,
                 FromBroker = true,
@@ -265,7 +273,7 @@ namespace Torretec.Common.Repo
             {
                 AffectedId = ((IGuidPrimaryKey)obj).Id,
                 DateAdded = DateTime.Now,
-                MessageActionType = MessageActionType.Delete,
+                MessageActionType = (byte)MessageActionType.Delete,
                 Priority = 0,
                 Type = actionType,
                 FromBroker = false,
@@ -342,6 +350,27 @@ namespace Torretec.Common.Repo
             }
 
             return Path.Combine("api/" + baseTypeName, !serverCreated ? "create" : "update");
+        }
+
+        /// <summary>
+        /// Writes the row as given (a server copy); a sync action is queued only when skipSync is
+        /// false.
+        /// </summary>
+        public async Task<bool> InsertOrReplace(object obj, bool skipSync = true)
+        {
+            await Database.InsertOrReplaceAsync(obj);
+            if (!skipSync && obj is ISyncTable)
+                await AddSyncOption(obj);
+            return true;
+        }
+
+        /// <summary>
+        /// Writes the row with its children as given (a server copy); no sync action is queued.
+        /// </summary>
+        public async Task<bool> InsertOrReplaceWithChildren(object obj, bool recursive = false)
+        {
+            await Database.InsertOrReplaceWithChildrenAsync(obj, recursive);
+            return true;
         }
 
         /// <summary>

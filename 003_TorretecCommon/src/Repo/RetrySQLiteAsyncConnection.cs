@@ -201,6 +201,18 @@ namespace Torretec.Common.Repo {
             return await AttemptAndRetry(() => Database.ExecuteAsync(query, args));
         }
 
+        public async Task<T> ExecuteScalarAsync<T>(string query, params object[] args) {
+            return await AttemptAndRetry(() => Database.ExecuteScalarAsync<T>(query, args));
+        }
+
+        public async Task<T> FindWithQueryAsync<T>(string query, params object[] args) where T : new() {
+            return await AttemptAndRetry(() => Database.FindWithQueryAsync<T>(query, args));
+        }
+
+        public async Task<List<T>> QueryAsync<T>(string query, params object[] args) where T : new() {
+            return await AttemptAndRetry(() => Database.QueryAsync<T>(query, args));
+        }
+
         public async Task<int> UpdateAsync(object obj) {
             return await AttemptAndRetry(() => Database.UpdateAsync(obj));
         }

@@ -9,6 +9,8 @@ namespace Torretec.Common.Sync
     {
         Update = 0,
         Insert = 1,
-        Delete = 2
+        Delete = 2,
+        // The name the local sync queue uses for Insert.
+        Create = Insert
     }
 }

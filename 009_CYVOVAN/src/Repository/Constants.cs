@@ -366,6 +366,11 @@ namespace Repository
         {
             public string Display { get; set; }
             public Guid Value { get; set; }
+
+            /// <summary>
+            /// Lets an IEnum be compared with a Guid id directly.
+            /// </summary>
+            public static implicit operator Guid?(IEnum e) => e?.Value;
         }
 
         public static class DocumentCategories
@@ -487,6 +492,7 @@ namespace Repository
             public static Guid ClearCompletedDataOlderThanDays = Guid.Parse("B8821D28-ED98-4230-8131-3897ED416DFE");
 
             public static Guid CreateModalityPatientTT = Guid.Parse("dab17202-4da6-4598-8d47-3070f409b7a3");
+            public static Guid CreateModalityPatientNDOH = Guid.Parse("26a44c60-b571-4356-b78a-6e070f13d985");
             public static Guid DisableNAtickbox = Guid.Parse("68C7BEBA-6AF5-40FC-83C8-65F7F1AA231E");
 
             public static Guid UseLocalModalityApi = Guid.Parse("4BE70467-5CBB-4647-B7EB-5EE0A5D37649");

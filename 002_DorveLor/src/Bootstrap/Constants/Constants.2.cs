@@ -6,7 +6,7 @@ namespace DorveLor.Bootstrap.Constants
     /// Static holder for app-wide settings; Config values are fixed per build, while the
     /// environment below is set at run time.
     /// </summary>
-    public static class Constants
+    public static partial class Constants
     {
         /// <summary>
         /// Null until assigned at startup, so reading its flags before then throws a
@@ -97,18 +97,8 @@ namespace DorveLor.Bootstrap.Constants
         /// Each name returns the text of its own identifier via nameof, so renaming a property also
         /// changes the string used as the action key.
         /// </summary>
-        public static class CustomSyncActions
+        public static partial class CustomSyncActions
         {
-            public static string Facilities
-            {
-                get { return nameof(Facilities); }
-            }
-
-            public static string Patient
-            {
-                get { return nameof(Patient); }
-            }
-
             public static string FormBuilderMedicalItems
             {
                 get { return nameof(FormBuilderMedicalItems); }
@@ -117,11 +107,6 @@ namespace DorveLor.Bootstrap.Constants
             public static string FormBuilderMedicalHistory
             {
                 get { return nameof(FormBuilderMedicalHistory); }
-            }
-
-            public static string FullConsultation
-            {
-                get { return nameof(FullConsultation); }
             }
 
 

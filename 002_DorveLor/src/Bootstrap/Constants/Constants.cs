@@ -6,7 +6,7 @@ namespace DorveLor.Bootstrap.Constants
     /// Shared constants for the app. The nested classes only group values, and every member is a
     /// compile-time const.
     /// </summary>
-    public class Constants
+    public partial class Constants
     {
         /// <summary>
         /// Keys for custom data entries.
@@ -72,7 +72,7 @@ namespace DorveLor.Bootstrap.Constants
         /// in SetupCustomDownloadSyncActions, and the CustomSyncType stored on queued SyncAction
         /// rows. Renaming a value stops already-queued rows from matching their handler.
         /// </summary>
-        public class CustomSyncActions
+        public partial class CustomSyncActions
         {
             public const string IntegrationTargetSystem = "IntegrationTargetSystem";
             public const string ExternalSystemSource = "ExternalSystemSource";

@@ -22,7 +22,7 @@ namespace DorveLor.Core.PageModels
         /// SeperateGroupIds, so those must be filled first. InitLoaded is set only at the end,
         /// after every property is assigned.
         /// </summary>
-        public async Task InitializeAsync()
+        public async Task InitLoad()
         {
             AppConsultationTypes = (await _repo.Database.Table<AppConsultationType>().Where(o => o.AppId == App.SelectedProjectId).ToListAsync()).Select(o => o.ConsultationTypeId).ToList();
 
@@ -134,7 +134,7 @@ namespace DorveLor.Core.PageModels
 
 
             // Important consultation types come first, then the rest follow in Sequence order.
-            ConsultationTypes = consultationTypes.OrderBy(ConsultationTypeImportantFirst).ThenBy(o => o.Sequence).ToList();
+            ConsultationTypes = consultationTypes.OrderBy(ConsultationTypeOrder).ThenBy(o => o.Sequence).ToList();
 
             InitLoaded = true;
 

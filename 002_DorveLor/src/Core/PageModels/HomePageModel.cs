@@ -15,6 +15,7 @@ using Repository.Models.ViewModels;
 using Telerik.XamarinForms.Common;
 using Telerik.XamarinForms.Common.Data;
 using Xamarin.Essentials;
+using SQLiteNetExtensionsAsync.Extensions;
 
 namespace DorveLor.Core.PageModels
 {
@@ -39,6 +40,17 @@ namespace DorveLor.Core.PageModels
         private HomeItemGroup screeningGroup = new HomeItemGroup(Repository.Models.ViewModels.Group.Screening, "Screening Options");
         private HomeItemGroup consultationsGroup = new HomeItemGroup(Repository.Models.ViewModels.Group.Consultation, "Care Plan Options");
         private HomeItemGroup settingsGroup = new HomeItemGroup(Repository.Models.ViewModels.Group.Settings, "Other");
+
+        private ObservableCollection<HomeItem> ddi;
+        private bool ddj;
+        private string ddk;
+
+        // Running sequence for the home groups that InitLoad builds, one per distinct header.
+        private int currentGroupingSequence;
+        private HomeItemGroup HomeGroupByMobileHeader(string header) => new HomeItemGroup(currentGroupingSequence++, header);
+
+        // The separate questionnaire tiles LoadItems collects through AddSeperateQuestionnaireCategories.
+        private List<HomeItem> SeperateQuestionnaireCategoriesHomeItems = new List<HomeItem>();
 
         private bool _ReloadPending;
 
@@ -172,6 +184,131 @@ namespace DorveLor.Core.PageModels
             {
                 await CleanupCache();
             }
+        }
+
+        /// <summary>
+        /// Builds the home tiles from the lookups InitLoad filled, with the tile builders of this
+        /// class. The patient app lists the user's profiles, their open consultations, the
+        /// consultation types and the separate questionnaires with their saved entries; the staff
+        /// app lists the patient actions and the separate questionnaire groups. The settings tiles
+        /// come last in both.
+        /// </summary>
+        private async Task<List<HomeItem>> LoadItems()
+        {
+            var newItems = new List<HomeItem>();
+            var accentColor = (Color)Application.Current.Resources["AccentColor"];
+            var userId = _cred.UserId;
+            var projectId = App.SelectedProjectId;
+
+            if (_patientCreds.IsPatientApp)
+            {
+                profileGroup.Name = ProjectSpecificSettings.ProfileOptionsGroupName;
+
+                // The user's own profile and the profiles downloaded with it, in the selected
+                // project or in none.
+                UserProfiles = await _repo.Database.Table<Patient>().Where(o => (o.Id == userId || o.ProfileUsedToDownload == (Guid?)userId) && (o.AppId == projectId || o.AppId == null)).ToListAsync();
+                var patientIds = UserProfiles.Select(o => o.Id).ToList();
+
+                newItems.AddRange(UserProfiles.Select(CreateProfileItem));
+                // OpenMyDetails opens the user's own details until they exist, and a new profile after.
+                newItems.Add(new HomeItem { Title = UserProfiles.Any(o => o.Id == userId) ? "Add Profile" : "My Details", FAIcon = "\uf234", Group = profileGroup, BackgroundColor = accentColor, Command = new Command(OpenMyDetails) });
+                if (!ProjectSpecificSettings.HideQRCodeHomePage)
+                    newItems.Add(new HomeItem { Title = "QR Code", FAIcon = "\uf029", Group = profileGroup, Command = new Command(ScanQRCodeMethod) });
+                if (!ProjectSpecificSettings.HideHistory)
+                    newItems.Add(new HomeItem { Title = "Consultation History", FAIcon = "\uf1da", Group = profileGroup, Command = new Command(OpenConsultationHistory) });
+                if (!string.IsNullOrEmpty(ProjectSpecificSettings.EducationArticlesUrl))
+                    newItems.Add(new HomeItem { Title = ProjectSpecificSettings.EducationArticlesTitle, FAIcon = "\uf19d", Group = profileGroup, BackgroundColor = accentColor, Command = new Command(OpenEducationArticles) });
+
+                // Open consultations of these profiles, newest first.
+                var activeWorkflows = ActiveWorkflows;
+                var activeConsultations = await _repo.Database.GetAllWithChildrenAsync<Consultation>(o => patientIds.Contains(o.PatientId) && activeWorkflows.Contains(o.WorkFlowId), true);
+                newItems.AddRange(activeConsultations.OrderByDescending(o => o.Datestamp).Select(CreateActiveConsultationItem));
+
+                // Consultation types with a group label get a group of their own, numbered after
+                // the fixed groups.
+                var currentSequence = (int)Repository.Models.ViewModels.Group.Settings + 1;
+                var consultationTypeGroups = new List<HomeItemGroup>();
+                foreach (var consultationType in ConsultationTypes.Where(o => !string.IsNullOrEmpty(o.GroupLabel)))
+                {
+                    if (!consultationTypeGroups.Any(g => g.Name == consultationType.GroupLabel))
+                        consultationTypeGroups.Add(CreateConsultationTypeGroup(consultationType, ref currentSequence));
+                }
+                newItems.AddRange(ConsultationTypes.Select(o => string.IsNullOrEmpty(o.MobileNavIcon) ? CreateConsultationTypeHomeItem(o, consultationTypeGroups) : CreateConsultationTypeSecondaryHomeItem(o, consultationTypeGroups)));
+
+                // Saved entries of the separate questionnaires, linked to these profiles directly
+                // or through one of their consultations.
+                var seperateGroupIds = SeperateGroupIds;
+                var patientConsultationIds = (await _repo.Database.Table<Consultation>().Where(o => patientIds.Contains(o.PatientId)).ToListAsync()).Select(o => (Guid?)o.Id).ToList();
+                var patientAnswers = (await _repo.Database.Table<QuestionnaireGroupAnswer>().Where(o => o.QuestionnaireGroupId != null && seperateGroupIds.Contains(o.QuestionnaireGroupId)).ToListAsync())
+                    .Where(o => (o.PartyId != null && patientIds.Contains(o.PartyId.Value)) || (o.ConsultationId != null && patientConsultationIds.Contains(o.ConsultationId)))
+                    .Join(SeperateQuestionnaireCategories, answer => answer.QuestionnaireGroupId, cat => (Guid?)cat.Grp.Id, (answer, cat) => new { answer, cat }).ToList();
+
+                // A single-entry questionnaire that already has its entry gets no tile to add
+                // another; a repeated one gets an add tile and one tile per saved entry.
+                var excludeAddIfInstanceExists = patientAnswers.Where(o => IsSingleInstanceCategory(o.cat)).Select(o => o.cat.Grp.Id).Distinct().ToList();
+                SeperateQuestionnaireCategoriesHomeItems = new List<HomeItem>();
+                foreach (var category in SeperateQuestionnaireCategories.Where(o => IsNotExcluded(o, excludeAddIfInstanceExists)).OrderBy(o => o.Sequence).ThenBy(o => o.Grp.Sequence))
+                {
+                    AddSeperateQuestionnaireCategories(category);
+                    if (category.Grp.Multiple == true)
+                        SeperateQuestionnaireCategoriesHomeItems.Add(CreateQuestionnaireHomeItem(category));
+                }
+                newItems.AddRange(SeperateQuestionnaireCategoriesHomeItems);
+
+                var multiInstanceAnswers = patientAnswers.Where(o => o.cat.Grp.Multiple == true).ToList();
+                var multiInstanceAnswerIds = multiInstanceAnswers.Select(o => o.answer.Id).ToList();
+                var identifierAnswers = await _repo.Database.Table<QuestionnaireItemPropertyItemAnswer>().Where(o => multiInstanceAnswerIds.Contains(o.QuestionnaireGroupAnswerId)).ToListAsync();
+                var multiInstanceIdentifiers = new Dictionary<Guid, string>();
+                foreach (var o in multiInstanceAnswers)
+                {
+                    var identifier = GetMultiInstanceIdentifier(o.cat, identifierAnswers.Where(a => a.QuestionnaireGroupAnswerId == o.answer.Id), MultiInstanceGroupWithIdentifier);
+                    if (!string.IsNullOrEmpty(identifier))
+                        multiInstanceIdentifiers[o.answer.Id] = identifier;
+                }
+                newItems.AddRange(multiInstanceAnswers.OrderBy(o => o.cat.Sequence).ThenBy(o => o.cat.Grp.Sequence).ThenByDescending(o => o.answer.Datestamp).Select(o => CreateMultiInstanceHomeItem(o.answer, o.cat, multiInstanceIdentifiers)));
+            }
+            else
+            {
+                profileGroup.Name = App.PatientDisplayName + " Options";
+
+                // Without custom add forms one generic add tile is shown, otherwise one per form.
+                if (CustomAddPatientGroups.Count == 0)
+                    newItems.Add(new HomeItem { Title = "Add " + App.PatientDisplayName, FAIcon = "\uf234", Group = profileGroup, BackgroundColor = accentColor, Command = new Command(OpenNewPatient) });
+                else
+                    newItems.AddRange(SeperateQuestionnaireCategories.Where(IsCustomAddPatientCategory).OrderBy(o => o.Sequence).ThenBy(o => o.Grp.Sequence).Select(CreateCustomAddPatientItem));
+
+                newItems.Add(new HomeItem { Title = App.PatientDisplayName + " Search", FAIcon = "\uf002", Group = profileGroup, Command = new Command(OpenPatientSearch) });
+                if (DorveLor.Bootstrap.Constants.Constants.CurrentAppConfigEnvironment.IsFord)
+                    newItems.Add(new HomeItem { Title = "Scheduled Consultations", FAIcon = "\uf4ff", Group = profileGroup, Command = new Command(OpenScheduledConsultations) });
+                if (App.UserPermissionWithRights.Any(o => o.Permission == Repository.PermissionList.Bookings))
+                    newItems.Add(new HomeItem { Title = "Scheduled Bookings", FAIcon = "\uf133", Group = profileGroup, Command = new Command(OpenScheduledBookings) });
+                if (ProjectSpecificSettings.ScanQRCode)
+                    newItems.Add(new HomeItem { Title = "Scan QR Code", FAIcon = "\uf029", Group = profileGroup, Command = new Command(OpenScanQRCode) });
+                if (ProjectSpecificSettings.ScanBarcode)
+                    newItems.Add(new HomeItem { Title = "Bar Code", FAIcon = "\uf02a", Group = profileGroup, Command = new Command(OpenPatientListScanner) });
+
+                // One tile per separate questionnaire, under the group of its header.
+                newItems.AddRange(SeperateQuestionnaireCategories.Where(IsHomeItemCategory).OrderBy(o => o.Sequence).ThenBy(o => o.Grp.Sequence).Select(o => new HomeItem
+                {
+                    Title = o.ButtonText,
+                    FAIcon = "\uf055",
+                    Group = SeperateQuestionnaireCategoriesHomeGroups.First(g => g.Name == o.MobileGroupHeader),
+                    BackgroundColor = accentColor,
+                    Command = CreateNonLinkedQuestionnaireCommand(o)
+                }));
+            }
+
+            // Settings tiles come last, each hidden by its own project setting.
+            if (!ProjectSpecificSettings.HideTutorial)
+                newItems.Add(new HomeItem { Title = "Tutorial", FAIcon = "\uf059", Group = settingsGroup, Command = new Command(OpenTutorial) });
+            if (!ProjectSpecificSettings.HidePrivacyPolicyHomePage)
+                newItems.Add(new HomeItem { Title = "Privacy Policy", FAIcon = "\uf21b", Group = settingsGroup, Command = new Command(OpenPrivacyPolicy) });
+            if (!ProjectSpecificSettings.HidePaymentMethods)
+                newItems.Add(new HomeItem { Title = "Payment Methods", FAIcon = "\uf09d", Group = settingsGroup, Command = new Command(OpenPaymentMethods) });
+            if (!ProjectSpecificSettings.HideSettingsHomePage)
+                newItems.Add(new HomeItem { Title = "Settings", FAIcon = "\uf013", Group = settingsGroup, Command = new Command(OpenSettings) });
+
+            return newItems;
         }
 
         public async Task CleanupCache()

@@ -73,6 +73,9 @@ namespace DorveLor.Core.PageModels
         private string _userName;
         private ICommand _signOutCommand;
         private DBUser _currentUser;
+        private Dictionary<Guid, List<QuestionnaireDependant>> dzb;
+        private Dictionary<Guid, List<QuestionnaireDependant>> dzc;
+        private string dzd;
 
         public MainMasterPageModel(IShellMasterDetailContainer shell,
                                    ICyvovanRepo cyvovanRepo,
@@ -783,6 +786,39 @@ namespace DorveLor.Core.PageModels
 
 
         }
+
+        #region Message Handlers
+
+        // The handlers subscribed in Init; each hands the message to the handler of the same shape.
+        private void Current_OnNotificationOpened(object sender, FirebasePushNotificationResponseEventArgs p) => PatientSelectedTaskCompleted(sender, p);
+
+        private void SelectedFamilys(string s, Tuple<Guid?, string> dat) => PatientSelectedMessage(s, dat);
+
+        private void OpenPatientProfile(string s, Guid patientId) => PatientSelectedMessageOld(s, patientId);
+
+        private void SelectedPatient(string s, Guid patientId) => PatientSelectedMessageOld(s, patientId);
+
+        private Task SelectedScheduledConsultation(SelectedConsultationModel dat)
+        {
+            OnPatientSelected("PatientSelectedMessage", dat);
+            return Task.CompletedTask;
+        }
+
+        private void SelectedConsultation(string s, SelectedConsultationModel dat) => OnPatientSelected(s, dat);
+
+        private void SelectedNonLinked(string s, SelectedConsultationModel dat) => GotoPatientProjectQuesList(s, dat);
+
+        private async void SelectedWoundcareWound(string s, Tuple<Guid, Guid, Guid> dat) => await LoadMetaData(dat);
+
+        private void SelectedProgress(string s, Tuple<Guid, Guid, Guid> dat) => GotoNewConsultation(s, dat);
+
+        private void RefreshPatient(string s, Guid patientId) => PreviousConsultation(s, patientId);
+
+        private void SelectedBatchType(string s, Guid batchTypeId) => GotoPatientConsultationList(s, batchTypeId);
+
+        private void SelectedBatch(string s, Guid batchId) => GotoConsultationBatch(s, batchId);
+
+        #endregion
 
         /// <summary>
         /// Asks the user to reload after a new config unless force is true. On confirm, it resets

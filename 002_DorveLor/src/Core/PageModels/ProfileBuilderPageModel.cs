@@ -58,6 +58,16 @@ using Torretec.Common.Sync;
 using Repository.Interfaces;
 using Repository.Models;
 using DorveLor.Providers.Interfaces;
+using DorveLor.Core.Helpers;
+using Microsoft.AppCenter.Crashes;
+using PCLStorage;
+using Plugin.Connectivity;
+using Plugin.Geolocator;
+using Plugin.Geolocator.Abstractions;
+using Repository.Models.DbModels;
+using Rg.Plugins.Popup.Extensions;
+using Torretec.Common.Formbuiler.Controls;
+using static Repository.Constants;
 
 
 namespace DorveLor.Core.PageModels
@@ -219,6 +229,10 @@ namespace DorveLor.Core.PageModels
             MasterLoading = true;
         }
 
+        private List<string> gha = new List<string>();
+        private Dictionary<string, Func<object, Task<bool>>> ghb = new Dictionary<string, Func<object, Task<bool>>>();
+        private bool ghc;
+
         private bool _isButtonsEnabled = false;
         public bool IsButtonsEnabled
         {
@@ -244,8 +258,554 @@ namespace DorveLor.Core.PageModels
         }
 
 
+        /// <summary>
+        /// Entry point when the page is shown. It first decides whether the form is stale
+        /// (wasBlank), then reloads or creates the record for the CurrentItem type. It then pushes
+        /// values into the form builder and signals "Startup". async void means exceptions escape
+        /// to the synchronization context, not to any caller.
+        /// </summary>
         public async Task LoadDetails()
         {
+            bool wasBlank = false;
+            bool triggerDirty = false;
+            ControlValues[FixedControlIds.SaveTriggered] = "0";
+            if (CurrentItem != null)
+            {
+                if (CurrentItem is Patient)
+                {
+                    var c = CurrentItem as Patient;
+                    if (_selectedUser.SelectedPatientId != null)
+                    {
+                        // A patient form counts as stale when it holds an unsaved blank patient or
+                        // a different patient from the one now selected.
+                        if (c.Id == Guid.Empty || c.Id != (Guid)_selectedUser.SelectedPatientId)
+                            wasBlank = true;
+                    }
+                }
+                else if (CurrentItem is WoundcareAssessment)
+                {
+                    var c = CurrentItem as WoundcareAssessment;
+                    if (_selectedUser.ConsultationId != null)
+                    {
+                        if (c.Id != (Guid)_selectedUser.ConsultationId)
+                        {
+                            // Repoint CurrentItemId at the selected consultation so the reload
+                            // below fetches the right assessment.
+                            CurrentItemId = _selectedUser.ConsultationId;
+                            wasBlank = true;
+                        }
+                    }
+                }
+                else if (CurrentItem is WoundcareWound)
+                {
+                    var c = CurrentItem as WoundcareWound;
+                    if (_selectedUser.WoundcareWoundId != null)
+                    {
+                        if (c.Id != (Guid)_selectedUser.WoundcareWoundId)
+                        {
+                            CurrentItemId = _selectedUser.WoundcareWoundId;
+                            wasBlank = true;
+                        }
+                    }
+                    else if (CurrentItemId != null)
+                    {
+                        // No wound is selected but an id is still held, so a new wound is wanted.
+                        // Clearing the id makes the reload branch create one.
+                        CurrentItemId = null;
+                        wasBlank = true;
+                    }
+                }
+                else if (CurrentItem is WoundcareProgres)
+                {
+                    var c = CurrentItem as WoundcareProgres;
+                    if (_selectedUser.WoundcareProgressId != null)
+                    {
+                        if (c.Id != (Guid)_selectedUser.WoundcareProgressId)
+                        {
+                            CurrentItemId = _selectedUser.WoundcareProgressId;
+                            wasBlank = true;
+                        }
+                    }
+                    else if (CurrentItemId != null)
+                    {
+                        // Same rule as for wounds: no selected progress record means start a new
+                        // one.
+                        CurrentItemId = null;
+                        wasBlank = true;
+                    }
+                }
+            }
+
+            // Only a pending reload or a type-specific mismatch rebuilds the form. Otherwise the
+            // existing values are kept as they are.
+            if (ReloadPending || wasBlank)
+            {
+                MasterLoading = true;
+                try
+                {
+                    // Reset happens before the fixed ids are written, so ProjectId and IsSpApp
+                    // survive the reset. The empty catch keeps a failed reset from blocking the
+                    // load.
+                    FormBuilder?.ResetForm();
+                    ControlValues[FixedControlIds.ProjectId] = App.SelectedProjectId;
+                    // The flag is inverted: the patient app writes "0", any other app writes "1".
+                    ControlValues[FixedControlIds.IsSpApp] = _selectedUser.IsPatientApp ? "0" : "1";
+                }
+                catch
+                {
+                }
+                // Cleared before the awaits below, so the check at the end of the method only sees
+                // wasBlank.
+                ReloadPending = false;
+
+                if (CurrentItem is Patient)
+                {
+                    var currentPatient = CurrentItem as Patient;
+
+                    // Guid.Empty marks a request for a brand-new patient, so no lookup is
+                    // attempted.
+                    if (_selectedUser.SelectedPatientId == Guid.Empty)
+                    {
+                        CurrentItem = null;
+                    }
+                    else
+                    {
+                        CurrentItem =
+                            (await _repo.Database.GetAllWithChildrenAsync<Patient>(o => o.Id == _selectedUser.SelectedPatientId)).FirstOrDefault();
+                    }
+                    // In the patient app, the signed-in user editing their own profile with no
+                    // stored patient row gets a patient seeded from their DBUser record.
+                    // triggerDirty is set because this data has not been saved yet.
+                    if (CurrentItem == null && _selectedUser.IsPatientApp && _selectedUser.SelectedPatientId == _cred.UserId)
+                    {
+                        // currentUser is dereferenced below without a null check, so a DBUser row
+                        // for _cred.UserId must exist here.
+                        var currentUser = await this._repo.Database.Table<DBUser>().Where(o => o.Id == _cred.UserId).FirstOrDefaultAsync();
+
+                        triggerDirty = true;
+                        // The first lookup option of the DefaultPracticeId control is used as the
+                        // default practice, but only if it parses as a Guid.
+                        var defaultPracticeAnswer = TorretecControls.FirstOrDefault(o => o.PropertyName == nameof(Patient.DefaultPracticeId))?.ControlLookups?.FirstOrDefault()?.Id;
+                        Guid? defaultPracticeId = null;
+
+                        if (defaultPracticeAnswer != null && Guid.TryParse(defaultPracticeAnswer, out var parseResult)) defaultPracticeId = parseResult;
+                        this.CurrentItem = new Patient
+                        {
+                            Id = (_selectedUser.SelectedPatientId.Value == Guid.Empty) ? Guid.NewGuid() : _selectedUser.SelectedPatientId.Value,
+                            ProjectId = App.SelectedProjectId,
+                            Addresses = new List<Address>(),
+                            ContactDetails = new List<ContactDetail>(),
+                            NextOfKins = new List<NextOfKin>(),
+                            MedicalAids = new List<PatientMedicalAid>(),
+                            PatientAddress = new Address(),
+                            PatientAlternativeNumber = new ContactDetail(),
+                            PatientFirstNextOfKin = new NextOfKin(),
+                            PatientLatestMedicalAid = new PatientMedicalAid(),
+                            PatientMobileNumber = new ContactDetail(),
+                            WorkNumber = new ContactDetail(),
+                            HomeNumber = new ContactDetail(),
+
+                            FirstName = currentUser.FirstName,
+                            LastName = currentUser.LastName,
+                            Email = currentUser.Username,
+                            MobileNumber = currentUser.MobileNumber,
+                            IdentificationNo = currentUser.IdentificationNo,
+                            IdentificationTypeId = currentUser.IdentificationTypeId,
+                            PublicIdentifier = currentUser.PublicIdentifier,
+                            DefaultPracticeId = defaultPracticeId,
+                            AppId = App.SelectedProjectId
+                        };
+                        // An existing cell contact for this person id is reattached so the mobile
+                        // number control shows the stored row instead of a duplicate.
+                        if (string.IsNullOrWhiteSpace(currentUser.MobileNumber) == false)
+                        {
+                            var curItem = (Patient)this.CurrentItem;
+                            var existingDefaultContact = await _repo.Database.Table<ContactDetail>().Where(d => d.PersonId == curItem.Id && d.ContactDetailTypeId == ContactDetailTypes.Cell.Value).FirstOrDefaultAsync();
+                            if (existingDefaultContact != null) curItem.ContactDetails.Add(existingDefaultContact);
+                        }
+                    }
+                    else if (CurrentItem == null)
+                    {
+                        var defaultPracticeAnswer = TorretecControls.FirstOrDefault(o => o.PropertyName == nameof(Patient.DefaultPracticeId))?.ControlLookups?.FirstOrDefault()?.Id;
+                        Guid? defaultPracticeId = null;
+
+                        if (defaultPracticeAnswer != null && Guid.TryParse(defaultPracticeAnswer, out var parseResult)) defaultPracticeId = parseResult;
+                        // A generic new patient. Every child collection and sub-object is created
+                        // empty so form bindings never meet null.
+                        this.CurrentItem = new Patient
+                        {
+                            Id = (_selectedUser.SelectedPatientId.Value == Guid.Empty) ? Guid.NewGuid() : _selectedUser.SelectedPatientId.Value,
+                            ProjectId = App.SelectedProjectId,
+                            Addresses = new List<Address>(),
+                            ContactDetails = new List<ContactDetail>(),
+                            NextOfKins = new List<NextOfKin>(),
+                            MedicalAids = new List<PatientMedicalAid>(),
+                            PatientAddress = new Address(),
+                            PatientAlternativeNumber = new ContactDetail(),
+                            PatientFirstNextOfKin = new NextOfKin(),
+                            PatientLatestMedicalAid = new PatientMedicalAid(),
+                            PatientMobileNumber = new ContactDetail(),
+                            WorkNumber = new ContactDetail(),
+                            HomeNumber = new ContactDetail(),
+                            DefaultPracticeId = defaultPracticeId,
+                            AppId = App.SelectedProjectId
+                        };
+                    }
+                    // A public identifier is only assigned when the patient has none and the
+                    // credentials carry a per-project prefix.
+                    if (string.IsNullOrEmpty(((Patient)CurrentItem).PublicIdentifier) && this._cred.UniquePerProjectIdentifier != null)
+                    {
+                        var existingIds =
+                        await _repo.Database.Table<Patient>().Where(o => o.PublicIdentifier != null && o.PublicIdentifier.StartsWith(this._cred.UniquePerProjectIdentifier)).ToListAsync();
+
+                        var offset = 0;
+                        try
+                        {
+                            // Takes the highest numeric suffix among "prefix-N" identifiers. For
+                            // example, with the offset is 7. Any identifier whose
+                            // suffix is not an integer makes int.Parse throw, and the catch leaves
+                            // offset at 0.
+                            offset = existingIds.Select(o => int.Parse(o.PublicIdentifier.Replace(this._cred.UniquePerProjectIdentifier + "-", ""))).OrderByDescending(o => o).FirstOrDefault();
+                        }
+                        catch { }
+                        // The stored project offset is a floor. With offset 7 and
+                        // ProjectIdentifierOffset 10, the new id is "prefix-11".
+                        if (offset < _cred.ProjectIdentifierOffset)
+                            offset = _cred.ProjectIdentifierOffset;
+                        ((Patient)CurrentItem).PublicIdentifier = $"{this._cred.UniquePerProjectIdentifier}-{offset + 1}";
+                        // The base value is saved, not the assigned number, so the next run
+                        // recomputes from the stored identifiers.
+                        await this._cred.SaveProjectIdentifierOffset(offset);
+                    }
+
+                    // pre-load answer groups if necessary
+                    bool useNewAppSettingQuestionnairesFormat = Preferences.Get("UseNewPatientQuestionnairesFormat", false);
+                    List<Guid> questionnaireGroupAnswerIds = new List<Guid>();
+
+                    // The new format only includes groups in type-1 categories that are linked to
+                    // one of the user's roles in the selected organisation. The old format
+                    // includes every group in those categories.
+                    if (useNewAppSettingQuestionnairesFormat)
+                    {
+                        var questionnaireCategories = (await _repo.Database.Table<QuestionnaireCategory>().ToListAsync()).Where(o => o.TypeId == 1).Select(o => o.Id).ToList();
+
+                        var userRoles = (await this._repo.Database.Table<OrgUserRole>().Where(o => o.OrganisationId == App.SelectedOrganisationId && o.UserId == _cred.UserId).ToListAsync()).Select(o => o.RoleId).ToList();
+                        var questionnaireGroupRoles = await _repo.Database.Table<RoleQuestionnaireGroup>().Where(q => userRoles.Contains(q.RoleId)).ToListAsync();
+                        // A join with role links can yield the same group id more than once. The
+                        // re-query that follows collapses this to one row per group.
+                        var questionnaireGroups = (await _repo.Database.Table<QuestionnaireGroup>().Where(q => questionnaireCategories.Contains(q.QuestionnaireCategoryId)).ToListAsync()).Join(questionnaireGroupRoles, ct => ct.Id, ur => ur.QuestionnaireGroupId, (ct, ur) => ct.Id).ToList();
+
+                        questionnaireGroupAnswerIds = (await _repo.Database.Table<QuestionnaireGroup>().Where(o => questionnaireGroups.Contains(o.Id)).ToListAsync()).Select(o => o.Id).ToList();
+                    }
+                    else
+                    {
+                        var questionnaireCategories = (await _repo.Database.Table<QuestionnaireCategory>().ToListAsync()).Where(o => o.TypeId == 1).Select(o => o.Id).ToList();
+
+                        questionnaireGroupAnswerIds = (await _repo.Database.Table<QuestionnaireGroup>().Where(o => questionnaireCategories.Contains(o.QuestionnaireCategoryId)).ToListAsync()).Select(o => o.Id).ToList();
+                    }
+
+                    ((Patient)CurrentItem).QuestionnaireGroupAnswers = new List<QuestionnaireGroupAnswer>();
+                    foreach (var questionnaire in questionnaireGroupAnswerIds)
+                    {
+                        // Existing answers are looked up by SelectedPatientId. New answers use the
+                        // CurrentItem id, which differs when a new Guid was generated above.
+                        var qga = await _repo.Database.Table<QuestionnaireGroupAnswer>().Where(o => o.PartyId == _selectedUser.SelectedPatientId && o.QuestionnaireGroupId == questionnaire).FirstOrDefaultAsync();
+
+                        QuestionnaireGroupAnswer qGroupAnswer = null;
+                        if (qga == null)
+                        {
+                            qGroupAnswer = new QuestionnaireGroupAnswer
+                            {
+                                Id = Guid.NewGuid(),
+                                Datestamp = DateTime.Now,
+                                QuestionnaireGroupId = questionnaire,
+                                PartyId = ((Patient)CurrentItem).Id,
+                                QuestionnaireItemPropertyItemAnswers = new List<QuestionnaireItemPropertyItemAnswer>(),
+                                ServerCreated = false
+                            };
+                        }
+                        else
+                        {
+                            // Children are loaded recursively so the item answers are present
+                            // before mapping.
+                            qGroupAnswer = await _repo.Database.GetWithChildrenAsync<QuestionnaireGroupAnswer>(qga.Id, true);
+                        }
+
+                        try
+                        {
+                            // Mapping uses currentPatient, the item captured before the reload. It
+                            // must be non-null here.
+                            await qGroupAnswer.MapValues((ITorretecFormBuilderContext)this, this._repo, this._cred, currentPatient.Id, true, false, true);
+                        }
+                        catch (Exception e)
+                        {
+                            // A failed mapping pauses an attached debugger and otherwise is
+                            // ignored, so the group is still added with whatever mapped.
+                            System.Diagnostics.Debugger.Break();
+                        }
+
+                        ((Patient)CurrentItem).QuestionnaireGroupAnswers.Add(qGroupAnswer);
+                    }
+
+                    if (((Patient)CurrentItem).AutoGenerated.GetValueOrDefault())
+                        triggerDirty = true;
+                    await ((Patient)CurrentItem).LoadExtraFormValues(this._repo);
+                }
+                else if (CurrentItem is WoundcareAssessment)
+                {
+                    CurrentItemId = _selectedUser.ConsultationId;
+                    // A missing assessment is created with the consultation id, and both dates are
+                    // set to now.
+                    CurrentItem = (await _repo.Database.GetAllWithChildrenAsync<WoundcareAssessment>(o => o.Id == CurrentItemId)).FirstOrDefault();
+                    if (CurrentItem == null)
+                        CurrentItem = new WoundcareAssessment()
+                        {
+                            Id = (Guid)_selectedUser.ConsultationId,
+                            FirstWoundcareProgress = new WoundcareProgres { },
+                            AssessmentDate = DateTime.Now,
+                            DischargeDate = DateTime.Now,
+                        };
+                    else
+                    {
+                        var assessment = (WoundcareAssessment)CurrentItem;
+                        // The newest progress by Datestamp for this consultation becomes
+                        // FirstWoundcareProgress. An empty result falls back to a blank progress.
+                        assessment.FirstWoundcareProgress = (await _repo.Database.GetAllWithChildrenAsync<WoundcareProgres>(o => o.WoundcareAssessmentId == _selectedUser.ConsultationId))
+                            .OrderByDescending(o => o.Datestamp)
+                            .FirstOrDefault();
+                        if (((WoundcareAssessment)CurrentItem).FirstWoundcareProgress == null)
+                            ((WoundcareAssessment)CurrentItem).FirstWoundcareProgress = new WoundcareProgres();
+                    }
+                }
+                else if (CurrentItem is WoundcareWound)
+                {
+                    if (CurrentItemId != null)
+                    {
+                        CurrentItem = (await _repo.Database.GetAllWithChildrenAsync<WoundcareWound>(o => o.Id == CurrentItemId)).FirstOrDefault();
+                    }
+                    else
+                    {
+                        CurrentItem = null;
+                    }
+
+                    // A new wound gets the next number within the consultation. For example, after
+                    // wound 3 the new wound is 4, and the first wound is 1. The new id is also
+                    // written to _selectedUser so later navigation sees it.
+                    if (CurrentItem == null)
+                    {
+                        //Get max Wound number
+                        var lastWound = await _repo.Database.Table<WoundcareWound>()
+                                            .Where(o => o.WoundcareAssessmentId == _selectedUser.ConsultationId)
+                                            .OrderByDescending(o => o.WoundNumber)
+                                            .FirstOrDefaultAsync();
+                        _selectedUser.WoundcareWoundId = Guid.NewGuid();
+                        CurrentItem = new WoundcareWound
+                        {
+                            Id = (Guid)_selectedUser.WoundcareWoundId,
+                            WoundNumber = lastWound == null ? 1 : lastWound.WoundNumber + 1,
+                            WoundcareLocationId = Guid.Empty,
+                            FirstWoundcareWoundProgress = new WoundcareWoundProgres
+                            {
+                                WoundPhotos = new List<Tuple<PhotoPageModelItem, Position>>(),
+                                WoundcareWoundStockOrderItems = new List<WoundcareWoundStockOrderItem>(),
+                                WoundcareWoundStockOrderItemsInstances = new ObservableCollection<MultiInstanceModel>()
+                            }
+                        };
+                    }
+                    else
+                    {
+                        // This takes the latest progress of the consultation. It is dereferenced
+                        // below, so an existing wound requires at least one progress row.
+                        var assessment = (await _repo.Database.GetAllWithChildrenAsync<WoundcareProgres>(o => o.WoundcareAssessmentId == _selectedUser.ConsultationId)).OrderByDescending(o => o.Datestamp).FirstOrDefault();
+                        // Re-read without children, which replaces the item loaded above.
+                        CurrentItem = await _repo.Database.Table<WoundcareWound>().FirstOrDefaultAsync(o => o.Id == this.CurrentItemId);
+
+                        ((WoundcareWound)CurrentItem).FirstWoundcareWoundProgress = new WoundcareWoundProgres();
+                        var dependency = (WoundcareWound)CurrentItem;
+                        dependency.FirstWoundcareWoundProgress = (
+                                    await _repo.Database.GetAllWithChildrenAsync<WoundcareWoundProgres>(
+                                        o => o.WoundcareProgressId == assessment.Id && o.WoundcareWoundId == this.CurrentItemId))
+                                        .FirstOrDefault();
+                        if (((WoundcareWound)CurrentItem).FirstWoundcareWoundProgress == null)
+                            ((WoundcareWound)CurrentItem).FirstWoundcareWoundProgress = new WoundcareWoundProgres();
+
+                        if (((WoundcareWound)CurrentItem).FirstWoundcareWoundProgress != null)
+                        {
+                            if (((WoundcareWound)CurrentItem).FirstWoundcareWoundProgress.WoundcareWoundStockOrderItemsInstances == null)
+                                ((WoundcareWound)CurrentItem).FirstWoundcareWoundProgress.WoundcareWoundStockOrderItemsInstances = new ObservableCollection<MultiInstanceModel>();
+                            // Stock rows are ordered by Datestamp so instance numbers (1, 2, 3...)
+                            // follow entry order.
+                            var byDateStamp = (
+                                       await _repo.Database.GetAllWithChildrenAsync<WoundcareWoundStockOrderItem>(
+                                           o => o.WoundcareWoundProgressId == ((WoundcareWound)CurrentItem).FirstWoundcareWoundProgress.Id))
+                                       .OrderBy(c => c.Datestamp)
+                                       .ToList();
+
+                            ((WoundcareWound)CurrentItem).FirstWoundcareWoundProgress.WoundcareWoundStockOrderItems = byDateStamp;
+                            // Each stock row becomes one multi-instance entry keyed by the
+                            // quantity and stock item control ids, so the repeating control can
+                            // show it.
+                            if (byDateStamp != null)
+                            {
+                                var wdCounter = 1;
+                                foreach (var wd in byDateStamp.ToList())
+                                {
+                                    var amountKey = $"{WoundcareWoundStockOrderItem.QuantityControlId}";
+
+                                    var amountStock = $"{WoundcareWoundStockOrderItem.StockItemControlId}";
+
+                                    ((WoundcareWound)CurrentItem).FirstWoundcareWoundProgress.WoundcareWoundStockOrderItemsInstances.Add(new MultiInstanceModel
+                                    {
+                                        ItemId = wd.Id,
+                                        InstanceNum = wdCounter,
+                                        Data = new Dictionary<string, object>
+                                        {
+                                            { amountKey ?? "", wd.QuantityUsed }, { amountStock ?? "", wd.WoundcareStockItemId }
+                                        }
+                                    });
+                                    wdCounter++;
+                                }
+                            }
+                        }
+                        await ((WoundcareWound)CurrentItem).FirstWoundcareWoundProgress.LoadExtraFormValues(this._repo);
+                    }
+                    // Keeps CurrentItemId in step with a newly created wound.
+                    CurrentItemId = ((WoundcareWound)CurrentItem).Id;
+                }
+                else if (CurrentItem is WoundcareProgres)
+                {
+                    if (CurrentItemId != null)
+                    {
+                        // The lookup uses the selected progress id, not CurrentItemId. The two are
+                        // kept equal by the mismatch check near the top.
+                        CurrentItem = (await _repo.Database.GetAllWithChildrenAsync<WoundcareProgres>(o => o.Id == _selectedUser.WoundcareProgressId)).FirstOrDefault();
+                    }
+                    else
+                    {
+                        CurrentItem = null;
+                    }
+
+                    if (CurrentItem == null)
+                    {
+                        _selectedUser.WoundcareProgressId = Guid.NewGuid();
+                        CurrentItem = new WoundcareProgres
+                        {
+                            Id = (Guid)_selectedUser.WoundcareProgressId,
+                            WoundIds = new ObservableCollection<Guid>(),
+                            AssessmentDate = DateTime.Now
+                        };
+                    }
+
+                    //Get all woundcareawound - Drop Down
+                    var table = await _repo.Database.GetAllWithChildrenAsync<WoundcareWound>(o => o.WoundcareAssessmentId == _selectedUser.ConsultationId);
+                    // Pick-list entries read "number - location". A missing location leaves the
+                    // text after the dash empty.
+                    var dropDownTable = table.Select(o => new ControlLookup(o.Id.ToString(), $"{o.WoundNumber} - {o.WoundcareLocation?.Name}")).ToList();
+                    ((WoundcareProgres)CurrentItem).WoundIds = new ObservableCollection<Guid>(dropDownTable.Select(o => new Guid(o.Id)).ToList());
+                    //update lookup
+                    ((DynamicMultipleCheckbox)FormBuilder.ViewControls[WoundcareProgres.WoundsControlId.ToString()]).ControlLookups = new ObservableCollection<ControlLookup>(dropDownTable);
+                }
+                else if (CurrentItem is WoundcareWoundProgres)
+                {
+                    if (CurrentItemId != null)
+                    {
+                        CurrentItem = (await _repo.Database.GetAllWithChildrenAsync<WoundcareWoundProgres>(o => o.Id == CurrentItemId)).FirstOrDefault();
+                    }
+                    else
+                    {
+                        CurrentItem = null;
+                    }
+
+                    if (CurrentItem == null)
+                    {
+                        //Need New
+                        CurrentItem = new WoundcareWoundProgres
+                        {
+                            Id = (Guid)_selectedUser.ConsultationId,
+                        };
+                    }
+                    if (((WoundcareWoundProgres)CurrentItem).WoundcareWoundStockOrderItems == null)
+                        ((WoundcareWoundProgres)CurrentItem).WoundcareWoundStockOrderItems = new List<WoundcareWoundStockOrderItem>();
+                    ((WoundcareWoundProgres)CurrentItem).WoundcareWoundStockOrderItemsInstances = new ObservableCollection<MultiInstanceModel>();
+                    if (((WoundcareWoundProgres)CurrentItem).WoundcareWoundStockOrderItems != null)
+                    {
+                        var wdCounter = 1;
+                        foreach (var wd in ((WoundcareWoundProgres)CurrentItem).WoundcareWoundStockOrderItems.ToList())
+                        {
+                            var amountKey = $"{WoundcareWoundStockOrderItem.QuantityControlId}";
+
+                            var amountStock = $"{WoundcareWoundStockOrderItem.StockItemControlId}";
+
+                            ((WoundcareWoundProgres)CurrentItem).WoundcareWoundStockOrderItemsInstances.Add(new MultiInstanceModel
+                            {
+                                ItemId = wd.Id,
+                                InstanceNum = wdCounter,
+                                Data = new Dictionary<string, object> {
+                                { amountKey ?? "", wd.QuantityUsed }, { amountStock ?? "", wd.WoundcareStockItemId }
+                            }
+                            });
+                            wdCounter++;
+                        }
+                    }
+                    await ((WoundcareWoundProgres)CurrentItem).LoadExtraFormValues(this._repo);
+                }
+                if (this.FormBuilder != null)
+                {
+                    // The change handler is detached while values are bulk-written, so the refresh
+                    // is not treated as user edits. It is reattached once visibility is reset.
+                    this.ControlValues.PropertyChanged -= ControlValues_PropertyChanged;
+
+                    this.FormBuilder.RefreshPropertyValues(TorretecControls);
+                    if (CurrentItem is Patient)
+                    {
+                        var CurrentPatient = CurrentItem as Patient;
+                        // update fixed fields
+                        this.ControlValues[FixedControlIds.Gender.ToString()] = CurrentPatient.Gender;
+                        this.ControlValues[FixedControlIds.Age.ToString()] = CurrentPatient.Age;
+                        this.ControlValues[FixedControlIds.NationalityControlId.ToString()] = CurrentPatient.Nationality;
+                        this.ControlValues[FixedControlIds.DobControlId.ToString()] = CurrentPatient.DOB;
+                    }
+
+
+                    // Visibility is recomputed after all values are set, because dependents key
+                    // off those values.
+                    this.FormBuilder.ResetVisDependents(this.FormBuilder.Controls);
+
+                    this.ControlValues.PropertyChanged += ControlValues_PropertyChanged;
+                    // Focusing must run on the UI thread. Any failure is ignored because focus is
+                    // cosmetic.
+                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                    {
+                        try
+                        {
+                            if (this.FormBuilder?.MainStack?.Children?.Count > 0)
+                            {
+                                var firstView = this.FormBuilder?.MainStack?.Children.FirstOrDefault();
+                                if (firstView != null && firstView.IsFocused == false)
+                                    firstView.Focus();
+                            }
+                        }
+                        catch
+                        {
+                        }
+                    });
+                }
+
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    MessagingCenter.Send<string, bool>("Startup", "Startup", true);
+                });
+
+            }
+
+            // "Startup" is sent on every call, and a second time from the main thread after a
+            // reload.
+            MessagingCenter.Send<string, bool>("Startup", "Startup", true);
+            MasterLoading = false;
+            // ReloadPending was cleared earlier, so in practice only wasBlank triggers the page
+            // refresh.
+            if (ReloadPending || wasBlank)
+                RefreshPage?.Invoke(null, null);
         }
 
         void TriggerFormbuilderChanges(object sender, PropertyChangedEventArgs e)

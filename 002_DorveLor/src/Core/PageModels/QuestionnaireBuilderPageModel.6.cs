@@ -33,7 +33,7 @@ namespace DorveLor.Core.PageModels
 {
     public partial class QuestionnaireBuilderPageModel : FreshBasePageModel, ITorretecFormBuilderContext, IBuilderPageModel
     {
-        public override async Task InitAsync(object initData)
+        public async Task LoadDetails()
         {
             IsReadOnly = _patientCreds.ConsultationReadOnly;
 

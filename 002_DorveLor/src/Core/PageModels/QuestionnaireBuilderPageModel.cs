@@ -17,6 +17,40 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using DorveLor.Core.Interfaces;
+using DorveLor.Core.Pages;
+using DorveLor.Models.Common.Enum;
+using CYVOVAN.Core.Models.Mobile;
+using CYVOVAN.Core.Models.Mobile.Business;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using SkiaSharp;
+using SMBLibrary;
+using System.Net.Http;
+using Xamarin.Forms.Xaml;
+using ZXing;
+using ZXing.QrCode;
+using Torretec.Common.Helpers;
+using Torretec.Common.FormBuilder.Controls;
+using Plugin.Connectivity;
+using Acr.UserDialogs;
+using DorveLor.Core.Controls;
+using Microsoft.AppCenter.Crashes;
+using Microsoft.AppCenter;
+using Rg.Plugins.Popup.Pages;
+using Torretec.Common;
+using Torretec.Common.FormBuilder.Helpers;
+using Torretec.Common.Formbuiler.Controls;
+using Torretec.Common.Standard.Exceptions;
+using Torretec.Common.Standard.Extensions;
+using Repository;
+using Repository.Enums;
+using Repository.Models;
+using Repository.Models.ViewModels;
+using Xamarin.Forms.Internals;
+using Device = Xamarin.Forms.Device;
+using Shell = Xamarin.Forms.Shell;
+using ShellNavigationSource = Xamarin.Forms.ShellNavigationSource;
 
 namespace DorveLor.Core.PageModels
 {
@@ -294,6 +328,10 @@ namespace DorveLor.Core.PageModels
         ICommand _cancelItem;
         ICommand _closeCommand;
         int count = 0;
+        List<Guid> hml;
+        int? hmm;
+        QuestionnaireGroup hmn;
+        object hmo;
 
         /// <summary>
         /// Hides every ModalRepeater control and clears its value, so no modal popup is left open.
@@ -393,5 +431,1545 @@ namespace DorveLor.Core.PageModels
         }
 
         public Dictionary<string, List<ControlLookup>> OriginalLookups { get; set; } = new Dictionary<string, List<ControlLookup>>();
+
+        #region Public Properties
+
+        private async Task OnResetForm()
+        {
+            if (QuestionnaireGroup == null) return;
+
+            if (QuestionnaireGroup.QuestionnaireItems.Any(o => o.QuestionnaireItemPropertyItems.Any(i => i.QuestionnaireItemPropertyItemSettings.Any(q => q.Name == "singleInstanceForValue"))))
+            {
+
+                var singleInstanceForValuePropertyItems = QuestionnaireGroup.QuestionnaireItems.SelectMany(grp => grp.QuestionnaireItemPropertyItems, (grp, propertyItem) => new { grp, propertyItem }).SelectMany(a => a.propertyItem.QuestionnaireItemPropertyItemSettings.Where(o => o.Name == "singleInstanceForValue"), (a, setting) => a.propertyItem.Id).ToList();
+                var customBELVERELPostfixDates = QuestionnaireGroup.QuestionnaireItems.SelectMany(grp => grp.QuestionnaireItemPropertyItems, (grp, propertyItem) => new { grp, propertyItem }).SelectMany(a => a.propertyItem.QuestionnaireItemPropertyItemSettings.Where(o => o.Name == "customBELVERELPostfixDate"), (a, setting) => a.propertyItem.Id).ToList();
+
+
+                //Get all the questionnaire group answers....
+                var consultationnGroupAnswers = await _repo.Database.GetAllWithChildrenAsync<QuestionnaireGroupAnswer>(o => o.ConsultationId == ConsultationId && o.QuestionnaireGroupId == QuestionnaireGroupId && o.Id != ((QuestionnaireGroupAnswer)CurrentItem).Id, recursive: true);
+
+                foreach (var singleInstanceForValuePropertyItem in singleInstanceForValuePropertyItems)
+                {
+                    var answersUsed = consultationnGroupAnswers.SelectMany(o => o.QuestionnaireItemPropertyItemAnswers.Where(q => q.QuestionnaireItemPropertyItemId == singleInstanceForValuePropertyItem)).Select(item => item.GuidValue?.ToString() ?? item.IntegerValue?.ToString() ?? item.FloatValue?.ToString() ?? item.BitValue?.ToString() ?? item.DateValue?.ToString() ?? item.StringValue).Distinct().ToList();
+
+                    var formControl = FormBuilder.Controls.FirstOrDefault(o => o.ControlId == singleInstanceForValuePropertyItem);
+                    if (formControl != null)
+                    {
+                        if (formControl.ControlLookups != null)
+                        {
+                            var viewControl = FormBuilder.ViewControls[formControl.BindingControlId];
+
+                            //Save the original lookups...
+                            if (!OriginalLookups.ContainsKey(formControl.BindingControlId))
+                                OriginalLookups.Add(formControl.BindingControlId, new List<ControlLookup>(formControl.ControlLookups.Select(o => new ControlLookup(o.Id, o.DisplayText, o.DetailText, o.Checked)).ToList()));
+
+                            if (viewControl is Torretec.Common.Formbuiler.Controls.DynamicBindablePicker pick)
+                            {
+                                formControl.ControlLookups = new List<ControlLookup>(OriginalLookups[formControl.BindingControlId].Where(o => !answersUsed.Contains(o.Id)).Select(o => new ControlLookup(o.Id, o.DisplayText, o.DetailText, o.Checked)).ToList());
+
+                                if (customBELVERELPostfixDates.Any(o => o == singleInstanceForValuePropertyItem))
+                                {
+                                    var enrollDate = await QuestionnaireGroupAnswer.GetBELVERELEnrollDate(_repo, _patientCreds.SelectedPatientId);
+
+                                    if (enrollDate != null)
+                                    {
+                                        //Check if it is a timebased menu
+                                        foreach (var lookup in formControl.ControlLookups)
+                                        {
+                                            if (lookup.DisplayText.Contains("Day"))
+                                            {
+                                                var sDay = lookup.DisplayText.Replace("Day", "").Trim();
+                                                int.TryParse(sDay, out int iDay);
+
+                                                lookup.DisplayText = lookup.DisplayText + " - " + enrollDate.Value.AddDays(iDay).ToString("ddd dd MMM yyyy");
+                                            }
+                                        }
+                                    }
+                                }
+
+                                Device.BeginInvokeOnMainThread(() =>
+                                {
+                                    if (pick._picker != null)
+                                        pick._picker.ItemsSource = formControl.ControlLookups.ToList();
+                                });
+                            }
+                            else if (viewControl is Torretec.Common.Formbuiler.Controls.DynamicRadioGroup g)
+                            {
+                                Device.BeginInvokeOnMainThread(() =>
+                                {
+                                    if (g._picker != null)
+                                        g._picker.ItemsSource = formControl.ControlLookups.ToList();
+                                });
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        public async Task SetDatePickerMinValue(List<Guid> c)
+        {
+            foreach (var s in c)
+            {
+                var control = TorretecControls.Where(a => a.ControlId == s).FirstOrDefault();
+
+                if (control != null)
+                    await SetDatePickerMinValue(control);
+            }
+        }
+
+        public async Task SetDatePickerMinValue(TorretecControl c)
+        {
+            if (Guid.TryParse(c.CustomSettings["moreThanField"], out Guid moreThanField))
+            {
+                AddLinkedPropertyItemSetting(moreThanField, c.ControlId);
+                var formValue = AllFormValues[moreThanField.ToString()];
+
+                if(formValue is DateTime)
+                {
+                    //We have a start date...
+                    DateTime frmValue = (DateTime)formValue;
+                    var currentValue = ControlValues[c.BindingControlId];
+                    DateTime dtValue;
+
+                    if(currentValue != null)
+                    {
+                        if (currentValue is DateTime)
+                        {
+                            dtValue = (DateTime)currentValue;
+                            if (dtValue.Date < frmValue.Date)
+                            {
+                                //clear the value...
+                                ControlValues[c.BindingControlId] = null;
+                                AllFormValues[c.BindingControlId] = null;
+                            }
+                        }
+                    }
+
+                    if (FormBuilder.ViewControls.ContainsKey(c.BindingControlId))
+                    {
+                        //We have a datepicker...
+                        var viewControl = FormBuilder.ViewControls[c.BindingControlId];
+
+                        if (viewControl is Torretec.Common.Formbuiler.Controls.DynamicDatePicker dp)
+                            dp.ChangeMinDateValue(frmValue);
+                    }
+                }
+            }
+        }
+
+        public void AddLinkedPropertyItemSetting(Guid key, Guid value)
+        {
+            if(LinkedPropertyItemSetting.ContainsKey(key))
+            {
+                var l = LinkedPropertyItemSetting[key];
+
+                if (l == null)
+                    l = new List<Guid>();
+
+                if (!l.Contains(value))
+                    l.Add(value);
+
+                LinkedPropertyItemSetting[key] = l;
+            } else
+            {
+                LinkedPropertyItemSetting[key] = new List<Guid>() { value };
+            }
+        }
+
+        public List<Guid> SpAppReviewItemPropertyItemIds
+        {
+            get { return hml; }
+            set
+            {
+                if (Equals(SpAppReviewItemPropertyItemIds, value)) return;
+
+                hml = value;
+                RaisePropertyChanged(nameof(SpAppReviewItemPropertyItemIds));
+            }
+        }
+
+        public int? SpAppReviewHours
+        {
+            get { return hmm; }
+            set
+            {
+                if (Equals(SpAppReviewHours, value)) return;
+
+                hmm = value;
+                RaisePropertyChanged(nameof(SpAppReviewHours));
+            }
+        }
+
+        public QuestionnaireGroup QuestionnaireGroup
+        {
+            get { return hmn; }
+            set
+            {
+                if (Equals(hmn, value)) return;
+
+                hmn = value;
+                RaisePropertyChanged(nameof(QuestionnaireGroup));
+            }
+        }
+        #endregion
+        #region Methods
+
+        public void InitializeContextFunctions()
+        {
+            ContextFunctions.Add("GenerateTBExcel", GenerateTBExcel);
+            ContextFunctions.Add("UpdateWorkflowToNextAvailable", async (o) =>
+            {
+                try
+                {
+                    var repo = DependencyService.Get<IRepoService<SQLite.SQLiteAsyncConnection>>(Xamarin.Forms.DependencyFetchTarget.NewInstance);
+                    var creds = DependencyService.Get<ICredentialService>();
+                    var items = await repo.Database.Table<WorkflowWorkflowNode>().Where(o => o.WorkflowId == creds.SelectedConsultation.WorkflowId).OrderBy(o => o.OrderNumber).ToListAsync();
+
+                    foreach (var item in items)
+                    {
+                        var cons = await repo.Database.GetAsync<TheConsultation>(creds.SelectedConsultation.Id);
+
+                        if (cons != null)
+                        {
+                            if (cons.TheConsultationWorkflows != null)
+                            {
+                                var con = cons.TheConsultationWorkflows.Where(o => o.WorkflowWorkflowNodeId == item.Id).FirstOrDefault();
+
+                                var workflowItem = await QuestionnaireGroupAnswer.GetWorkflowItem(repo, item, "WorkflowWorkflowNodeId");
+
+                                if (workflowItem != null)
+                                {
+                                    //Check if the item is accessible
+                                    if (WorkflowWorkflowNode.IsWorkflowWorkflowNodeAccessible(workflowItem))
+                                    {
+                                        if (con == null)
+                                        {
+                                            var p = await repo.Database.GetAsync<Models.Mobile.Patient>(creds.SelectedPatientId);
+                                            var ch = new TheConsultationWorkflow();
+                                            ch.WorkflowWorkflowNodeId = item.Id;
+                                            ch.StatusId = WorkflowStatus.CheckedIn;
+                                            ch.ChildPatientMedicalProfessionalId = creds.SelectedUserId;
+                                            ch.ChildPatientMedicalProfessionalType = Models.Common.Enum.PatientMedicalProfessionalType.Other;
+                                            ch.ChildPatientId = p?.Id;
+
+                                            if (cons.TheConsultationWorkflows == null)
+                                                cons.TheConsultationWorkflows = new System.Collections.Generic.List<TheConsultationWorkflow>() { ch };
+                                            else
+                                                cons.TheConsultationWorkflows.Add(ch);
+
+                                            await cons.SaveAsync(repo);
+                                        }
+                                        else
+                                        {
+                                            //We need to update it
+                                            con.StatusId = WorkflowStatus.CheckedIn;
+                                            con.ChildPatientMedicalProfessionalId = creds.SelectedUserId;
+                                            con.ChildPatientMedicalProfessionalType = Models.Common.Enum.PatientMedicalProfessionalType.Other;
+
+                                            await con.SaveAsync(repo);
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                    return true;
+                }
+                catch { return true; }
+
+            });
+
+            ContextFunctions.Add("OpenNextQuestionnaire", async (o) =>
+            {
+                return true;
+            });
+
+            ContextFunctions.Add("UpdateWorkflow", async (o) =>
+            {
+                return true;
+            });
+
+            ContextFunctions.Add("EmergencyButton", async (o) =>
+            {
+                var runTask = Task.Factory.StartNew(async () =>
+                {
+                    try
+                    {
+                        //Now we need to notify the doctors
+                        var t = await CyvovanInitializer.RequestEmergency(true);
+
+                        if (t != null)
+                        {
+                            CyvovanInitializer.DeletedOldNotifications();
+
+                            await Task.Factory.StartNew(() =>
+                            {
+                                Device.BeginInvokeOnMainThread(async () =>
+                                {
+                                    var btnCircle = Xamarin.Forms.DependencyService.Get<ButtonCircle.FormsPlugin.Abstractions.IButtonCirclePlugin>();
+
+                                    if (btnCircle != null)
+                                    {
+                                        await NavigationService.PushModal<ButtonCircle.FormsPlugin.Abstractions.CircleButtonPage>(btnCircle.AddButton("beatingheart.json", "Emergency medical staff have been contacted", (obj) =>
+                                        {
+                                            Device.BeginInvokeOnMainThread(async () =>
+                                            {
+                                                await General.General.ShowCYVOVANMessageDialog(new CYVOVANMessageDialog().SetMessage("Medical professionals have been contact and will be in contact with you shortly to prepare the theatre.").SetTwoOptionAlert().SetOption1Button("Ok", null, Xamarin.Forms.Color.FromHex("#44A147"), Xamarin.Forms.Color.FromHex("#FFFFFF")).SetOption2Button("Call Emergency (112)", async (obj) =>
+                                                {
+                                                    try
+                                                    {
+                                                        PhoneDialer.Open("112");
+                                                    }
+                                                    catch { }
+                                                }, Xamarin.Forms.Color.Black, Xamarin.Forms.Color.White), async () =>
+                                                    {
+                                                        PhoneDialer.Open("112");
+                                                    });
+                                            });
+                                        }));
+                                    }
+                                    else
+                                    {
+                                        await General.General.ShowCYVOVANMessageDialog(new CYVOVANMessageDialog().SetMessage("Medical professionals have been contact and will be in contact with you shortly to prepare the theatre.").SetTwoOptionAlert().SetOption1Button("Ok", null, Xamarin.Forms.Color.FromHex("#44A147"), Xamarin.Forms.Color.FromHex("#FFFFFF")).SetOption2Button("Call Emergency (112)", async (obj) =>
+                                        {
+                                            try
+                                            {
+                                                PhoneDialer.Open("112");
+                                            }
+                                            catch { }
+                                        }, Xamarin.Forms.Color.Black, Xamarin.Forms.Color.White), async () =>
+                                            {
+                                                PhoneDialer.Open("112");
+                                            });
+                                    }
+                                });
+                            });
+                        }
+                        else
+                        {
+                            CyvovanInitializer.DeletedOldNotifications();
+
+                            await Task.Factory.StartNew(() =>
+                            {
+                                Device.BeginInvokeOnMainThread(async () =>
+                                {
+                                    var btnCircle = Xamarin.Forms.DependencyService.Get<ButtonCircle.FormsPlugin.Abstractions.IButtonCirclePlugin>();
+                                    if (btnCircle != null)
+                                    {
+                                        await NavigationService.PushModal<ButtonCircle.FormsPlugin.Abstractions.CircleButtonPage>(btnCircle.AddButton("beatingheart.json", "Emergency medical staff have been contacted", (obj) =>
+                                        {
+                                            Device.BeginInvokeOnMainThread(async () =>
+                                            {
+                                                await General.General.ShowCYVOVANMessageDialog(new CYVOVANMessageDialog().SetMessage("Medical professionals have been contacted and will be in contact with you shortly to prepare the theatre.").SetTwoOptionAlert().SetOption1Button("Ok", null, Xamarin.Forms.Color.FromHex("#44A147"), Xamarin.Forms.Color.FromHex("#FFFFFF")).SetOption2Button("Call Emergency (112)", async (obj) =>
+                                                {
+                                                    try
+                                                    {
+                                                        PhoneDialer.Open("112");
+                                                    }
+                                                    catch { }
+                                                }, Xamarin.Forms.Color.Black, Xamarin.Forms.Color.White), async () =>
+                                                    {
+                                                        PhoneDialer.Open("112");
+                                                    });
+                                            });
+                                        }));
+                                    }
+                                    else
+                                    {
+                                        await General.General.ShowCYVOVANMessageDialog(new CYVOVANMessageDialog().SetMessage("Medical professionals have been contacted and will be in contact with you shortly to prepare the theatre.").SetTwoOptionAlert().SetOption1Button("Ok", null, Xamarin.Forms.Color.FromHex("#44A147"), Xamarin.Forms.Color.FromHex("#FFFFFF")).SetOption2Button("Call Emergency (112)", async (obj) =>
+                                        {
+                                            try
+                                            {
+                                                PhoneDialer.Open("112");
+                                            }
+                                            catch { }
+                                        }, Xamarin.Forms.Color.Black, Xamarin.Forms.Color.White), async () =>
+                                            {
+                                                PhoneDialer.Open("112");
+                                            });
+                                    }
+                                });
+                            });
+                        }
+                    }
+                    catch
+                    {
+                    }
+                });
+
+                return true;
+            });
+
+            Task CompleteConsultationTaskAsync(bool pushToHomePage)
+            {
+                var runTask = Task.Factory.StartNew(async () =>
+                {
+                    IsBusy = true;
+
+                    #region SPApp Review integration
+                    try
+                    {
+                        //Do not wait for the task to complete
+                        var c1 = Task.Factory.StartNew(async () =>
+                        {
+                            List<QuestionnaireItemPropertyItemAnswer> items = new List<QuestionnaireItemPropertyItemAnswer>();
+
+                            try
+                            {
+                                if (!CYVOVAN.Core.Models.Mobile.Patient.SpApp_Login())
+                                {
+                                    var loggedin = CYVOVAN.Core.Models.Mobile.Patient.SpApp_Login();
+
+                                    if (loggedin)
+                                    {
+                                        var repo = DependencyService.Get<IRepoService<SQLite.SQLiteAsyncConnection>>(Xamarin.Forms.DependencyFetchTarget.NewInstance);
+                                        var groups = await repo.Database.GetAllWithChildrenAsync<QuestionnaireGroupAnswer>(o => o.ConsultationId == _patientCreds.SelectedConsultation.Id, recursive: true);
+                                        //Get the outgoing review...
+
+                                        GetQuestionnaireGroupAnswerChildrenRecursive(groups, out items);
+
+                                        var i = items.Where(o => o.Item != null ? o.Item.Name == "SPAPP_AUTO_PUBLISH" : false).FirstOrDefault();
+
+                                        if (i != null)
+                                        {
+                                            if (i.BitValue.HasValue)
+                                            {
+                                                if (i.BitValue.Value)
+                                                {
+                                                    //Auto publish the review...
+                                                    var i2 = items.Where(o => o.Item != null ? o.Item.Name == "SPAPP_OUTGOING_REVIEW" : false).FirstOrDefault();
+
+                                                    if (i2 != null)
+                                                    {
+                                                        if (!string.IsNullOrWhiteSpace(i2.StringValue))
+                                                        {
+                                                            //Save the review to Spapp
+                                                            var r = new CYVOVAN.Core.Models.Mobile.DocServiceReview();
+                                                            r.ReviewText = i2.StringValue;
+                                                            r.Rating = 1;//1unsatisfied, 2neutral, 3satisified, 4very satisfied
+
+                                                            var settings = await repo.GetSettings();
+
+#if DEBUG
+                                                            r.ServiceId = "YOUR_SPAPP_SERVICE_ID";
+#else
+                                                            r.ServiceId = settings.SPAppServiceId; 
+#endif
+
+                                                            var resp = await CYVOVAN.Core.Models.Mobile.Patient.SpApp_PublishReview(_patientCreds.SelectedPatient.Email, _patientCreds.SelectedPatient.Firstname + " " + _patientCreds.SelectedPatient.Lastname, r, _patientCreds.SelectedPatient.Cellphone);
+                                                        }
+                                                    }
+                                                }
+                                            }
+                                        }
+                                    }
+                                }
+                            }
+                            catch
+                            {
+
+                            }
+
+                            var i3 = items.Where(o => o.Item != null ? o.Item.Name == "SPAPP_REMINDER_TIME" : false).FirstOrDefault();
+
+                            if (i3 != null)
+                            {
+                                if (i3.IntegerValue != null)
+                                {
+                                    CYVOVAN.Core.Models.Mobile.Patient.SpapReminderHours = (int)i3.IntegerValue;
+                                }
+
+                                var i4 = items.Where(o => o.Item != null ? o.Item.Name == "SPAPP_REMINDER_ITEMS" : false).FirstOrDefault();
+
+                                if (i4 != null && i4.Value is List<Guid>)
+                                {
+                                    CYVOVAN.Core.Models.Mobile.Patient.SpapReminderItemPropertyItemIds = i4.Value as List<Guid>;
+                                }
+                            }
+                        });
+                    }
+                    catch
+                    {
+                        //Just continue
+                    }
+                    #endregion
+
+                    try
+                    {
+                        var repo = DependencyService.Get<IRepoService<SQLite.SQLiteAsyncConnection>>(Xamarin.Forms.DependencyFetchTarget.NewInstance);
+                        var creds = DependencyService.Get<ICredentialService>();
+
+                        creds.SelectedConsultation.StatusId = (int)WorkflowStatus.Completed;
+                        creds.SelectedConsultation.CompletionDateTime = DateTime.Now;
+
+                        if (creds.SelectedConsultation.ConsultationWorkflows != null)
+                        {
+                            foreach (var c in creds.SelectedConsultation.ConsultationWorkflows)
+                            {
+                                if (c.WorkflowNode != null)
+                                {
+                                    if (c.WorkflowNode.NodeType == Models.Mobile.Business.Enums.WorkflowNodeType.Normal)
+                                    {
+                                        if (c.StatusId != WorkflowStatus.Completed && c.StatusId != WorkflowStatus.Declined && c.StatusId != WorkflowStatus.Cancelled)
+                                        {
+                                            c.StatusId = WorkflowStatus.ActionRequired;
+
+                                            if (c.WorkflowItem != null)
+                                                await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() => CyvovanInitializer.CreateNotification($"{c.WorkflowItem.Name} was outstanding", "No action required.."));
+                                            else
+                                                await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() => CyvovanInitializer.CreateNotification($"{c.WorkflowNode.Name} was outstanding", "No action required.."));
+                                        }
+                                    }
+                                }
+                            }
+                        }
+
+                        await creds.SelectedConsultation.SaveAsync(repo);
+
+                        CyvovanInitializer.DeletedOldNotifications();
+
+                        if (pushToHomePage)
+                        {
+                            await Xamarin.Forms.Device.InvokeOnMainThreadAsync(async () =>
+                            {
+                                await NavigationService.PopToRootAsync();
+                            });
+                        }
+
+                        Preferences.Remove("CurrentConsultationId");
+
+                        Preferences.Clear();
+                        var items = new List<AppPreference>(await repo.GetAll<AppPreference>());
+                        await repo.DeleteAll<AppPreference>();
+                    }
+                    catch
+                    {
+                    }
+
+                    IsBusy = false;
+
+
+                });
+
+                return runTask;
+            }
+
+            ContextFunctions.Add("CompleteConsultation", async (o) => 
+            {
+                //this gets called from flutter app...
+                CompleteConsultationTask(o == null);
+
+                return true;
+            });
+
+            ContextFunctions.Add("CompleteConsultationBackground", async (o) => { 
+                CompleteConsultationTask(o == null);
+                return true;
+            });
+
+
+            ContextFunctions.Add("RequestVirtualConsultation", async (o) =>
+            {
+                Task<bool> worker()
+                {
+                    var runTask = Task.Factory.StartNew(async () =>
+                    {
+                        try
+                        {
+                            var repo = DependencyService.Get<IRepoService<SQLite.SQLiteAsyncConnection>>(Xamarin.Forms.DependencyFetchTarget.NewInstance);
+                            var creds = DependencyService.Get<ICredentialService>();
+
+                            creds.SelectedConsultation.StatusId = (int)WorkflowStatus.Completed;
+                            creds.SelectedConsultation.CompletionDateTime = DateTime.Now;
+
+                            await creds.SelectedConsultation.SaveAsync(repo);
+
+                            creds.SimulationMode = Models.Common.Enum.ClinicSimulationMode.None;
+
+                            //Now we need to notify someone of a virtual consultation request..   
+                            try
+                            {
+                                var member = creds.SelectedConsultation.GroupProfessionalName.Replace("Dr", "").Replace("Ms", "").Replace("Mr", "").Trim();
+
+                                if (string.IsNullOrEmpty(member))
+                                    member = "5d00f078-3c7f-40cd-84f9-381a1b135386";
+
+                                var p = await repo.Database.Table<Patient>().Where(o => o.Firstname.ToLower().Contains(member.ToLower()) || o.Lastname.ToLower().Contains(member.ToLower())).FirstOrDefaultAsync();
+
+                                await CyvovanInitializer.MakeDoctorAvailable(p.Id);
+                            }
+                            catch
+                            {
+                                await CyvovanInitializer.MakeDoctorAvailable();
+                            }
+
+                            await Device.InvokeOnMainThreadAsync(async () =>
+                            {
+                                try
+                                {
+                                    await NavigationService.PushModal<VirtualConsultationRequest>();
+                                }
+                                catch { }
+                            });
+                        }
+                        catch { }
+
+                        return true;
+                    });
+                    return runTask.Unwrap();
+                }
+
+                General.General.ShowCYVOVANMessageDialog(new CYVOVANMessageDialog().SetTitle("Done").SetMessage("Contacting medical staff..").SetOption1Button("OK", async (o) => { await Task.Delay(4000); return true; }), async () => await Task.Delay(4000));
+                
+                var t = await worker();
+
+                if (t)
+                {
+                    
+                } else
+                {
+                    General.General.ShowCYVOVANMessageDialog(new CYVOVANMessageDialog().SetTitle("Oops").SetMessage("We could not connect you with a doctor at this moment. Please call reception and they will assist you."));
+                }
+
+                return true;
+            });
+
+            ContextFunctions.Add("CloseConsultation", async (o) =>
+            {
+                async Task<bool> worker2()
+                {
+                    try
+                    {
+                        if (await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Colse?", "This will close consultation without finishing pending workflows.", "Ok", "Cancel"))
+                        {
+                            IsBusy = true;
+
+                            var repo = DependencyService.Get<IRepoService<SQLite.SQLiteAsyncConnection>>(Xamarin.Forms.DependencyFetchTarget.NewInstance);
+                            var creds = DependencyService.Get<ICredentialService>();
+
+                            if (!Preferences.ContainsKey("CurrentConsultationId"))
+                            {
+                                //We need to update the ohters
+                                var items = new List<AppPreference>(await repo.GetAll<AppPreference>());
+                                items.Add(new AppPreference() { Name = "CurrentConsultationId", Value = creds.SelectedConsultation.Id.ToString() });
+                                await repo.Save(items);
+                            }
+
+                            creds.SimulationMode = Models.Common.Enum.ClinicSimulationMode.None;
+
+                            await repo.DeleteConsultation(creds.SelectedConsultation);
+                            //Here we just destroy the current creds and go home...
+                            creds.SelectedConsultation = null;
+                            creds.SelectedPatient = null;
+                            creds.SelectedUser = null;
+                            creds.SelectedUserId = Guid.Empty;
+                            creds.SelectedPatientId = Guid.Empty;
+                            IsBusy = false;
+
+                            var preferences = new List<AppPreference>(await repo.GetAll<AppPreference>());
+                            await repo.DeleteAll<AppPreference>();
+
+                            Preferences.Remove("CurrentConsultationId");
+                            await Device.InvokeOnMainThreadAsync(async () =>
+                            {
+                                await NavigationService.PopToRootAsync();
+                            });
+
+
+                        }
+                    }
+                    catch { }
+
+                    return true;
+                }
+
+                var t = worker2();
+                return true;
+            });
+
+            ContextFunctions.Add("ConvertToPatient", async (o) =>
+            {
+                General.General.ShowProgress("Processing", CompleteConsultationTaskAsync(false));
+
+                try
+                {
+                    var repo = DependencyService.Get<IRepoService<SQLite.SQLiteAsyncConnection>>(Xamarin.Forms.DependencyFetchTarget.NewInstance);
+                    var creds = DependencyService.Get<ICredentialService>();
+
+                    creds.SelectedConsultation.StatusId = (int)WorkflowStatus.Completed;
+                    creds.SelectedConsultation.CompletionDateTime = DateTime.Now;
+
+                    if (creds.SelectedConsultation.ConsultationWorkflows != null)
+                    {
+                        foreach (var c in creds.SelectedConsultation.ConsultationWorkflows)
+                        {
+                            if (c.WorkflowNode != null)
+                            {
+                                if (c.WorkflowNode.NodeType == Models.Mobile.Business.Enums.WorkflowNodeType.Normal)
+                                {
+                                    if (c.StatusId != WorkflowStatus.Completed && c.StatusId != WorkflowStatus.Declined && c.StatusId != WorkflowStatus.Cancelled)
+                                    {
+                                        c.StatusId = WorkflowStatus.ActionRequired;
+
+                                        if (c.WorkflowItem != null)
+                                            await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() => CyvovanInitializer.CreateNotification($"{c.WorkflowItem.Name}", "This entry is outstanding. No action required by the patient"));
+                                        else
+                                            await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() => CyvovanInitializer.CreateNotification($"{c.WorkflowNode.Name}", "This entry is outstanding. No action required by the patient"));
+                                    }
+                                }
+                            }
+                        }
+                    }
+
+                    await creds.SelectedConsultation.SaveAsync(repo);
+
+                    CyvovanInitializer.DeletedOldNotifications();
+
+                    await Device.InvokeOnMainThreadAsync(async () =>
+                    {
+                        await NavigationService.PopToRootAsync();
+                    });
+
+                    await creds.ResetAppPreferences(repo);
+                }
+                catch { }
+
+                DependencyService.Get<ICredentialService>().SimulationMode = Models.Common.Enum.ClinicSimulationMode.None;
+
+                await Device.InvokeOnMainThreadAsync(async () =>
+                {
+                    ClearVoiceAssistants();
+                    await CyvovanInitializer.ResetApplication(null, clearScreen: false, true, (o) =>
+                    {
+                        Device.BeginInvokeOnMainThread(async () =>
+                        {
+                            await NavigationService.PushModal<Pages.CyvovanResetScreen>();
+                        });
+                    });
+                });
+
+                return true;
+            });
+
+            ContextFunctions.Add("ConvertToPatientNav", async (o) =>
+            {
+                General.General.ShowProgress("Processing", CompleteConsultationTaskAsync(true));
+
+                try
+                {
+                    var repo = DependencyService.Get<IRepoService<SQLite.SQLiteAsyncConnection>>(Xamarin.Forms.DependencyFetchTarget.NewInstance);
+                    var creds = DependencyService.Get<ICredentialService>();
+
+                    creds.SelectedConsultation.StatusId = (int)WorkflowStatus.Completed;
+                    creds.SelectedConsultation.CompletionDateTime = DateTime.Now;
+
+                    if (creds.SelectedConsultation.ConsultationWorkflows != null)
+                    {
+                        foreach (var c in creds.SelectedConsultation.ConsultationWorkflows)
+                        {
+                            if (c.WorkflowNode != null)
+                            {
+                                if (c.WorkflowNode.NodeType == Models.Mobile.Business.Enums.WorkflowNodeType.Normal)
+                                {
+                                    if (c.StatusId != WorkflowStatus.Completed && c.StatusId != WorkflowStatus.Declined && c.StatusId != WorkflowStatus.Cancelled)
+                                    {
+                                        c.StatusId = WorkflowStatus.ActionRequired;
+
+                                        if (c.WorkflowItem != null)
+                                            await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() => CyvovanInitializer.CreateNotification($"{c.WorkflowItem.Name}", "This entry is outstanding. No action required by the patient"));
+                                        else
+                                            await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() => CyvovanInitializer.CreateNotification($"{c.WorkflowNode.Name}", "This entry is outstanding. No action required by the patient"));
+                                    }
+                                }
+                            }
+                        }
+                    }
+
+                    await creds.SelectedConsultation.SaveAsync(repo);
+
+                    CyvovanInitializer.DeletedOldNotifications();
+
+                    await Device.InvokeOnMainThreadAsync(async () =>
+                    {
+                        await NavigationService.PopToRootAsync();
+                    });
+
+                    await creds.ResetAppPreferences(repo);
+                }
+                catch { }
+
+                DependencyService.Get<ICredentialService>().SimulationMode = Models.Common.Enum.ClinicSimulationMode.None;
+
+                await Device.InvokeOnMainThreadAsync(async () =>
+                {
+                    ClearVoiceAssistants();
+                    await CyvovanInitializer.ResetApplication(null, clearScreen: false, true, (o) =>
+                    {
+                        Device.BeginInvokeOnMainThread(async () =>
+                        {
+                            await NavigationService.GoToAsync("//CyvovanResetScreen");
+                        });
+                    });
+                });
+
+                return true;
+            });
+
+            ContextFunctions.Add("NavPatientHome", async (o) =>
+            {                
+                
+                try
+                {
+                    var repo = DependencyService.Get<IRepoService<SQLite.SQLiteAsyncConnection>>(Xamarin.Forms.DependencyFetchTarget.NewInstance);
+                    var creds = DependencyService.Get<ICredentialService>();
+
+                    if (o is PageNavigationAction pn)
+                    {
+                        if (!string.IsNullOrWhiteSpace(pn.PageName))
+                        {
+                            var appOpenString = $"{{ \"patient\" : \"{creds.SelectedPatient.Firstname} {creds.SelectedPatient.Lastname}\",  \"segment\" : \"{pn.PageName}\"  }}";
+
+                            var t = await DependencyService.Get<IAlvolinDevice>().StartFlutterActivityAsync(appOpenString);
+                        }
+                    }
+
+                    return true;
+                }
+                catch { throw; }
+            });
+
+            ContextFunctions.Add("OpenDigitalCabinet", async (o) =>
+            {
+
+                try
+                {
+                    var repo = DependencyService.Get<IRepoService<SQLite.SQLiteAsyncConnection>>(Xamarin.Forms.DependencyFetchTarget.NewInstance);
+                    var creds = DependencyService.Get<ICredentialService>();
+
+                    if (o is PageNavigationAction pn)
+                    {
+                        if (!string.IsNullOrWhiteSpace(pn.PageName))
+                        {
+                            var appOpenString = $"{{ \"patient\" : \"{creds.SelectedPatient.Firstname} {creds.SelectedPatient.Lastname}\",  \"segment\" : \"{pn.PageName}\"  }}";
+
+                            var t = await DependencyService.Get<IAlvolinDevice>().StartFlutterActivityAsync("DigitalCabinet" , appOpenString);
+                        }
+                    }
+
+                    return true;
+                }
+                catch { throw; }
+            });
+
+            ContextFunctions.Add("DefaultButtonActions", async (o) => {
+
+                if (o is PageNavigationAction a)
+                {
+                    if(!string.IsNullOrWhiteSpace(a.PageName))
+                    {
+                        switch (a.PageName)
+                        {
+                            case "FillQuestionnaireBuilderPage":
+                                {
+                                    //Fasttrack
+
+                                    try
+                                    {
+                                        var repo = DependencyService.Get<IRepoService<SQLite.SQLiteAsyncConnection>>(Xamarin.Forms.DependencyFetchTarget.NewInstance);
+                                        var creds = DependencyService.Get<ICredentialService>();
+
+                                        creds.SelectedConsultation.StatusId = (int)WorkflowStatus.Completed;
+                                        creds.SelectedConsultation.CompletionDateTime = DateTime.Now;
+
+                                        if(creds.SelectedConsultation.ConsultationWorkflows == null)
+                                        {
+                                            var wf = await repo.Database.GetAllWithChildrenAsync<WorkflowWorkflowNode>(o => o.WorkflowId == creds.SelectedConsultation.WorkflowId, recursive: true);
+
+                                            //This is a new patient
+                                            foreach(var w in wf)
+                                            {
+                                                var cw = new Models.Mobile.Business.TheConsultationWorkflow();
+
+                                                cw.TheConsultationId = creds.SelectedConsultation.Id;
+                                                cw.StatusId = WorkflowStatus.Pending;
+                                                cw.WorkflowWorkflowNodeId = w.Id;
+                                                cw.ChildPatientId = creds.SelectedPatient.Id;
+                                                cw.ChildPatientMedicalProfessionalId = null;
+                                                cw.ChildPatientMedicalProfessionalType = PatientMedicalProfessionalType.AppPatient;
+                                                
+                                                if(cw.WorkflowNode != null)
+                                                {
+                                                    if(!string.IsNullOrWhiteSpace(cw.WorkflowNode.ControlArguments))
+                                                    {
+                                                        //Load the control query...
+                                                        var dic = io.jsondb.introspect.PropertyQueryParser.ParseMap(cw.WorkflowNode.ControlArguments);
+
+                                                        if(dic.ContainsKey("WorkflowControlId"))
+                                                        {
+                                                            var dg = await repo.Database.GetWithChildrenAsync<Models.Mobile.DataGrid.DataGridGroup>(Guid.Parse(dic["WorkflowControlId"]), recursive: true);
+
+                                                            if(dg != null)
+                                                            {
+                                                                dg.QuestionnaireStatusId = 4;
+                                                                await dg.SaveAsync(repo);
+                                                            }
+                                                        }
+                                                    }
+                                                }
+
+                                                if (creds.SelectedConsultation.ConsultationWorkflows == null)
+                                                    creds.SelectedConsultation.ConsultationWorkflows = new List<Models.Mobile.Business.TheConsultationWorkflow>() { cw };
+                                                else
+                                                    creds.SelectedConsultation.ConsultationWorkflows.Add(cw);
+                                            }
+
+                                            await creds.SelectedConsultation.SaveAsync(repo);
+                                        }
+
+                                        await repo.Database.ExecuteAsync("UPDATE TheConsultationWorkflows SET statusId = ? WHERE TheConsultationId = ? and statusId != 4", WorkflowStatus.ActionRequired, creds.SelectedConsultation.Id);
+                                    }
+                                    catch { }
+
+                                    //Go to home page..
+                                    await NavigationService.GoToAsync($"//HomeWifiGradientPage");
+
+                                    return true;
+                                }
+                            case "DataGridPageX":
+                                {
+                                    await NavigationService.GoToAsync($"//DataGridPageX");
+                                    return true;
+                                }
+
+                            case "FullCMSWebPage":
+                                {
+                                    try
+                                    {
+
+                                        var result = await NavigationService.PushModal<WebBrowserPage, FullCMSWebPageModel>(new CMSPageNavigationObject(a.QuestionnaireGroup.FlutterRoute, "AC4AA1D7-4827-4BC9-AA4E-2F8DC7100567", null, null));
+                                    }
+                                    catch { }
+
+                                    return true;
+
+
+                                }
+                            case "SelectConsultationReason":
+                                {
+                                    await NavigationService.PushModal<Pages.QuestionnaireBuilderPage, QuestionnaireBuilderPageModel>(new Questionnaire() { Id = Guid.Parse("3203DE79-35AF-4245-AD76-AA34AD606FAC"), WorkflowNodeId = Guid.Parse("A7F935DE-1CFB-47FE-8B2E-BAC3FB684BDA"), Name = "Select consultation reason" });
+
+                                    return true;
+                                }
+                            case "CaptureBmiHeightWeight":
+                                {
+                                    await NavigationService.PushModal<Pages.QuestionnaireBuilderPage, QuestionnaireBuilderPageModel>(new Questionnaire() { Id = Guid.Parse("C24EE564-2C49-11EA-A330-126A0D67E9BC"), WorkflowNodeId = Guid.Parse("0595E922-F475-44FE-884A-DB3F0EE8C0CC"), Name = "Capture height and weight" });
+                                    return true;
+                                }
+                            case "TeleConsultation":
+                                {
+                                    await NavigationService.PushModal<Pages.QuestionnaireBuilderPage, QuestionnaireBuilderPageModel>(new Questionnaire() { Id = Guid.Parse("8fbc1792-9591-4936-8c7f-e6e5db0a5eea"), WorkflowNodeId = Guid.Parse("b3dcd3c8-0d55-452c-9830-6614ecc2c52e"), Name = "Start consultation with doctor" });
+
+                                    return true;
+                                }
+                        }
+
+                        //Are we on app card or patency card
+                        var cardType = CardToCardParser.GetCardType(a.Barcode);
+
+                        if(cardType == CardToCardParser.CardType.AppCard)
+                        {
+                            var parsedCard = CardToCardParser.ParseAppCard(a.Barcode);
+
+                            if (parsedCard != null)
+                            {
+                                var repo = DependencyService.Get<IRepoService<SQLite.SQLiteAsyncConnection>>(Xamarin.Forms.DependencyFetchTarget.NewInstance);
+                                var creds = DependencyService.Get<ICredentialService>();
+
+
+                            }
+                        }
+
+                        await NavigationService.GoToAsync($"//{a.PageName}");
+                    }
+                }
+                return false; }
+            );
+        }
+        #endregion
+        #region Base Properties
+        public string PageTitle
+        {
+            get
+            {
+                return _PageTitle;
+            }
+            set
+            {
+                if (string.Equals(_PageTitle, value, System.StringComparison.Ordinal))
+                    return;
+                _PageTitle = value;
+                RaisePropertyChanged("PageTitle");
+            }
+        }
+
+        public object CurrentItem
+        {
+            get => hmo;
+            set
+            {
+                if (Equals(hmo, value)) return;
+
+                hmo = value;
+                RaisePropertyChanged(nameof(CurrentItem));
+            }
+        }
+
+        public bool IsLoading
+        {
+            get
+            {
+                return _isLoading;
+            }
+            set
+            {
+                if (_isLoading == value)
+                    return;
+                _isLoading = value;
+                RaisePropertyChanged("IsLoading");
+            }
+        }
+
+        public bool IsButtonsEnabled
+        {
+            get
+            {
+                return _isButtonsEnabled;
+            }
+            set
+            {
+                if (_isButtonsEnabled == value)
+                    return;
+                _isButtonsEnabled = value;
+                RaisePropertyChanged("AddNewItemCommand");
+                RaisePropertyChanged("IsButtonsEnabled");
+                RaiseButtonStateChanged();
+            }
+        }
+        #endregion
+        #region Visibility Bindings
+
+        /// <summary>
+        /// When afterSave is true, only PatientKnowledgeBase dependents are evaluated. When it is
+        /// false, every dependent type except PatientKnowledgeBase is evaluated. The two passes
+        /// therefore never handle the same rule.
+        /// </summary>
+        private void CalcVisibilityForGroups(List<TorretecControl> controls, bool afterSave = false)
+        {
+            // set the dependent group visibilities from dependencies
+            List<(string BindingControlId, string Text, List<ControlVisibilityDependent> Dependents)> dependentControls = controls.Where(o => o.ControlVisibilityDependents != null)
+                .Select(q => (q.BindingControlId, q.Text, q.ControlVisibilityDependents
+                    .Where(o => (o.DependantType == DependantType.PatientKnowledgeBase && afterSave == true) ||
+                                (afterSave == false && o.DependantType != DependantType.PatientKnowledgeBase)).ToList())).ToList();
+
+            // add groups with inner controls to dependent controls
+            dependentControls.AddRange(FormBuilder.Controls.Where(o => o.InnerControls != null && o.InnerControls.Any(i => i.ControlVisibilityDependents != null)).SelectMany(o => o.InnerControls)
+                .Select(q => (q.BindingControlId, q.Text, q.ControlVisibilityDependents
+                    .Where(o => (o.DependantType == DependantType.PatientKnowledgeBase && afterSave == true) ||
+                                (afterSave == false && o.DependantType != DependantType.PatientKnowledgeBase)).ToList())).ToList());
+
+            // Entries from the passed controls and from grouped inner controls can describe the
+            // same control, so they are de-duplicated and merged by BindingControlId. Each
+            // control's visibility and values are then worked out once.
+            foreach (var dependentControl in dependentControls.Distinct().ToList().GroupBy(o => o.BindingControlId).Select(o => (BindingControlId: o.Key, Combined: o.ToList())).ToList())
+            {
+                var groupedByDependentGroup = dependentControl.Combined.SelectMany(q => q.Dependents).GroupBy(o => new { o.DependentGroup })
+                    .Select(o => new { dependentControl.BindingControlId, o.Key.DependentGroup, Requirements = o.ToList() });
+                bool newIsVisible = false;
+                var visibilityList = new List<bool>();
+                var setValueList = new List<Tuple<string, int, string, bool>>();
+                // A dependent group whose requirement list is empty after the afterSave filter
+                // adds nothing to either list.
+                foreach (var dependents in groupedByDependentGroup.Where(o => o.Requirements.Count > 0))
+                {
+                    foreach (var item in dependents.Requirements.GroupBy(o => o.DependentGroup).Select(o => new { Key = o.Key, Requirements = o.ToList() }).ToList())
+                    {
+                        // A requirement counts for visibility only when it is a visibility check
+                        // and does not set a value. Groups are combined with OR, so a single group
+                        // evaluating true makes the control visible.
+                        var visCheck = item.Requirements.Where(o => o.SetValue == false && o.IsVisibilityCheck == true).ToList();
+                        if (visCheck.Count > 0) visibilityList.Add(FormBuilder.CalcVisibility(visCheck));
+
+                        // PatientKnowledgeBase requirements always go through CalcSetValue, even
+                        // when SetValue is false.
+                        var setValList = item.Requirements.Where(o => o.SetValue == true || o.DependantType == DependantType.PatientKnowledgeBase).ToList();
+                        if (setValList.Count > 0) setValueList.AddRange(FormBuilder.CalcSetValue(setValList, dependentControl.BindingControlId, afterSave));
+                    }
+                }
+
+                //iterate the booleans calculating the visibility and assigning them to the control views
+                if (visibilityList.Any(o => o == true)) newIsVisible = true;
+
+                // Visibility is only touched when at least one visibility check exists. A control
+                // with only set-value rules keeps its current visibility instead of being hidden.
+                if (visibilityList.Count > 0)
+                {
+                    // Assigning only on a real change avoids raising a change notification for the
+                    // same value.
+                    if (ControlVisibility[dependentControl.BindingControlId] != newIsVisible)
+                        ControlVisibility[dependentControl.BindingControlId] = newIsVisible;
+
+                    // Runs after each control's update so that a group is hidden once all of its
+                    // controls are hidden.
+                    FormBuilder.HideGroupsIfAllControlsHidden();
+                }
+
+                // Several rules can set the same control. Entries are grouped by control and group
+                // number, and a group is kept only if every entry in it reports true. The first
+                // non-null value wins, first within the group and then across groups for that
+                // control.
+                if (setValueList.Count > 0)
+                {
+                    // This is one-to-many, that means findings multiple results on the same control i.e. (title, groupnum) => value, bool. 
+                    // The bool was used to determine that all values are identical per control, group and value were matching.  
+                    var newValues = setValueList.GroupBy(o => new { o.Item1, o.Item2 })
+                        .Select(o => new { o.Key, Val = o.FirstOrDefault(q => q.Item3 != null)?.Item3, AllSame = o.All(q => q.Item4) })
+                        .Where(o => o.AllSame == true)
+                        .GroupBy(o => o.Key.Item1)
+                        .Select(o => new { o.Key, Val = o.FirstOrDefault(q => q.Val != null)?.Val });
+
+                    foreach (var newDependentValue in newValues)
+                    {
+                        // Writing to ControlValues raises PropertyChanged and can mark the control
+                        // dirty.
+                        ControlValues[newDependentValue.Key] = newDependentValue.Val;
+                    }
+                }
+            }
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Returns true whenever this is a questionnaire group answer, even if no control is dirty.
+        /// Otherwise it returns true only when at least one control has been marked dirty.
+        /// </summary>
+        public bool DidDataChange()
+        {
+            bool changes = true;
+
+            bool locDirtyControlCheck = DirtyControls.Count == 0;
+            // if we didn't load  from a group - then we need to check false
+            // and if there is no dirty control then we are exiting without checking values, 
+            if (!(IsQuestionnaireGroupAnswer == true) && locDirtyControlCheck == true)
+            {
+                changes = false;
+            }
+            return changes;
+        }
+
+        // Add an event handler to detect future changes and setup an list one the data when it loads initally. 
+        public void SetupControlValues()
+        {
+            // Snapshot of the values at load time. Collection values are copied into a new
+            // ObservableCollection, so later adds and removes on the live collection do not change
+            // the snapshot. The items themselves are shared.
+            InitialControlValues = new Dictionary<string, object>();
+            // Resetting the dirty list here means DidDataChange below reflects a fresh load.
+            DirtyControls = new List<string>();
+            foreach (var controlId in ControlValues)
+            {
+                ObservableCollection<MultiInstanceModel> tempCollectionValues = default;
+                if (controlId.Value != null && (tempCollectionValues = controlId.Value as ObservableCollection<MultiInstanceModel>) != null)
+                    InitialControlValues.Add(controlId.Key, new ObservableCollection<MultiInstanceModel>(tempCollectionValues.ToList()));
+                else
+                    InitialControlValues.Add(controlId.Key, controlId.Value);
+            }
+            
+
+            // Removing the handler before adding it keeps repeated calls from attaching it twice.
+            ControlValues.PropertyChanged -= this.ControlValues_PropertyChanged;
+
+            // The handler is detached at this point, so setting IsButtonsEnabled cannot trigger
+            // change tracking.
+            IsButtonsEnabled = DidDataChange();
+
+            ControlValues.PropertyChanged += this.ControlValues_PropertyChanged;
+        }
+
+        #region commands
+        public ICommand CancelCommand
+        {
+            get
+            {
+                if (_cancelItem == null)
+                {
+                    _cancelItem = new Command(async () =>
+                    {
+                        // Values are mapped onto CurrentItem first, so the repository compares the
+                        // latest answers. CurrentItem must be a QuestionnaireGroupAnswer, or the
+                        // cast below throws.
+                        await MapValues(true, true);
+
+                        bool dirty = false;
+                        foreach (var item in ((QuestionnaireGroupAnswer)CurrentItem).QuestionnaireItemPropertyItemAnswers)
+                        {
+                            // Stops at the first answer with new changes; one is enough to ask for
+                            // confirmation.
+                            if (await _repo.AnyNewChanges(item, true))
+                            {
+                                dirty = true;
+                                break;
+                            }
+                        }
+
+                        // With no changes, cancel goes straight back to the patient view without
+                        // prompting.
+                        bool success = true;
+
+                        // Confirm cancellation with the user if there are changes
+                        if (dirty)
+                            success = await UserDialogs.Instance.ConfirmAsync(new ConfirmConfig
+                            {
+                                Title = "Unsaved changes",
+                                Message = "Are you sure you want to cancel? Any unsaved changes will be lost.",
+                                CancelText = "No",
+                                OkText = "Yes"
+                            });
+
+                        if (success)
+                        {
+                            ((MainMasterPageModel)((ShellMasterDetailContainer)_shell)._menuPage.BindingContext).PatientCommand.Execute(null);
+                        }
+                    }, () =>
+                    {
+                        return true;
+                    });
+                }
+                return _cancelItem;
+            }
+        }
+
+        public ICommand CloseCommand
+        {
+            get
+            {
+                if (_closeCommand == null)
+                {
+                    _closeCommand = new Command(async () =>
+                    {
+                        // When the form is shown modally, it is popped from the modal stack.
+                        // Otherwise the app navigates through the shell's menu.
+                        if (CurrentPage.Navigation.ModalStack.Any())
+                        {
+                            Device.BeginInvokeOnMainThread(async () =>
+                            {
+                                await CoreMethods.PopPageModel(null, true, true);
+                            });
+                        }
+                        else
+                        {
+                            MasterLoading = true;
+
+                            // Goes home when no patient is selected (null or empty Guid) or in the
+                            // patient app. Otherwise it returns to the patient view.
+                            if (_patientCreds.SelectedPatientId == null || _patientCreds.SelectedPatientId == Guid.Empty || _patientCreds.IsPatientApp == true)
+                                ((MainMasterPageModel)((ShellMasterDetailContainer)_shell)._menuPage.BindingContext).HomeCommand.Execute(null);
+                            else
+                                ((MainMasterPageModel)((ShellMasterDetailContainer)_shell)._menuPage.BindingContext).PatientCommand.Execute(null);
+                        }
+                    }, () =>
+                    {
+                        return true;
+                    });
+                }
+                return _closeCommand;
+            }
+        }
+        #endregion
+
+        public override async void ReverseInit(object returnedData)
+        {
+            base.ReverseInit(returnedData);
+
+            // Passes returned data on to subscribers, with a null sender.
+            OnReverseInit?.Invoke(null, new ReverseInitArgs() { ReturnedData = returnedData });
+        }
+        private async Task SetBanners()
+        {
+            var banners = await _patientCreds.GetBanners(_repo);
+
+            // A read-only consultation adds one extra banner to those returned for the patient.
+            if (this._patientCreds.ConsultationReadOnly)
+            {
+                banners.Add(new Banner()
+                {
+                    Text = "Form is readonly",
+                    Icon = "\uF05A",
+                    Color = (System.Drawing.Color)((Color)Application.Current.Resources["PrimaryBlue"]),
+                });
+            }
+
+            // Banners is replaced on the main thread because the call above may have resumed on a
+            // background thread.
+            Device.BeginInvokeOnMainThread(() =>
+            {
+
+                Banners = new ObservableCollection<Banner>(banners);
+            });
+        }
+
+        
+
+        public List<object> DraftActionsheetOptions { get; private set; }
+
+        /// <summary>
+        /// Returns null for an unknown key instead of throwing.
+        /// </summary>
+        public object this[string key]
+        {
+            get
+            {
+                if (!this.ControlValues.ContainsKey(key))
+                    return null;
+
+                return this.ControlValues[key];
+            }
+        }
+        public string SelectedPatientPIN
+        {
+            get
+            {
+                string pin = "";
+                if (SelectedPatientIdentifiers != null)
+                {
+                    // Uses the first HealthCareClient identifier. If there are no identifiers, or
+                    // none of that type, the result is "".
+                    var hcfnum = SelectedPatientIdentifiers.Where(x => x.IdType == IdentifierTypeEnum.HealthCareClient.ToIntIdentifier()).FirstOrDefault();
+
+                    if (hcfnum != null)
+                    {
+                        pin = hcfnum.PublicIdentifier;
+                    }
+
+                }
+                return pin;
+            }
+        }
+        public string SelectedPatientMedicare
+        {
+            get
+            {
+                string pin = "";
+                if (SelectedPatientIdentifiers != null)
+                {
+                    // Unlike the PIN lookup, if several Medicare identifiers exist the last one
+                    // wins.
+                    foreach (var ident in SelectedPatientIdentifiers)
+                    {
+                        if (ident.IdType == IdentifierTypeEnum.Medicare.ToIntIdentifier())
+                        {
+                            pin = ident.PublicIdentifier;
+                        }
+                    }
+
+                }
+                return pin;
+            }
+        }
+        public override async void Init(object initData)
+        {
+            base.Init(initData);
+            InitializeContextFunctions();
+            
+            await ExceptionHandler.CatchAndDisplay(async () =>
+            {
+                
+
+                var questionnaireGroupIds = new List<Guid>()
+                {
+                    new Guid("17BBF7DC-82E3-4693-9A31-C9BD584E5BDC"),
+                };
+
+                // This only sets a flag when the shown patient is refreshed elsewhere. The reload
+                // itself happens later in ReverseInit.
+                MessagingCenter.Instance.Subscribe<string, Guid>("PatientSelectedMessage",
+                   "RefreshPatient", async (s, patientId) =>
+                   {
+                       if (_patientCreds.SelectedPatientId == patientId)
+                           ReloadPending = true;
+                   });
+
+                // initData may arrive in one of three shapes, and each check below is independent.
+                // A shape that matches none of them leaves QuestionnaireGroupId at the default set
+                // in the constructor.
+                var inits = initData as Tuple<Guid, bool>;
+                if (inits != null)
+                {
+                    QuestionnaireGroupId = inits.Item1;
+                    IsPatientQuestionnaire = inits.Item2;
+                }
+
+                // Opening an existing answer also carries over its consultation, party and batch,
+                // and marks the page as editing a QuestionnaireGroupAnswer.
+                var ogGroup = initData as QuestionnaireGroupAnswer;
+                if (ogGroup != null)
+                {
+                    this.QuestionnaireGroupId = ogGroup.QuestionnaireGroupId.Value;
+                    this.ConsultationId = ogGroup.ConsultationId;
+                    this.PartyId = ogGroup.PartyId;
+                    this.CurrentItem = ogGroup;
+                    this.IsQuestionnaireGroupAnswer = true;
+                    this.ConsultationBatchId = ogGroup.ConsultationBatchId;
+                }
+
+                var initsInstance = initData as Tuple<Guid, double?, bool>;
+                if (initsInstance != null)
+                {
+                    QuestionnaireGroupId = initsInstance.Item1;
+                    QuestionnaireGroupAnswerInstance = initsInstance.Item2;
+                    IsPatientQuestionnaire = initsInstance.Item3;
+                }
+
+                QuestionnaireGroup = await _repo.Database.GetWithChildrenAsync<QuestionnaireGroup>(QuestionnaireGroupId, true);
+
+                // Only the first matching setting across all items is used. Any later
+                // "validateUniquePIN" settings are ignored.
+                var validateUniquePIN = QuestionnaireGroup.QuestionnaireItems.SelectMany(grp => grp.QuestionnaireItemPropertyItems, (grp, propertyItem) => new { grp, propertyItem }).SelectMany(a => a.propertyItem.QuestionnaireItemPropertyItemSettings.Where(o => o.Name == "validateUniquePIN"), (a, setting) => new { qipi = a.propertyItem.Id, setting.Value }).FirstOrDefault();
+
+
+                    if (validateUniquePIN != null)
+                    {
+                        // Registered only when some property item carries a "validateUniquePIN"
+                        // setting. The setting's Value becomes the alert text shown to the user,
+                        // and qipi is the ControlValues key of the field being checked.
+                        CustomValidations.Add("validateUniquePIN",new Func<object, Task<bool>>(async (o) =>
+                        {
+                            // A missing, null or empty field value counts as valid and skips both
+                            // the local and the server checks.
+                            if (ControlValues.ContainsKey(validateUniquePIN.qipi.ToString()) && ControlValues[validateUniquePIN.qipi.ToString()] != null && ControlValues[validateUniquePIN.qipi.ToString()].ToString() != "")
+                            {
+                                // The value is lowercased and trimmed before either lookup, so "
+                                // AB12 " and "ab12" are treated as the same number.
+                                var identifier = ControlValues[validateUniquePIN.qipi.ToString()]?.ToString().ToLower().Trim();
+                                // This checks the patients already stored on the device first. A
+                                // match fails validation without calling the server.
+                                int countResult = await _repo.Database.Table<Patient>().Where(p => p.PublicIdentifier != null && p.PublicIdentifier.ToLower() == identifier).CountAsync();
+
+                                if (countResult > 0)
+                                {
+                                    UserDialogs.Instance.Alert(validateUniquePIN.Value, "Validation Error");
+
+                                    return false;
+                                }
+
+                                // The server check is scoped to the currently selected project
+                                // through the "project" header.
+                                var pinValidateRes = await _webApi.GetAsync<PatienPINValidateResult>($"api/patient/validateUniqueIdentifier/{identifier}", "", false, false, new Dictionary<string, string>() { { "project", App.SelectedProjectId.ToString() } }, null);
+                                // If the request itself does not succeed, the result is ignored
+                                // and the validation passes. Only a successful reply with
+                                // PINUnique false blocks the number.
+                                if (pinValidateRes.Success)
+                                {
+                                    if (!pinValidateRes.Data.PINUnique)
+                                    {
+                                        UserDialogs.Instance.Alert(validateUniquePIN.Value, "Validation Error");
+
+                                        return false;
+                                    }
+                                }
+
+
+
+
+                            }
+
+                            return true;
+                        }));
+                    }
+                
+
+
+                try
+                {
+                    // The catch below reports load failures to AppCenter with the group and
+                    // project ids, then rethrows so CatchAndDisplay can still show the error.
+                    TorretecControls = await QuestionnaireGroup.GetControls(_repo, _cred.UserId, new List<TorretecControl>(), App.SelectedProjectId, FormBuilder, _patientCreds, App.UserPermissionWithRights);
+
+
+                    if (this.TorretecControls.Any(o => o.ControlType == TorretecControlType.AppointmentSearch))
+                    {
+                        // Each AppointmentSearch control is given a booking control, and its value
+                        // is stored as a PrescriptionRequest.
+                        foreach (var booking in this.TorretecControls.Where(o => o.ControlType == TorretecControlType.AppointmentSearch))
+                        {
+                            booking.CustomControl = new DynamicBookingControl(booking, this, this._patientCreds, this._repo, this._webApi);
+                            booking.ValueType = TorretecValueType.PrescriptionRequest;
+                        }
+                    }
+
+                    // Emergency buttons are added only when the project defines an emergency
+                    // number. Every Button control then gets one as an inner control.
+                    if (!string.IsNullOrEmpty(ProjectSpecificSettings.EmergencyNumber))
+                    {
+                        var emergencyControls = TorretecControls.Where(o => o.ControlType == TorretecControlType.Button);
+                        foreach (var control in emergencyControls)
+                        {
+                            control.InnerControls.Add(
+                                new TorretecControl()
+                                {
+
+                                    CustomControl = new SOSButton() { ImgSource = "emergency", HeightRequest = 80, Command = new Command(() =>
+                                    {
+                                        // Each context function is called only if it has been
+                                        // registered. Either one, both or neither may run.
+                                        if (ContextFunctions.ContainsKey("EmergencyButton"))
+                                            this.ContextFunctions["EmergencyButton"](null);
+                                        if (ContextFunctions.ContainsKey("CompleteConsultationBackground"))
+                                            this.ContextFunctions["CompleteConsultationBackground"](null);
+                                    })},
+                                    ControlVisibilityDependents = new List<ControlVisibilityDependent>()
+
+                                }
+                                );
+                        }
+                    }
+
+                    this.PageTitle = this.QuestionnaireGroup.Name;
+
+                    // The flag is set before the event is raised, so handlers already see the
+                    // controls as loaded.
+                    this.IsControlsLoaded = true;
+                    ControlsLoaded?.Invoke(this, new ControlsLoadedArgs());
+                }
+                catch (System.Exception e)
+                {
+                    Dictionary<string, string> properties = new Dictionary<string, string>();
+                    properties.Add("QuestionnaireGroupId", this.QuestionnaireGroup?.Id.ToString());
+                    properties.Add("ProjectId", App.SelectedProjectId.ToString());
+                    Crashes.TrackError(e,properties);
+                    throw;
+                }
+            });
+        }
+
+        /// <summary>
+        /// Recursively adds the parent groups that the items link to. A cycle of links would keep
+        /// recursing, and a group reached twice is added again.
+        /// </summary>
+        async Task<List<QuestionnaireGroup>> GetLinkedParentQuestionnaireGroups(List<Guid> ids)
+        {
+            var questionnaireGroups = await this._repo.GetActiveQuestionnaireGroupsAsync(ids);
+
+            var linkedIds = questionnaireGroups.SelectMany(o => o.QuestionnaireItems).Where(o => o.LinkedParentQuestionnaireGroupId != null)
+                .Select(o => o.LinkedParentQuestionnaireGroupId).ToList();
+
+            if (linkedIds.Count > 0)
+            {
+                questionnaireGroups.AddRange(await this.GetLinkedParentQuestionnaireGroups(linkedIds));
+            }
+
+            return questionnaireGroups;
+        }
     }
 }

@@ -88,7 +88,7 @@ namespace DorveLor.Core.PageModels
         }
 
         #region Properties
-        private string _ipAddress = "192.168.1.101";
+        private string _ipAddress = Environment.GetEnvironmentVariable("DORVELOR_SERVER") is string server ? new Uri(server).Host : "192.168.1.101";
         public string IPAddress
         {
             get { return _ipAddress; }

@@ -276,11 +276,11 @@ namespace DorveLor.Core.PageModels
 
         public ObservableCollection<Banner> Banners
         {
-            get => jos;
+            get => _banners;
             set
             {
                 if (Equals(Banners, value)) return;
-                jos = value;
+                _banners = value;
                 RaisePropertyChanged(nameof(Banners));
             }
         }

@@ -18,7 +18,7 @@ namespace DorveLor.Core.PageModels
         /// local SQLite tables, so no network is touched and the results replace the previous
         /// values of these properties.
         /// </summary>
-        public async Task LoadQuestionnaireCategories()
+        public async Task InitLoad()
         {
             var appConsultationTypes = (await _repo.Database.Table<AppConsultationType>().Where(o => o.AppId == App.SelectedProjectId).ToListAsync()).Select(o => o.ConsultationTypeId).ToList();
             var consultationTypeCategories = await _repo.Database.Table<ConsultationTypeQuestionnaireCategory>().Where(o => appConsultationTypes.Contains(o.ConsultationTypeId)).ToListAsync();

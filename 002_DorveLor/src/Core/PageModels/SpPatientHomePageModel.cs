@@ -42,6 +42,7 @@ using MainMasterPageModel = DorveLor.Core.PageModels.MainMasterPageModel;
 
 
 using Torretec.Common.Sync;
+using SQLiteNetExtensionsAsync.Extensions;
 
 
 using ConstantsMobile = DorveLor.Bootstrap.Constants.Constants;
@@ -71,6 +72,25 @@ namespace DorveLor.Core.PageModels
         private HomeItemGroup screeningGroup;
         private HomeItemGroup consultationsGroup;
         private HomeItemGroup settingsGroup;
+
+        private List<SeperateQuestionnaireCategories> joc, jod;
+        private List<Guid?> joe, jol;
+        private List<int> jof;
+        private List<Guid> jog, jom, joo, jop;
+        private Dictionary<Guid, bool> joh;
+        private List<ConsultationType> joi;
+        private List<MultiInstanceGroupWithIdentifier> joj;
+        private List<HomeItemGroup> jok;
+        private List<Tuple<Guid, int>> jon;
+        private Dictionary<Guid, List<QuestionnaireDependant>> joq, jor;
+        private ObservableCollection<DorveLor.Core.Providers.Banner> _banners;
+        private ObservableCollection<HomeItem> jot;
+        private bool jou;
+        private string jov;
+
+        // Running sequence for the home groups that InitLoad builds, one per distinct header.
+        private int currentGroupingSequence;
+        private HomeItemGroup CreateGroup(string header) => new HomeItemGroup(currentGroupingSequence++, header);
 
         #region Commmands
 
@@ -207,6 +227,108 @@ namespace DorveLor.Core.PageModels
                 if (changes || forceReload)
                     HomeItems = new ObservableCollection<HomeItem>(items);
             });
+        }
+
+        /// <summary>
+        /// Builds the home tiles for the selected person from the lookups InitLoad filled, with the
+        /// commands of this class: the person's options, the consultations waiting for review or
+        /// still open, the consultation types, and the separate questionnaires with their saved
+        /// entries.
+        /// </summary>
+        private async Task<List<HomeItem>> LoadItems()
+        {
+            var newItems = new List<HomeItem>();
+            var selectedPersonId = _patientCreds.SelectedPersonId;
+
+            // Appearing can ask for the tiles before Init's background InitLoad has finished.
+            if (SeperateQuestionnaireCategories == null)
+                await InitLoad();
+
+            profileGroup.Name = App.PatientDisplayName + " Options";
+            UserProfiles = await _repo.Database.Table<Patient>().Where(o => o.Id == selectedPersonId).ToListAsync();
+            var patientIds = UserProfiles.Select(o => o.Id).ToList();
+
+            newItems.Add(new HomeItem { Title = App.PatientDisplayName + " Details", FAIcon = "\uf4ff", Group = profileGroup, Command = new Command(GoToPatientDetailsScreen) });
+            newItems.AddRange(SeperatePatientCategories.OrderBy(o => o.Sequence).ThenBy(o => o.Grp.Sequence).Select(o => new HomeItem { Title = o.ButtonText, FAIcon = "\uf4ff", Group = profileGroup, Command = new Command(async () => await SelectQuestionnaireCategory(o)) }));
+            if (!ProjectSpecificSettings.HideQRCodeSPHomePage)
+                newItems.Add(new HomeItem { Title = "QR Code", FAIcon = "\uf029", Group = profileGroup, Command = new Command(ShowScreeningCode) });
+            newItems.Add(new HomeItem { Title = "Digital Cabinet", FAIcon = "\uf0c6", Group = profileGroup, Command = new Command(ShowDigitalCabinet) });
+            if (!ProjectSpecificSettings.HideHistory)
+                newItems.Add(new HomeItem { Title = "Consultation History", FAIcon = "\uf1da", Group = profileGroup, Command = new Command(ShowConsultationHistory) });
+
+            // The person's consultations, and the separate questionnaire entries linked to the
+            // person directly or through one of them.
+            var patientConsultations = await _repo.Database.GetAllWithChildrenAsync<Consultation>(o => patientIds.Contains(o.PatientId), true);
+            var patientConsultationIds = patientConsultations.Select(o => (Guid?)o.Id).ToList();
+            var seperateGroupIds = SeperateGroupIds;
+            var joinedAnswers = (await _repo.Database.Table<QuestionnaireGroupAnswer>().Where(o => o.QuestionnaireGroupId != null && seperateGroupIds.Contains(o.QuestionnaireGroupId)).ToListAsync())
+                .Where(o => (o.PartyId != null && patientIds.Contains(o.PartyId.Value)) || (o.ConsultationId != null && patientConsultationIds.Contains(o.ConsultationId)))
+                .Join(SeperateQuestionnaireCategories, answer => answer.QuestionnaireGroupId, cat => (Guid?)cat.Grp.Id, (answer, cat) => (answer, cat)).ToList();
+
+            // A review form asks for review while it is younger than its group's hour limit and
+            // its review question is still unanswered.
+            var reviewGroupIds = SpAppReviewGroupIds.Select(o => (Guid?)o).ToList();
+            var reviewAnswers = (await _repo.Database.Table<QuestionnaireGroupAnswer>().Where(o => reviewGroupIds.Contains(o.QuestionnaireGroupId)).ToListAsync()).Where(o => patientConsultationIds.Contains(o.ConsultationId)).ToList();
+            var reviewAnswerIds = reviewAnswers.Select(o => o.Id).ToList();
+            var reviewItemIds = SpAppReviewItemPropertyItemIds;
+            var answeredReviewIds = (await _repo.Database.Table<QuestionnaireItemPropertyItemAnswer>().Where(o => reviewAnswerIds.Contains(o.QuestionnaireGroupAnswerId) && reviewItemIds.Contains(o.QuestionnaireItemPropertyItemId)).ToListAsync())
+                .Where(o => (o.GuidValue?.ToString() ?? o.IntegerValue?.ToString() ?? o.FloatValue?.ToString() ?? o.BitValue?.ToString() ?? o.DateValue?.ToString() ?? o.StringValue) != null)
+                .Select(o => o.QuestionnaireGroupAnswerId).ToList();
+            var reviewConsultationIds = reviewAnswers.Where(o => !answeredReviewIds.Contains(o.Id) && o.Datestamp >= DateTime.Now.AddHours(-(SpAppReviewHoursPerGroup.FirstOrDefault(h => h.Item1 == o.QuestionnaireGroupId)?.Item2 ?? 0)))
+                .Select(o => o.ConsultationId).Distinct().ToList();
+            newItems.AddRange(patientConsultations.Where(o => reviewConsultationIds.Contains(o.Id)).OrderByDescending(o => o.Datestamp)
+                .Select(o => new HomeItem { Title = "Review: " + o.ConsultationType?.Name, FAIcon = "\uf46c", Group = reviewRequiredGroup, Command = new Command(() => PatientLinkedPageOpenConsultationCommand(o)) }));
+
+            // Open consultations, except those of the separate questionnaires' types, which their
+            // own tiles open.
+            var seperateConsultationTypeIds = SeperateQuestionnaireCategories.Select(o => o.ConsultationTypeId).Distinct().ToList();
+            newItems.AddRange(patientConsultations.Where(o => ActiveWorkflows.Contains(o.WorkFlowId) && !reviewConsultationIds.Contains(o.Id) && !seperateConsultationTypeIds.Contains(o.ConsultationTypeId)).OrderByDescending(o => o.Datestamp)
+                .Select(o => new HomeItem { Title = "Back to: " + o.ConsultationType?.Name, FAIcon = "\uf0f0", Group = activeConsultationsGroup, Command = new Command(() => PatientLinkedPageOpenConsultationCommand(o)) }));
+
+            // Consultation types: screening types in the screening group, labelled types in a
+            // group of their own numbered after the fixed groups, the rest under care plans.
+            var consultationTypeGroups = new List<HomeItemGroup>();
+            var groupSequence = 5;
+            foreach (var consultationType in ConsultationTypes.Where(o => !seperateConsultationTypeIds.Contains(o.Id)))
+            {
+                var isScreening = QuestionnaireCategories.ContainsKey(consultationType.Id) && QuestionnaireCategories[consultationType.Id];
+                var group = isScreening ? screeningGroup : string.IsNullOrEmpty(consultationType.GroupLabel) ? consultationsGroup : consultationTypeGroups.FirstOrDefault(g => g.Name == consultationType.GroupLabel);
+                if (group == null)
+                {
+                    group = new HomeItemGroup(groupSequence++, consultationType.GroupLabel);
+                    consultationTypeGroups.Add(group);
+                }
+                newItems.Add(new HomeItem { Title = consultationType.Name, FAIcon = "\uf055", SecondaryIcon = consultationType.MobileNavIcon, Group = group, BackgroundColor = (Color)Application.Current.Resources["AccentColor"], Command = new Command(() => ConsultationTypeOpenConsultationCommand(consultationType)) });
+            }
+
+            // Separate questionnaires: an add tile unless a single-entry one already has its
+            // entry, then one tile per saved entry, titled by its identifier where it has one.
+            var answeredGroupIds = joinedAnswers.Select(o => o.cat.Grp.Id).ToList();
+            newItems.AddRange(SeperateQuestionnaireCategories.Where(o => !(SingleInstances.Contains(o.Grp.Id) && answeredGroupIds.Contains(o.Grp.Id))).OrderBy(o => o.Sequence).ThenBy(o => o.Grp.Sequence)
+                .Select(o => new HomeItem { Title = o.ButtonText, FAIcon = "\uf055", Group = SeperateQuestionnaireCategoriesHomeGroups.FirstOrDefault(g => g.Name == o.MobileGroupHeader), BackgroundColor = (Color)Application.Current.Resources["AccentColor"], Command = new Command(async () => await SelectQuestionnaireCategory(o)) }));
+
+            var lookupGroupsToLoad = LookupGroupsToLoad;
+            var lookupValues = (await _repo.Database.Table<QuestionnaireLookupValue>().ToListAsync()).Where(o => lookupGroupsToLoad.Contains(o.QuestionnaireLookupGroupId)).GroupBy(o => o.QuestionnaireLookupGroupId).ToDictionary(o => o.Key, i => i.ToList());
+            var answerIds = joinedAnswers.Select(o => o.answer.Id).ToList();
+            var identifierPropertyIds = MultiInstanceGroupWithIdentifier.Select(o => o.Id).ToList();
+            var identifierAnswers = await _repo.Database.Table<QuestionnaireItemPropertyItemAnswer>().Where(o => answerIds.Contains(o.QuestionnaireGroupAnswerId) && identifierPropertyIds.Contains(o.QuestionnaireItemPropertyItemId)).ToListAsync();
+            var multiInstanceIdentifiers = new Dictionary<Guid, string>();
+            foreach (var o in joinedAnswers)
+            {
+                var identifierProperty = MultiInstanceGroupWithIdentifier.FirstOrDefault(i => i.QuestionnaireGroupId == o.answer.QuestionnaireGroupId);
+                var identifierAnswer = identifierProperty == null ? null : identifierAnswers.FirstOrDefault(a => a.QuestionnaireGroupAnswerId == o.answer.Id && a.QuestionnaireItemPropertyItemId == identifierProperty.Id);
+                var identifier = identifierAnswer == null ? null : ExtractAnswerValue(identifierAnswer, lookupValues, identifierProperty.QuestionnaireLookupGroupId, multiInstanceIdentifiers, o.answer.Id);
+                if (identifier != null)
+                    multiInstanceIdentifiers[o.answer.Id] = identifier;
+            }
+            newItems.AddRange(joinedAnswers.OrderBy(o => o.cat.Sequence).ThenBy(o => o.cat.Grp.Sequence).ThenByDescending(o => o.answer.Datestamp)
+                .Select(o => new HomeItem { Title = multiInstanceIdentifiers.ContainsKey(o.answer.Id) ? multiInstanceIdentifiers[o.answer.Id] : o.cat.ButtonText, FAIcon = "\uf058", Group = SeperateQuestionnaireCategoriesHomeGroups.FirstOrDefault(g => g.Name == o.cat.MobileGroupHeader), Command = new Command(async () => await SelectAnsweredTestResultGroup(o)) }));
+
+            // The test results summary belongs to the one project whose test results form is loaded.
+            if (App.SelectedProjectId == new Guid("FF0DA93D-9206-4B43-AC8F-4FCFA24CEC2A") && SeperateQuestionnaireCategories.Any(o => o.Grp.Id == new Guid("606b68ee-f567-4144-b603-fd4d21b6031e")))
+                newItems.Add(new HomeItem { Title = "Summary", FAIcon = "\uf0c3", Group = screeningGroup, Command = new Command(ShowTestResults) });
+
+            return newItems;
         }
 
         public async Task IsLatestData()

@@ -2,6 +2,7 @@ using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
 using Lottie.Forms;
 using Torretec.Common.FormBuilder.CustomControls;
+using DorveLor.Core.Controls;
 using Xamarin.Forms;
 
 namespace DorveLor.Core.Pages

@@ -5,6 +5,8 @@ namespace DorveLor.Core.Pages {
 
 	public partial class ScheduledBookingsListPage : global::Xamarin.Forms.ContentPage {
 		private sealed partial class aio {
+		internal object[] parentValues;
+
 		/// <summary>
 		/// Builds the cell for one booking: a side bar plus a two-column grid of icon and value
 		/// rows. All bindings resolve against the item's BindingContext.

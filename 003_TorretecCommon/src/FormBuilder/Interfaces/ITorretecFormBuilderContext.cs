@@ -1,6 +1,7 @@
 using Torretec.Common.FormBuilder.Models;
 using Torretec.Common.Models;
 using System;
+using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using System.Windows.Input;
 using System.Threading.Tasks;

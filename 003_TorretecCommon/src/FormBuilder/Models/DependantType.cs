@@ -8,6 +8,7 @@ namespace Torretec.Common.FormBuilder.Models
         /// <summary>
         /// SetValue is 1 and AfterSave is 2, so 3 and 4 name no member.
         /// </summary>
-        NestedVisibility = 5
+        NestedVisibility = 5,
+        PatientKnowledgeBase = 6
     }
 }

@@ -26,6 +26,21 @@ namespace Torretec.Common.FormBuilder.Models
         Sum,
         CountPositiveOnChange,
         IncrementFieldChange,
-        HasAnyPermissions
+        HasAnyPermissions,
+        SetValue,
+        CalculatePointsAfterSave,
+        TotalPointsAfterSave,
+        CountPositiveAfterSave,
+        MappedPropertyItemId,
+
+        // Names the questionnaire mapping and the woundcare forms use for the members above.
+        EqualTo = Equals,
+        NotEqual = NotEquals,
+        GreaterThanOrEqual = GreaterThanOrEquals,
+        LessThanOrEqual = LessThanOrEquals,
+        PointCalc = PointsCalc,
+        SumOfControl = Sum,
+        IncrementFieldOnChange = IncrementFieldChange,
+        PermissionControl = HasAnyPermissions
     }
 }

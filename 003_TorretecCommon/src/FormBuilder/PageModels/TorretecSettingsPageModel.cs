@@ -2,6 +2,7 @@ namespace Torretec.Common.FormBuilder.PageModels
 {
     using System;
     using System.Collections.Generic;
+    using System.Collections.ObjectModel;
     using System.Linq;
     using System.Threading.Tasks;
     using System.Windows.Input;
@@ -585,6 +586,41 @@ namespace Torretec.Common.FormBuilder.PageModels
                 this.reloadPending = value;
                 this.RaisePropertyChanged("ReloadPending");
             }
+        }
+
+        private Dictionary<string, Func<object, Task<bool>>> customValidations = new Dictionary<string, Func<object, Task<bool>>>();
+
+        /// <summary>
+        /// Extra checks controls register to run before saving, keyed by control.
+        /// </summary>
+        public Dictionary<string, Func<object, Task<bool>>> CustomValidations
+        {
+            get
+            {
+                return this.customValidations;
+            }
+
+            set
+            {
+                if (object.Equals(this.customValidations, value))
+                {
+                    return;
+                }
+
+                this.customValidations = value;
+                this.RaisePropertyChanged("CustomValidations");
+            }
+        }
+
+        /// <summary>
+        /// Takes the loaded values as the baseline of the form and starts with no dirty controls.
+        /// </summary>
+        public void SetupControlValues()
+        {
+            InitialControlValues = new Dictionary<string, object>();
+            foreach (var controlValue in ControlValues)
+                InitialControlValues.Add(controlValue.Key, controlValue.Value);
+            DirtyControls = new List<string>();
         }
 
         public event EventHandler<ReverseInitArgs> OnReverseInit;

@@ -143,5 +143,20 @@ namespace Torretec.Common.Formbuiler.Controls
             }
         }
         #endregion
+
+        /// <summary>
+        /// Fades from one colour to another over length milliseconds, handing each step to callback.
+        /// </summary>
+        Task<bool> ColorTo(Color fromColor, Color toColor, Action<Color> callback, uint length = 250, Easing easing = null)
+        {
+            var done = new TaskCompletionSource<bool>();
+            new Animation(t => callback(Color.FromRgba(
+                    fromColor.R + t * (toColor.R - fromColor.R),
+                    fromColor.G + t * (toColor.G - fromColor.G),
+                    fromColor.B + t * (toColor.B - fromColor.B),
+                    fromColor.A + t * (toColor.A - fromColor.A))))
+                .Commit(this, nameof(ColorTo), 16, length, easing, (v, cancelled) => done.SetResult(cancelled));
+            return done.Task;
+        }
     }
 }

@@ -56,7 +56,7 @@ namespace Torretec.Common.Formbuiler.Controls
             txtEntry.SetBinding(MaterialButtonPicker.IsCheckedProperty, control.BindingProperty, mode: BindingMode.TwoWay);
             // The control shows or hides through the context's ControlVisibility entry keyed by
             // its own id, the same map the inner controls are registered in.
-            SetBinding(IsVisibleProperty, $"ControlVisibility[{control.BindingControlId}]", mode: BindingMode.TwoWay);
+            this.SetBinding(IsVisibleProperty, $"ControlVisibility[{control.BindingControlId}]", mode: BindingMode.TwoWay);
             txtEntry.Label = control.Text;
             txtEntry.SetBinding(BaseMaterialContentView.ValidationMessageProperty, control.ValidationMessageBindingProperty, mode: BindingMode.TwoWay);
             TorretecControl = control;

@@ -31,7 +31,7 @@ namespace Torretec.Common.Formbuiler.Controls
                 context.DirtyControls.Add(control.BindingControlId);
             };
             datePicker.SetBinding(MaterialDatePicker.DateProperty, control.BindingProperty, mode: BindingMode.TwoWay);
-            SetBinding(IsVisibleProperty, $"ControlVisibility[{control.BindingControlId}]", mode: BindingMode.TwoWay);
+            this.SetBinding(IsVisibleProperty, $"ControlVisibility[{control.BindingControlId}]", mode: BindingMode.TwoWay);
 
             datePicker.Label = control.Text;
             // A missing required flag counts as not required.

@@ -31,7 +31,7 @@ namespace Torretec.Common.Formbuiler.Controls
             };
             // Visibility follows the context's ControlVisibility entry keyed by BindingControlId,
             // so BindingContext must already be the context when this binding is made.
-            SetBinding(IsVisibleProperty, $"ControlVisibility[{control.BindingControlId}]");
+            this.SetBinding(IsVisibleProperty, $"ControlVisibility[{control.BindingControlId}]");
 
             // Only one of the two labels is set: the plain label when the material label is turned
             // off, otherwise the floating one.

@@ -37,7 +37,7 @@ namespace Torretec.Common.Formbuiler.Controls
             }
             IsDisabledChange(control.IsDisabled ?? false);
             // Visibility follows the context's ControlVisibility entry for this BindingControlId.
-            SetBinding(IsVisibleProperty, $"ControlVisibility[{control.BindingControlId}]");
+            this.SetBinding(IsVisibleProperty, $"ControlVisibility[{control.BindingControlId}]");
 
             if (control.DisableMaterialLabel == true)
             {

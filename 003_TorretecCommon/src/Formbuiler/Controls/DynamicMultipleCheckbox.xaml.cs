@@ -241,17 +241,17 @@ namespace Torretec.Common.Formbuiler.Controls
             // With separate bindings each checkbox binds on its own, so the shared selection list
             // is left unbound.
             if (control.LookupSetup?.LookupsHasSeperateBindings != true)
-                SetBinding(SelectedIdsProperty, control.BindingProperty ?? "", BindingMode.TwoWay);
+                this.SetBinding(SelectedIdsProperty, control.BindingProperty ?? "", BindingMode.TwoWay);
             // Visibility comes from the form's ControlVisibility map, keyed by this control's
             // BindingControlId.
-            SetBinding(IsVisibleProperty, $"ControlVisibility[{control.BindingControlId}]", BindingMode.TwoWay);
+            this.SetBinding(IsVisibleProperty, $"ControlVisibility[{control.BindingControlId}]", BindingMode.TwoWay);
             lbl.Text = control.Text;
             // A null IsRequired counts as not required.
             IsRequired = control.IsRequired == true;
             // These bindings replace the ones declared in XAML, so the message is read from the
             // form context through ValidationMessageBindingProperty.
             lblValidation.SetBinding(IsVisibleProperty, control.ValidationMessageBindingProperty, converter: new InverseNullOrEmptyConverter());
-            lblValidation.SetBinding(Label.TextProperty, control.ValidationMessageBindingProperty, BindingMode.TwoWay);
+            lblValidation.SetBinding(Xamarin.Forms.Label.TextProperty, control.ValidationMessageBindingProperty, BindingMode.TwoWay);
 
             // The order matters here. SelectedIds was bound above while ControlLookups was still
             // null, so its change handler returned early. Assigning the copied list now builds the

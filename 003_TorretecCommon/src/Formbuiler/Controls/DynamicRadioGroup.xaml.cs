@@ -44,7 +44,7 @@ namespace Torretec.Common.Formbuiler.Controls
 
             // Visibility follows the context's ControlVisibility entry for this field's
             // BindingControlId, so hiding that entry hides the whole group.
-            SetBinding(IsVisibleProperty, "ControlVisibility[" + control.BindingControlId + "]", BindingMode.TwoWay);
+            this.SetBinding(IsVisibleProperty, "ControlVisibility[" + control.BindingControlId + "]", BindingMode.TwoWay);
 
             _picker.SetBinding(MaterialRadioGroup.SelectedGuidValueProperty, control.BindingProperty, BindingMode.TwoWay);
             _picker.OnItemClick += _picker_OnItemClick;

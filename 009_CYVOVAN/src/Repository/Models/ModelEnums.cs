@@ -10,7 +10,8 @@ namespace Repository.Models
         DateTime = 2,
         Bool = 3,
         Int = 4,
-        Double = 5
+        Double = 5,
+        GuidT = 6
     }
 
     /// <summary>
@@ -21,6 +22,14 @@ namespace Repository.Models
         Contains = 1,
         Equals = 2,
         GreaterThanOrEqual = 3,
-        LessThanOrEqual = 4
+        LessThanOrEqual = 4,
+        AndAlso = 5
+    }
+
+    public enum WhereFilterType : byte
+    {
+        Equals = 1,
+        Contains = 2,
+        And = 3
     }
 }

@@ -8,6 +8,7 @@ using Rg.Plugins.Popup.Pages;
 using Repository.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Xamarin.Forms.Xaml;
 using ZXing;
 using ZXing.Mobile;
 using ZXing.Net.Mobile.Forms;
@@ -15,6 +16,7 @@ using BarcodeFormat = ZXing.BarcodeFormat;
 
 namespace DorveLor.Core.Views.Popup
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ScanQRCodePopup : PopupPage
     {
         /// <summary>

@@ -12,7 +12,6 @@ using Xamarin.Forms.Xaml;
 namespace Torretec.Common.Formbuiler.CustomControls.Material
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("FormBuilder\\CustomControls\\Material\\MaterialProfilePicture.xaml")]
     public partial class MaterialProfilePicture : BaseMaterialContentView
     {
         private IMediaProvider _photoProvider;

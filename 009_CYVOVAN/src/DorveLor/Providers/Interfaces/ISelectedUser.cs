@@ -54,5 +54,10 @@ namespace DorveLor.Providers.Interfaces
         event EventHandler? OnBannersUpdated;
 
         void UpdateBannerNotification();
+
+        /// <summary>
+        /// The record the user is working on (for example the medicine being edited); null when none.
+        /// </summary>
+        object Data { get; set; }
     }
 }

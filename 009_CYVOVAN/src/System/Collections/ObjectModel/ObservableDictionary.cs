@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Linq;
 
 namespace System.Collections.ObjectModel
 {
@@ -8,7 +10,7 @@ namespace System.Collections.ObjectModel
     /// Keeps a dictionary and raises CollectionChanged for single adds and replacements of existing
     /// keys. Bulk and Silent adds raise no event.
     /// </summary>
-    public class ObservableDictionary<T1, T2>
+    public class ObservableDictionary<T1, T2> : IEnumerable<KeyValuePair<T1, T2>>, INotifyPropertyChanged
     {
         Dictionary<T1, T2> _baseDictionary;
 
@@ -22,6 +24,16 @@ namespace System.Collections.ObjectModel
         }
 
         public event NotifyCollectionChangedEventHandler? CollectionChanged;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// Named "Item[key]", as bindings to the indexer expect.
+        /// </summary>
+        protected void OnItemChanged(T1 key)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Item[" + key + "]"));
+        }
 
         /// <summary>
         /// Throws on the first key already present, but keys copied before that stay added. Raises
@@ -46,7 +58,10 @@ namespace System.Collections.ObjectModel
             if (ContainsKey(key))
                 this[key] = value;
             else
+            {
                 _baseDictionary.Add(key, value);
+                OnItemChanged(key);
+            }
 
             if (CollectionChanged != null)
                 CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, value));
@@ -74,6 +89,37 @@ namespace System.Collections.ObjectModel
             return _baseDictionary.ContainsKey(key);
         }
 
+        public bool Remove(T1 key)
+        {
+            T2 oldValue;
+            if (!_baseDictionary.TryGetValue(key, out oldValue))
+                return false;
+            _baseDictionary.Remove(key);
+            if (CollectionChanged != null)
+                CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, oldValue));
+            OnItemChanged(key);
+            return true;
+        }
+
+        /// <summary>
+        /// Runs over a copy of the keys, so the action may set values through the indexer.
+        /// </summary>
+        public void ForEach(Action<T1, T2> action)
+        {
+            foreach (var key in _baseDictionary.Keys.ToList())
+                action(key, _baseDictionary[key]);
+        }
+
+        public IEnumerator<KeyValuePair<T1, T2>> GetEnumerator()
+        {
+            return _baseDictionary.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+
         /// <summary>
         /// Reading a missing key throws KeyNotFoundException.
         /// </summary>
@@ -93,6 +139,7 @@ namespace System.Collections.ObjectModel
                     _baseDictionary[key] = value;
                     if (CollectionChanged != null)
                         CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, value, oldValue));
+                    OnItemChanged(key);
                 }
             }
         }

@@ -28,7 +28,7 @@ namespace DorveLor.Core.Controls.Models.Custom
         public static Dictionary<int, DateTime?> DisplayingErrorNotifications { get; set; } = new Dictionary<int, DateTime?>();
 
         //ip address of windows machine hosting printers
-        public string IPAddress { get; set; } = "192.168.1.101";
+        public string IPAddress { get; set; } = Environment.GetEnvironmentVariable("DORVELOR_SERVER") is string server ? new Uri(server).Host : "192.168.1.101";
         //printers share name DCMWL
         public string ShareName { get; set; } = "DCMWL";
         //printers share name PATINFBUP

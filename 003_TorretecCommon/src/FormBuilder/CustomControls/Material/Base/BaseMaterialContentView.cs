@@ -2,6 +2,7 @@ using Acr.UserDialogs;
 using Torretec.Common.Models.Interfaces;
 using FreshTinyIoC;
 using Xamarin.Forms;
+using System.Collections.ObjectModel;
 
 namespace Torretec.Common.FormBuilder.CustomControls.Material.Base
 {

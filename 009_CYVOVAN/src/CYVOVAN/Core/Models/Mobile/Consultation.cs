@@ -113,6 +113,11 @@ namespace CYVOVAN.Core.Models.Mobile
 
         public Guid? ConsultationTypeId { get; set; }
 
+        /// <summary>
+        /// The consultation this one follows up; null for a main consultation.
+        /// </summary>
+        public Guid? MainConsultationId { get; set; }
+
         public Guid AppId { get; set; }
 
         public Guid? MedicalAidId { get; set; }

@@ -29,6 +29,15 @@ namespace CYVOVAN.Core.Models.Mobile
         public string MobileNavIcon { get; set; }
         public string GroupLabel { get; set; }
         public bool ServerCreated { get; set; }
+        public int? StatusTypeId { get; set; }
+        public Guid? ProjectId { get; set; }
+        public Guid? ConsultationTypeId { get; set; }
+
+        /// <summary>
+        /// Lookup group whose values cascade from consultation types; not stored.
+        /// </summary>
+        [SQLite.Ignore]
+        public QuestionnaireLookupGroup QuestionnaireGroupLookupType { get; set; }
 
         /// <summary>
         /// CascadeOperation.All on every list here: a cascading insert or delete of this type also

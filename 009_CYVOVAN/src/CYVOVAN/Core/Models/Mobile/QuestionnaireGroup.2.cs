@@ -422,8 +422,8 @@ namespace CYVOVAN.Core.Models.Mobile
                 if (patientId.HasValue)
                 {
                     var answer = await _repo.Database.Table<QuestionnaireGroupAnswer>()
-                                    .Where(o => o.PatientId == patientId && o.QuestionnaireGroupId == dependantGroupId)
-                                    .OrderByDescending(o => o.DateCreatedUtc).FirstOrDefaultAsync();
+                                    .Where(o => o.PartyId == patientId && o.QuestionnaireGroupId == dependantGroupId)
+                                    .OrderByDescending(o => o.Datestamp).FirstOrDefaultAsync();
                     if (answer != null)
                     {
                         // Item answers are filled in from their own table only when the row came

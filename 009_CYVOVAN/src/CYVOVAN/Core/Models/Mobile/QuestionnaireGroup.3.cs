@@ -13,7 +13,7 @@ namespace CYVOVAN.Core.Models.Mobile
     /// One row per questionnaire group, keyed by Guid and looked up by QuestionnaireCategoryId
     /// through the index.
     /// </summary>
-    public class QuestionnaireGroup : Torretec.Interfaces.IGuidPrimaryKey, Torretec.Interfaces.ISyncTable
+    public partial class QuestionnaireGroup : Torretec.Interfaces.IGuidPrimaryKey, Torretec.Interfaces.ISyncTable
     {
         public static void SetCustomIcons(List<HomeItem> consultationTypes)
         {

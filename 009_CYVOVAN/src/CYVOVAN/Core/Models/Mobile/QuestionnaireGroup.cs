@@ -370,7 +370,7 @@ namespace CYVOVAN.Core.Models.Mobile
                         if (val == Guid.Empty.ToString())
                         {
                             var cons = await _repo.Database.FindAsync<ConsultationType>(o => o.StatusTypeId == 12);
-                            if (cons != null) return cons.Id.ToString();
+                            if (cons != null) return new ControlLookup(cons.Id.ToString(), cons.Name);
                         }
                         return null;
                     },

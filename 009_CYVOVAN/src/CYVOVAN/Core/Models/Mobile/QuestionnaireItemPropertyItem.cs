@@ -23,6 +23,8 @@ namespace CYVOVAN.Core.Models.Mobile
         public byte Status { get; set; }
         public DateTime Datestamp { get; set; }
         public string ChangedBy { get; set; }
+        public string Name { get; set; }
+        public string Message { get; set; }
         [Indexed]
         public Guid QuestionnaireItemId { get; set; }
         public Guid? QuestionnaireLookupGroupId { get; set; }

@@ -1,0 +1,8 @@
+namespace Repository
+{
+    public enum ActioningState
+    {
+        other = 0,
+        error = 1
+    }
+}

@@ -1,0 +1,7 @@
+namespace Repository
+{
+    public enum BookingStates
+    {
+        Completed = 1
+    }
+}

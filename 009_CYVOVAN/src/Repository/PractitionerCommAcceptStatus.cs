@@ -1,0 +1,8 @@
+namespace Repository
+{
+    public enum PractitionerCommAcceptStatus
+    {
+        PractitionerDroppedOut = 1,
+        TimeOut = 2
+    }
+}

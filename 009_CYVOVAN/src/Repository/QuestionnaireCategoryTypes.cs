@@ -1,0 +1,7 @@
+namespace Repository
+{
+    public enum QuestionnaireCategoryTypes
+    {
+        Patient = 4
+    }
+}

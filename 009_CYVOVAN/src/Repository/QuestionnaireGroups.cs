@@ -1,0 +1,7 @@
+namespace Repository
+{
+    public class QuestionnaireGroups
+    {
+        public string Title { get; set; }
+    }
+}

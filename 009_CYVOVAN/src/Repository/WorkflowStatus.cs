@@ -1,0 +1,24 @@
+namespace Repository
+{
+    /// <summary>
+    /// Consultation status ids as compared with WorkFlowId/StatusId. Completed (8) and Cancelled (9)
+    /// match WorkFlows; the other numbers are only kept distinct.
+    /// </summary>
+    public enum WorkflowStatus
+    {
+        Pending = 1,
+        Waiting = 2,
+        WaitingForPractitioner = 3,
+        VideoCall = 4,
+        RequestPractitioner = 5,
+        Queued = 6,
+        CheckedIn = 7,
+        Completed = 8,
+        Cancelled = 9,
+        Declined = 10,
+        ActionRequired = 11,
+        WorkListComplete = 12,
+        WorkListCancelled = 13,
+        VaccinationSearchCreate = 14
+    }
+}

@@ -1,0 +1,8 @@
+namespace Repository
+{
+    public enum WorkflowType
+    {
+        ConsultationCompleted = 1,
+        FlaggedForVirtualConsultation = 2
+    }
+}

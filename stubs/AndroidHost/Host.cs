@@ -1,0 +1,144 @@
+// The launcher: does Android's part for the app (application, then the launch activity through its lifecycle) and works its screens from typed commands.
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+using Xamarin.Forms.Platform.Android;
+
+namespace AndroidHost
+{
+    public class Host
+    {
+        public Activity Activity { get; private set; }
+
+        public async Task StartAsync(Intent launch = null)
+        {
+            if (!MainLoop.IsRunning) MainLoop.Start();
+            Layers.Join();
+            await MainLoop.InvokeAsync(() =>
+            {
+                ActivityThread.StartApplication(typeof(DorveLor.Droid.MainApplication));
+                Activity = ActivityThread.Launch(typeof(DorveLor.Droid.MainActivity), launch ?? new Intent("android.intent.action.MAIN"));
+            });
+            await Settle();
+        }
+
+        // Waits until the main loop has nothing left to do for a moment.
+        public static async Task Settle(int quietMs = 300, int maxMs = 15000)
+        {
+            var quiet = 0;
+            for (var waited = 0; waited < maxMs && quiet < quietMs; waited += 50)
+            {
+                await Task.Delay(50);
+                quiet = MainLoop.Pending == 0 ? quiet + 50 : 0;
+            }
+        }
+
+        public static async Task<bool> WaitFor(Func<Screen, bool> condition, int maxMs = 30000)
+        {
+            for (var waited = 0; waited < maxMs; waited += 100)
+            {
+                if (condition(await Capture())) return true;
+                await Task.Delay(100);
+            }
+            return false;
+        }
+
+        public static Task<Screen> Capture() => MainLoop.InvokeAsync(Screen.Capture);
+
+        // Runs one command on the main thread; answers with the screen after it, or null to quit.
+        public async Task<string> Command(string line)
+        {
+            var words = Split(line);
+            if (words.Length == 0) return (await Capture()).Render();
+            var verb = words[0].ToLowerInvariant();
+            string error = null;
+            switch (verb)
+            {
+                case "quit":
+                    return null;
+                case "screen":
+                    break;
+                case "back":
+                    await MainLoop.InvokeAsync(() => ActivityThread.BackPressed(Activity));
+                    break;
+                case "tap":
+                    error = await Act(words, 2, (s, w) => s.Find(w[1], i => i.Tap != null)?.Tap);
+                    break;
+                case "type":
+                    error = await Act(words, 3, (s, w) => { var f = Field(s, w[1], i => i.Type != null); return f == null ? null : () => f.Type(w[2]); });
+                    break;
+                case "pick":
+                    error = await Act(words, 3, (s, w) => { var f = Field(s, w[1], i => i.Pick != null); return f == null ? null : () => f.Pick(w[2]); });
+                    break;
+                case "answer":
+                    error = await Act(words, 2, (s, w) => Answer(w[1]));
+                    break;
+                default:
+                    var device = Devices.FirstOrDefault(d => d.verb == verb);
+                    if (device.run == null) error = "commands: screen, tap <text>, type <field> <text>, pick <field> <item>, back, answer <text>, quit" + string.Concat(Devices.Select(d => ", " + d.verb + " " + d.usage));
+                    else await MainLoop.InvokeAsync(() => device.run(words.Skip(1).ToArray()));
+                    break;
+            }
+            if (Activity.IsFinishing) return null;
+            await Settle();
+            var screen = (await Capture()).Render();
+            return error == null ? screen : error + Environment.NewLine + screen;
+        }
+
+        // Commands for the device stand-ins (a photo file, a position, a push ...), added where those stand-ins are joined.
+        public static System.Collections.Generic.List<(string verb, string usage, Action<string[]> run)> Devices { get; } = new System.Collections.Generic.List<(string, string, Action<string[]>)>();
+
+        // Answers for open dialogs, first the dialog library's, then Forms' own.
+        public static System.Collections.Generic.List<Func<string, bool>> Answerers { get; } = new System.Collections.Generic.List<Func<string, bool>>();
+
+        static Action Answer(string answer) => () =>
+        {
+            if (!Answerers.Any(a => a(answer))) HostScreen.Answer(answer);
+        };
+
+        static Screen.Item Field(Screen screen, string name, Func<Screen.Item, bool> can)
+        {
+            var found = screen.Find(name, can);
+            if (found != null) return found;
+            var label = screen.Find(name, i => i.Kind == null);
+            if (label == null) return null;
+            return screen.Items.Skip(screen.Items.IndexOf(label) + 1).FirstOrDefault(can);
+        }
+
+        static async Task<string> Act(string[] words, int count, Func<Screen, string[], Action> find)
+        {
+            if (words.Length < count) return $"{words[0]} needs {count - 1} argument(s)";
+            if (words.Length > count) words = words.Take(count - 1).Append(string.Join(" ", words.Skip(count - 1))).ToArray();
+            return await MainLoop.InvokeAsync(() =>
+            {
+                var action = find(Screen.Capture(), words);
+                if (action == null) return $"nothing on the screen matches '{words[1]}'";
+                action();
+                return null;
+            });
+        }
+
+        // Words split on spaces; "quoted words" stay together.
+        static string[] Split(string line)
+        {
+            var parts = new System.Collections.Generic.List<string>();
+            var current = new System.Text.StringBuilder();
+            var quoted = false;
+            foreach (var c in line.Trim())
+            {
+                if (c == '"') { quoted = !quoted; continue; }
+                if (c == ' ' && !quoted)
+                {
+                    if (current.Length > 0) parts.Add(current.ToString());
+                    current.Clear();
+                    continue;
+                }
+                current.Append(c);
+            }
+            if (current.Length > 0) parts.Add(current.ToString());
+            return parts.ToArray();
+        }
+    }
+}
