@@ -76,7 +76,7 @@ namespace SQLiteNetExtensions.Extensions
         {
             var t = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
             if (value != null && !t.IsInstanceOfType(value))
-                value = t == typeof(Guid) ? Guid.Parse(value.ToString()) : Convert.ChangeType(value, t);
+                value = t == typeof(Guid) ? Guid.Parse(value.ToString()) : t == typeof(string) ? value.ToString() : Convert.ChangeType(value, t);
             if (value == null && p.PropertyType.IsValueType && Nullable.GetUnderlyingType(p.PropertyType) == null)
                 value = Activator.CreateInstance(p.PropertyType);
             p.SetValue(target, value);

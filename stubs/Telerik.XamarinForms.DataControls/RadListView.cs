@@ -16,9 +16,9 @@ namespace Telerik.XamarinForms.DataControls
     public class RadListView : ContentView
     {
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(RadListView), null, propertyChanged: (b, o, n) => ((RadListView)b).OnItemsSourceChanged(o as IEnumerable, n as IEnumerable));
-        public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(RadListView), null, propertyChanged: Rebuild);
-        public static readonly BindableProperty ItemTemplateSelectorProperty = BindableProperty.Create(nameof(ItemTemplateSelector), typeof(DataTemplateSelector), typeof(RadListView), null, propertyChanged: Rebuild);
-        public static readonly BindableProperty GroupHeaderTemplateProperty = BindableProperty.Create(nameof(GroupHeaderTemplate), typeof(DataTemplate), typeof(RadListView), null, propertyChanged: Rebuild);
+        public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(RadListView), null, propertyChanged: RebuildViews);
+        public static readonly BindableProperty ItemTemplateSelectorProperty = BindableProperty.Create(nameof(ItemTemplateSelector), typeof(DataTemplateSelector), typeof(RadListView), null, propertyChanged: RebuildViews);
+        public static readonly BindableProperty GroupHeaderTemplateProperty = BindableProperty.Create(nameof(GroupHeaderTemplate), typeof(DataTemplate), typeof(RadListView), null, propertyChanged: RebuildViews);
         public static readonly BindableProperty HeaderTemplateProperty = BindableProperty.Create(nameof(HeaderTemplate), typeof(DataTemplate), typeof(RadListView), null, propertyChanged: Rebuild);
         public static readonly BindableProperty FooterTemplateProperty = BindableProperty.Create(nameof(FooterTemplate), typeof(DataTemplate), typeof(RadListView), null, propertyChanged: Rebuild);
         public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(RadListView), null, BindingMode.TwoWay);
@@ -29,8 +29,8 @@ namespace Telerik.XamarinForms.DataControls
         public static readonly BindableProperty LoadOnDemandBufferItemsCountProperty = BindableProperty.Create(nameof(LoadOnDemandBufferItemsCount), typeof(int), typeof(RadListView), 10);
         public static readonly BindableProperty LoadOnDemandModeProperty = BindableProperty.Create(nameof(LoadOnDemandMode), typeof(LoadOnDemandMode), typeof(RadListView), LoadOnDemandMode.Manual);
         public static readonly BindableProperty SortDescriptorsProperty = BindableProperty.Create(nameof(SortDescriptors), typeof(IList), typeof(RadListView), null, BindingMode.OneWayToSource, defaultValueCreator: b => ((RadListView)b).sortDescriptors);
-        public static readonly BindableProperty ItemStyleProperty = BindableProperty.Create(nameof(ItemStyle), typeof(ListViewItemStyle), typeof(RadListView), null, propertyChanged: Rebuild);
-        public static readonly BindableProperty LayoutDefinitionProperty = BindableProperty.Create(nameof(LayoutDefinition), typeof(LayoutBase), typeof(RadListView), null, propertyChanged: Rebuild);
+        public static readonly BindableProperty ItemStyleProperty = BindableProperty.Create(nameof(ItemStyle), typeof(ListViewItemStyle), typeof(RadListView), null, propertyChanged: RebuildViews);
+        public static readonly BindableProperty LayoutDefinitionProperty = BindableProperty.Create(nameof(LayoutDefinition), typeof(LayoutBase), typeof(RadListView), null, propertyChanged: RebuildViews);
 
         readonly SortDescriptorList sortDescriptors = new SortDescriptorList();
         readonly Dictionary<object, GroupHeaderContext> groupContexts = new Dictionary<object, GroupHeaderContext>();
@@ -39,6 +39,9 @@ namespace Telerik.XamarinForms.DataControls
         readonly ScrollView scrollView = new ScrollView();
         List<object> visibleItems = new List<object>();
         List<GroupHeaderContext> groups = new List<GroupHeaderContext>();
+        // Views already made for items and group headers, reused when the list is rebuilt.
+        Dictionary<object, View> itemViews = new Dictionary<object, View>();
+        Dictionary<object, View> usedViews = new Dictionary<object, View>();
         bool syncingRefresh;
         bool nativeLoaded;
 
@@ -97,6 +100,13 @@ namespace Telerik.XamarinForms.DataControls
         }
 
         static void Rebuild(BindableObject bindable, object oldValue, object newValue) => ((RadListView)bindable).Refresh();
+
+        static void RebuildViews(BindableObject bindable, object oldValue, object newValue)
+        {
+            var list = (RadListView)bindable;
+            list.itemViews.Clear();
+            list.Refresh();
+        }
 
         void OnItemsSourceChanged(IEnumerable oldValue, IEnumerable newValue)
         {
@@ -173,6 +183,12 @@ namespace Telerik.XamarinForms.DataControls
         {
             var layout = LayoutDefinition;
             var horizontal = (layout as ListViewLinearLayout)?.Orientation == StackOrientation.Horizontal;
+            usedViews = new Dictionary<object, View>();
+            if (scrollView.Content is StackLayout oldRows)
+            {
+                foreach (var grid in oldRows.Children.OfType<Grid>()) grid.Children.Clear();
+                oldRows.Children.Clear();
+            }
             var rows = new StackLayout { Spacing = layout?.VerticalItemSpacing ?? 0, Orientation = horizontal ? StackOrientation.Horizontal : StackOrientation.Vertical };
             if (horizontal) rows.Spacing = layout.HorizontalItemSpacing;
 
@@ -193,6 +209,8 @@ namespace Telerik.XamarinForms.DataControls
                 rows.Children.Add(new Button { Text = "Load more", Command = new Command(async () => await onDemand.LoadMoreAsync()) });
 
             if (FooterTemplate != null) rows.Children.Add(CreateView(FooterTemplate, BindingContext));
+
+            itemViews = usedViews;
 
             scrollView.Orientation = horizontal ? ScrollOrientation.Horizontal : ScrollOrientation.Vertical;
             scrollView.Content = rows;
@@ -229,6 +247,12 @@ namespace Telerik.XamarinForms.DataControls
 
         View CreateItemView(object item)
         {
+            if (item != null && itemViews.TryGetValue(item, out var cached) && !usedViews.ContainsKey(item))
+            {
+                Detach(cached);
+                usedViews[item] = cached;
+                return cached;
+            }
             var template = ItemTemplateSelector?.SelectTemplate(item, this) ?? ItemTemplate;
             var view = template != null ? CreateView(template, item) : new Label { Text = item?.ToString() };
             view.BindingContext = item;
@@ -240,14 +264,27 @@ namespace Telerik.XamarinForms.DataControls
                 else view.HeightRequest = LayoutDefinition.ItemLength;
             }
             view.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => OnItemTapped(item)) });
+            if (item != null && !usedViews.ContainsKey(item)) usedViews[item] = view;
             return view;
+        }
+
+        static void Detach(View view)
+        {
+            if (view.Parent is Layout<View> parent) parent.Children.Remove(view);
         }
 
         View CreateGroupHeader(GroupHeaderContext group)
         {
+            if (itemViews.TryGetValue(group, out var cached) && !usedViews.ContainsKey(group))
+            {
+                Detach(cached);
+                usedViews[group] = cached;
+                return cached;
+            }
             var view = GroupHeaderTemplate != null ? CreateView(GroupHeaderTemplate, group) : new Label { Text = group.GroupName };
             view.BindingContext = group;
             view.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => OnGroupHeaderTapped(group)) });
+            usedViews[group] = view;
             return view;
         }
 

@@ -176,6 +176,11 @@ namespace DorveLor.Bootstrap
                     ConsultationBatchTypeQAProcess,
                     WorkflowPreRequisite>();
 
+                await db.CreateTablesAsync<
+                    Core.PageModels.Appointment.BookingTimeSlot,
+                    Core.PageModels.Appointment.UserAvailability,
+                    Core.Models.BannerInfo>();
+
                 // A sync action left busy by a run that was cut short would otherwise stay busy;
                 // clearing the flag here lets the sync provider pick it up again.
                 var downloading = await db.Table<Torretec.Common.Sync.SyncAction>().Where(o => o.IsBusy).ToListAsync();

@@ -1,4 +1,5 @@
 using FreshMvvm;
+using DorveLor.Core.PageModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

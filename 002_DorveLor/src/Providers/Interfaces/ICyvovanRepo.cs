@@ -1,6 +1,7 @@
 using CYVOVAN.Core.Models.Mobile;
 using Repository.Models;
 using System;
+using System.Linq.Expressions;
 using System.Threading.Tasks;
 
 namespace DorveLor.Providers.Interfaces
@@ -18,5 +19,10 @@ namespace DorveLor.Providers.Interfaces
         /// specific consultation is wanted.
         /// </summary>
         Task<Tuple<Consultation, bool>> SetupConsultation(ISelectedUser _selectedUser, bool NavigatedExternallyForFiles = false, Guid? overrideConsultationId = null);
+
+        /// <summary>
+        /// Updates the stored rows matching where with update, or a new row when none matches.
+        /// </summary>
+        Task<bool> AdvancedUpsert<T>(Expression<Func<T, bool>> where, Func<T, Task> update) where T : new();
     }
 }
