@@ -9,6 +9,32 @@ namespace DorveLor.Droid {
 	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "1.0.0.0")]
 	public partial class Resource {
 		
+		public class Layout {
+			
+			public const int Tabbar = 2131492960;
+			
+			public const int Toolbar = 2131492961;
+			
+			static Layout() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Layout() {
+			}
+		}
+		
+		public class Style {
+			
+			public const int splashscreen = 2131820947;
+			
+			static Style() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Style() {
+			}
+		}
+		
 		public class String {
 			
 			public const int abc_action_bar_home_description = 2131755010;

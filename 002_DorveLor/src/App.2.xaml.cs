@@ -41,7 +41,7 @@ namespace DorveLor
         /// Item2 whether initial sync is complete. Both are false when there are no credentials,
         /// and then nothing else runs.
         /// </summary>
-        async Task<Tuple<bool, bool>> SetupBackgroundTasks()
+        internal async Task<Tuple<bool, bool>> SetupBackgroundTasks()
         {
             var credsExist = await _creds.DoCredentialsExist();
             var sync = false;
@@ -110,6 +110,21 @@ namespace DorveLor
                     }
                 };
             });
+        }
+
+        /// <summary>
+        /// One button-bar entry: the item's icon above its page header, bound to the
+        /// NavigationItemModel the bar inflates it for.
+        /// </summary>
+        private static View CreateBottomBarItemView()
+        {
+            var image = new Image { Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, HeightRequest = 30, WidthRequest = 30 };
+            image.SetBinding(Image.SourceProperty, "ButtonBarImageSource");
+
+            var label = new Label { TextColor = (Color)Current.Resources["PrimaryColor"], FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)), HorizontalTextAlignment = TextAlignment.Center };
+            label.SetBinding(Label.TextProperty, "PageHeader");
+
+            return new StackLayout { HorizontalOptions = LayoutOptions.CenterAndExpand, Children = { image, label } };
         }
 
         private static ControlTemplate CreateBottomBarTemplate()

@@ -14,7 +14,6 @@ using SQLite;
 
 namespace DorveLor
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class App : Application
     {
         internal DataTemplate CreatePageHeaderTemplate()

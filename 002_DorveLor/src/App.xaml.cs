@@ -28,6 +28,7 @@ using DorveLor.Core.PageModels;
 using DorveLor.Providers.Interfaces;
 using DorveLor.Bootstrap;
 using DorveLor.Bootstrap.Constants;
+using Constants = DorveLor.Bootstrap.Constants.Constants;
 using ZXing.Client.Result;
 using DorveLor.Core.Controls.Models;
 using DLToolkit;
@@ -66,6 +67,8 @@ namespace DorveLor
         private IWebApiComms _comms;
 
         public static ISyncDataProvider<SyncAction> ResolveSyncManager() => FreshIOC.Container.Resolve<ISyncDataProvider<SyncAction>>();
+
+        public static ISelectedUser PatientCredentials => FreshIOC.Container.Resolve<ISelectedUser>();
         #endregion
 
         #region App Setup
@@ -81,6 +84,7 @@ namespace DorveLor
 
             //Initialise ComponentBuilder for the project
             InitializeComponent();
+            Resources["PageWithNavBarTemplate"] = CreateBottomBarTemplate();
 
             // With no stored preference, this defaults to true.
             UseWSO2 = Xamarin.Essentials.Preferences.Get("UserWSO2", true);
@@ -143,6 +147,7 @@ namespace DorveLor
             // config and does not call SetThemeColors. The XAML colours stay unless one of the
             // flags below is set.
             InitializeComponent();
+            Resources["PageWithNavBarTemplate"] = CreateBottomBarTemplate();
 
             if (Constants.CurrentAppConfigEnvironment.IsFendabex)
             {

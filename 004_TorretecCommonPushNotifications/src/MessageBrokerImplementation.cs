@@ -1,5 +1,4 @@
 using Torretec.Common.Helpers;
-using Torretec.Common.PushNotifications.Models;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
 using Plugin.FirebasePushNotification;

@@ -2,7 +2,6 @@ using System;
 using Android.App;
 using Android.Content;
 using Torretec.Interfaces;
-using Pridevia.PeachPayment.Android;
 using Com.Oppwa.Mobile.Connect.Checkout.Meta;
 using System.Collections.Generic;
 using Com.Oppwa.Mobile.Connect.Provider.Connect;

@@ -1,4 +1,4 @@
-// Stand-in for the Android platform types (Android.App, Android.Content, Android.OS, Android.Views, Android.Util) that the app's Android head calls.
+// Stand-in for the Android platform types (Android.App, Android.Content, Android.OS, Android.Views, Android.Util, Android.Widget, Android.Renderscripts) that the app's Android head calls.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -53,7 +53,14 @@ namespace Android.Content
             return this;
         }
 
+        public Intent PutExtra(string name, IParcelable value)
+        {
+            (Extras ??= new Bundle()).PutParcelable(name, value);
+            return this;
+        }
+
         public string GetStringExtra(string name) => Extras?.GetString(name);
+        public IParcelable GetParcelableExtra(string name) => Extras?.GetParcelable(name);
     }
 
     public class Context : Java.Lang.Object
@@ -157,10 +164,15 @@ namespace Android.OS
     public class Bundle : Java.Lang.Object
     {
         readonly Dictionary<string, string> values = new Dictionary<string, string>();
-        public ICollection<string> KeySet() => values.Keys.ToList();
+        readonly Dictionary<string, IParcelable> parcelables = new Dictionary<string, IParcelable>();
+        public ICollection<string> KeySet() => values.Keys.Concat(parcelables.Keys).ToList();
         public string GetString(string key) => values.TryGetValue(key, out var value) ? value : null;
         public void PutString(string key, string value) => values[key] = value;
+        public IParcelable GetParcelable(string key) => parcelables.TryGetValue(key, out var value) ? value : null;
+        public void PutParcelable(string key, IParcelable value) => parcelables[key] = value;
     }
+
+    public interface IParcelable { }
 
     public interface IBinder { }
 
@@ -195,6 +207,18 @@ namespace Android.Views
             return true;
         }
     }
+}
+
+namespace Android.Widget
+{
+    // The app's Android head imports this namespace and uses nothing from it.
+    static class NamespaceMarker { }
+}
+
+namespace Android.Renderscripts
+{
+    // The app's Android head imports this namespace and uses nothing from it.
+    static class NamespaceMarker { }
 }
 
 namespace Android.Util

@@ -25,3 +25,9 @@ namespace AndroidX.Core.App
         }
     }
 }
+
+namespace AndroidX.Core.Content
+{
+    // The app's Android head imports this namespace and uses nothing from it.
+    static class NamespaceMarker { }
+}

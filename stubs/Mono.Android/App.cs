@@ -109,7 +109,19 @@ namespace Android.App
 
         public void StartActivityForResult(Intent intent, int requestCode) => ActivityThread.StartForResult(this, intent, requestCode);
 
-        public void Finish() => IsFinishing = true;
+        internal (Activity caller, int requestCode, Result resultCode, Intent data) ResultTo;
+
+        public void SetResult(Result resultCode, Intent data)
+        {
+            ResultTo.resultCode = resultCode;
+            ResultTo.data = data;
+        }
+
+        public void Finish()
+        {
+            IsFinishing = true;
+            if (ResultTo.caller != null) ActivityThread.Finished(this);
+        }
 
         protected internal virtual void OnCreate(Bundle savedInstanceState) { }
         protected internal virtual void OnStart() { }
@@ -162,10 +174,13 @@ namespace Android.App
             return Application;
         }
 
-        public static Activity Launch(Type type, Intent intent, Bundle savedInstanceState = null)
+        public static Activity Launch(Type type, Intent intent, Bundle savedInstanceState = null) => Launch(type, intent, savedInstanceState, null, 0);
+
+        static Activity Launch(Type type, Intent intent, Bundle savedInstanceState, Activity caller, int requestCode)
         {
             var activity = (Activity)Activator.CreateInstance(type);
             activity.Intent = intent;
+            activity.ResultTo = (caller, requestCode, Result.Canceled, null);
             Current = activity;
             activity.OnCreate(savedInstanceState);
             Application?.Dispatch(c => c.OnActivityCreated(activity, savedInstanceState));
@@ -221,10 +236,34 @@ namespace Android.App
             Resume(activity);
         }
 
+        // An activity of this app's assemblies is launched on top of the caller; its result comes back when it finishes.
         internal static void StartForResult(Activity caller, Intent intent, int requestCode)
         {
             Pause(caller);
-            StartedForResult.Add((caller, intent, requestCode));
+            if (intent.Component != null && typeof(Activity).IsAssignableFrom(intent.Component))
+                MainLoop.Post(() =>
+                {
+                    Launch(intent.Component, intent, null, caller, requestCode);
+                    Stop(caller);
+                });
+            else
+                StartedForResult.Add((caller, intent, requestCode));
+        }
+
+        // A finished activity leaves the screen, and the one that started it hears its result and comes back.
+        internal static void Finished(Activity activity)
+        {
+            var result = activity.ResultTo;
+            activity.ResultTo = default;
+            MainLoop.Post(() =>
+            {
+                Pause(activity);
+                Stop(activity);
+                Destroy(activity);
+                Current = result.caller;
+                Start(result.caller);
+                DeliverResult(result.caller, result.requestCode, result.resultCode, result.data);
+            });
         }
 
         // Activities asked for a result that nothing on this machine has answered yet.

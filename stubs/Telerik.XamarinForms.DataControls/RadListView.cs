@@ -42,6 +42,7 @@ namespace Telerik.XamarinForms.DataControls
         // Views already made for items and group headers, reused when the list is rebuilt.
         Dictionary<object, View> itemViews = new Dictionary<object, View>();
         Dictionary<object, View> usedViews = new Dictionary<object, View>();
+        int trailingViews;
         bool syncingRefresh;
         bool nativeLoaded;
 
@@ -115,7 +116,28 @@ namespace Telerik.XamarinForms.DataControls
             Refresh();
         }
 
-        void OnItemsChanged(object sender, NotifyCollectionChangedEventArgs e) => Refresh();
+        // Items appended to an ungrouped, unsorted list are added in place; any other change rebuilds the list.
+        void OnItemsChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            var appended = e.Action == NotifyCollectionChangedAction.Add && e.NewItems != null
+                && GroupDescriptors.Count == 0 && !sortDescriptors.All.Any()
+                && (LayoutDefinition as ListViewGridLayout)?.SpanCount > 1 != true
+                && scrollView.Content is StackLayout rows
+                && (e.NewStartingIndex < 0 || e.NewStartingIndex + e.NewItems.Count == (ItemsSource as ICollection)?.Count);
+            if (!appended)
+            {
+                Refresh();
+                return;
+            }
+            var content = (StackLayout)scrollView.Content;
+            foreach (var item in e.NewItems)
+            {
+                if (!FilterDescriptors.All(f => f.PassesFilter(item))) continue;
+                visibleItems.Add(item);
+                content.Children.Insert(content.Children.Count - trailingViews, CreateItemView(item));
+            }
+            itemViews = usedViews;
+        }
 
         protected override void OnParentSet()
         {
@@ -205,12 +227,14 @@ namespace Telerik.XamarinForms.DataControls
             else
                 AddItems(rows, visibleItems);
 
+            var itemsEnd = rows.Children.Count;
             if (IsLoadOnDemandEnabled && ItemsSource is ListViewLoadOnDemandCollection onDemand)
                 rows.Children.Add(new Button { Text = "Load more", Command = new Command(async () => await onDemand.LoadMoreAsync()) });
 
             if (FooterTemplate != null) rows.Children.Add(CreateView(FooterTemplate, BindingContext));
 
             itemViews = usedViews;
+            trailingViews = rows.Children.Count - itemsEnd;
 
             scrollView.Orientation = horizontal ? ScrollOrientation.Horizontal : ScrollOrientation.Vertical;
             scrollView.Content = rows;

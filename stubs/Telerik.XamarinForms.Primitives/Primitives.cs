@@ -64,9 +64,12 @@ namespace Telerik.XamarinForms.Primitives
         Layout<View> host;
         View content;
 
+        // A tap on the dimmed area around the content closes the popup.
         public RadPopup()
         {
-            GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => IsOpen = false) });
+            var outside = new BoxView { Color = Color.Transparent };
+            outside.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => IsOpen = false) });
+            Children.Add(outside);
         }
 
         public static RadPopup GetPopup(BindableObject target) => (RadPopup)target.GetValue(PopupProperty);

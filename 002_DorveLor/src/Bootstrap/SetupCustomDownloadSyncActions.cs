@@ -414,7 +414,7 @@ namespace DorveLor.Bootstrap
 
             _sync.RegisterCustomSyncDownloadVisitor("PractitionerUpdate", async o =>
             {
-                var config = await _comms.GetAsync<User>($"api/userprofile/{o.AffectedId}", "");
+                var config = await _comms.GetAsync<Torretec.Common.Models.User>($"api/userprofile/{o.AffectedId}", "");
                 if (config.Success)
                 {
 
@@ -881,8 +881,8 @@ namespace DorveLor.Bootstrap
                 {
                     // Stored documents whose Id equals the project setting id are removed before
                     // the fresh list is inserted.
-                    await _repoProvider.Database.DeleteAllAsync<ProjectSettingDocument>(d =>
-                        d.Id == new Guid(projectSettingId));
+                    await _repoProvider.Database.DeleteAsync<ProjectSettingDocument>(
+                        new Guid(projectSettingId));
                     foreach (ProjectSettingDocument s in config.Data)
                     {
                         await _repoProvider.Insert(s, true);

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using CYVOVAN.Core.Models.Mobile;
@@ -78,15 +77,17 @@ namespace DorveLor.Providers
             Consultation consultation = null;
 
             if (overrideConsultationId != null)
-                consultation = await _repo.Database.Table<Consultation>().Where(o => o.Id == overrideConsultationId.Value).FirstOrDefaultAsync();
+            {
+                var id = overrideConsultationId.Value;
+                consultation = await _repo.Database.Table<Consultation>().Where(o => o.Id == id).FirstOrDefaultAsync();
+            }
             else if (NavigatedExternallyForFiles)
             {
-                var currentId = _selectedUser.ConsultationId;
-                if (currentId != null)
-                    consultation = await _repo.Database.Table<Consultation>().Where(o => o.Id == currentId.Value && o.WorkFlowId == draft).FirstOrDefaultAsync();
+                var currentId = _selectedUser.ConsultationId ?? Guid.Empty;
+                consultation = await _repo.Database.Table<Consultation>().Where(o => o.Id == currentId && o.WorkFlowId == draft).FirstOrDefaultAsync();
                 if (consultation == null)
-                    consultation = (await _repo.Database.Table<Consultation>().Where(o => o.UserId == userId && o.WorkFlowId == draft).ToListAsync())
-                        .OrderByDescending(o => o.ConsultationDate).FirstOrDefault();
+                    consultation = await _repo.Database.Table<Consultation>().Where(o => o.UserId == userId && o.WorkFlowId == draft)
+                        .OrderByDescending(o => o.ConsultationDate).FirstOrDefaultAsync();
             }
 
             if (consultation != null)

@@ -50,6 +50,36 @@ namespace Torretec.Common.FormBuilder
 
 		public bool IsDirty;
 
+		/// <summary>
+		/// Lookup lists keyed by lookup group, used instead of the stored lookups when present.
+		/// </summary>
+		public Dictionary<Guid, List<ControlLookup>> CustomLookups;
+
+		/// <summary>
+		/// The busy indicator of the page's save button, when the page has one.
+		/// </summary>
+		public View SaveButtonLoader;
+
+		/// <summary>
+		/// What the form was opened for; Host names the record property the form is bound to.
+		/// </summary>
+		public FormBuilderContext Context = new FormBuilderContext();
+
+		/// <summary>
+		/// Stops reacting to value changes, so values can be written without running the form's
+		/// rules (used around navigation on Android).
+		/// </summary>
+		public void DetachEventsForAndroid()
+		{
+			MainContext.ControlValues.PropertyChanged -= ControlValues_PropertyChanged;
+		}
+
+		public void AttachEventsForAndroid()
+		{
+			MainContext.ControlValues.PropertyChanged -= ControlValues_PropertyChanged;
+			MainContext.ControlValues.PropertyChanged += ControlValues_PropertyChanged;
+		}
+
 		public FormBuilder()
 		{
 		}

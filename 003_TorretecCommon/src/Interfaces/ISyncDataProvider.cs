@@ -19,6 +19,7 @@ namespace Torretec.Interfaces
         Task<bool> SyncDataFromService(List<T> syncActions = null);
         Task<bool> SyncDataByAffectedIdOrGroupingId(List<Guid?> ids);
         Task DoSyncAction(T syncAction);
+        Task<bool> ExecuteSync(bool triggerNotifications = true, bool log = false);
         void ClearProgress();
         void OnDestroy();
 

@@ -12,5 +12,6 @@ namespace Torretec.Common.MessagingCenterMessages
         public static string SyncDataServiceMessageCancelled { get { return "SyncDataServiceMessageCancelled"; } }
         public static string LocationUpdatedFromService { get { return "LocationUpdatedFromService"; } }
         public static string TorretecSettingsPageUpdated { get { return "TorretecSettingsPageUpdated"; } }
+        public static string PatientSelectedMessage { get { return "PatientSelectedMessage"; } }
     }
 }

@@ -60,6 +60,11 @@ namespace Torretec.Common.Sync
         [Ignore]
         public string sAffectedId => AffectedId?.ToString();
         public string ExtraData { get; set; }
+        /// <summary>
+        /// Values a custom sync step hands to the step that runs the action; kept in memory only.
+        /// </summary>
+        [Ignore]
+        public System.Collections.Generic.Dictionary<string, object> AdditionalData { get; set; }
         public bool? Background { get; set; }
         public int? CustomProgressCount { get; set; }
         public string ErrorResponse { get; set; }

@@ -1,8 +1,15 @@
+using Torretec.Common.Sync;
+using Torretec.Interfaces;
+
 namespace Repository
 {
-    public enum ActioningState
+    /// <summary>
+    /// Results a sync visitor returns: other when the work was handled another way (it succeeded),
+    /// error when it could not be done.
+    /// </summary>
+    public static class ActioningState
     {
-        other = 0,
-        error = 1
+        public static ISyncActionWithData other => new SyncActionWithData { Success = true };
+        public static ISyncActionWithData error => new SyncActionWithData { Success = false };
     }
 }

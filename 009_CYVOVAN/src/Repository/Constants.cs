@@ -515,6 +515,17 @@ namespace Repository
             public static Guid ProductInsusionDateControlId = new Guid("9a296ea5-637b-49d0-9b9c-879ba8a72d13");
         }
         /// <summary>
+        /// Consultation WorkFlowId values while a consultation is captured.
+        /// </summary>
+        public enum WorkFlowStatuses
+        {
+            Draft = 30,
+            Submitted = 31,
+            AllocatedToDoctor = 32,
+            DeadTransaction = 33
+        }
+
+        /// <summary>
         /// Identifiers of batch workflow entries. Keep them unchanged so existing sessions still
         /// match.
         /// </summary>

@@ -21,6 +21,14 @@ namespace Repository
         AcceptedVC = 11,
         StartedVC = 12,
         CompletedChat = 13,
+        TestResultsNonCardiac = 14,
+        DispensingRx = 15,
+        Educational = 16,
+        RecheckElectrocardiography = 17,
+        GpSelfServe = 18,
+        ChronicResso = 19,
+        AcuteMentalHealth = 20,
+        About = 21,
 
         Review = 22,
         Screening = 23,
@@ -60,8 +68,14 @@ namespace Repository
         NoPaymentMethod = 1,
         NoPractitionerLinked = 2,
         NewMobileRegistrationNoPractitionerLinked = 3,
-        OutstandingInitialSync = 4
-
+        OutstandingInitialSync = 4,
+        Payment = 5,
+        SyncActivity = 6,
+        NewlyRegistered = 7,
+        ServiceProvider = 8,
+        Waiting = 9,
+        Linking = 10,
+        blocking_sync_items = 11
     }
 
     /// <summary>
@@ -99,7 +113,11 @@ namespace Repository
         Signature = 201,
         StringOrBarcode = 202,
         CustomImagePoint = 205,
-        BookingControl = 206
+        BookingControl = 206,
+        DropdownButtonValueService = 207,
+        Textbox = 208,
+        MultilineTextbox = 209,
+        Date = 210
     }
 
     /// <summary>
@@ -231,7 +249,21 @@ namespace Repository
         ClinicUsers = 121,
         GroupSession = 122,
         ReassignPatientOrganisation = 123,
-        ReassignFacilities = 124
+        ReassignFacilities = 124,
+        ViewOwnHistory = 125,
+        ConfigureWounds = 126,
+        CreateNewConsultation = 127,
+        CreateBookingForClient = 128,
+        ConfigureQuestionnaires = 129,
+        ConsultationQuestionnaireProjectMaintenance = 130,
+        CurrentConsultations = 131,
+        CurrentBookings = 132,
+        ConsultationBatchMaintenance = 133,
+        ConsultationWoundcareProjectMaintenance = 134,
+        ConsultationClinicalDocsMaintenance = 135,
+        Woundcare_WoundCare = 136,
+        WoundcareWoundProgress = 137,
+        ConsultationAdd = 138
     }
 
     /// <summary>
@@ -247,7 +279,8 @@ namespace Repository
         Update = 4,
         Delete = 8,
         List = 16,
-        All = 31
+        All = 31,
+        Edit = Update
     }
 
     public enum Print

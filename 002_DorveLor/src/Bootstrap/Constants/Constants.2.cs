@@ -46,6 +46,33 @@ namespace DorveLor.Bootstrap.Constants
         }
 
         /// <summary>
+        /// Address of the comms service that the app's messenger connects to; DORVELOR_SERVER
+        /// points it at another host, as in SetupContainer.
+        /// </summary>
+        public static string SignalRService
+        {
+            get => Environment.GetEnvironmentVariable("DORVELOR_SERVER") is string server ? server + "/comms/" : "https://comms-service.example/";
+        }
+
+        /// <summary>
+        /// Workflow a new consultation starts in (Consultation.WorkFlowId): 23 when its category
+        /// collects in-depth information, 0 otherwise.
+        /// </summary>
+        public enum QuestionnaireWorkFlow
+        {
+            DoctorSearch = 0,
+            InDepthInformationCollection = 23
+        }
+
+        /// <summary>
+        /// Font Awesome glyphs used as icons.
+        /// </summary>
+        public static class FaIcons
+        {
+            public const string Syringe = "\uf48e";
+        }
+
+        /// <summary>
         /// Numeric values follow declaration order from zero, so inserting a member shifts every
         /// later value if any are stored as numbers.
         /// </summary>

@@ -26,6 +26,7 @@ using Plugin.FirebasePushNotification;
 using Microsoft.AppCenter.Crashes;
 using DorveLor.Core.Providers;
 using DorveLor.Bootstrap.Constants;
+using Constants = DorveLor.Bootstrap.Constants.Constants;
 using DorveLor.Providers.Interfaces;
 using Torretec.Common.Sync;
 using DorveLor.Core.Views.Popup;

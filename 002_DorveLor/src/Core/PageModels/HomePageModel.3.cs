@@ -3,6 +3,7 @@ using DorveLor.Core.Navigation.Containers;
 using System;
 using System.Linq;
 using DorveLor.Bootstrap.Constants;
+using Constants = DorveLor.Bootstrap.Constants.Constants;
 using Torretec.Common;
 using Torretec.Interfaces;
 using Repository;

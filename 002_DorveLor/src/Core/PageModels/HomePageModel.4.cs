@@ -16,6 +16,11 @@ namespace DorveLor.Core.PageModels
 {
     public partial class HomePageModel : FreshBasePageModel
     {
+        // Category type of the patient's own forms (QuestionnaireCategory.TypeId 4) and the workflow
+        // id left out of the active ones (23), as SpPatientHomePageModel.InitLoad filters them.
+        private enum RTYPE : byte { EXTERNAL = 4 }
+        private enum WORKFLOWS { COMPLETE = 23 }
+
         /// <summary>
         /// Loads the home-screen lookup data for App.SelectedProjectId, and the order matters:
         /// later queries filter on AppConsultationTypes, SeperateQuestionnaireCategories and
@@ -124,7 +129,7 @@ namespace DorveLor.Core.PageModels
             var piWithQi = mobileFormIdentifierItemPropertyItemsWithQi.Join(mobileFormIdentifierQuestionnaireItemsWithPi, pi => pi.QuestionnaireItemId, qi => qi.Id, (pi, qi) => new { pi, qi });
 
             MultiInstanceGroupWithIdentifier = piWithQi
-                .Join(mobileFormIdentifierSettings, a => a.pi.Id, settings => settings.QuestionnaireItemPropertyItemId, (a, settings) => new MultiInstanceGroupWithIdentifier(mobileFormIdentifierQuestionnaireItemPropertyId: a.pi.Id, questionnaireGroupId: a.qi.QuestionnaireGroupId, lookupGroupId: a.pi.QuestionnaireLookupGroupId, mobileFormIdentifierQuestionnaireItemId: settings.QuestionnaireItemPropertyItemId, mobileFormIdentifierName: settings.Name, mobileFormIdentifierValue: settings.Value))
+                .Join(mobileFormIdentifierSettings, a => a.pi.Id, settings => settings.QuestionnaireItemPropertyItemId, (a, settings) => new MultiInstanceGroupWithIdentifier(id: a.pi.Id, questionnaireGroupId: a.qi.QuestionnaireGroupId, questionnaireLookupGroupId: a.pi.QuestionnaireLookupGroupId, questionnaireItemPropertyItemId: settings.QuestionnaireItemPropertyItemId, name: settings.Name, value: settings.Value))
                 .ToList();
 
             LookupGroupsToLoad = MultiInstanceGroupWithIdentifier.Select(o => o.QuestionnaireLookupGroupId).Distinct().ToList();

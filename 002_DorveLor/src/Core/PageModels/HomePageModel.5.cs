@@ -14,7 +14,7 @@ using Repository.Models.ViewModels;
 using Torretec.Interfaces;
 using SQLite;
 using static DorveLor.Bootstrap.Constants.Constants;
-using Torretec.Common.Extensions;
+using Config = DorveLor.Bootstrap.Constants.Constants.Config;
 
 namespace DorveLor.Core.PageModels
 {

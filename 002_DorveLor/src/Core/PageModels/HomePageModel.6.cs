@@ -181,6 +181,21 @@ namespace DorveLor.Core.PageModels
 
             this.ActionSheetItems = actionItems;
         }
+
+        private List<Repository.Models.ViewModels.ActionItem> _ActionSheetItems;
+
+        public List<Repository.Models.ViewModels.ActionItem> ActionSheetItems
+        {
+            get { return _ActionSheetItems; }
+            set
+            {
+                if (!Equals(ActionSheetItems, value))
+                {
+                    _ActionSheetItems = value;
+                    RaisePropertyChanged(nameof(ActionSheetItems));
+                }
+            }
+        }
     }
 
 }

@@ -18,7 +18,7 @@ namespace DorveLor.Core.PageModels
         /// by category id and by group id. It always returns true, and both dictionaries are
         /// replaced, not merged.
         /// </summary>
-        async Task<bool> PreStepValidationFinishMessageAsync(List<Guid> questionnaireCategoryIds)
+        async Task<bool> LoadQuestionnaireVisibilityDependants(List<Guid> questionnaireCategoryIds)
         {
             loadedQuestionnaireDependants = questionnaireCategoryIds;
             // The ids are cast to Guid? so Contains can compare against the nullable

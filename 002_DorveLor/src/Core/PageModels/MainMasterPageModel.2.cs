@@ -15,6 +15,7 @@ using Torretec.Interfaces;
 using Plugin.Connectivity;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
+using Permission = Plugin.Permissions.Abstractions.Permission;
 using Repository.Interfaces;
 using CYVOVAN.Core.Models.Mobile;
 using Repository.Models;

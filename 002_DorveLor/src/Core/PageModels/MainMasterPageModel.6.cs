@@ -27,6 +27,7 @@ namespace DorveLor.Core.PageModels
         /// </summary>
         public async Task EmitProjectChange(Guid value)
         {
+            var previousVal = App.SelectedProjectId ?? Guid.Empty;
             ObservableCollection<ControlLookup> projects = Projects;
             // Takes the organisation id from the project lookup's ValueForVisible, else
             // Guid.Empty; a non-GUID string there makes the Guid constructor throw.

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using Constants = DorveLor.Core.Utilities.Constants;
+using Constants = Repository.Utils.Constants;
 using LifeCycle = CYVOVAN.Core.Models.Mobile.LifeCycle;
 namespace DorveLor.Core.PageModels
 {
@@ -20,6 +20,10 @@ namespace DorveLor.Core.PageModels
         /// not found locally. A newly created batch is announced through MessagingCenter rather
         /// than set up here; menu setup only runs on the existing-batch branch.
         /// </summary>
+        // Set when a batch workflow step is saved; nothing reads them back yet.
+        private object RansomArguments;
+        private object CurrentPageModel;
+
         public async Task openConsultationBatch(Guid batchId)
         {
 

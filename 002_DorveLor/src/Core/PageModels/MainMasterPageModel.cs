@@ -10,6 +10,7 @@ using CYVOVAN.Core.Models;
 using CYVOVAN.Core.Models.Mobile;
 using CYVOVAN.Core.Providers.Interfaces;
 using DorveLor.Bootstrap.Constants;
+using Constants = DorveLor.Bootstrap.Constants.Constants;
 using DorveLor.Core.Navigation.Containers;
 using DorveLor.Core.Providers.Interfaces;
 using DorveLor.Providers.Interfaces;
@@ -588,7 +589,7 @@ namespace DorveLor.Core.PageModels
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     // In Ford mode no rollback is done and any project id is accepted.
-                    if (Settings.IsFord) return;
+                    if (Constants.CurrentAppConfigEnvironment.IsFord) return;
 
                     // Only the current detail page can veto a switch, and only when its
                     // BindingContext implements IProjectSwitcher. This cast assumes _shell is a

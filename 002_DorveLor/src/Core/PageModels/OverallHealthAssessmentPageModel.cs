@@ -50,6 +50,7 @@ namespace DorveLor.Core.PageModels
         }
 
         private string _audit;
+        private Color _startColor;
 
 
         /// <summary>

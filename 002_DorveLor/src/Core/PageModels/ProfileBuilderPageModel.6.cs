@@ -19,7 +19,6 @@ using Repository.Interfaces;
 using Repository.Models.ViewModels;
 using SQLite;
 using Xamarin.Forms;
-using QuestionnaireGroup = Repository.Models.DbModels.QuestionnaireGroup;
 
 namespace DorveLor.Core.PageModels
 {
@@ -110,7 +109,7 @@ namespace DorveLor.Core.PageModels
                         {
                             var groupAnswers = p.QuestionnaireGroupAnswers.ToList();
 
-                            var localGroupAnswers = new List<QuestionnaireGroup>();
+                            var localGroupAnswers = new List<QuestionnaireGroupAnswer>();
                             
                             foreach (var ga in groupAnswers)
                             {

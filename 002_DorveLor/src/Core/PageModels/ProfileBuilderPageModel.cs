@@ -59,6 +59,7 @@ using Repository.Interfaces;
 using Repository.Models;
 using DorveLor.Providers.Interfaces;
 using DorveLor.Core.Helpers;
+using DorveLor.Core.Popups;
 using Microsoft.AppCenter.Crashes;
 using PCLStorage;
 using Plugin.Connectivity;

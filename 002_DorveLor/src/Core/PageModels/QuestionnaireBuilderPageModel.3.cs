@@ -20,6 +20,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using DorveLor.Core.Navigation.Containers;
 
 namespace DorveLor.Core.PageModels
 {

@@ -20,6 +20,7 @@ using Torretec.Common.FormBuilder;
 using Torretec.Common.FormBuilder.Interfaces;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
+using Permission = Plugin.Permissions.Abstractions.Permission;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using DorveLor.Core.Navigation.Containers;
@@ -240,7 +241,7 @@ namespace DorveLor.Core.PageModels
         /// This is async void, so callers cannot await it, and the fix lands in
         /// _currentLocationTask later.
         /// </summary>
-        private async void StartLocationTracking()
+        private async void InitLocation()
         {
             // Only the permissions not yet granted are requested, so the user is not prompted
             // again for ones already held.
@@ -278,7 +279,7 @@ namespace DorveLor.Core.PageModels
         /// it survives if the sync cannot run right away; it is allowed offline and retries without
         /// limit.
         /// </summary>
-        private async Task<bool> QueueExcelModalitySync(object o)
+        private async Task<bool> GenerateTBExcel(object o)
         {
             var ts = new SyncAction
             {

@@ -9,6 +9,7 @@ using static Repository.Constants;
 using Repository.Interfaces;
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Device = Xamarin.Forms.Device;
@@ -289,6 +290,14 @@ namespace DorveLor.Core.PageModels
             DataLoading = false;
             MasterLoading = false;
             LoadingText = "Loading...";
+        }
+
+        // Hooks for per-project value changes after load and for fonts shipped with the project
+        // settings; this app's projects define neither, so both leave the form as loaded.
+        private Task CustomValueChangesOnLoad() => Task.CompletedTask;
+
+        private void LoadDynamicFonts()
+        {
         }
     }
 }

@@ -184,7 +184,7 @@ namespace DorveLor.Core.PageModels
         /// form's change handlers are detached only when setValues is false, so writes made during
         /// the mapping do not fire them. The finally block re-attaches them even if mapping throws.
         /// </summary>
-        public async Task MapValuesAsync(bool setValues = false, bool saveDocuments = false)
+        public async Task MapValues(bool setValues = false, bool saveDocuments = false)
         {
             if (!setValues)
             {

@@ -1,6 +1,7 @@
 using ButtonCircle.FormsPlugin.Abstractions;
 using FFImageLoading.Forms;
 using DorveLor.Bootstrap.Constants;
+using Constants = DorveLor.Bootstrap.Constants.Constants;
 using DorveLor.Core.Helpers;
 using DorveLor.Core.Navigation.Containers;
 using Torretec.Common;

@@ -35,12 +35,12 @@ public class ScheduledBookingsListPageModel : FreshBasePageModel
         private readonly IRepoService<SQLiteAsyncConnection> _repo;
         private readonly ICredentialService _creds;
         private readonly IWebApiComms _webApi;
-        private readonly Providers.Interfaces.ISelectedUser _selectedUser;
+        private readonly DorveLor.Providers.Interfaces.ISelectedUser _selectedUser;
         private readonly ISyncDataProvider<SyncAction> _sync;
 
         public event EventHandler DataLoaded;
 
-        public ScheduledBookingsListPageModel(IRepoService<SQLiteAsyncConnection> repo, ICredentialService creds, IWebApiComms webApi, Providers.Interfaces.ISelectedUser selectedUser, ISyncDataProvider<SyncAction> sync)
+        public ScheduledBookingsListPageModel(IRepoService<SQLiteAsyncConnection> repo, ICredentialService creds, IWebApiComms webApi, DorveLor.Providers.Interfaces.ISelectedUser selectedUser, ISyncDataProvider<SyncAction> sync)
         {
             _repo = repo;
             _creds = creds;

@@ -13,6 +13,9 @@ namespace DorveLor.Core.PageModels
 {
     public partial class SpPatientHomePageModel : FreshBasePageModel
     {
+        // Orders consultation types by their OT sequence; this app never switches it on.
+        private bool otView;
+
         /// <summary>
         /// Loads every lookup the home screen needs for the selected project; each step reads only
         /// local SQLite tables, so no network is touched and the results replace the previous

@@ -11,7 +11,11 @@ using DorveLor.Core.Helpers;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
 using Repository.Models.ViewModels;
+using SQLite;
+using Torretec.Common.Sync;
+using Torretec.Interfaces;
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
@@ -157,6 +161,52 @@ namespace DorveLor.Core.PageModels
             // single property change.
             Banners = new ObservableCollection<Banner>(banners);
             banners = null;
+        }
+
+        /// <summary>
+        /// The FullConsultation download: fetches one consultation with its answers
+        /// (api/Consultation/Overview/v3/{id}) and stores both. Static because the sync visitor
+        /// runs without a page.
+        /// </summary>
+        public static async Task DownloadConsultation(Guid consultationId)
+        {
+            var comms = FreshIOC.Container.Resolve<IWebApiComms>();
+            var repo = FreshIOC.Container.Resolve<IRepoService<SQLiteAsyncConnection>>();
+
+            var consultation = await comms.GetAsync<Consultation>("api/Consultation/Overview/v3/" + consultationId);
+            if (consultation.Data == null)
+                return;
+
+            consultation.Data.ServerCreated = true;
+            await repo.InsertOrUpdate(consultation.Data);
+
+            foreach (var answer in consultation.Data.QuestionnaireGroupAnswers ?? new List<QuestionnaireGroupAnswer>())
+                await repo.InsertOrUpdateWithChildrenAsync(answer);
+        }
+
+        /// <summary>
+        /// The AllPatientConsultations download: queues a Consultation and a FullConsultation
+        /// download for each consultation of the patient (api/patient/consultations/{id}).
+        /// </summary>
+        public async Task PopulateCase(Guid patientId)
+        {
+            var consultations = await _webApi.GetAsync<List<Consultation>>($"api/patient/consultations/{patientId}");
+            if (consultations.Data == null)
+                return;
+
+            var syncActions = new List<SyncAction>();
+            foreach (var consultation in consultations.Data)
+            {
+                var consultationSync = new SyncAction(typeof(Consultation)) { GroupingId = consultation.Id, AffectedId = consultation.Id };
+                await _repo.Insert(consultationSync);
+                syncActions.Add(consultationSync);
+
+                var fullConsultationSync = new SyncAction(typeof(Consultation), Bootstrap.Constants.Constants.CustomSyncActions.FullConsultation) { GroupingId = consultation.Id, AffectedId = consultation.Id };
+                await _repo.Insert(fullConsultationSync);
+                syncActions.Add(fullConsultationSync);
+            }
+
+            await _sync.SyncData(syncActions);
         }
     }
 }

@@ -15,6 +15,7 @@ using System.Net.Http;
 using Newtonsoft.Json;
 using Plugin.FirebasePushNotification;
 using DorveLor.Bootstrap.Constants;
+using Constants = DorveLor.Bootstrap.Constants.Constants;
 using Xamarin.Essentials;
 using ZXing.Net.Mobile.Forms;
 using Telerik.XamarinForms.ConversationalUI;
@@ -34,7 +35,7 @@ namespace DorveLor.Core.PageModels
         public async void ConsultationTypeOpenConsultationCommand(CYVOVAN.Core.Models.Mobile.ConsultationType o)
         {
             // cur is not read again in this method.
-            var cur = HomeItems.Where(z => z.Name == o.GroupLabel).FirstOrDefault();
+            var cur = HomeItems.Where(z => z.Group?.Name == o.GroupLabel).FirstOrDefault();
 
             // With no profiles there is no patient to act for, so the user is prompted instead of
             // being shown a picker.

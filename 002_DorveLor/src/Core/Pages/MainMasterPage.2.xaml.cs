@@ -68,7 +68,7 @@ namespace DorveLor.Core.Pages
                 };
                 subHeaderTrigger.Setters.Add(new Setter
                 {
-                    Property = Layout.PaddingProperty,
+                    Property = Xamarin.Forms.Layout.PaddingProperty,
                     Value = new Thickness(10d, 5d, 10d, 5d)
                 });
 

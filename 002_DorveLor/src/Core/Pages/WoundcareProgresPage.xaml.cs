@@ -2,6 +2,7 @@ using DorveLor.Core.Models;
 using FreshMvvm;
 using Telerik.XamarinForms.DataControls;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace DorveLor.Core.Pages
 {	

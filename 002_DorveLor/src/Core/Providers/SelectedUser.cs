@@ -36,6 +36,11 @@ namespace DorveLor.Core.Providers
 
         private string _patientDisplayName;
 
+        /// <summary>
+        /// Data the selected context hands to lookup sources; null until set.
+        /// </summary>
+        public object Data { get; set; }
+
 
         public SelectedUser()
         {

@@ -15,7 +15,7 @@ namespace Torretec.Common.FormBuilder.Controls
         {
             _image = new Image { Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand };
             var close = new TapGestureRecognizer();
-            close.Tapped += async (s, e) => await PopupNavigation.Instance.PopAsync();
+            close.Tapped += async (s, e) => await PopupNavigation.Instance.PopAllAsync();
             _image.GestureRecognizers.Add(close);
             Content = new Frame { Padding = 5, Margin = 20, BackgroundColor = Color.White, Content = _image };
         }

@@ -13,6 +13,8 @@ namespace Torretec.Common.FormBuilder.Models
 
         public int SortOrder { get; set; }
 
+        public int Status { get; set; }
+
         public Dictionary<string, object> Data { get; set; }
 
         /// <summary>

@@ -141,6 +141,55 @@ namespace Torretec.Common.FormBuilder.Models
         public int ControlSequence { get; set; }
 
         public Dictionary<string, string> CustomSettings { get; set; }
+
+        /// <summary>
+        /// The server's form-builder control type, when the control came from a server form.
+        /// </summary>
+        public int? FormBuilderControlTypeId { get; set; }
+
+        /// <summary>
+        /// Set when the control only carries an error and is not itself a missing field.
+        /// </summary>
+        public bool? ErrorOnly { get; set; }
+
+        public string ReferenceName { get; set; }
+
+        public bool IsQiControl { get; set; }
+
+        public bool IsVisible { get; set; } = true;
+
+        public bool IsHidden { get; set; }
+
+        /// <summary>
+        /// The caption to name the control in a message; the property name when it has no caption.
+        /// </summary>
+        [JsonIgnore]
+        public string FormattedLabelWithEmptySentence => string.IsNullOrWhiteSpace(Text) ? PropertyName : Text;
+
+        // Names the questionnaire forms use for the properties above.
+        [JsonIgnore]
+        public Guid Id { get => ControlId; set => ControlId = value; }
+
+        [JsonIgnore]
+        public string Header { get => Text; set => Text = value; }
+
+        [JsonIgnore]
+        public string Message { get => Hint; set => Hint = value; }
+
+        [JsonIgnore]
+        public bool? IsReadOnly { get => IsReadonly; set => IsReadonly = value; }
+
+        [JsonIgnore]
+        public bool IsEnabled { get => IsDisabled != true; set => IsDisabled = !value; }
+
+        [JsonIgnore]
+        public List<ControlLookup> LookupValues { get => ControlLookups; set => ControlLookups = value; }
+
+        [JsonIgnore]
+        public object Value { get => DefaultValue; set => DefaultValue = value; }
+
+        [JsonIgnore]
+        public List<ControlVisibilityDependent> VisibilityDependents { get => ControlVisibilityDependents; set => ControlVisibilityDependents = value; }
     }
 
 

@@ -18,6 +18,24 @@ namespace Torretec.Common.FormBuilder.Models
         DateTime=7,
         Guid=8,
         String=9,
-        FileCabinet = 10
+        FileCabinet = 10,
+        PrescriptionRequest = 11,
+
+        // Names the model forms use for the types above.
+        Integer = Int,
+        IntNumber = Int,
+        Number = Decimal,
+        DoubleType = Decimal,
+        FloatingPoint = Decimal,
+        MobileNumber = Telephone,
+        Boolean = Bool,
+        Date = DateTime,
+        GuidType = Guid,
+        LookupValue = Guid,
+        SearchString = String,
+        ListItem = String,
+        File = FileCabinet,
+        Picture = FileCabinet,
+        PhotoChooser = FileCabinet
     }
 }

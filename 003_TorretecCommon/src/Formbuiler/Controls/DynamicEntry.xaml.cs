@@ -211,5 +211,10 @@ namespace Torretec.Common.Formbuiler.Controls
             }
         }
 
+    
+        /// <summary>
+        /// Runs the entry's validation check now, as the form's own validation does.
+        /// </summary>
+        public System.Windows.Input.ICommand ValidateCommand => new Command(() => txtEntry.TriggerValidationCheck());
     }
 }

@@ -14,7 +14,7 @@ namespace Torretec.Common.Formbuiler.Controls
             var image = new Image { Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand };
             image.SetBinding(Image.SourceProperty, "ImageUrl");
             var close = new TapGestureRecognizer();
-            close.Tapped += async (s, e) => await PopupNavigation.Instance.PopAsync();
+            close.Tapped += async (s, e) => await PopupNavigation.Instance.PopAllAsync();
             image.GestureRecognizers.Add(close);
             Content = new Frame { Padding = 5, Margin = 20, BackgroundColor = Color.White, Content = image };
         }

@@ -590,6 +590,9 @@ namespace DorveLor.Core.Navigation.Containers
         /// also replaces the menu list and selects an item. The menu list is swapped on the main
         /// thread, while the selection logic below reads menu.Items before that swap has run.
         /// </summary>
+        void IShellMasterDetailContainer.SetListSource(NavigationItemTypes? nav, bool setSource, INavigationItemModel selectedNavItem, bool openMenu, bool forceCloseMenu)
+            => SetListSource(nav, setSource, selectedNavItem as CustomNavigationItemModel, openMenu, forceCloseMenu);
+
         public void SetListSource(NavigationItemTypes? nav = null, bool setSource = true, CustomNavigationItemModel selectedNavItem = null, bool openMenu = true, bool forceCloseMenu = false)
         {
 	        if (nav != null) CurrentNavigation = nav.Value;

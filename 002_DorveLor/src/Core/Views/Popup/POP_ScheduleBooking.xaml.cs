@@ -1,6 +1,5 @@
 using DLToolkit.Forms.Controls;
 using Plugin.Connectivity;
-using FreshTinyIOC;
 using DorveLor.Core.Helpers;
 using PCLStorage;
 using Rg.Plugins.Popup.Extensions;

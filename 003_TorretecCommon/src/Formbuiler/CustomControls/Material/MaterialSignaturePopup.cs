@@ -39,9 +39,9 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
                         };
                     }
                 }
-                await PopupNavigation.Instance.PopAsync();
+                await PopupNavigation.Instance.PopAllAsync();
             };
-            cancel.Clicked += async (s, e) => await PopupNavigation.Instance.PopAsync();
+            cancel.Clicked += async (s, e) => await PopupNavigation.Instance.PopAllAsync();
 
             Content = new Frame
             {

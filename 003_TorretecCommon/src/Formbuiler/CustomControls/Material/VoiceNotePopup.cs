@@ -43,7 +43,7 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
             {
                 _audio.StopVoiceNote();
                 OnDelete?.Invoke(this, EventArgs.Empty);
-                await PopupNavigation.Instance.PopAsync();
+                await PopupNavigation.Instance.PopAllAsync();
             };
             close.Clicked += async (s, e) =>
             {
@@ -51,7 +51,7 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
                     StopRecording();
                 _audio.StopVoiceNote();
                 OnClose?.Invoke(this, EventArgs.Empty);
-                await PopupNavigation.Instance.PopAsync();
+                await PopupNavigation.Instance.PopAllAsync();
             };
 
             Content = new Frame

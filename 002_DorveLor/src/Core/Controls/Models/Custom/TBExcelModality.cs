@@ -36,7 +36,7 @@ namespace DorveLor.Core.Controls.Models.Custom
 
             ExcelIdentifier = "Worklist Excel";
             ErrorIdentifier = 883;
-            SelectedUser = FreshMvvm.FreshIOC.Container.Resolve<Providers.Interfaces.ISelectedUser>();
+            SelectedUser = FreshMvvm.FreshIOC.Container.Resolve<DorveLor.Providers.Interfaces.ISelectedUser>();
         }
 
         /// <summary>

@@ -35,7 +35,7 @@ namespace DorveLor.Core.Controls.Models.Custom
 
             ExcelIdentifier = "Worklist Excel";
             ErrorIdentifier = 882;
-            SelectedUser = FreshMvvm.FreshIOC.Container.Resolve<Providers.Interfaces.ISelectedUser>();
+            SelectedUser = FreshMvvm.FreshIOC.Container.Resolve<DorveLor.Providers.Interfaces.ISelectedUser>();
         }
 
         /// <summary>

@@ -39,5 +39,9 @@ namespace CYVOVAN.Core.Models.Mobile
         public bool CanSharePatients { get; set; }
         public bool ServerCreated { get; set; }
         public Guid OrganisationId { get; set; }
+        /// <summary>
+        /// Organisation.InternalId of the owning organisation, as sent by the server.
+        /// </summary>
+        public int? OrganisationInternalId { get; set; }
     }
 }

@@ -118,6 +118,11 @@ namespace CYVOVAN.Core.Models.Mobile
         /// </summary>
         public Guid? MainConsultationId { get; set; }
 
+        /// <summary>
+        /// The booked time slot of a scheduled consultation.
+        /// </summary>
+        public Guid? BookingTimeSlotId { get; set; }
+
         public Guid AppId { get; set; }
 
         public Guid? MedicalAidId { get; set; }

@@ -33,6 +33,11 @@ namespace CYVOVAN.Core.Models.Mobile
 
         public Guid? BatchWorkflowId { get; set; }
 
+        /// <summary>
+        /// Comma-separated ids of the workflows the batch has been through, in order.
+        /// </summary>
+        public string WorkflowIds { get; set; }
+
         public string BatchNumber { get; set; }
 
         public Guid? QAProcessInvoiceId { get; set; }

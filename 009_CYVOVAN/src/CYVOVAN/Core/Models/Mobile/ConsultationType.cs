@@ -40,6 +40,20 @@ namespace CYVOVAN.Core.Models.Mobile
         public QuestionnaireLookupGroup QuestionnaireGroupLookupType { get; set; }
 
         /// <summary>
+        /// Order of the type in the OT view.
+        /// </summary>
+        public byte SequenceOT { get; set; }
+
+        /// <summary>
+        /// As downloaded from api/ConsultationType/Id: its lookup category with values and its element
+        /// settings, stored in their own tables.
+        /// </summary>
+        [SQLite.Ignore]
+        public QuestionnaireLookupGroup QuestionnaireCategory { get; set; }
+        [SQLite.Ignore]
+        public List<ElementSetting> ElementSettings { get; set; }
+
+        /// <summary>
         /// CascadeOperation.All on every list here: a cascading insert or delete of this type also
         /// writes or removes all these child rows.
         /// </summary>

@@ -31,5 +31,15 @@ namespace CYVOVAN.Core.Models.Mobile
         public double Sequence { get; set; }
         public bool? Selected { get; set; }
         public bool ServerCreated { get; set; }
+
+        /// <summary>
+        /// The value's id on the server (NewLookupValueCreated matches on it) and the local flags a
+        /// server refresh keeps.
+        /// </summary>
+        public Guid? LookupValueId { get; set; }
+        public bool? C { get; set; }
+        public bool? D { get; set; }
+        public bool? F { get; set; }
+        public bool? U { get; set; }
     }
 }

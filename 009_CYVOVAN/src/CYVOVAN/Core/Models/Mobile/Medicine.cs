@@ -24,6 +24,11 @@ namespace CYVOVAN.Core.Models.Mobile
         public Guid ChangedBy { get; set; }
         public Guid? MedicineCategoryId { get; set; }
 
+        /// <summary>
+        /// The medicine's code in the server's medicine list (batch downloads match on it).
+        /// </summary>
+        public string MedicineId { get; set; }
+
         public bool ServerCreated { get; set; }
 
     }

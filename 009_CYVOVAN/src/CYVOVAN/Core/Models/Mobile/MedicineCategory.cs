@@ -23,6 +23,11 @@ namespace CYVOVAN.Core.Models.Mobile
         public DateTime Datestamp { get; set; }
         public Guid ChangedBy { get; set; }
 
+        /// <summary>
+        /// Category key and description of the server's medicine list (batch downloads match on both).
+        /// </summary>
+        public string MedicineCategoryId { get; set; }
+        public string MedicineCategoryDescription { get; set; }
         public bool ServerCreated { get; set; }
 
     }

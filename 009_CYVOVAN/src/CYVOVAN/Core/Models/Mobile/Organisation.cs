@@ -15,6 +15,10 @@ namespace CYVOVAN.Core.Models.Mobile
         public Byte TypeId { get; set; }
         public String Name { get; set; }
         public String Description { get; set; }
+        /// <summary>
+        /// The server's internal number of the organisation; projects point to it.
+        /// </summary>
+        public int? InternalId { get; set; }
         public Guid? DefaultUserId { get; set; }
         public Guid? DefaultRoleId { get; set; }
 

@@ -20,6 +20,10 @@ namespace CYVOVAN.Core.Models.Mobile
     public class Patient : Person, IGuidPrimaryKey, ISyncTable
     {
         public Guid? DefaultPracticeId { get; set; }
+        /// <summary>
+        /// Flag a form can set through the "PatientIsAtRisk" context.
+        /// </summary>
+        public bool? IsAtRisk { get; set; }
         public String DoctorName { get; set; }
         /// <summary>
         /// Filled in at runtime and never stored in the patient table.

@@ -40,6 +40,10 @@ namespace CYVOVAN.Core.Models.Mobile
         public double Sequence { get; set; }
         public byte TypeId { get; set; }
         public string MobileGroupHeader { get; set; }
+        /// <summary>
+        /// Formatted (markup) title of the category.
+        /// </summary>
+        public string RichText { get; set; }
         public bool ServerCreated { get; set; }
     }
 }

@@ -120,6 +120,11 @@ namespace CYVOVAN.Core.Models.Mobile
         public string NavIcon { get; set; }
         public string MobileNavIcon { get; set; }
         public string MobileGroupHeader { get; set; }
+
+        /// <summary>
+        /// Formatted (markup) title of the group.
+        /// </summary>
+        public string RichText { get; set; }
         public bool ServerCreated { get; set; }
 
 

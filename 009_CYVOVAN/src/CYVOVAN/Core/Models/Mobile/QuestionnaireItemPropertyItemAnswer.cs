@@ -45,5 +45,18 @@ namespace CYVOVAN.Core.Models.Mobile
         public int? TypeId { get; set; }
         public Guid? QuestionnaireGroupId { get; set; }
         public bool ServerCreated { get; set; }
+
+        /// <summary>
+        /// The question this answers, when loaded; not stored.
+        /// </summary>
+        [Ignore]
+        public QuestionnaireItemPropertyItem Item { get; set; }
+
+        /// <summary>
+        /// The answer as text, from whichever value column is set.
+        /// </summary>
+        [Ignore]
+        public string Value => StringValue ?? GuidValue?.ToString() ?? IntegerValue?.ToString() ?? FloatValue?.ToString()
+            ?? DateValue?.ToString() ?? BitValue?.ToString();
     }
 }

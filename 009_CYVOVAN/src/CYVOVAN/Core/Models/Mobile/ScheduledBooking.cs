@@ -8,6 +8,14 @@ namespace CYVOVAN.Core.Models.Mobile
     public class ScheduledBooking : Torretec.Interfaces.IGuidPrimaryKey, Torretec.Interfaces.ISyncTable
     {
         /// <summary>
+        /// Status values of a booking.
+        /// </summary>
+        public static class BookingStatusEnum
+        {
+            public const int Booked = 1;
+        }
+
+        /// <summary>
         /// Primary key and should be unique for the entity
         /// </summary>
         [SQLite.PrimaryKey]
@@ -41,6 +49,14 @@ namespace CYVOVAN.Core.Models.Mobile
         public bool? OpenPatient { get; set; }
 
         public string PublicIdentifier { get; set; }
+
+        /// <summary>
+        /// Days the booking may fall on and the slot length in minutes, used to fetch the free
+        /// time slots.
+        /// </summary>
+        public DateTime? DateStart { get; set; }
+        public DateTime? DateEnd { get; set; }
+        public int? Duration { get; set; }
 
         public bool ServerCreated { get; set; }
 

@@ -27,6 +27,7 @@ namespace CYVOVAN.Core.Models.Mobile
         public string Email { get; set; }
         public string IdentificationNo { get; set; }
         public string PublicIdentifier { get; set; }
+        public Guid? DefaultPracticeId { get; set; }
 
         public string Photo { get; set; }
 

@@ -27,5 +27,17 @@ namespace CYVOVAN.Core.Models.Mobile
         /// Nullable, so null is distinct from false.
         /// </summary>
         public bool? AllRequiredFieldsCapturedBeforeExecute { get; set; }
+
+        /// <summary>
+        /// Workflow ids of the consultation status screen; the shared ones equal Repository.WorkFlows.
+        /// </summary>
+        public const int VCCompleted = (int)Repository.WorkFlows.CompletedVideo;
+        public const int InPersonConsulCompleted = (int)Repository.WorkFlows.Completed;
+        public const int Cancelled = (int)Repository.WorkFlows.Cancelled;
+        public const int PractitionerAccepted = (int)Repository.WorkFlows.AcceptedVC;
+        public const int VCStarted = (int)Repository.WorkFlows.StartedVC;
+        public const int Booked = 24;
+        public const int Awaitingtype = 25;
+        public const int AwaitingPractitionerAvailToStart = 26;
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Collections.ObjectModel;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
 using SQLiteNetExtensions.Attributes;
