@@ -11,6 +11,7 @@ namespace Torretec.Common
         public bool Success { get; set; }
         public string Error { get; set; }
         public HttpStatusCode ErrorCode { get; set; }
+        public HttpStatusCode StatusCode { get; set; }
         public T Data { get; set; }
 
         public bool IsConnected { get; set; }

@@ -392,6 +392,7 @@ namespace Torretec.Common
                         Success = false,
                         Error = errorResponse,
                         ErrorCode = response.StatusCode,
+                        StatusCode = response.StatusCode,
                     };
                 }
 
@@ -413,6 +414,7 @@ namespace Torretec.Common
                 {
                     IsConnected = true,
                     Success = true,
+                    StatusCode = response.StatusCode,
                     Data = res
                 };
             }
@@ -441,6 +443,14 @@ namespace Torretec.Common
         public Task<IApiResponse<TResult>> PostAsync<TResult>(string uri, object data, Dictionary<string, string> additionalHeaders)
         {
             return PostAsync<TResult>(uri, data, "", additionalHeaders, null);
+        }
+
+        /// <summary>
+        /// Posts with the given headers (the project header) added to the request.
+        /// </summary>
+        public Task<IApiResponse<TResult>> PostAsync<TResult>(string uri, object data, IDictionary<string, string> projectIds)
+        {
+            return PostAsync<TResult>(uri, data, "", new Dictionary<string, string>(projectIds), null);
         }
 
         public async Task<IApiResponse<TResult>> PostAsync<TResult>(string uri, object data, string token = "", 
@@ -514,6 +524,7 @@ namespace Torretec.Common
                         Success = false,
                         Error = errorResponse,
                         ErrorCode = response.StatusCode,
+                        StatusCode = response.StatusCode,
                     };
                 }
 
@@ -526,6 +537,7 @@ namespace Torretec.Common
                     {
                         IsConnected = true,
                         Success = true,
+                        StatusCode = response.StatusCode,
                         Data = (TResult)Convert.ChangeType(serialized, typeof(TResult))
                     };
                 }
@@ -545,6 +557,7 @@ namespace Torretec.Common
                 {
                     IsConnected = true,
                     Success = true,
+                    StatusCode = response.StatusCode,
                     Data = res
                 };
             }

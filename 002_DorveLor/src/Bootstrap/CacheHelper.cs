@@ -137,7 +137,7 @@ namespace DorveLor.Bootstrap
         /// <param name="currentUserId">Current user identifier.</param>
         /// <param name="olderThan">Older than.</param>
         /// <param name="showProgress">If set to <c>true</c> show progress.</param>
-        public static async Task<CacheClearResults> ClearCache(Torretec.Interfaces.IRepoService<SQLiteAsyncConnection> _repo, Guid currentUserId, DateTime? olderThan, bool showProgress, bool onlyWithCompleted)
+        public static async Task<CacheClearResults> ClearCache(Torretec.Interfaces.IRepoService<SQLiteAsyncConnection> _repo, Guid currentUserId, DateTime? olderThan, bool showProgress, bool onlyWithCompleted = false)
         {            
             IProgressDialog progressDialog = null;
             double progressRemaining = 0;

@@ -10,6 +10,7 @@ namespace Torretec.Interfaces
         bool Success { get; set; }
         string Error { get; set; }
         HttpStatusCode ErrorCode { get; set; }
+        HttpStatusCode StatusCode { get; set; }
         T Data { get; set; }
         bool IsConnected { get; set; }
     }

@@ -23,5 +23,6 @@ namespace Torretec.Interfaces
         Task<bool> InsertOrUpdateRange(object obj, bool addSync = false, bool autoBackgroundSync = false, string customSyncType = null, Guid? concurrentGroupingId = null, Guid? groupingId = null);
         Task<bool> InsertOrReplace(object obj, bool skipSync = true);
         Task<bool> InsertOrReplaceWithChildren(object obj, bool recursive = false);
+        Task<List<TRecord>> GetAsync<TRecord>(string where) where TRecord : new();
     }
 }

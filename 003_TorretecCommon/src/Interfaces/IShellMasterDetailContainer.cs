@@ -22,5 +22,7 @@ namespace Torretec.Interfaces
         void ExternalNavigateTo(string pageHeader);
         void SetDetailPageExternally(Page page, bool wrapNavigationPage = true);
         void SetIsPresented(bool presented);
+        void TriggerBackButtonPressed();
+        void PresentMasterDetailContainer();
     }
 }

@@ -24,6 +24,7 @@ namespace Torretec.Interfaces
         Task<IApiResponse<TResult>> GetAsync<TResult>(string uri, string token = "", bool useApi = false, bool useOwnUri = false, Dictionary<string, string> headers = null, Guid? syncActionId = null);
         Task<IApiResponse<TResult>> PostAsync<TResult>(string uri, object data = null, string token = "", Dictionary<string, string> headers = null, Guid? syncActionId = null);
         Task<IApiResponse<TResult>> PostAsync<TResult>(string uri, object data, Dictionary<string, string> additionalHeaders);
+        Task<IApiResponse<TResult>> PostAsync<TResult>(string uri, object data, IDictionary<string, string> projectIds);
         Task<bool> AckNotification(ISyncAction syncAction);
     }
 }

@@ -374,6 +374,15 @@ namespace Torretec.Common.Repo
         }
 
         /// <summary>
+        /// The stored rows of a table that match the caller's where clause.
+        /// </summary>
+        public async Task<List<T>> GetAsync<T>(string where) where T : new()
+        {
+            var table = RawDatabase.TableMappings.FirstOrDefault(o => o.MappedType == typeof(T))?.TableName ?? typeof(T).Name;
+            return await Database.QueryAsync<T>($"select * from \"{table}\" where {where}");
+        }
+
+        /// <summary>
         /// Null input returns true with nothing done. A failed local delete is swallowed and the
         /// delete action is still queued.
         /// </summary>

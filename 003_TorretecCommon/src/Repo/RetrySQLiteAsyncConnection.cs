@@ -129,36 +129,36 @@ namespace Torretec.Common.Repo {
         /// Func&lt;Task&lt;T&gt;&gt; shape that AttemptAndRetry expects.
         /// </summary>
         public async Task DeleteAllAsync(IEnumerable objects, bool recursive = false) {
-            await AttemptAndRetry(() => Task.FromResult(Database.DeleteAllAsync(objects, recursive))).ConfigureAwait(false);
+            await await AttemptAndRetry(() => Task.FromResult(Database.DeleteAllAsync(objects, recursive))).ConfigureAwait(false);
         }
 
         public async Task DeleteAllIdsAsync<T>(IEnumerable<object> primaryKeyValues)
             {
-            await AttemptAndRetry(() => Task.FromResult(Database.DeleteAllIdsAsync<T>(primaryKeyValues))).ConfigureAwait(false);
+            await await AttemptAndRetry(() => Task.FromResult(Database.DeleteAllIdsAsync<T>(primaryKeyValues))).ConfigureAwait(false);
         }
 
         public async Task DeleteAsync(object element, bool recursive) {
-            await AttemptAndRetry(() => Task.FromResult(Database.DeleteAsync(element, recursive))).ConfigureAwait(false);
+            await await AttemptAndRetry(() => Task.FromResult(Database.DeleteAsync(element, recursive))).ConfigureAwait(false);
         }
 
         public async Task InsertAllWithChildrenAsync(IEnumerable elements, bool recursive = false) {
-            await AttemptAndRetry(() => Task.FromResult(Database.InsertAllWithChildrenAsync(elements, recursive))).ConfigureAwait(false);
+            await await AttemptAndRetry(() => Task.FromResult(Database.InsertAllWithChildrenAsync(elements, recursive))).ConfigureAwait(false);
         }
 
         public async Task InsertOrReplaceAllWithChildrenAsync(IEnumerable elements, bool recursive = false) {
-            await AttemptAndRetry(() => Task.FromResult(Database.InsertOrReplaceAllWithChildrenAsync(elements, recursive))).ConfigureAwait(false);
+            await await AttemptAndRetry(() => Task.FromResult(Database.InsertOrReplaceAllWithChildrenAsync(elements, recursive))).ConfigureAwait(false);
         }
 
         public async Task InsertOrReplaceWithChildrenAsync(object element, bool recursive = false) {
-            await AttemptAndRetry(() => Task.FromResult(Database.InsertOrReplaceWithChildrenAsync(element, recursive))).ConfigureAwait(false);
+            await await AttemptAndRetry(() => Task.FromResult(Database.InsertOrReplaceWithChildrenAsync(element, recursive))).ConfigureAwait(false);
         }
 
         public async Task InsertWithChildrenAsync(object element, bool recursive = false) {
-            await AttemptAndRetry(() => Task.FromResult(Database.InsertWithChildrenAsync(element, true))).ConfigureAwait(false);
+            await await AttemptAndRetry(() => Task.FromResult(Database.InsertWithChildrenAsync(element, true))).ConfigureAwait(false);
         }
 
         public async Task UpdateWithChildrenAsync(object element) {
-            await AttemptAndRetry(() => Task.FromResult(Database.UpdateWithChildrenAsync(element))).ConfigureAwait(false);
+            await await AttemptAndRetry(() => Task.FromResult(Database.UpdateWithChildrenAsync(element))).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -176,19 +176,19 @@ namespace Torretec.Common.Repo {
         }
 
         public async Task GetChildAsync<T>(T element, string relationshipProperty, bool recursive = false, CancellationToken cancellationToken = default(CancellationToken)) {
-            await AttemptAndRetry(() => Task.FromResult(Database.GetChildAsync(element, relationshipProperty, recursive, cancellationToken))).ConfigureAwait(false);
+            await await AttemptAndRetry(() => Task.FromResult(Database.GetChildAsync(element, relationshipProperty, recursive, cancellationToken))).ConfigureAwait(false);
         }
 
         public async Task GetChildAsync<T>(T element, System.Linq.Expressions.Expression<Func<T, object>> propertyExpression, bool recursive = false, CancellationToken cancellationToken = default(CancellationToken)) {
-            await AttemptAndRetry(() => Task.FromResult(Database.GetChildAsync(element, propertyExpression, recursive, cancellationToken))).ConfigureAwait(false);
+            await await AttemptAndRetry(() => Task.FromResult(Database.GetChildAsync(element, propertyExpression, recursive, cancellationToken))).ConfigureAwait(false);
         }
 
         public async Task GetChildAsync<T>(T element, PropertyInfo relationshipProperty, bool recursive = false, CancellationToken cancellationToken = default(CancellationToken)) {
-            await AttemptAndRetry(() => Task.FromResult(Database.GetChildAsync(element, relationshipProperty, recursive, cancellationToken))).ConfigureAwait(false);
+            await await AttemptAndRetry(() => Task.FromResult(Database.GetChildAsync(element, relationshipProperty, recursive, cancellationToken))).ConfigureAwait(false);
         }
 
         public async Task GetChildrenAsync<T>(T element, bool recursive = false, CancellationToken cancellationToken = default(CancellationToken)) {
-            await AttemptAndRetry(() => Task.FromResult(Database.GetChildrenAsync(element, recursive, cancellationToken))).ConfigureAwait(false);
+            await await AttemptAndRetry(() => Task.FromResult(Database.GetChildrenAsync(element, recursive, cancellationToken))).ConfigureAwait(false);
         }
 
         public async Task<T> GetWithChildrenAsync<T>(object pk, bool recursive = false, CancellationToken cancellationToken = default(CancellationToken)) where T : new() {

@@ -59,14 +59,18 @@ namespace Torretec.Common.PushNotifications.Android
         async Task StoreAndSync(List<VMMessageAction> actions)
         {
             var db = FreshTinyIoCContainer.Current.Resolve<IRepoService<SQLiteAsyncConnection>>();
-            var sync = FreshTinyIoCContainer.Current.Resolve<ISyncDataProvider<SyncAction>>();
-            var api = FreshTinyIoCContainer.Current.Resolve<IWebApiComms>();
+            ISyncDataProvider<SyncAction> sync = null;
+            try
+            {
+                sync = FreshTinyIoCContainer.Current.Resolve<ISyncDataProvider<SyncAction>>();
+            }
+            catch { }
             foreach (var dic in actions)
             {
                 var syncAction = new SyncAction() { AffectedId = dic.AffectedId, DateAdded = DateTime.Now, MessageActionType = (byte)dic.MessageActionType, Priority = priorityTypes.Contains(dic.Type) ? SyncPriority.Instant : SyncPriority.Low, Type = dic.Type, MobileDbType = dic.Type, iAffectedId = dic.iAffectedId, FromBroker = true, Id = dic.Id, UseTypeMapping = true, ExtraData = dic.ExtraData };
                 if (dic.Route != null)
                 {
-                    syncAction.Url = System.IO.Path.Combine(api.CommsUrl, dic.Route);
+                    syncAction.Url = System.IO.Path.Combine(FreshTinyIoCContainer.Current.Resolve<IWebApiComms>().CommsUrl, dic.Route);
                 }
                 if (await db.Database.Table<SyncAction>().Where(o => o.Id == syncAction.Id).CountAsync() == 0)
                 {
@@ -74,7 +78,10 @@ namespace Torretec.Common.PushNotifications.Android
                 }
                 var ack = new SyncAction() { AffectedId = dic.Id, DateAdded = DateTime.Now, Type = "PushMobileAck", MobileDbType = "PushMobileAck", Id = Guid.NewGuid() };
                 await db.InsertOrUpdate(ack);
-                await sync.SyncData(new List<SyncAction>() { syncAction, ack });
+                if (sync != null)
+                {
+                    await sync.SyncData(new List<SyncAction>() { syncAction, ack });
+                }
             }
         }
 

@@ -3,7 +3,7 @@ namespace Repository
 {
     /// <summary>
     /// Consultation workflow states. The numbers may be stored or exchanged, so keep existing
-    /// values. 14 to 21 are unassigned.
+    /// values. 14 to 21 hold the workflows SetupContainer switches on.
     /// </summary>
     public enum WorkFlows
     {

@@ -6,6 +6,7 @@ using Acr.UserDialogs;
 using FreshMvvm;
 using CYVOVAN.Core.Models.Mobile;
 using DorveLor.Bootstrap.Constants;
+using Constants = DorveLor.Bootstrap.Constants.Constants;
 using DorveLor.Core.Navigation.Containers;
 using DorveLor.Providers.Interfaces;
 using Torretec.Common.FormBuilder.Models;
@@ -522,7 +523,7 @@ namespace DorveLor.Core.PageModels
                 // Storing the id in the shared state makes the next appearance open this
                 // consultation in edit mode instead of creating another.
                 _patientCreds.ConsultationId = Consultation.Id;
-                ((ShellMasterDetailContainer)_shell).SetListSource(NavigationItemTypes.Profile, forceRefresh: true);
+                ((ShellMasterDetailContainer)_shell).SetListSource(NavigationItemTypes.Profile, setSource: true);
                 // Hide tab pages that are not part of the ConsultationType
                 var cats = await _repo.Database.Table<ConsultationTypeQuestionnaireCategory>().Where(o => o.ConsultationTypeId == Consultation.ConsultationTypeId).ToListAsync();
 

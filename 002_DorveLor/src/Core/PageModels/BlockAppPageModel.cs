@@ -4,6 +4,7 @@ using System.Windows.Input;
 using Acr.UserDialogs;
 using CYVOVAN.Core.Models.Mobile;
 using DorveLor.Bootstrap.Constants;
+using Constants = DorveLor.Bootstrap.Constants.Constants;
 using DorveLor.Core.Navigation.Containers;
 using Torretec.Common.Sync;
 using Torretec.Interfaces;

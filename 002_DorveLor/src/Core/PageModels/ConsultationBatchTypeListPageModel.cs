@@ -1,5 +1,6 @@
 using FreshMvvm;
 using DorveLor.Bootstrap.Constants;
+using Constants = DorveLor.Bootstrap.Constants.Constants;
 using DorveLor.Core.Controls.Models;
 using DorveLor.Core.Navigation.Containers;
 using DorveLor.Providers.Interfaces;

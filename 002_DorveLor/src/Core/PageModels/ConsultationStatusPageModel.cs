@@ -16,6 +16,8 @@ using Torretec.Interfaces;
 using Plugin.Media.Abstractions;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
+using Permission = Plugin.Permissions.Abstractions.Permission;
+using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
 using Repository.Models.DbModels;
 using Repository.Models.ViewModels;
 using DorveLor.Bootstrap.Constants;

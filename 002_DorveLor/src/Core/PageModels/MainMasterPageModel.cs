@@ -47,7 +47,6 @@ using Acr.UserDialogs.Forms;
 using Torretec.Common.Models;
 using Telerik.XamarinForms.ConversationalUI;
 using Newtonsoft.Json.Linq;
-using Storage = Xamarin.Essentials.Storage;
 using System.ComponentModel.DataAnnotations;
 
 namespace DorveLor.Core.PageModels
@@ -789,6 +788,11 @@ namespace DorveLor.Core.PageModels
         }
 
         #region Message Handlers
+
+        // The video call's chat button: opens the chat of the consultation in hand.
+        private void OnRequestTextConsultation() => ExecuteOnUIThread(async () => await CoreMethods.PushPageModel<ConsultationThreadPageModel>(_selectedUser.ConsultationId ?? Guid.Empty));
+
+        private void ExecuteOnUIThread(Func<Task> action) => Device.BeginInvokeOnMainThread(async () => await action());
 
         // The handlers subscribed in Init; each hands the message to the handler of the same shape.
         private void Current_OnNotificationOpened(object sender, FirebasePushNotificationResponseEventArgs p) => PatientSelectedTaskCompleted(sender, p);

@@ -32,6 +32,10 @@ namespace DorveLor.Core.PageModels
         /// Value
         /// </summary>
         public string Value { get; }
+        /// <summary>
+        /// The identifier question's answer options; Value may name one of them by its property item id.
+        /// </summary>
+        public List<QuestionnaireResponseOption> QuestionnaireResponseOptions { get; } = new List<QuestionnaireResponseOption>();
 
         /// <summary>
         /// a multi instance group with an id (i.e household member screening questions group that has a name question for each instance)

@@ -6,6 +6,8 @@ using Torretec.Interfaces;
 using Plugin.Geolocator.Abstractions;
 using Plugin.Media.Abstractions;
 using Plugin.Permissions.Abstractions;
+using Permission = Plugin.Permissions.Abstractions.Permission;
+using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
 using Repository.Models.BackendModels;
 using SQLite;
 using System;
@@ -1435,7 +1437,7 @@ namespace DorveLor.Core.PageModels
                             DocumentName = "VoiceNote_" + AudioFileName,
                             DateStamp = DateTime.Now,
                             FilePath = _audio.GetVoiceNotePathOnPhone(AudioFileName),
-                            DocumentCategoryId = Constants.DocumentCategories.Media,
+                            DocumentCategoryId = Repository.Constants.DocumentCategories.Media,
                         };
 
                         ConsultancyVoiceNoteFile = await CreateDigitalCabinet(document);
@@ -1449,7 +1451,7 @@ namespace DorveLor.Core.PageModels
                             "VoiceNote_" + AudioFileName;
 
                         ConsultancyVoiceNoteFile.DigitalCabinetDocument.DocumentCategoryId =
-                            Constants.DocumentCategories.Media;
+                            Repository.Constants.DocumentCategories.Media;
 
                         ConsultancyVoiceNoteFile.DigitalCabinetDocument.DateStamp = DateTime.Now;
                     }
@@ -1601,7 +1603,7 @@ namespace DorveLor.Core.PageModels
                         DocumentName = "Video_" + Guid.NewGuid() + ".mp4",
                         DateStamp = DateTime.Now,
                         FilePath = video.Path,
-                        DocumentCategoryId = Constants.DocumentCategories.Media
+                        DocumentCategoryId = Repository.Constants.DocumentCategories.Media
                     };
 
                     ConsultancyVideoFile = await CreateDigitalCabinet(document);
@@ -1611,7 +1613,7 @@ namespace DorveLor.Core.PageModels
                     ConsultancyVideoFile.DigitalCabinetDocument.FilePath = video.Path;
                     ConsultancyVideoFile.DigitalCabinetDocument.DocumentName = "Video_" + Guid.NewGuid() + ".mp4";
                     ConsultancyVideoFile.DigitalCabinetDocument.DateStamp = DateTime.Now;
-                    ConsultancyVideoFile.DigitalCabinetDocument.DocumentCategoryId = Constants.DocumentCategories.Media;
+                    ConsultancyVideoFile.DigitalCabinetDocument.DocumentCategoryId = Repository.Constants.DocumentCategories.Media;
                 }
 
                 video.Dispose();
@@ -1661,7 +1663,7 @@ namespace DorveLor.Core.PageModels
                     {
                         DocumentName = "Picture_" + Path.GetFileName(pic.Item1.Path),
                         DateStamp = DateTime.Now,
-                        DocumentCategoryId = Constants.DocumentCategories.Media,
+                        DocumentCategoryId = Repository.Constants.DocumentCategories.Media,
                         Id = pic.Item1.Id,
                         FilePath = pic.Item1.Path
                     });

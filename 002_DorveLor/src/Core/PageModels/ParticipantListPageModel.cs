@@ -18,6 +18,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using CYVOVAN.Core.Models.Mobile;
 using DorveLor.Bootstrap.Constants;
+using Constants = DorveLor.Bootstrap.Constants.Constants;
 using DorveLor.Core.Controls;
 using DorveLor.Core.Helpers;
 using DorveLor.Core.Models;
@@ -941,7 +942,7 @@ namespace DorveLor.Core.PageModels
                             Id = photo.Id,
                             FilePath = photo.Path,
                             Status = (byte)Torretec.Interfaces.DigitalCabinetDocumentStatus.WaitingSync,
-                            DocumentCategoryId = Constants.DocumentCategories.RawSignature
+                            DocumentCategoryId = Repository.Constants.DocumentCategories.RawSignature
                     }, currentSignatureId, _repo, e.Item2.Id, currentSignatureId, Path.GetFileName(photo.Path), consultationId);
 
                     var allIds = new List<Guid> { photo.Id };

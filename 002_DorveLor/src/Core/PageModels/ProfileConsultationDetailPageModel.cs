@@ -672,19 +672,19 @@ namespace DorveLor.Core.PageModels
         {
             // Opens the first document of the category. Throws if DigitalCabinet is null or if an
             // entry has no DigitalCabinetDocument.
-            var document = DigitalCabinet.Where(d => d.DigitalCabinetDocument.DocumentCategoryId == Constants.DocumentCategories.SickLetter).Select(d => d.DigitalCabinetDocument).FirstOrDefault();
+            var document = DigitalCabinet.Where(d => d.DigitalCabinetDocument.DocumentCategoryId == Repository.Constants.DocumentCategories.SickLetter).Select(d => d.DigitalCabinetDocument).FirstOrDefault();
             OpenDocument(document);
         });
 
         public Command OpenReferralCommand => new Command(() =>
         {
-            var document = DigitalCabinet.Where(d => d.DigitalCabinetDocument.DocumentCategoryId == Constants.DocumentCategories.Referral).Select(d => d.DigitalCabinetDocument).FirstOrDefault();
+            var document = DigitalCabinet.Where(d => d.DigitalCabinetDocument.DocumentCategoryId == Repository.Constants.DocumentCategories.Referral).Select(d => d.DigitalCabinetDocument).FirstOrDefault();
             OpenDocument(document);
         });
 
         public Command OpenPrescriptionCommand => new Command(() =>
         {
-            var document = DigitalCabinet.Where(d => d.DigitalCabinetDocument.DocumentCategoryId == Constants.DocumentCategories.Prescription).Select(d => d.DigitalCabinetDocument).FirstOrDefault();
+            var document = DigitalCabinet.Where(d => d.DigitalCabinetDocument.DocumentCategoryId == Repository.Constants.DocumentCategories.Prescription).Select(d => d.DigitalCabinetDocument).FirstOrDefault();
             OpenDocument(document);
         });
 

@@ -31,6 +31,7 @@ namespace DorveLor.Core.PageModels
     using System.Windows.Input;
     using DorveLor.Bootstrap;
     using DorveLor.Bootstrap.Constants;
+    using Constants = DorveLor.Bootstrap.Constants.Constants;
     using DorveLor.Core.Models;
     using IdentityModel.Client;
     using Plugin.Permissions;

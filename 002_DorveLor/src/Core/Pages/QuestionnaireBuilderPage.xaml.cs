@@ -7,6 +7,7 @@ using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Application = Xamarin.Forms.Application;
 using Xamarin.Forms.Xaml;
 
 namespace DorveLor.Core.Pages

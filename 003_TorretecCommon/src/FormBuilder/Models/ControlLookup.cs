@@ -33,6 +33,11 @@ namespace Torretec.Common.FormBuilder.Models
 
         public object UserData { get; set; }
 
+        /// <summary>
+        /// The row is a category heading rather than an option.
+        /// </summary>
+        public bool IsCategory { get; set; }
+
         public override string ToString()
         {
             return DisplayText;

@@ -188,6 +188,18 @@ namespace Torretec.Common.FormBuilder.Models
         [JsonIgnore]
         public object Value { get => DefaultValue; set => DefaultValue = value; }
 
+        /// <summary>
+        /// The control's value as a date (now when it has none).
+        /// </summary>
+        [JsonIgnore]
+        public DateTime DateValue => Value == null ? DateTime.Now : Convert.ToDateTime(Value, System.Globalization.CultureInfo.InvariantCulture);
+
+        /// <summary>
+        /// The control's value as a number (0 when it has none).
+        /// </summary>
+        [JsonIgnore]
+        public double DoubleValue => Value == null ? 0 : Convert.ToDouble(Value, System.Globalization.CultureInfo.InvariantCulture);
+
         [JsonIgnore]
         public List<ControlVisibilityDependent> VisibilityDependents { get => ControlVisibilityDependents; set => ControlVisibilityDependents = value; }
     }

@@ -7,7 +7,7 @@ namespace Torretec.Common.Models.Interfaces
         /// <summary>
         /// Both length bounds are nullable, so a caller may leave either unset.
         /// </summary>
-        IPatternValidatorResult TestPattern(string patternName, object objValue, int? minLength, int? maxLength);
+        IPatternValidatorResult TestPattern(string patternName, object objValue, int? minLength = null, int? maxLength = null);
 
         void SetValidators(Dictionary<string, RegexPattern> validators);
         Dictionary<string, RegexPattern> Validators { get; set; }

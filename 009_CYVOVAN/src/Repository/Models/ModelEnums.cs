@@ -26,10 +26,14 @@ namespace Repository.Models
         AndAlso = 5
     }
 
-    public enum WhereFilterType : byte
+    /// <summary>
+    /// How a filter joins the search; constants because callers also set the number directly
+    /// (1 is And).
+    /// </summary>
+    public static class WhereFilterType
     {
-        Equals = 1,
-        Contains = 2,
-        And = 3
+        public const int And = 1;
+        public new const int Equals = 2;
+        public const int Contains = 3;
     }
 }

@@ -7,7 +7,7 @@ namespace Repository.Models
     {
         public string ColumnName { get; set; }
         public string FilterValue { get; set; }
-        public WhereFilterType WhereFilterType { get; set; }
+        public int WhereFilterType { get; set; }
         public WhereExpressionType WhereExpressionType { get; set; }
         public ValueType ValueType { get; set; }
     }

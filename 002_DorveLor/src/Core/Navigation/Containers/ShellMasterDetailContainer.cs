@@ -12,6 +12,7 @@ using System.IO;
 using Torretec.Common.Sync;
 using DorveLor.Bootstrap;
 using DorveLor.Bootstrap.Constants;
+using Constants = DorveLor.Bootstrap.Constants.Constants;
 using Torretec.Common;
 using Torretec.Common.Models;
 using System.Linq;
@@ -949,6 +950,31 @@ namespace DorveLor.Core.Navigation.Containers
 		public void SetIsPresented(bool presented)
         {
             Device.BeginInvokeOnMainThread(() => IsPresented = presented);
+        }
+
+        /// <summary>
+        /// A back tap in a page's header acts as the hardware back button.
+        /// </summary>
+        public void TriggerBackButtonPressed()
+        {
+            OnBackButtonPressed();
+        }
+
+        /// <summary>
+        /// Opens the side menu.
+        /// </summary>
+        public void PresentMasterDetailContainer()
+        {
+            SetIsPresented(true);
+        }
+
+        /// <summary>
+        /// A downloaded profile of the user: the menu reloads the names and picture it shows.
+        /// </summary>
+        public async Task SetUser(Torretec.Common.Models.User user)
+        {
+            if (_menuPage?.BindingContext is MainMasterPageModel menu)
+                await menu.LoadUser(true);
         }
 
         /// <summary>

@@ -36,7 +36,7 @@ namespace DorveLor.Core.Services.DatabaseService
                 MedicalAid,
                 PatientMedicalAidScheme>();
 
-            return await ((App)Application.Current).SetupBackgroundTasks();
+            return await ((DorveLor.App)Application.Current).SetupBackgroundTasks();
         }
     }
 }

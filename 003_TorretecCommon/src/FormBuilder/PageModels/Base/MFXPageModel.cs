@@ -1,6 +1,7 @@
 namespace Torretec.Common.FormBuilder.PageModels.Base
 {
     using System;
+    using System.Threading.Tasks;
 
     using FreshMvvm;
     using FreshTinyIoC;
@@ -10,12 +11,41 @@ namespace Torretec.Common.FormBuilder.PageModels.Base
     using Torretec.Interfaces;
 
     /// <summary>
-    /// Base of page models that edit one stored record: Identifier is the record's id and Database
-    /// the local store, taken from the container on first use.
+    /// Base of page models that edit one stored record: Identifier is the record's id, Database the
+    /// local store and Shell the app shell, both taken from the container on first use. The record
+    /// is loaded by SetupLoadCustomDataAsync each time the page appears.
     /// </summary>
     public class MFXPageModel : FreshBasePageModel
     {
         private IRepoService<SQLiteAsyncConnection> database;
+        private IShellMasterDetailContainer shell;
+
+        public IShellMasterDetailContainer Shell
+        {
+            get
+            {
+                return this.shell ?? (this.shell = FreshTinyIoCContainer.Current.Resolve<IShellMasterDetailContainer>());
+            }
+
+            set
+            {
+                this.shell = value;
+            }
+        }
+
+        /// <summary>
+        /// Override to load the page's record; the base loads nothing.
+        /// </summary>
+        public virtual Task<bool> SetupLoadCustomDataAsync(object currentItem = null)
+        {
+            return Task.FromResult(true);
+        }
+
+        protected override async void ViewIsAppearing(object sender, EventArgs e)
+        {
+            base.ViewIsAppearing(sender, e);
+            await SetupLoadCustomDataAsync();
+        }
 
         public Guid Identifier { get; set; }
 

@@ -104,7 +104,7 @@ namespace Torretec.Common.Formbuiler.Controls
             {
                 // In popup mode the value flows through SelectedItemId, whose changed callback
                 // keeps SelectedDisplay in step with the bound id.
-                SetBinding(SelectedItemIdProperty, control.BindingProperty, BindingMode.TwoWay);
+                this.SetBinding(SelectedItemIdProperty, control.BindingProperty, BindingMode.TwoWay);
                 // The popup and the lookup search expect a list, so an empty one is created when
                 // none was supplied.
                 if (TorretecControl.ControlLookups == null)
@@ -115,7 +115,7 @@ namespace Torretec.Common.Formbuiler.Controls
             }
             // Visibility is driven per control from the context's ControlVisibility dictionary,
             // keyed by BindingControlId.
-            SetBinding(IsVisibleProperty, $"ControlVisibility[{control.BindingControlId}]", BindingMode.OneWay);
+            this.SetBinding(IsVisibleProperty, $"ControlVisibility[{control.BindingControlId}]", BindingMode.OneWay);
             _picker.Label = control.Text;
             txtPopupEntry.Label = control.Text;
             IsRequired = control.IsRequired.GetValueOrDefault();

@@ -83,7 +83,7 @@ namespace Torretec.Common.Formbuiler.Controls
 
             // Visibility is driven by the form context's per-control dictionary, keyed by this
             // control's BindingControlId.
-            SetBinding(IsVisibleProperty, $"ControlVisibility[{control.BindingControlId}]");
+            this.SetBinding(IsVisibleProperty, $"ControlVisibility[{control.BindingControlId}]");
 
             lblNonMaterialLabel.Text = control.Text;
             this.IsRequired = control.IsRequired.GetValueOrDefault();
@@ -91,7 +91,7 @@ namespace Torretec.Common.Formbuiler.Controls
             // Two-way binding, so a time picked in the popup flows back into the form model
             // property named by BindingProperty.
             this.SetBinding(SelectedBookingProperty, control.BindingProperty);
-            lblValidation.SetBinding(Label.TextProperty, control.ValidationMessageBindingProperty);
+            lblValidation.SetBinding(Xamarin.Forms.Label.TextProperty, control.ValidationMessageBindingProperty);
             lblValidation.SetBinding(IsVisibleProperty, control.ValidationMessageBindingProperty, converter: new InverseNullOrEmptyConverter());
 
             // Registered under a key unique per control, so several booking controls on one form
