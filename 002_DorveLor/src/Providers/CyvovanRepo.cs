@@ -72,7 +72,7 @@ namespace DorveLor.Providers
         /// </summary>
         public async Task<Tuple<Consultation, bool>> SetupConsultation(ISelectedUser _selectedUser, bool NavigatedExternallyForFiles = false, Guid? overrideConsultationId = null)
         {
-            var draft = (int)CYVOVAN.Core.Models.Mobile.Constants.WorkFlowStatuses.Draft;
+            var draft = (int)Repository.Constants.WorkFlowStatuses.Draft;
             var userId = _creds.UserId;
             Consultation consultation = null;
 

@@ -51,7 +51,10 @@ namespace Torretec.Interfaces
     {
         bool IsOpen { get; }
         bool IsVideoConsultation { get; set; }
-        event EventHandler OnRequestTextConsultation;
+        /// <summary>
+        /// Raised (also by pages) when the user asks to continue the consultation by text.
+        /// </summary>
+        EventHandler<object> OnRequestTextConsultation { get; set; }
         event EventHandler OnClose;
         void Initialise(params object[] args);
         void Start();

@@ -36,7 +36,7 @@ namespace Torretec.Interfaces
         Task UpdateWithChildrenAsync(object element);
         Task<T> FindWithChildrenAsync<T>(object pk, bool recursive = false, CancellationToken cancellationToken = default(CancellationToken)) where T : new();
         Task<List<T>> GetAllWithChildrenAsync<T>(Expression<Func<T, bool>> filter = null, bool recursive = false, CancellationToken cancellationToken = default(CancellationToken)) where T : new();
-        Task GetChildrenAsync<T>(T element, bool recursive = false, CancellationToken cancellationToken = default(CancellationToken));
+        Task<T> GetChildrenAsync<T>(T element, bool recursive = false, CancellationToken cancellationToken = default(CancellationToken));
         Task<T> GetWithChildrenAsync<T>(object pk, bool recursive = false, CancellationToken cancellationToken = default(CancellationToken)) where T : new();
         Task<int> ExecuteAsync(string query, params object[] args);
         Task<T> ExecuteScalarAsync<T>(string query, params object[] args);

@@ -15,7 +15,7 @@ namespace Torretec.Interfaces
         event EventHandler<ISuccessProcessParams> OnSuccessProcess;
         event EventHandler<object> OnError;
 
-        Task SyncData(List<T> syncActions = null);
+        Task<bool> SyncData(List<T> syncActions = null);
         Task<bool> SyncDataFromService(List<T> syncActions = null);
         Task<bool> SyncDataByAffectedIdOrGroupingId(List<Guid?> ids);
         Task DoSyncAction(T syncAction);

@@ -187,8 +187,10 @@ namespace Torretec.Common.Repo {
             await await AttemptAndRetry(() => Task.FromResult(Database.GetChildAsync(element, relationshipProperty, recursive, cancellationToken))).ConfigureAwait(false);
         }
 
-        public async Task GetChildrenAsync<T>(T element, bool recursive = false, CancellationToken cancellationToken = default(CancellationToken)) {
+        public async Task<T> GetChildrenAsync<T>(T element, bool recursive = false, CancellationToken cancellationToken = default(CancellationToken)) {
             await await AttemptAndRetry(() => Task.FromResult(Database.GetChildrenAsync(element, recursive, cancellationToken))).ConfigureAwait(false);
+            // The element, now with its children loaded.
+            return element;
         }
 
         public async Task<T> GetWithChildrenAsync<T>(object pk, bool recursive = false, CancellationToken cancellationToken = default(CancellationToken)) where T : new() {

@@ -71,9 +71,9 @@ namespace Torretec.Common.Sync
         /// With a list: stores the actions that are not yet in the queue and runs these. Without:
         /// runs everything outstanding.
         /// </summary>
-        public async Task SyncData(List<SyncAction> syncActions = null)
+        public async Task<bool> SyncData(List<SyncAction> syncActions = null)
         {
-            await RunQueue(syncActions);
+            return await RunQueue(syncActions);
         }
 
         /// <summary>

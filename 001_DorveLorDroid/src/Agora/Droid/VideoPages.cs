@@ -17,13 +17,27 @@ namespace Agora.Droid
         ContentPage _page;
 
         /// <summary>
+        /// Back on the call page ends the call.
+        /// </summary>
+        class CallPage : ContentPage
+        {
+            readonly Action _back;
+            public CallPage(Action back) { _back = back; }
+            protected override bool OnBackButtonPressed()
+            {
+                _back();
+                return true;
+            }
+        }
+
+        /// <summary>
         /// The channels of the calls opened so far, last one last.
         /// </summary>
         public static List<string> Calls { get; } = new List<string>();
 
         public bool IsOpen { get; private set; }
         public bool IsVideoConsultation { get; set; }
-        public event EventHandler OnRequestTextConsultation;
+        public EventHandler<object> OnRequestTextConsultation { get; set; }
         public event EventHandler OnClose;
 
         public void Initialise(params object[] args)
@@ -38,10 +52,10 @@ namespace Agora.Droid
             lock (Calls) Calls.Add(_channel);
 
             var end = new Button { Text = "End call" };
-            end.Clicked += async (s, e) => await Close(OnClose);
+            end.Clicked += async (s, e) => await Close(() => OnClose?.Invoke(this, EventArgs.Empty));
             var chat = new Button { Text = "Switch to text consultation" };
-            chat.Clicked += async (s, e) => await Close(OnRequestTextConsultation);
-            _page = new ContentPage
+            chat.Clicked += async (s, e) => await Close(() => OnRequestTextConsultation?.Invoke(this, _channel));
+            _page = new CallPage(() => end.SendClicked())
             {
                 Title = IsVideoConsultation ? "Video call" : "Call",
                 Content = new StackLayout
@@ -58,13 +72,13 @@ namespace Agora.Droid
             Application.Current.MainPage.Navigation.PushModalAsync(_page);
         }
 
-        async System.Threading.Tasks.Task Close(EventHandler then)
+        async System.Threading.Tasks.Task Close(Action then)
         {
             if (!IsOpen) return;
             IsOpen = false;
             var nav = Application.Current.MainPage.Navigation;
             if (nav.ModalStack.LastOrDefault() == _page) await nav.PopModalAsync();
-            then?.Invoke(this, EventArgs.Empty);
+            then();
         }
     }
 }

@@ -37,7 +37,6 @@ using Telerik.XamarinForms.DataControls.ListView;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Encoding = System.Text.Encoding;
-using FileAccess = SMBLibrary.FileAccess;
 using FileAttributes = System.IO.FileAttributes;
 using CyvovanModelPerson = CYVOVAN.Core.Models.Mobile.Person;
 using Location = Xamarin.Essentials.Location;

@@ -346,7 +346,7 @@ namespace DorveLor.Core.PageModels
 
             var newConsultancy = new Consultation
             {
-                WorkFlowId = (int)CYVOVAN.Core.Models.Mobile.Constants.WorkFlowStatuses.Draft,
+                WorkFlowId = (int)Repository.Constants.WorkFlowStatuses.Draft,
                 OnsetDate = DateTime.Now,
                 SymptonPeriod = "Days",
                 UserId = _cred.UserId,
@@ -634,7 +634,7 @@ namespace DorveLor.Core.PageModels
 
             if (!NavigatedExternallyForFiles)
             {
-                if (ConsultancyMetaData.WorkFlowId == (int) CYVOVAN.Core.Models.Mobile.Constants.WorkFlowStatuses.Draft)
+                if (ConsultancyMetaData.WorkFlowId == (int) Repository.Constants.WorkFlowStatuses.Draft)
                 {
                     if (!string.IsNullOrEmpty(ConsultancyMetaData.SymptonDescription) ||
                         ConsultancyPictureFiles.Count > 0 ||
@@ -643,7 +643,7 @@ namespace DorveLor.Core.PageModels
                         await _repo.InsertOrUpdate(ConsultancyMetaData);
                     else
                     {
-                        ConsultancyMetaData.WorkFlowId = (int)CYVOVAN.Core.Models.Mobile.Constants.WorkFlowStatuses.DeadTransaction;
+                        ConsultancyMetaData.WorkFlowId = (int)Repository.Constants.WorkFlowStatuses.DeadTransaction;
                         await _repo.InsertOrUpdate(ConsultancyMetaData);
                     }
 
@@ -958,8 +958,8 @@ namespace DorveLor.Core.PageModels
                     _consultancyFileAction =
                         new Command<string>(async (string action) =>
                         {
-                            if (ConsultancyMetaData.WorkFlowId == (int) CYVOVAN.Core.Models.Mobile.Constants.WorkFlowStatuses.Draft ||
-                                ConsultancyMetaData.WorkFlowId == (int) CYVOVAN.Core.Models.Mobile.Constants.WorkFlowStatuses.Draft)
+                            if (ConsultancyMetaData.WorkFlowId == (int) Repository.Constants.WorkFlowStatuses.Draft ||
+                                ConsultancyMetaData.WorkFlowId == (int) Repository.Constants.WorkFlowStatuses.Draft)
                                 switch (action)
                                 {
                                     case "Picture":
@@ -990,8 +990,8 @@ namespace DorveLor.Core.PageModels
                     _consultancyDeleteFileAction =
                         new Command<string>(async (string action) =>
                         {
-                            if (ConsultancyMetaData.WorkFlowId == (int)CYVOVAN.Core.Models.Mobile.Constants.WorkFlowStatuses.Draft ||
-                                ConsultancyMetaData.WorkFlowId == (int)CYVOVAN.Core.Models.Mobile.Constants.WorkFlowStatuses.Draft)
+                            if (ConsultancyMetaData.WorkFlowId == (int)Repository.Constants.WorkFlowStatuses.Draft ||
+                                ConsultancyMetaData.WorkFlowId == (int)Repository.Constants.WorkFlowStatuses.Draft)
                                 switch (action)
                                 {
                                     case "Video":
@@ -1050,10 +1050,10 @@ namespace DorveLor.Core.PageModels
                         {
                             var successUploaded =
                                 await _webApi.PostAsync<object>(
-                                    $"api/workflow/update?consultationId={ConsultancyMetaData.Id}&workflowStatusId={ (int)CYVOVAN.Core.Models.Mobile.Constants.WorkFlowStatuses.DeadTransaction }");
+                                    $"api/workflow/update?consultationId={ConsultancyMetaData.Id}&workflowStatusId={ (int)Repository.Constants.WorkFlowStatuses.DeadTransaction }");
 
                             if (successUploaded.Success)
-                                ConsultancyMetaData.WorkFlowId = (int) CYVOVAN.Core.Models.Mobile.Constants.WorkFlowStatuses.DeadTransaction;
+                                ConsultancyMetaData.WorkFlowId = (int) Repository.Constants.WorkFlowStatuses.DeadTransaction;
                             else
                                 UserDialogs.Instance.Toast("Something went wrong :(");
 
@@ -1062,7 +1062,7 @@ namespace DorveLor.Core.PageModels
 
                         if (cancelled)
                         {
-                            ConsultancyMetaData.WorkFlowId = (int) CYVOVAN.Core.Models.Mobile.Constants.WorkFlowStatuses.DeadTransaction;
+                            ConsultancyMetaData.WorkFlowId = (int) Repository.Constants.WorkFlowStatuses.DeadTransaction;
                             await _repo.InsertOrUpdate(ConsultancyMetaData);
                             UserDialogs.Instance.Toast("Virtual consultation has been cancelled");
                             await CoreMethods.PopPageModel();
@@ -1349,12 +1349,12 @@ namespace DorveLor.Core.PageModels
 
             var successUploaded =
                 await _webApi.PostAsync<object>(
-                    $"api/workflow/update?consultationId={ConsultancyMetaData.Id}&workflowStatusId={ (int)CYVOVAN.Core.Models.Mobile.Constants.WorkFlowStatuses.Submitted }");
+                    $"api/workflow/update?consultationId={ConsultancyMetaData.Id}&workflowStatusId={ (int)Repository.Constants.WorkFlowStatuses.Submitted }");
 
             if (successUploaded.Success)
             {
                 BusyUploading = false;
-                ConsultancyMetaData.WorkFlowId = (int)CYVOVAN.Core.Models.Mobile.Constants.WorkFlowStatuses.AllocatedToDoctor;
+                ConsultancyMetaData.WorkFlowId = (int)Repository.Constants.WorkFlowStatuses.AllocatedToDoctor;
                 await _repo.InsertOrUpdate(ConsultancyMetaData);
                 NavigatedExternallyForFiles = false;
 

@@ -275,11 +275,26 @@ namespace DorveLor.Core.PageModels
         }
 
         /// <summary>
+        /// Registers this page's context functions, which form buttons call by name; the SOS button calls EmergencyButton.
+        /// </summary>
+        public void InitializeContextFunctions()
+        {
+            ContextFunctions.Add(nameof(QueueExcelModalitySync), QueueExcelModalitySync);
+            ContextFunctions.Add(nameof(NavigateNext), NavigateNext);
+            ContextFunctions.Add("EmergencyButton", CallEmergencyNumber);
+            ContextFunctions.Add(nameof(GoHome), GoHome);
+            ContextFunctions.Add(nameof(ShowCoordinatorDashboard), ShowCoordinatorDashboard);
+            ContextFunctions.Add(nameof(ForceGoHome), ForceGoHome);
+            ContextFunctions.Add(nameof(OpenCabinetDocument), OpenCabinetDocument);
+            ContextFunctions.Add(nameof(SetSaveTriggered), SetSaveTriggered);
+        }
+
+        /// <summary>
         /// The job is written to the local store first and then the background sync is nudged, so
         /// it survives if the sync cannot run right away; it is allowed offline and retries without
         /// limit.
         /// </summary>
-        private async Task<bool> GenerateTBExcel(object o)
+        private async Task<bool> QueueExcelModalitySync(object o)
         {
             var ts = new SyncAction
             {

@@ -17,6 +17,12 @@ namespace Torretec.Common.FormBuilder.Models
             Checked = isChecked;
         }
 
+        public ControlLookup(string id, string displayText, string detailText, bool isChecked)
+            : this(id, displayText, isChecked)
+        {
+            DetailText = detailText;
+        }
+
         public string Id { get; set; }
 
         public string DisplayText { get; set; }

@@ -163,6 +163,20 @@ namespace Torretec.Common.FormBuilder.Models
         /// <summary>
         /// The caption to name the control in a message; the property name when it has no caption.
         /// </summary>
+        /// <summary>
+        /// The caption with an asterisk when the control is required.
+        /// </summary>
+        [JsonIgnore]
+        public string FormattedLabelWithAsterix => IsRequired == true ? $"{Text} *" : Text;
+
+        /// <summary>
+        /// The value a value control (such as a slider) shows, and the copy kept of it when the form
+        /// was last stored.
+        /// </summary>
+        public object TypedValue { get; set; }
+
+        public object StoredTypedValue { get; set; }
+
         [JsonIgnore]
         public string FormattedLabelWithEmptySentence => string.IsNullOrWhiteSpace(Text) ? PropertyName : Text;
 
