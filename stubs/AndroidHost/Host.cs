@@ -16,6 +16,7 @@ namespace AndroidHost
         {
             if (!MainLoop.IsRunning) MainLoop.Start();
             Layers.Join();
+            Devices.Join(this);
             await MainLoop.InvokeAsync(() =>
             {
                 ActivityThread.StartApplication(typeof(DorveLor.Droid.MainApplication));
@@ -78,7 +79,7 @@ namespace AndroidHost
                 default:
                     var device = Devices.FirstOrDefault(d => d.verb == verb);
                     if (device.run == null) error = "commands: screen, tap <text>, type <field> <text>, pick <field> <item>, back, answer <text>, quit" + string.Concat(Devices.Select(d => ", " + d.verb + " " + d.usage));
-                    else await MainLoop.InvokeAsync(() => device.run(words.Skip(1).ToArray()));
+                    else await MainLoop.InvokeAsync(() => device.run(line.Trim().Substring(words[0].Length).Trim().Split(' ')));
                     break;
             }
             if (Activity.IsFinishing) return null;

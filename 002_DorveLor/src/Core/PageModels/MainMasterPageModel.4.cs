@@ -91,11 +91,11 @@ namespace DorveLor.Core.PageModels
                     if (App.UserPermissionWithRights.Any(z => z.Permission == Repository.PermissionList.Woundcare_WoundCare))
                     {
                         var assessment = await _repo.Database.Table<WoundcareAssessment>().Where(o => o.Id == dat.ConsultationId).FirstOrDefaultAsync();
-                        var progresses = _shell.PageMetaData.FirstOrDefault(o => o.Identifier == "Progresses");
+                        var progresses = ((ShellMasterDetailContainer)_shell).PageMetaData.FirstOrDefault(o => o.Identifier == "Progresses");
                         if (progresses != null)
                             progresses.IsHidden = assessment == null;
 
-                        var wounds = _shell.PageMetaData.FirstOrDefault(o => o.Identifier == "Wounds");
+                        var wounds = ((ShellMasterDetailContainer)_shell).PageMetaData.FirstOrDefault(o => o.Identifier == "Wounds");
                         if (wounds != null)
                             wounds.IsHidden = assessment == null;
                     }
@@ -145,14 +145,14 @@ namespace DorveLor.Core.PageModels
                     // Pages outside the allowed categories are hidden first. Allowed ones are then
                     // shown unless their category or group is excluded by dependants. Pages
                     // without a QuestionnaireCategoryId are untouched by both passes.
-                    var toHide = _shell.PageMetaData.ToList().Where(o => o.QuestionnaireCategoryId != null && !questionnaireCategoryIds.Contains(o.QuestionnaireCategoryId.Value));
+                    var toHide = ((ShellMasterDetailContainer)_shell).PageMetaData.ToList().Where(o => o.QuestionnaireCategoryId != null && !questionnaireCategoryIds.Contains(o.QuestionnaireCategoryId.Value));
 
                     foreach (var toHi in toHide.ToList())
                     {
                         toHi.IsHidden = true;
                     }
 
-                    var toShow = _shell.PageMetaData.ToList().Where(o => o.QuestionnaireCategoryId != null && questionnaireCategoryIds.Contains(o.QuestionnaireCategoryId.Value));
+                    var toShow = ((ShellMasterDetailContainer)_shell).PageMetaData.ToList().Where(o => o.QuestionnaireCategoryId != null && questionnaireCategoryIds.Contains(o.QuestionnaireCategoryId.Value));
 
                     foreach (var toSho in toShow.ToList())
                     {
@@ -167,18 +167,18 @@ namespace DorveLor.Core.PageModels
                     // Grouping is only switched on here, never off. If any header holds two or
                     // more visible questionnaire pages, the menu stays grouped even when a later
                     // selection would not need it.
-                    if (_shell.PageMetaData.Where(o => !o.IsHidden && o.QuestionnaireCategoryId != null).GroupBy(o => o.GroupHeader).Any(o => o.Count() > 1))
+                    if (((ShellMasterDetailContainer)_shell).PageMetaData.Where(o => !o.IsHidden && o.QuestionnaireCategoryId != null).GroupBy(o => o.GroupHeader).Any(o => o.Count() > 1))
                         MessagingCenter.Send<string, bool>("MasterPageGroupingToggle", "Toggle", true);
 
                     // IsInstance pages are removed before the workflow-specific pages are added,
                     // so switching consultations does not pile up chat, completed and action
                     // entries. A snapshot list is used because PageMetaData is modified while
                     // iterating.
-                    var toRemove = _shell.PageMetaData.ToList().Where(o => o.IsInstance).ToList();
+                    var toRemove = ((ShellMasterDetailContainer)_shell).PageMetaData.ToList().Where(o => o.IsInstance).ToList();
 
                     foreach (var rem in toRemove.ToList())
                     {
-                        _shell.PageMetaData.Remove(rem);
+                        ((ShellMasterDetailContainer)_shell).PageMetaData.Remove(rem);
                     }
 
                     // The video provider is started on the main thread, and only when it is not
@@ -201,7 +201,7 @@ namespace DorveLor.Core.PageModels
                     // not change.
                     if (consultation.WorkFlowId == (int)WorkflowStatus.WaitingForPractitioner ||
                         consultation.WorkFlowId == (int)WorkflowStatus.Waiting)
-                        _shell.AddPageWithMetaDataWithHeader<ConsultationThreadPageModel>($"{new Guid("91fe4457-bc9e-4407-bf86-6d8da70a0a0c")}_Consultation Chat", null, "\uF086", "medication_blue.png", "Virtual", null, consultation.Id, NavigationItemTypes.Work);
+                        ((ShellMasterDetailContainer)_shell).AddPageWithMetaDataWithHeader<ConsultationThreadPageModel>($"{new Guid("91fe4457-bc9e-4407-bf86-6d8da70a0a0c")}_Consultation Chat", null, "\uF086", "medication_blue.png", "Virtual", null, consultation.Id, NavigationItemTypes.Work);
 
 
 
@@ -209,9 +209,9 @@ namespace DorveLor.Core.PageModels
                     // SetListSource at the end then receives null as its selected item.
                     ShellMasterDetailContainer.CustomNavigationItemModel completed = null;
                     if (consultation.WorkFlowId == (int)WorkflowStatus.WorkListComplete)
-                        completed = _shell.AddPageWithMetaDataWithHeader<ProfileConsultationDetailPageModel>($"{new Guid("fe8493d3-52bf-4735-8b11-e9598669bb9a")}_Completed Details", "Details of completed consultation", "\uF00C", "medication_blue.png", null, null, null, NavigationItemTypes.WorkCompleted);
+                        completed = ((ShellMasterDetailContainer)_shell).AddPageWithMetaDataWithHeader<ProfileConsultationDetailPageModel>($"{new Guid("fe8493d3-52bf-4735-8b11-e9598669bb9a")}_Completed Details", "Details of completed consultation", "\uF00C", "medication_blue.png", null, null, null, NavigationItemTypes.WorkCompleted);
                     else if (consultation.WorkFlowId == (int)WorkflowStatus.WorkListCancelled)
-                        completed = _shell.AddPageWithMetaDataWithHeader<ProfileConsultationDetailPageModel>($"{new Guid("fe8493d3-52bf-4735-8b11-e9598669bb9a")}_Cancelled Details", "Details of cancelled consultation", "\uF00C", "medication_blue.png", null, null, null, NavigationItemTypes.WorkCompleted);
+                        completed = ((ShellMasterDetailContainer)_shell).AddPageWithMetaDataWithHeader<ProfileConsultationDetailPageModel>($"{new Guid("fe8493d3-52bf-4735-8b11-e9598669bb9a")}_Cancelled Details", "Details of cancelled consultation", "\uF00C", "medication_blue.png", null, null, null, NavigationItemTypes.WorkCompleted);
 
 
                     var consultationTypeWorkflow = (await _repo.Database.GetAllWithChildrenAsync<ConsultationType>(o => o.Id == consultation.ConsultationTypeId))
@@ -219,7 +219,7 @@ namespace DorveLor.Core.PageModels
                                                                          .ToList();
 
 
-                    var detailsPage = _shell.PageMetaData.Where(o => o.NavTypes.Contains(NavigationItemTypes.Detail) && o.Identifier == "Details")
+                    var detailsPage = ((ShellMasterDetailContainer)_shell).PageMetaData.Where(o => o.NavTypes.Contains(NavigationItemTypes.Detail) && o.Identifier == "Details")
                                                          .ToList()
                                                          .FirstOrDefault();
 
@@ -253,8 +253,8 @@ namespace DorveLor.Core.PageModels
                             // Every action joins the first existing header ending in "Actions".
                             // When none exists, a numbered header is built from the count of
                             // distinct headers; for example, 3 headers give "3. Actions".
-                            var existGroup = _shell.PageMetaData.FirstOrDefault(o => o.GroupHeader != null && o.GroupHeader != "" && o.GroupHeader.EndsWith("Actions"));
-                            string group = existGroup?.GroupHeader ?? ((_shell.PageMetaData.Select(o => o.GroupHeader)
+                            var existGroup = ((ShellMasterDetailContainer)_shell).PageMetaData.FirstOrDefault(o => o.GroupHeader != null && o.GroupHeader != "" && o.GroupHeader.EndsWith("Actions"));
+                            string group = existGroup?.GroupHeader ?? ((((ShellMasterDetailContainer)_shell).PageMetaData.Select(o => o.GroupHeader)
                                                                                             .Where(o => o != null && o != "")
                                                                                             .Distinct()
                                                                                             .Count()).ToString() + $". Actions");
@@ -278,7 +278,7 @@ namespace DorveLor.Core.PageModels
 
                             // Guid.NewGuid makes each action identifier unique, so two workflows
                             // with the same name do not collide.
-                            _shell.AddPageWithMetaDataWithHeader<ProfileBuilderPageModel>($"{Guid.NewGuid()}_{workflowText}", null, icon, "medication_blue.png", group, new Command(async () =>
+                            ((ShellMasterDetailContainer)_shell).AddPageWithMetaDataWithHeader<ProfileBuilderPageModel>($"{Guid.NewGuid()}_{workflowText}", null, icon, "medication_blue.png", group, new Command(async () =>
                             {
                                 // The action stops on unsaved changes, on a declined cancel
                                 // confirmation, or, when the workflow demands it, on failed
@@ -462,10 +462,10 @@ namespace DorveLor.Core.PageModels
                     {
                         ShellMasterDetailContainer.CustomNavigationItemModel selectedPage = null;
                         if (consultation.WorkFlowId == (int)WorkflowStatus.VideoCall)
-                            selectedPage = _shell.PageMetaData.ToList().FirstOrDefault(o => o.NavTypes.Contains(NavigationItemTypes.Work) &&
+                            selectedPage = ((ShellMasterDetailContainer)_shell).PageMetaData.ToList().FirstOrDefault(o => o.NavTypes.Contains(NavigationItemTypes.Work) &&
                                                                                             o.Identifier.EndsWith("Consultation Video"));
                         if (consultation.WorkFlowId == (int)WorkflowStatus.WaitingForPractitioner || consultation.WorkFlowId == (int)WorkflowStatus.Waiting)
-                            selectedPage = _shell.PageMetaData.ToList().FirstOrDefault(o => o.NavTypes.Contains(NavigationItemTypes.Work) &&
+                            selectedPage = ((ShellMasterDetailContainer)_shell).PageMetaData.ToList().FirstOrDefault(o => o.NavTypes.Contains(NavigationItemTypes.Work) &&
                                                                                             o.Identifier.EndsWith("Consultation Chat"));
 
                         _shell.SetListSource(NavigationItemTypes.Work, true, selectedPage, false, true);

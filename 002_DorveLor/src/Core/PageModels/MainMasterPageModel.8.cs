@@ -71,7 +71,7 @@ namespace DorveLor.Core.PageModels
             {
                 // currentPage is captured before the selected batch is replaced, so it is only
                 // kept when reopening the batch that is already selected.
-                var currentPage = _selectedUser.ConsultationBatch != null && _selectedUser.ConsultationBatchId == batchId ? _shell.PageMetaData.FirstOrDefault(a => a.Identifier == _shell.CurrentPageIdentifier) : null;
+                var currentPage = _selectedUser.ConsultationBatch != null && _selectedUser.ConsultationBatchId == batchId ? ((ShellMasterDetailContainer)_shell).PageMetaData.FirstOrDefault(a => a.Identifier == ((ShellMasterDetailContainer)_shell).CurrentPageIdentifier) : null;
 
                 ShowProjects = true;
                 IsPatientSelected = false;
@@ -93,14 +93,14 @@ namespace DorveLor.Core.PageModels
 
                 // Entries whose category or group is in the visibility result are hidden, and all
                 // others are shown. Entries with null ids can only fall into the second set.
-                var items = _shell.PageMetaData.ToList().Where(o => visibility.CategoryIds.ToList().Select(o => (Guid?)o).ToList().Contains(o.QuestionnaireCategoryId)
+                var items = ((ShellMasterDetailContainer)_shell).PageMetaData.ToList().Where(o => visibility.CategoryIds.ToList().Select(o => (Guid?)o).ToList().Contains(o.QuestionnaireCategoryId)
                 || visibility.GroupIds.ToList().Select(o => (Guid?)o).ToList().Contains(o.QuestionnaireGroupId)
                 ).ToList();
 
                 foreach (var item in items)
                     item.IsHidden = true;
 
-                var restOfItems = _shell.PageMetaData.ToList().Where(o => !visibility.CategoryIds.ToList().Select(o => (Guid?)o).ToList().Contains(o.QuestionnaireCategoryId)
+                var restOfItems = ((ShellMasterDetailContainer)_shell).PageMetaData.ToList().Where(o => !visibility.CategoryIds.ToList().Select(o => (Guid?)o).ToList().Contains(o.QuestionnaireCategoryId)
                 && !visibility.GroupIds.ToList().Select(o => (Guid?)o).ToList().Contains(o.QuestionnaireGroupId)
                ).ToList();
 
@@ -109,13 +109,13 @@ namespace DorveLor.Core.PageModels
 
                 // Grouping is switched on when any header has more than one visible questionnaire
                 // entry. It is never switched off here.
-                if (_shell.PageMetaData.Where(o => !o.IsHidden && o.QuestionnaireCategoryId.HasValue).GroupBy(o => o.GroupHeader).Any(o => o.Count() > 1))
+                if (((ShellMasterDetailContainer)_shell).PageMetaData.Where(o => !o.IsHidden && o.QuestionnaireCategoryId.HasValue).GroupBy(o => o.GroupHeader).Any(o => o.Count() > 1))
                     MessagingCenter.Send<String, bool>("MasterPageGroupingToggle", "Toggle", true);
 
                 // Instance entries from a previous opening are removed first, so action entries do
                 // not pile up.
-                foreach (var item in _shell.PageMetaData.ToList().Where(o => o.IsInstance).ToList())
-                    _shell.PageMetaData.Remove(item);
+                foreach (var item in ((ShellMasterDetailContainer)_shell).PageMetaData.ToList().Where(o => o.IsInstance).ToList())
+                    ((ShellMasterDetailContainer)_shell).PageMetaData.Remove(item);
 
 
                 var consultationBatchTypeQAProcesses = await _repo.Database.Table<ConsultationBatchTypeQAProcess>().Where(ct => ct.ConsultationBatchTypeId == consultationBatch.ConsultationBatchTypeId && ct.QAProcessId == consultationBatch.QAProcessId).FirstOrDefaultAsync();
@@ -139,18 +139,18 @@ namespace DorveLor.Core.PageModels
                         // Actions go under an existing header ending in "Actions". Otherwise a new
                         // one is numbered from the count of distinct headers, e.g. 3 headers gives
                         // "3. Actions".
-                        var actions = _shell.PageMetaData.FirstOrDefault(o => o.GroupHeader != null && o.GroupHeader != "" && o.GroupHeader.EndsWith("Actions"));
+                        var actions = ((ShellMasterDetailContainer)_shell).PageMetaData.FirstOrDefault(o => o.GroupHeader != null && o.GroupHeader != "" && o.GroupHeader.EndsWith("Actions"));
 
                         // The identifier is prefixed with a new Guid so two workflows with the
                         // same Name still get distinct entries.
-                        _shell.AddPageWithMetaDataWithHeader<ProfileBuilderPageModel>($"{Guid.NewGuid().ToString()}_{wf.Name}", null, "\uF0E7", "medication_blue.png", actions?.GroupHeader ?? $"{_shell.PageMetaData.Where(o => o.GroupHeader != null && o.GroupHeader != "").Select(o => o.GroupHeader).Distinct().Count()}. Actions",
+                        ((ShellMasterDetailContainer)_shell).AddPageWithMetaDataWithHeader<ProfileBuilderPageModel>($"{Guid.NewGuid().ToString()}_{wf.Name}", null, "\uF0E7", "medication_blue.png", actions?.GroupHeader ?? $"{((ShellMasterDetailContainer)_shell).PageMetaData.Where(o => o.GroupHeader != null && o.GroupHeader != "").Select(o => o.GroupHeader).Distinct().Count()}. Actions",
                             new Command(async () =>
                             {
                                 // The batch is re-read at execution time, so changes saved since
                                 // the menu was built are not overwritten.
                                 var consultationWorkflow = await _repo.Database.Table<ConsultationBatch>().Where(d => d.Id == consultationBatch.Id).FirstOrDefaultAsync();
 
-                                var item = _shell.PageMetaData.FirstOrDefault(o => o.IsInstance);
+                                var item = ((ShellMasterDetailContainer)_shell).PageMetaData.FirstOrDefault(o => o.IsInstance);
 
                                 // WorkflowIds is a comma-separated list; each workflow is appended
                                 // once, and an empty list takes the bare id with no leading comma.
@@ -180,10 +180,10 @@ namespace DorveLor.Core.PageModels
                                 await _repo.InsertOrUpdate(consultationWorkflow);
 
                                 // Removes only the first instance entry, taken before the save.
-                                _shell.PageMetaData.Remove(item);
+                                ((ShellMasterDetailContainer)_shell).PageMetaData.Remove(item);
 
                                 RansomArguments = null;
-                                CurrentPageModel = _shell.PageMetaData.FirstOrDefault(d => d.Identifier == _shell.CurrentPageIdentifier);
+                                CurrentPageModel = ((ShellMasterDetailContainer)_shell).PageMetaData.FirstOrDefault(d => d.Identifier == ((ShellMasterDetailContainer)_shell).CurrentPageIdentifier);
 
 
                                 _shell.SetListSource(Torretec.Interfaces.NavigationItemTypes.Project, true, currentPage);
@@ -192,7 +192,7 @@ namespace DorveLor.Core.PageModels
                 }
 
 
-                var participants = _shell.PageMetaData.FirstOrDefault(s => s.Identifier == "Participants");
+                var participants = ((ShellMasterDetailContainer)_shell).PageMetaData.FirstOrDefault(s => s.Identifier == "Participants");
 
                 if (participants != null)
                 {
