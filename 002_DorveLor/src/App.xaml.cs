@@ -515,18 +515,12 @@ namespace DorveLor
                     Task.Factory.StartNew(async () =>
                     {
                         //if needed reopen the servie bus
-                        if (!MessageBrokerImplementation.IsMessangerOpen())
+                        if (MessageBrokerImplementation.pull?.IsConnected != true)
                         {
-                            var push = new MessageBrokerImplementation();
                             // The messenger is opened only when not already open, so repeated
                             // connectivity events do not open it twice.
-                            await push.OpenServiceBus(_cred.AppVerificationToken,
-                                    _cred.UserId,
-                                          Constants.Config.ProjectId,
-                                          Constants.SignalRService,
-                                    (bool isDevice, string deviceToken, string platform) =>
-                                    {
-                                    });
+                            MessageBrokerImplementation.Start(_cred.UserId.ToString(), _cred.DeviceId.Replace("-", ""),
+                                          Constants.Config.AppName, Constants.Config.ProjectId, true, Constants.Config.FirebaseServerKey, App.UseWSO2);
                         }
 
                         // Sync runs after the messenger check on every online event, without

@@ -422,7 +422,7 @@ namespace DorveLor.Bootstrap
                     
 
                     // The downloaded profile is stored first and then passed to the shell.
-                    await _shell.SetUser(config.Data);
+                    await ((DorveLor.Core.Navigation.Containers.ShellMasterDetailContainer)_shell).SetUser(config.Data);
                     return new SyncActionWithData { Success = true };
                 }
                 else
@@ -594,9 +594,9 @@ namespace DorveLor.Bootstrap
                     await _repoProvider.InsertOrReplaceWithChildren(config.Data, true);
                     // After the patient is saved, its addresses, contact details and next of kin
                     // are reloaded from the local database onto the same object.
-                    config.Data.Addresses = await _repoProvider.Database.GetAllWithChildrenAsync<Address>(d => d.PersonId == config.Data.PatientId);
-                    config.Data.ContactDetails = await _repoProvider.Database.GetAllWithChildrenAsync<ContactDetail>(d => d.PersonId == config.Data.PatientId);
-                    config.Data.NextOfKin = await _repoProvider.Database.GetAllWithChildrenAsync<NextOfKin>(d => d.PatientId == config.Data.PatientId);
+                    config.Data.Addresses = await _repoProvider.Database.GetAllWithChildrenAsync<Address>(d => d.PersonId == config.Data.Id);
+                    config.Data.ContactDetails = await _repoProvider.Database.GetAllWithChildrenAsync<ContactDetail>(d => d.PersonId == config.Data.Id);
+                    config.Data.NextOfKins = await _repoProvider.Database.GetAllWithChildrenAsync<NextOfKin>(d => d.PatientId == config.Data.Id);
                     return new SyncActionWithData { Success = true };
                 }
                 else

@@ -15,6 +15,7 @@ using Newtonsoft.Json;
 using Plugin.Connectivity;
 using Plugin.Connectivity.Abstractions;
 using Repository.Models;
+using Repository.Models.ViewModels;
 using SQLite;
 using Xamarin.Essentials;
 using QuestionnaireGroup = CYVOVAN.Core.Models.Mobile.QuestionnaireGroup;
@@ -598,7 +599,7 @@ namespace DorveLor.Bootstrap
 
                 // Delete wins over everything else. After that, ServerCreated picks update or
                 // create, so a record the server has never seen is always created first.
-                if (o.MessageActionType == MessageActionType.Delete)
+                if (o.MessageActionType == (byte)MessageActionType.Delete)
                     url = $"api/consultation/delete/{o.AffectedId.Value}";
                 else if (consultation.ServerCreated)
                     url = $"api/consultation/update/{o.AffectedId.Value}";
@@ -644,7 +645,7 @@ namespace DorveLor.Bootstrap
 
                 // The same create, update and delete routing as Consultation. The record is loaded
                 // before the Delete check, so it must still exist locally.
-                if (o.MessageActionType == MessageActionType.Delete)
+                if (o.MessageActionType == (byte)MessageActionType.Delete)
                     url = $"api/WoundcareProgress/delete/{o.AffectedId.Value}";
                 else if (answers.ServerCreated)
                     url = $"api/WoundcareProgress/update/{o.AffectedId.Value}";
@@ -666,7 +667,7 @@ namespace DorveLor.Bootstrap
                 var answers = await  _repoProvider.Database.GetWithChildrenAsync<WoundcareWoundProgres>(o.AffectedId.Value);
                 var url = $"api/WoundcareWoundProgress/update/{o.AffectedId.Value}";
 
-                if (o.MessageActionType == MessageActionType.Delete)
+                if (o.MessageActionType == (byte)MessageActionType.Delete)
                     url = $"api/WoundcareWoundProgress/delete/{o.AffectedId.Value}";
                 else if (answers.ServerCreated)
                     url = $"api/WoundcareWoundProgress/update/{o.AffectedId.Value}";
@@ -713,7 +714,7 @@ namespace DorveLor.Bootstrap
             
             _sync.RegisterCustomSyncUploadVisitor("QuestionnaireGroupAnswer", async o =>
             {
-                if (o.MessageActionType == MessageActionType.Delete)
+                if (o.MessageActionType == (byte)MessageActionType.Delete)
                 {
                     var urlDel = $"api/questionnaireGroupAnswer/delete/{o.AffectedId.Value}";
                     var responseDel = await _comms.PostAsync<object>(urlDel);

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace DorveLor.Bootstrap.Constants
 {
@@ -70,6 +72,23 @@ namespace DorveLor.Bootstrap.Constants
         public static class FaIcons
         {
             public const string Syringe = "\uf48e";
+        }
+
+        /// <summary>
+        /// Property items of the group-session questionnaire: per session (Item1, in order) the
+        /// field holding the batch id (Item2) and the field holding the participant's signature
+        /// (Item3). The server's group-session questionnaire must use these ids.
+        /// </summary>
+        public static class SYROVANGroupSessions
+        {
+            public static readonly List<Tuple<int, Guid, Guid>> sessionIds = new List<Tuple<int, Guid, Guid>>
+            {
+                Tuple.Create(1, new Guid("e20de557-e1f6-4822-900b-2f0a74ba8ebb"), new Guid("2bc01f97-04ed-4934-8e4e-02fa6f990285")),
+                Tuple.Create(2, new Guid("0cdbb2ac-0d64-49a5-ba78-036cb73e320f"), new Guid("80269310-080e-4d3d-9be2-3a094666d8d4")),
+                Tuple.Create(3, new Guid("61efdd7b-e4e8-4700-a6dc-acb71e3c98ce"), new Guid("6698fb2e-6528-4a77-8d90-32cfc3a96048")),
+            };
+
+            public static readonly List<Guid> GroupSessionQIPI_Ids = sessionIds.Select(o => o.Item2).ToList();
         }
 
         /// <summary>

@@ -283,8 +283,8 @@ namespace DorveLor.Core.PageModels
 
                     // The flag is true when the practitioner dropped out, timed out, or is not
                     // currently marked available.
-                    YourPractitionerNotAvailable = comm.Status == (int)PractitionerCommAcceptStatus.PractitionerDroppedOut
-                || comm.Status == (int)PractitionerCommAcceptStatus.TimeOut || !practAvailable; ;
+                    YourPractitionerNotAvailable = comm.Status == (int)Repository.PractitionerCommAcceptStatus.PractitionerDroppedOut
+                || comm.Status == (int)Repository.PractitionerCommAcceptStatus.TimeOut || !practAvailable; ;
 
                 }
 
@@ -1047,7 +1047,7 @@ namespace DorveLor.Core.PageModels
                         // Any method other than NoPayment means payment is needed. If every method
                         // is NoPayment, or none is configured for the project, the consultation is
                         // requested straight away.
-                        if (paymentMethods.Any(o => o.PaymentMethod != ConsultationTypePaymentMethod_PaymentMethod.NoPayment))
+                        if (paymentMethods.Any(o => o.PaymentMethod != Repository.ConsultationTypePaymentMethod_PaymentMethod.NoPayment))
 
                         {
 
@@ -1055,9 +1055,9 @@ namespace DorveLor.Core.PageModels
 
                             StatusTitle = "Payment Required";
 
-                            AllowVouchers = paymentMethods.Any(o => o.PaymentMethod == ConsultationTypePaymentMethod_PaymentMethod.ClientVoucher);
+                            AllowVouchers = paymentMethods.Any(o => o.PaymentMethod == Repository.ConsultationTypePaymentMethod_PaymentMethod.ClientVoucher);
 
-                            AllowCredit = paymentMethods.Any(o => o.PaymentMethod == ConsultationTypePaymentMethod_PaymentMethod.CreditCard);
+                            AllowCredit = paymentMethods.Any(o => o.PaymentMethod == Repository.ConsultationTypePaymentMethod_PaymentMethod.CreditCard);
 
                             if (autoOpen)
 

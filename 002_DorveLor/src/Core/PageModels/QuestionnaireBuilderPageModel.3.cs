@@ -189,6 +189,11 @@ namespace DorveLor.Core.PageModels
             return missingFields;
         }
 
+        /// <summary>
+        /// Runs the required-field and custom validations, which refresh MissingCompulsoryFields.
+        /// </summary>
+        private Task ValidateInput() => GetMissingRequiredFields();
+
         public ICommand AddNewItemCommand
         {
             get

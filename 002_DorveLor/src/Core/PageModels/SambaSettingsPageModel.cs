@@ -583,7 +583,7 @@ namespace DorveLor.Core.PageModels
                     };
                     // The insert is told not to trigger a sync, and the next line triggers one
                     // explicitly, so a single tap causes exactly one trigger.
-                    await _repo.Insert(syncAction, triggerSync: false);
+                    await _repo.Insert(syncAction, autoBackgroundSync: false);
                     _repo.TriggerBackgroundSync();
                     UserDialogs.Instance.Toast("Added to queue");
                 });

@@ -36,18 +36,18 @@ namespace DorveLor.Core.PageModels
                         SalesTerritories =
                             (await Database.Database.Table<CYVOVAN.Core.Models.Mobile.LookupValue>()
                                 .Where(z =>
-                                    z.ProjectId == App.SelectedProjectId.Value &&
+                                    z.ProjectId == DorveLor.App.SelectedProjectId.Value &&
                                     z.LookupValueGroupId == Repository.Constants.LookupValueGroupTypes.SALES_TERRITORIES).ToListAsync())
                             .OrderBy(o => o.Sequence).Select(o => new Torretec.Common.FormBuilder.Models.ControlLookup(o.LookupId.ToString(), o.Name, false)).ToList(),
                         MedicalAids =
                             (await Database.Database.Table<CYVOVAN.Core.Models.Mobile.LookupValue>().Where(z =>
-                                z.ProjectId == App.SelectedProjectId.Value &&
+                                z.ProjectId == DorveLor.App.SelectedProjectId.Value &&
                                 z.LookupValueGroupId == Repository.Constants.LookupValueGroupTypes.PERSON_MEDIAL_AIDS).ToListAsync())
                             .OrderBy(o => o.Sequence).Select(o => new Torretec.Common.FormBuilder.Models.ControlLookup(o.LookupId.ToString(), o.Name, false)).ToList(), 
                         Hospitals =
                             (await Database.Database.Table<CYVOVAN.Core.Models.Mobile.LookupValue>()
                                 .Where(z =>
-                                    z.ProjectId == App.SelectedProjectId.Value &&
+                                    z.ProjectId == DorveLor.App.SelectedProjectId.Value &&
                                     z.LookupValueGroupId == Repository.Constants.LookupValueGroupTypes.HOSPITALS).ToListAsync())
                             .OrderBy(o => o.Sequence).Select(o => new Torretec.Common.FormBuilder.Models.ControlLookup(o.LookupId.ToString(), o.Name, false)).ToList()
                     };

@@ -37,6 +37,9 @@ namespace CYVOVAN.Core.Models.Mobile
         /// or checked.
         /// </summary>
         public Guid? ConsultationId { get; set; }
+        public Guid? ProfileId { get; set; }
+        public Repository.BookingStates? BookingState { get; set; }
+        public string VideoPatientRoomLeftAtUTC { get; set; }
         public bool ServerCreated { get; set; }
     }
 }

@@ -23,7 +23,11 @@ namespace CYVOVAN.Core.Models.Mobile
 
         public string Name { get; set; }
 
+        public string Abbreviation { get; set; }
+
         public byte? TypeId { get; set; }
+
+        public bool DeleteNote { get; set; }
 
         public bool ServerCreated { get; set; }
 

@@ -1,0 +1,95 @@
+using System;
+using System.Threading.Tasks;
+using FreshTinyIoC;
+using SQLite;
+using Torretec.Common;
+using Torretec.Common.Models;
+using Torretec.Common.Repo;
+using Torretec.Interfaces;
+using Xunit;
+
+namespace DorveLor.Tests
+{
+    /// <summary>
+    /// Sign-in (B1) against stubs/Server, through the calls SignInPageModel.LoginAsync makes, in its order.
+    /// </summary>
+    public class SignInTests : IAsyncLifetime
+    {
+        static readonly Guid PractitionerId = Guid.Parse("5b0c6c1e-3f1a-4d8e-9a51-1d2f7e0a9c01");
+        SQLiteAsyncConnection _db;
+        CredentialService _cred;
+
+        public async Task InitializeAsync()
+        {
+            // As SetupIdentityConfiguration sets it, pointed at the local server.
+            TokenClientService.Configuration = new IdentityConfiguration
+            {
+                Authority = TestSetup.Server,
+                ClientId = "<client-id>",
+                ClientSecret = "<client-secret>",
+                ServicesApi = TestSetup.Server + "/"
+            };
+            _db = new SQLiteAsyncConnection(TestSetup.TempFile("signin.db3"));
+            await _db.CreateTableAsync<User>();
+            // CredentialService takes the repository from the container when it is made (as SetupContainer registers it).
+            FreshTinyIoCContainer.Current.Register<IRepoService<SQLiteAsyncConnection>>(new RepoService(_db));
+            _cred = new CredentialService { AccountName = "tests-" + Guid.NewGuid(), UseUserTable = true };
+            FreshTinyIoCContainer.Current.Unregister<IRepoService<SQLiteAsyncConnection>>();
+        }
+
+        public Task DisposeAsync() => _db.CloseAsync();
+
+        // LoginAsync's steps: the password grant, then credentials are stored when none exist.
+        async Task<bool> Login(string username, string password)
+        {
+            var token = await TokenClientService.RequestResourceOwnerPasswordTokenAsync(username, password);
+            if (token == null || token.IsError)
+                return false;
+            if (!await _cred.DoCredentialsExist())
+            {
+                await _cred.DeleteCredentials();
+                await _cred.SaveCredentials(username, password, token.AccessToken, token.RefreshToken);
+            }
+            return true;
+        }
+
+        [Fact]
+        public async Task SeedUserSignsInAndCredentialsAreStored()
+        {
+            Assert.True(await Login("practitioner", "Practitioner1!"));
+
+            Assert.True(await _cred.DoCredentialsExist());
+            Assert.Equal(PractitionerId, _cred.UserId);
+            Assert.Equal("practitioner", _cred.UserName);
+            Assert.True(_cred.TokenExpires > DateTime.UtcNow);
+            var user = await _db.Table<User>().FirstAsync();
+            Assert.Equal((PractitionerId, "practitioner"), (user.Id, user.Username));
+        }
+
+        [Fact]
+        public async Task WrongPasswordFailsAndStoresNothing()
+        {
+            Assert.False(await Login("practitioner", "wrong-Password1"));
+
+            Assert.False(await _cred.DoCredentialsExist());
+            Assert.Null(_cred.UserName);
+            Assert.Equal(0, await _db.Table<User>().CountAsync());
+        }
+
+        // B7: every API call refreshes an expiring token with the stored refresh token.
+        [Fact]
+        public async Task StoredRefreshTokenGetsANewTokenAndAForeignOneIsRefused()
+        {
+            Assert.True(await Login("patient", "Patient1!"));
+
+            var refreshed = await TokenClientService.RefreshTokenAsync(_cred.RefreshToken);
+            Assert.False(refreshed.IsError);
+            await _cred.SaveAccessToken(_cred.UserName, refreshed.AccessToken, refreshed.RefreshToken);
+            Assert.Equal(Guid.Parse("8d7e6f50-4a3b-4c2d-9e1f-0a1b2c3d4e02"), _cred.UserId);
+            Assert.Equal(refreshed.AccessToken, _cred.AccessToken);
+
+            var refused = await TokenClientService.RefreshTokenAsync("not-a-refresh-token");
+            Assert.True(refused == null || refused.IsError);
+        }
+    }
+}
