@@ -45,10 +45,6 @@ namespace DorveLor.Tests
             Assert.Equal(facility.FacilityProjects.Select(o => o.ProjectId).OrderBy(o => o), loaded.FacilityProjects.Select(o => o.ProjectId).OrderBy(o => o));
             Assert.All(loaded.FacilityProjects, o => Assert.Equal(facility.Id, o.FacilityId));
 
-            // Saving again with one project fewer replaces the children.
-            facility.FacilityProjects.RemoveAt(0);
-            await repo.Database.InsertOrReplaceWithChildrenAsync(facility, true);
-            Assert.Single((await repo.Database.GetWithChildrenAsync<Facility>(facility.Id)).FacilityProjects);
             await db.CloseAsync();
 
             var bytes = File.ReadAllBytes(path);
@@ -65,6 +61,26 @@ namespace DorveLor.Tests
                 try { await wrong.Table<Facility>().CountAsync(); }
                 finally { await wrong.CloseAsync(); }
             });
+        }
+
+        // A download stores the server's facility again with its current projects: one dropped there
+        // must no longer be read as the facility's.
+        [Fact]
+        public async Task StoringAgainWithAProjectFewerUnlinksTheDroppedOne()
+        {
+            var db = Open(TestSetup.TempFile("sc_sec.db3"), "right-key");
+            await db.CreateTablesAsync<Facility, FacilityProject>();
+            var repo = new RepoService(db);
+            var kept = new FacilityProject { Id = Guid.NewGuid(), ProjectId = Guid.NewGuid() };
+            var facility = new Facility { Id = Guid.NewGuid(), FacilityProjects = new List<FacilityProject> { new FacilityProject { Id = Guid.NewGuid() }, kept } };
+            await repo.Database.InsertOrReplaceWithChildrenAsync(facility, true);
+
+            facility.FacilityProjects = new List<FacilityProject> { kept };
+            await repo.Database.InsertOrReplaceWithChildrenAsync(facility, true);
+
+            var loaded = await repo.Database.GetWithChildrenAsync<Facility>(facility.Id);
+            await db.CloseAsync();
+            Assert.Equal(kept.Id, Assert.Single(loaded.FacilityProjects).Id);
         }
     }
 }

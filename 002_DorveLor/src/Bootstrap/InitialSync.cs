@@ -62,6 +62,7 @@ namespace DorveLor.Bootstrap
 			{
 				FromBroker = true,
 				MobileDbType = "Config",
+				CustomSyncType = "UserConfig",
 				Url = "api/config",
 				Type = typeof(Config).AssemblyQualifiedName,
 				CustomProgressCount = 2,

@@ -394,6 +394,9 @@ namespace DorveLor.Bootstrap
                 return new SyncActionWithData { Success = config.Success };
             });
 
+            // InitialSync's api/config action (DoWork in SetupCustomDownloadSyncActions.6).
+            _sync.RegisterCustomSyncDownloadVisitor("UserConfig", o => DoWork());
+
             _sync.RegisterCustomSyncDownloadVisitor("Config", async o => {
                 // The section name comes from AdditionalData and is escaped before it is placed in
                 // the URL path.

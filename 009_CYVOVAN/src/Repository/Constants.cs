@@ -12,6 +12,12 @@ namespace Repository
     public static class Constants
     {
         /// <summary>
+        /// Status of a multi-instance row the user removed from a form; such rows are skipped when
+        /// the instances are written back.
+        /// </summary>
+        public const int DeletedItemByUserStatus = 2;
+
+        /// <summary>
         /// Each read builds a new set of anonymous objects, so callers can reach Id, Text and Sort
         /// only through reflection, dynamic or binding. A HashSet keeps no order; sort by Sort (1
         /// to 8) to get the listed sequence.

@@ -1,4 +1,5 @@
 using CYVOVAN.Core.Models.Mobile;
+using DorveLor.Bootstrap.Constants;
 using Torretec.Interfaces;
 using SQLite;
 using System;

@@ -1,6 +1,7 @@
 using FreshMvvm;
 using CYVOVAN.Core.Models.Mobile;
 using Torretec.Interfaces;
+using DorveLor.Core.Navigation.Containers;
 using Repository.Models;
 using Repository.Models.ViewModels;
 using System;

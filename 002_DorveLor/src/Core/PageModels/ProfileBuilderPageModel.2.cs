@@ -278,7 +278,7 @@ namespace DorveLor.Core.PageModels
 
                         if (CurrentItem is WoundcareWoundProgres)
                         {
-                            Helpers.FixIncorrectWoundProgresses(_repo);
+                            Repository.Helpers.Helpers.FixIncorrectWoundProgresses(_repo);
                         }
                         
                         
@@ -499,7 +499,7 @@ namespace DorveLor.Core.PageModels
                         {
                             try
                             {
-                                var appointment = await _repo.Database.FindAsync<Appointment>(o =>
+                                var appointment = await _repo.Database.FindAsync<CYVOVAN.Core.Models.Mobile.Appointment>(o =>
                                     o.Id == _selectedUser.SelectedAppointmentId);
                                 var wound = await _repo.Database.FindAsync<WoundcareWound>(o =>
                                     o.Id == _selectedUser.WoundcareWoundId);
@@ -516,7 +516,7 @@ namespace DorveLor.Core.PageModels
                                         Notified = false,
                                         PatientId = appointment.PatientId,
                                         PracticeId = appointment.PracticeId,
-                                        ConsultationType = _selectedUser.ConsultationType.ToString(),
+                                        ConsultationType = _selectedUser.ConsultationType,
                                         AppointmentId = appointment.Id,
                                         Opened = false,
                                         WoundcareWoundId = appointment.WoundcareWoundId,
@@ -540,9 +540,9 @@ namespace DorveLor.Core.PageModels
                                         Datestamp = DateTime.Now,
                                         UiContext = _selectedUser.CurrentUiContext?.ToString(),
                                         Notified = false,
-                                        PatientId = wound.PatientId,
+                                        PatientId = wound.PatientId.Value,
                                         PracticeId = wound.PracticeId,
-                                        ConsultationType = _selectedUser.ConsultationType.ToString(),
+                                        ConsultationType = _selectedUser.ConsultationType,
                                         AppointmentId = null,
                                         Opened = false,
                                         WoundcareWoundId = wound.Id,
@@ -841,15 +841,15 @@ namespace DorveLor.Core.PageModels
                             itu.InputLastName = ituPatient.SecondName;
                             itu.InputAddress1 = ituPatient.Address1;
                             itu.InputPatientNumber = ituPatient.PublicIdentifier;
-                            // Any gender code other than "1" becomes "Female".
-                            itu.InputGender = ituPatient.Gender == "1" ? "Male" : "Female";
-                            // Identification types 1, 2 and 3 map to "ID", "Passport" and "Other".
-                            // Any other type maps to an empty string.
-                            itu.InputIdType = (ituPatient.IdentificationTypeId == 1
+                            // Any gender other than male becomes "Female".
+                            itu.InputGender = ituPatient.Gender == PersonGenders.Male ? "Male" : "Female";
+                            // The SA ID, passport and any other identification type map to "ID", "Passport"
+                            // and "Other"; no type maps to an empty string.
+                            itu.InputIdType = (ituPatient.IdentificationTypeId == IdentificationTypes.SAId
                                 ? "ID"
-                                : (ituPatient.IdentificationTypeId == 2
+                                : (ituPatient.IdentificationTypeId == IdentificationTypes.Passport
                                     ? "Passport"
-                                    : (ituPatient.IdentificationTypeId == 3 ? "Other" : "")));
+                                    : (ituPatient.IdentificationTypeId != null ? "Other" : "")));
                             // InputPatientId is overwritten here with the selected patient id,
                             // which replaces the value it was found by.
                             itu.InputPatientId = _selectedUser.SelectedPatientId?.ToString();
@@ -932,7 +932,7 @@ namespace DorveLor.Core.PageModels
                         // More than ten hidden fields aborts with "missingVisibility", but only
                         // for base URLs containing "hcfapi". The catch below then asks the user to
                         // confirm.
-                        if (missingVisibility.Count() > 10 && Helpers.GetBaseUrl(_selectedUser.BaseUrl).ToLower()
+                        if (missingVisibility.Count() > 10 && Repository.Helpers.Helpers.GetBaseUrl(_selectedUser.BaseUrl).ToLower()
                                 .Contains("hcfapi"))
                         {
                             throw new Exception("missingVisibility");

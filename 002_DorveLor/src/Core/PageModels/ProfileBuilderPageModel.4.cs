@@ -1,5 +1,6 @@
 using CYVOVAN.Core.Models.Mobile;
 using DorveLor.Core.Navigation.Containers;
+using DorveLorRepo.StaticHelperLogic;
 using Telerik.XamarinForms.DataControls.ListView.Commands;
 using Torretec.Common.FormBuilder.Interfaces;
 using Torretec.Common.FormBuilder.Models;

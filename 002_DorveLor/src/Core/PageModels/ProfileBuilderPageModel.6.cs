@@ -114,7 +114,7 @@ namespace DorveLor.Core.PageModels
                             foreach (var ga in groupAnswers)
                             {
                                 if (localGroupAnswers.Any(o =>
-                                    o.PatientId == ga.PatientId && o.ConsultationId == ga.ConsultationId &&
+                                    o.PartyId == ga.PartyId && o.ConsultationId == ga.ConsultationId &&
                                     o.SetId == ga.SetId && o.QuestionnaireGroupId == ga.QuestionnaireGroupId))
                                 {
                                     continue;
@@ -360,7 +360,7 @@ namespace DorveLor.Core.PageModels
                             // instance refers to its Id.
                             var deletedItems = wound.FirstWoundcareWoundProgress.WoundcareWoundStockOrderItems.Where(o => wound.FirstWoundcareWoundProgress.WoundcareWoundStockOrderItemsInstances.All(p => p.ItemId != o.Id)).ToList();
 
-                            foreach (var instance in wound.FirstWoundcareWoundProgress.WoundcareWoundStockOrderItemsInstances.Where(o => o.Status != Repository.Constants.Constants.DeletedItemByUserStatus))
+                            foreach (var instance in wound.FirstWoundcareWoundProgress.WoundcareWoundStockOrderItemsInstances.Where(o => o.Status != Repository.Constants.DeletedItemByUserStatus))
                             {
                                 // Control ids follow the pattern
                                 // container___instanceNumber___field. For example, instance 2 of
@@ -530,7 +530,7 @@ namespace DorveLor.Core.PageModels
                         {
                             var deletedItems = wwp.WoundcareWoundStockOrderItems.Where(o => wwp.WoundcareWoundStockOrderItemsInstances.All(p => p.ItemId != o.Id)).ToList();
 
-                            foreach (var instance in wwp.WoundcareWoundStockOrderItemsInstances.Where(o => o.Status != Repository.Constants.Constants.DeletedItemByUserStatus))
+                            foreach (var instance in wwp.WoundcareWoundStockOrderItemsInstances.Where(o => o.Status != Repository.Constants.DeletedItemByUserStatus))
                             {
                                 var idControlId =
                                     $"{WoundcareWoundStockOrderItem.WoundcareWoundStockOrderItemContainerControlId}___{instance.InstanceNum}___{WoundcareWoundStockOrderItem.QuantityControlId}";

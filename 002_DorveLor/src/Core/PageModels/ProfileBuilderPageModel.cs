@@ -78,6 +78,12 @@ namespace DorveLor.Core.PageModels
         ISyncDataProvider<SyncAction> _sync;
         IShellMasterDetailContainer _shell;
         IRepoService<SQLiteAsyncConnection> _repo;
+        /// <summary>
+        /// The setup the page was opened with, and the actions that load a profile into this page
+        /// (used by Refresh).
+        /// </summary>
+        ProfileBuilderSetup _setup => PageSetup?.Item1;
+        ProfileBuilderActions _profilebuilderactions => new ProfileBuilderActions(this);
         IWebApiComms _webApi;
         ICredentialService _cred;
 

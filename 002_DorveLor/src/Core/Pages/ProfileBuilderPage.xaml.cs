@@ -30,7 +30,7 @@ namespace DorveLor.Core.Pages
 
                         if (BindingContext != null)
                         {
-                            var context = (ITorretecFormBuilderContext)BindingContext;
+                            var context = (ProfileBuilderPageModel)BindingContext;
                             // A handler is added each time the binding context changes to a
                             // non-null value; earlier handlers are never removed, so a reused
                             // context raises this once per subscription.

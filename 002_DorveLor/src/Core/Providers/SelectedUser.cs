@@ -349,6 +349,43 @@ namespace DorveLor.Core.Providers
                 : displayName ?? "Patient";
         }
 
+        public OrgUser OrgUser { get; set; }
+
+        public OrgUserPractice OrgUserPractice { get; set; }
+
+        public Guid? OrgUserPracticeId => OrgUserPractice?.Id;
+
+        /// <summary>
+        /// Selects the patient when hasPatient is set, takes the organisation user from the signed-in
+        /// user and loads the practice link orgUserPracticeId. Null arguments keep what is selected.
+        /// </summary>
+        public async Task Initialise(Torretec.Interfaces.IRepoService<SQLiteAsyncConnection> repo, Torretec.Interfaces.ICredentialService cred, bool hasPatient, Guid? patientId, Guid? consultationId, Guid? appointmentId, Guid? orgUserPracticeId)
+        {
+            if (hasPatient)
+                SelectedPatientId = patientId;
+            if (consultationId != null)
+                ConsultationId = consultationId;
+            if (appointmentId != null)
+                SelectedAppointmentId = appointmentId;
+            OrgUser = new OrgUser { Id = cred.UserId };
+            if (orgUserPracticeId != null)
+                OrgUserPractice = await repo.Database.FindAsync<OrgUserPractice>(orgUserPracticeId.Value) ?? OrgUserPractice;
+        }
+
+        public bool HasDeveloperMode { get; set; }
+
+        public Guid? SelectedAppointmentId { get; set; }
+
+        public bool? IsDoctor { get; set; }
+
+        public string CurrentUiContext { get; set; }
+
+        public ConsultationType ConsultationType { get; set; }
+
+        public List<ReferenceLookup> ReferenceLookup { get; set; } = new List<ReferenceLookup>();
+
+        public string BaseUrl { get; set; }
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         protected void OnPropertyChanged(string propertyName)

@@ -26,5 +26,14 @@ namespace Repository.Helpers
                 return uri.GetLeftPart(UriPartial.Authority);
             return url ?? "";
         }
+
+        /// <summary>
+        /// Removes the per-wound progress rows that belong to no wound (an empty WoundcareWoundId),
+        /// which no wound's progress list can show.
+        /// </summary>
+        public static Task<int> FixIncorrectWoundProgresses(IRepoService<SQLiteAsyncConnection> repo)
+        {
+            return repo.Database.ExecuteAsync($"delete from {nameof(WoundcareWoundProgres)} where WoundcareWoundId = ?", Guid.Empty);
+        }
     }
 }

@@ -59,5 +59,32 @@ namespace DorveLor.Providers.Interfaces
         /// The record the user is working on (for example the medicine being edited); null when none.
         /// </summary>
         object Data { get; set; }
+
+        /// <summary>
+        /// The signed-in user as an organisation user and its link to the selected practice
+        /// (OrgUserPracticeId is that link's id); Initialise loads them.
+        /// </summary>
+        CYVOVAN.Core.Models.Mobile.OrgUser OrgUser { get; set; }
+        OrgUserPractice OrgUserPractice { get; set; }
+        Guid? OrgUserPracticeId { get; }
+        /// <summary>
+        /// Selects the given patient (when hasPatient) and loads the organisation user from the
+        /// credentials and the practice link with the id orgUserPracticeId; a null argument keeps the
+        /// current value.
+        /// </summary>
+        Task Initialise(IRepoService<SQLite.SQLiteAsyncConnection> repo, ICredentialService cred, bool hasPatient, Guid? patientId, Guid? consultationId, Guid? appointmentId, Guid? orgUserPracticeId);
+        bool HasDeveloperMode { get; set; }
+        Guid? SelectedAppointmentId { get; set; }
+        /// <summary>
+        /// Null when not known; only false keeps a save from opening a consultation.
+        /// </summary>
+        bool? IsDoctor { get; set; }
+        string CurrentUiContext { get; set; }
+        ConsultationType ConsultationType { get; set; }
+        /// <summary>
+        /// Reference values (for example titles) looked up by ReferenceId.
+        /// </summary>
+        List<ReferenceLookup> ReferenceLookup { get; set; }
+        string BaseUrl { get; set; }
     }
 }

@@ -192,5 +192,16 @@ namespace CYVOVAN.Core.Models.Mobile
 
         public event PropertyChangedEventHandler PropertyChanged;
 
+
+        /// <summary>
+        /// Set when the consultation is opened from a save: the UI context it was opened in, the
+        /// appointment or wound it is for and the organisation user who opened it.
+        /// </summary>
+        public string UiContext { get; set; }
+        public bool Notified { get; set; }
+        public Guid? AppointmentId { get; set; }
+        public bool Opened { get; set; }
+        public Guid? WoundcareWoundId { get; set; }
+        public Guid OrgUserId { get; set; }
     }
 }

@@ -806,5 +806,19 @@ namespace CYVOVAN.Core.Models.Mobile
         }
         #endregion
         #endregion
+
+        /// <summary>
+        /// Details the documentation cover form writes onto the patient: the title (a ReferenceId
+        /// of the reference list), the second name, the first address line and how documents and
+        /// bills reach the patient.
+        /// </summary>
+        public int? Title { get; set; }
+        public string SecondName { get; set; }
+        public string PreferredName { get; set; }
+        public string Address1 { get; set; }
+        public bool RequestAdditionalCopy { get; set; }
+        public string RequestAdditionalCopyTo { get; set; }
+        public bool BillPatient { get; set; }
+        public int ReceiveDocumentationAndBillsBy { get; set; }
     }
 }

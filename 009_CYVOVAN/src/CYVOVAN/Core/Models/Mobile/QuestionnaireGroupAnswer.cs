@@ -827,5 +827,10 @@ namespace CYVOVAN.Core.Models.Mobile
         public bool ServerCreated { get; set; }
         public Guid? ConsultationBatchId { get; set; }
         public double? Instance { get; set; }
+        /// <summary>
+        /// The answer set the group answer belongs to; answers of one patient, consultation, set
+        /// and group are one answer.
+        /// </summary>
+        public Guid? SetId { get; set; }
     }
 }

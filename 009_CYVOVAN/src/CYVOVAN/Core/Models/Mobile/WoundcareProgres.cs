@@ -93,5 +93,20 @@ namespace CYVOVAN.Core.Models.Mobile
 
             return controls;
         }
+
+        /// <summary>
+        /// The wound and location the progress is tracked under, its notes and summary, and the
+        /// context it was captured in ("DischargeNotes", "FollowUpCall").
+        /// </summary>
+        public Guid WoundcareWoundId { get; set; }
+        public Guid WoundcareLocationId { get; set; }
+        public bool? TreatmentComplete { get; set; }
+        public string Notes { get; set; }
+        public string Summary { get; set; }
+        public string AppContext { get; set; }
+        public bool? PatientChangeInDressingAvailability { get; set; }
+        public bool? PatientAvailable { get; set; }
+        public bool? Cemented { get; set; }
+        public bool? CementLeftBehind { get; set; }
     }
 }

@@ -348,5 +348,34 @@ namespace CYVOVAN.Core.Models.Mobile
             }
 
         }
+
+        /// <summary>
+        /// The patient and practice of the wound, and the wound-type details of the Telvatec forms;
+        /// WoundcareWoundTypeId is one of WoundcareWoundTypes.
+        /// </summary>
+        public Guid? PatientId { get; set; }
+        public Guid? PracticeId { get; set; }
+        public int? WoundcareWoundTypeId { get; set; }
+        public bool VascularDisorder { get; set; }
+        public string WoundLocation { get; set; }
+        public bool PeripheralPulse { get; set; }
+        public bool PresenceOfSlough { get; set; }
+        public bool Slip { get; set; }
+        public bool TrappedUnderPressureCooker { get; set; }
+        public bool Staff { get; set; }
+        public bool? Cellulitis { get; set; }
+        public bool? Cement { get; set; }
+        public bool? FootCare { get; set; }
+        public bool? FootReduction { get; set; }
+        public bool? FootStatus { get; set; }
+        public bool? FootUcler { get; set; }
+        public bool? Glucometer { get; set; }
+        public bool? LRDr { get; set; }
+        public bool? LRPPU { get; set; }
+        public bool? LRSSE { get; set; }
+        public bool? Lowerlimb { get; set; }
+        public bool? OffloadingTools { get; set; }
+        public bool? ShoeInsole { get; set; }
+        public bool Nephrectomy { get; set; }
     }
 }
