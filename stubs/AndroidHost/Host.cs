@@ -16,7 +16,7 @@ namespace AndroidHost
         {
             if (!MainLoop.IsRunning) MainLoop.Start();
             Layers.Join();
-            Devices.Join(this);
+            DeviceCommands.Join(this);
             await MainLoop.InvokeAsync(() =>
             {
                 ActivityThread.StartApplication(typeof(DorveLor.Droid.MainApplication));

@@ -109,7 +109,7 @@ namespace AndroidHost
                 case ListView list:
                     WalkList(list);
                     return;
-                case ItemsView items when !(items is CarouselView):
+                case ItemsView items when !(items is Xamarin.Forms.CarouselView):
                     WalkItems(items);
                     return;
             }

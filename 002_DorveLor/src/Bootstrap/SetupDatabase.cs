@@ -50,7 +50,7 @@ namespace DorveLor.Bootstrap
 					ChatMessage,
 					ConsultationTypeWorkflow,
 					Workflow,
-                    App>();
+                    CYVOVAN.Core.Models.Mobile.App>();
 
 				await db.CreateTablesAsync<
 					NextOfKin,

@@ -8,7 +8,7 @@ using Plugin.FirebasePushNotification;
 
 namespace AndroidHost
 {
-    public static class Devices
+    public static class DeviceCommands
     {
         public static void Join(Host host)
         {

@@ -1,0 +1,72 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using AndroidHost;
+using Xunit;
+
+namespace DorveLor.Tests
+{
+    // The app started once per process through the launcher, as Android starts it.
+    public class AppFixture : IAsyncLifetime
+    {
+        public Host Host { get; } = new Host();
+        public Screen FirstScreen { get; private set; }
+
+        public async Task InitializeAsync()
+        {
+            await Host.StartAsync();
+            FirstScreen = await Host.Capture();
+        }
+
+        public Task DisposeAsync() => Task.CompletedTask;
+    }
+
+    [CollectionDefinition("App")]
+    public class AppCollection : ICollectionFixture<AppFixture> { }
+
+    [Collection("App")]
+    public class AppTests
+    {
+        readonly AppFixture _app;
+
+        public AppTests(AppFixture app) { _app = app; }
+
+        // A user's command on the launcher; it must find what it names.
+        async Task Do(string command)
+        {
+            var reply = await _app.Host.Command(command);
+            Assert.False(reply == null || reply.StartsWith("nothing on the screen"), command + Environment.NewLine + reply);
+        }
+
+        static async Task Shows(string title, int seconds = 60) =>
+            Assert.True(await Host.WaitFor(s => s.Header.Contains("title: " + title), seconds * 1000), (await Host.Capture()).Render());
+
+        // Issue 10: with a fresh data folder the app opens on the sign-in screen.
+        [Fact]
+        public void StartShowsTheSignInScreen()
+        {
+            Assert.Contains("title: Sign in", _app.FirstScreen.Header);
+            Assert.Contains(_app.FirstScreen.Items, i => i.Kind == "button" && i.Text == "Login");
+        }
+
+        // Sign-in, the initial sync and the shell; then a menu page pushed by the app's navigation (issue 6)
+        // and a flow completed through its confirm dialog.
+        [Fact]
+        public async Task PractitionerSignsInAndSendsDataForReviewFromSettings()
+        {
+            await Do("type Username practitioner");
+            await Do("type Password Practitioner1!");
+            await Do("tap Login");
+            await Shows("Home", 180);
+
+            await Do("tap Settings");
+            await Shows("Settings");
+            await Do("tap Send data for review");
+            (await TestSetup.Dialog("Long process")).Answer("Ok");
+
+            var results = await TestSetup.Dialog("Results", 60);
+            Assert.Contains("Patients: True", results.Message);
+            results.Answer("Ok");
+        }
+    }
+}
