@@ -14,9 +14,10 @@ namespace DorveLor.Core.Converters
             return (value as IEnumerable<string>)?.FirstOrDefault();
         }
 
+        // A control whose message binds two-way (TogglePasswordEntry.ValidationMessage) leaves the errors as they are.
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            throw new NotImplementedException();
+            return Binding.DoNothing;
         }
     }
 }
