@@ -49,18 +49,23 @@ namespace DorveLor.Tests
             Assert.Contains(_app.FirstScreen.Items, i => i.Kind == "button" && i.Text == "Login");
         }
 
-        // Sign-in, the initial sync and the shell; then a menu page pushed by the app's navigation (issue 6)
-        // and a flow completed through its confirm dialog.
+        // Sign-in, the initial sync and the shell; the menu's Settings page, a page pushed from it by
+        // CoreMethods (issue 6), and a flow completed through its confirm dialog.
         [Fact]
         public async Task PractitionerSignsInAndSendsDataForReviewFromSettings()
         {
-            await Do("type Username practitioner");
+            await Do("type Username practitioner@clinic.test");
             await Do("type Password Practitioner1!");
             await Do("tap Login");
-            await Shows("Home", 180);
+            await Shows("Home", 90);
 
             await Do("tap Settings");
             await Shows("Settings");
+            await Do("tap Network share settings");
+            await Shows("Network Share Settings");
+            await Do("back");
+            Assert.True(await Host.WaitFor(s => !s.Header.Contains("title: Network Share Settings")), (await Host.Capture()).Render());
+
             await Do("tap Send data for review");
             (await TestSetup.Dialog("Long process")).Answer("Ok");
 

@@ -56,20 +56,20 @@ namespace DorveLor.Tests
         [Fact]
         public async Task SeedUserSignsInAndCredentialsAreStored()
         {
-            Assert.True(await Login("practitioner", "Practitioner1!"));
+            Assert.True(await Login("practitioner@clinic.test", "Practitioner1!"));
 
             Assert.True(await _cred.DoCredentialsExist());
             Assert.Equal(PractitionerId, _cred.UserId);
-            Assert.Equal("practitioner", _cred.UserName);
+            Assert.Equal("practitioner@clinic.test", _cred.UserName);
             Assert.True(_cred.TokenExpires > DateTime.UtcNow);
             var user = await _db.Table<User>().FirstAsync();
-            Assert.Equal((PractitionerId, "practitioner"), (user.Id, user.Username));
+            Assert.Equal((PractitionerId, "practitioner@clinic.test"), (user.Id, user.Username));
         }
 
         [Fact]
         public async Task WrongPasswordFailsAndStoresNothing()
         {
-            Assert.False(await Login("practitioner", "wrong-Password1"));
+            Assert.False(await Login("practitioner@clinic.test", "wrong-Password1"));
 
             Assert.False(await _cred.DoCredentialsExist());
             Assert.Null(_cred.UserName);
@@ -80,7 +80,7 @@ namespace DorveLor.Tests
         [Fact]
         public async Task StoredRefreshTokenGetsANewTokenAndAForeignOneIsRefused()
         {
-            Assert.True(await Login("patient", "Patient1!"));
+            Assert.True(await Login("patient@clinic.test", "Patient1!"));
 
             var refreshed = await TokenClientService.RefreshTokenAsync(_cred.RefreshToken);
             Assert.False(refreshed.IsError);

@@ -185,8 +185,9 @@ namespace Torretec.Common.PushNotifications
                 {
                     Console.WriteLine("WSO2 UnRegistered");
                 };
-                channel.BasicConsume(queueName, false, consumer);
+                // Set before consuming: the Registered handler runs on the client's dispatch thread and may see the flag first.
                 stopped = false;
+                channel.BasicConsume(queueName, false, consumer);
                 AutoRetryCount = 0;
             }
             catch (RabbitMQ.Client.Exceptions.OperationInterruptedException o)

@@ -1,4 +1,4 @@
-// Stands in for Plugin.FirebasePushNotification: the device token is the one the host sets on FirebasePushNotificationManager.Token, and pushes arrive through the manager's Notification* methods that the host or broker calls.
+// Stands in for Plugin.FirebasePushNotification: the device token is the one the host sets on FirebasePushNotificationManager.Token, and pushes arrive through the manager's Notification* methods that the host or broker calls, a tap through the intent handed to ProcessIntent.
 using System;
 using System.Collections.Generic;
 
@@ -101,8 +101,15 @@ namespace Plugin.FirebasePushNotification
             if (autoRegistration) Instance.RegisterForPushNotifications();
         }
 
-        // On Android the launch intent of a tapped notification carries its data; here the host reports the tap through NotificationOpened.
-        public static void ProcessIntent(object activity, object intent, bool enableDelayedResponse = true) { }
+        // The intent of a tapped notification carries the push's data as extras: the tap is reported as opened with them.
+        public static void ProcessIntent(object activity, object intent, bool enableDelayedResponse = true)
+        {
+            var extras = (intent as Android.Content.Intent)?.Extras;
+            if (extras == null) return;
+            var data = new Dictionary<string, object>();
+            foreach (var key in extras.KeySet()) data[key] = extras.GetString(key);
+            NotificationOpened(data);
+        }
 
         // A push came in for this device (dropped while unregistered).
         public static void NotificationReceived(IDictionary<string, object> data)

@@ -162,6 +162,7 @@ namespace SQLiteNetExtensions.Extensions
                 var other = r.Property.GetValue(e);
                 if (other == null) continue;
                 if (recursive && r.Cascades(CascadeOperation.CascadeInsert)) Write(c, other, childMode, true, done);
+                else if (mode != Mode.Update && r.Cascades(CascadeOperation.CascadeInsert)) Row(c, other, childMode, done);
                 Set(r.ForeignKey, e, Key(c, other));
             }
             if (mode == Mode.Update) c.Update(e);
@@ -171,13 +172,29 @@ namespace SQLiteNetExtensions.Extensions
             foreach (var r in rels.Where(r => !r.KeyOnOwner))
             {
                 var map = c.GetMapping(r.Other);
-                foreach (var item in Items(r, e).ToList())
+                var items = Items(r, e).ToList();
+                foreach (var item in items)
                 {
                     Set(r.ForeignKey, item, key);
                     if (recursive && r.Cascades(CascadeOperation.CascadeInsert)) Write(c, item, childMode, true, done);
+                    else if (mode != Mode.Update && r.Cascades(CascadeOperation.CascadeInsert)) Row(c, item, childMode, done);
                     else c.Execute($"update \"{map.TableName}\" set \"{Column(c, r.Other, r.ForeignKey)}\" = ? where \"{map.PK.Name}\" = ?", r.ForeignKey.GetValue(item), Key(c, item));
                 }
+                // Children no longer held by the owner lose their link to it.
+                if (r.Property.GetValue(e) == null) continue;
+                var kept = items.Select(i => Key(c, i)).ToList();
+                var fk = Column(c, r.Other, r.ForeignKey);
+                c.Execute($"update \"{map.TableName}\" set \"{fk}\" = NULL where \"{fk}\" = ?" + (kept.Count > 0 ? $" and \"{map.PK.Name}\" not in ({string.Join(",", kept.Select(_ => "?"))})" : ""),
+                    new[] { key }.Concat(kept).ToArray());
             }
+        }
+
+        // Without recursion a cascading child is written itself, but not its own relationships.
+        static void Row(SQLiteConnection c, object e, Mode mode, HashSet<object> done)
+        {
+            if (!done.Add(e)) return;
+            if (mode == Mode.Insert) c.Insert(e);
+            else c.InsertOrReplace(e);
         }
 
         internal static void Delete(SQLiteConnection c, object e, bool recursive, HashSet<object> done)

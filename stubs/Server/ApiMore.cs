@@ -106,6 +106,8 @@ namespace DorveLor.Server
                 return Json.Ok(b?["Id"] ?? JValue.CreateNull());
             });
 
+            // The API root, which GetConsultationBatches calls when it has no id: nothing to list there.
+            app.MapGet("/", () => Results.NoContent());
             app.MapGet("api/Consultation/Batch/{id:guid?}", (Guid? id, HttpRequest r) => Json.Ok(Arr(_store.All("ConsultationBatch", b => (id == null || b.Is("Id", id) || b.Is("ConsultationBatchTypeId", id)) && InProject(b, Project(r))).Select(Batch))));
             app.MapGet("api/Consultation/Batch/consultation/{id:guid}", (Guid id) =>
             {

@@ -13,9 +13,12 @@ namespace DorveLor.Server
 
         public Modality(Store store) => _store = store;
 
-        // Rows of a posted sheet: its cells divided by its columns.
-        static int Rows(JObject post) => ((post.P("Worksheets") as JArray) ?? new JArray()).Cast<JObject>()
-            .Sum(w => ((w.P("Data") as JArray)?.Count ?? 0) / Math.Max(1, (w.P("Columns") as JArray)?.Count ?? 1));
+        // The patient IDs of a posted sheet: the values of its first column (a row's cells start at column 0; empty cells are left out).
+        static string[] PatientIds(JObject post) => ((post.P("Worksheets") as JArray) ?? new JArray()).Cast<JObject>()
+            .SelectMany(w => ((w.P("Data") as JArray) ?? new JArray()).Cast<JObject>())
+            .Where(c => c.P("ColNumber")?.Type == JTokenType.Integer && (int)c.P("ColNumber") == 0).Select(c => c.S("Value")).ToArray();
+
+        static int Rows(JObject post) => PatientIds(post).Length;
 
         public void Map(WebApplication app)
         {
@@ -23,7 +26,7 @@ namespace DorveLor.Server
             app.MapGet("/Modality/Test", () => Results.Text("OK")).RequireHost(host);
 
             app.MapGet("/Modality/WorklistCount", () =>
-                Results.Text(_store.List("ModalityPosts").Cast<JObject>().Where(p => p.S("Type") == "Worklist").Sum(Rows).ToString())).RequireHost(host);
+                Results.Text(_store.List("ModalityPosts").Cast<JObject>().Where(p => p.S("Type") == "Worklist").SelectMany(PatientIds).Distinct().Count().ToString())).RequireHost(host);
 
             app.MapPost("/Modality", async (HttpRequest r) =>
             {

@@ -23,13 +23,26 @@ namespace Telerik.Windows.Documents.Spreadsheet.FormatProviders.OpenXml.Xlsx
             var copy = new MemoryStream();
             input.CopyTo(copy);
             copy.Position = 0;
-            return new Workbook(new XLWorkbook(copy));
+            var book = new XLWorkbook(copy);
+            if (book.Worksheets.TryGetWorksheet(EmptyBookSheet, out var placeholder)) placeholder.Delete();
+            return new Workbook(book);
         }
 
+        // A workbook without worksheets is stored with one very hidden sheet of this name (an xlsx package needs a sheet); the import drops it again.
+        const string EmptyBookSheet = "_EmptyWorkbook";
+
+        // Saved through a stream of our own: a new ClosedXML book keeps the stream it was first saved to
+        // and reads it again on the next save, while callers export repeatedly to streams they dispose.
         public void Export(Workbook workbook, Stream output)
         {
             workbook.StoreStyles();
-            workbook.Book.SaveAs(output);
+            var buffer = new MemoryStream();
+            var empty = workbook.Book.Worksheets.Count == 0;
+            if (empty) workbook.Book.Worksheets.Add(EmptyBookSheet).Visibility = XLWorksheetVisibility.VeryHidden;
+            workbook.Book.SaveAs(buffer);
+            if (empty) workbook.Book.Worksheets.Delete(EmptyBookSheet);
+            buffer.Position = 0;
+            buffer.CopyTo(output);
         }
     }
 

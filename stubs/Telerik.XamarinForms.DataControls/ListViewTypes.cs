@@ -100,6 +100,7 @@ namespace Telerik.XamarinForms.DataControls.ListView
 
         public object Key { get; }
         public string GroupName => Key?.ToString();
+        public override string ToString() => GroupName;
         public IReadOnlyList<object> Items { get; internal set; } = new List<object>();
         public int Level => 0;
 

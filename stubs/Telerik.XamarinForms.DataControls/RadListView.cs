@@ -208,7 +208,8 @@ namespace Telerik.XamarinForms.DataControls
             usedViews = new Dictionary<object, View>();
             if (scrollView.Content is StackLayout oldRows)
             {
-                foreach (var grid in oldRows.Children.OfType<Grid>()) grid.Children.Clear();
+                // Only the grids that lay out items in columns are emptied; an item's own view may be a grid too, and is reused.
+                foreach (var grid in oldRows.Children.OfType<Grid>().Where(g => !itemViews.ContainsValue(g))) grid.Children.Clear();
                 oldRows.Children.Clear();
             }
             var rows = new StackLayout { Spacing = layout?.VerticalItemSpacing ?? 0, Orientation = horizontal ? StackOrientation.Horizontal : StackOrientation.Vertical };

@@ -41,9 +41,9 @@ namespace DorveLor.Bootstrap
 
             // The preference is set unconditionally here, even when the user has no organisations.
             Preferences.Set("UseNewPermissionFormat", true);
-            // FindAsync returns null when the user row is absent, and the next line would then
-            // throw; the user row is expected to exist before this strategy runs.
-            var user = await _repoProvider.Database.FindAsync<DBUser>(_creds.UserId);
+            // FindAsync returns null when the user row is absent (a first sign-in runs this before
+            // the profile is saved), so the row is created here.
+            var user = await _repoProvider.Database.FindAsync<DBUser>(_creds.UserId) ?? new DBUser { Id = _creds.UserId };
             user.AppId = result.Data.AppId;
             await _repoProvider.InsertOrUpdate(user);
 

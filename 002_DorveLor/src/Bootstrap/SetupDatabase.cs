@@ -158,7 +158,8 @@ namespace DorveLor.Bootstrap
                 await db.CreateTablesAsync<
                     AppQuestionnaireGroup,
                     AppQuestionnaireCategory,
-                    FacilityProject>();
+                    FacilityProject,
+                    FacilityDetail>();
 
                 await db.CreateTablesAsync<
                     ConsultationBatch,

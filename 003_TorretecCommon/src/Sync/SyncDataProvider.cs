@@ -235,7 +235,7 @@ namespace Torretec.Common.Sync
                 // An offline attempt is not a failure; anything else counts towards the retries.
                 action.FailedCount = action.AllowInfiniteRetries ? Math.Min(action.FailedCount + 1, MaxFailedCount - 1) : action.FailedCount + 1;
                 action.LastFail = DateTime.Now;
-                action.ErrorResponse = result.Data as string ?? result.Data?.ToString();
+                action.ErrorResponse = result.Data as string ?? result.Data?.ToString() ?? action.ErrorResponse;
             }
             await _repo.Database.InsertOrReplaceAsync(action);
             if (log)

@@ -324,6 +324,7 @@ namespace DorveLor.Core.PageModels
 
                         // The main item is written before any tracking, consultation or downstream
                         // rows are built from its ids.
+                        FormBuilder?.SetPropertyValues();
                         await _repo.InsertOrUpdate(CurrentItem, true, false);
                         if (CurrentItem is IPracticeId)
                         {

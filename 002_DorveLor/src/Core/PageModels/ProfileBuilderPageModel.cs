@@ -276,6 +276,17 @@ namespace DorveLor.Core.PageModels
             bool wasBlank = false;
             bool triggerDirty = false;
             ControlValues[FixedControlIds.SaveTriggered] = "0";
+            // A patient form takes its controls from the Patient model, as the audit export does.
+            if (TorretecControls.Count == 0 && _setup?.Type == typeof(Patient))
+            {
+                var excludedObjects = await _repo.Database.GetAllWithChildrenAsync<ExcludedObjectModel>(o => o.ParentName != null, true);
+                var orgIds = (await _repo.Database.Table<Organisation>().ToListAsync()).Select(o => o.Id).ToList();
+                var user = await _repo.Database.Table<Repository.Models.DBUser>().Where(o => o.Id == _cred.UserId).FirstOrDefaultAsync();
+                TorretecControls = await Patient.GetControls(_repo, excludedObjects, user, orgIds, _selectedUser.IsPatientApp, App.UserPermissionWithRights);
+                IsControlsLoaded = true;
+                // A blank patient makes the reload below fetch the selected one or start a new one.
+                if (CurrentItem == null) CurrentItem = new Patient();
+            }
             if (CurrentItem != null)
             {
                 if (CurrentItem is Patient)
@@ -849,6 +860,7 @@ namespace DorveLor.Core.PageModels
         public override void Init(object initData)
         {
             base.Init(initData);
+            PageSetup = initData as Tuple<ProfileBuilderSetup, Guid?>;
             // Form actions can call these by name. Each pushes its popup on the main thread and
             // reports success at once, without waiting for the push.
             ContextFunctions.Add("NavPatientHome", async (o) =>
