@@ -79,8 +79,10 @@ namespace DorveLor.Tests
                 if (delete)
                 {
                     if (status == NTStatus.STATUS_SUCCESS)
+                    {
                         share.SetFileInformation(handle, new FileDispositionInformation { DeletePending = true });
-                    share.CloseFile(handle);
+                        share.CloseFile(handle);
+                    }
                     return null;
                 }
                 Assert.Equal(NTStatus.STATUS_SUCCESS, status);
