@@ -50,7 +50,7 @@ namespace DorveLor.Tests
         }
 
         // Sign-in, the initial sync and the shell; the menu's Settings page, a page pushed from it by
-        // CoreMethods (issue 6), and a flow completed through its confirm dialog.
+        // CoreMethods (issue 6), a flow completed through its confirm dialog, and a patient's context menu.
         [Fact]
         public async Task PractitionerSignsInAndSendsDataForReviewFromSettings()
         {
@@ -72,6 +72,15 @@ namespace DorveLor.Tests
             var results = await TestSetup.Dialog("Results", 60);
             Assert.Contains("Patients: True", results.Message);
             results.Answer("Ok");
+
+            // Issue 12: choosing a patient from the side menu's list sends the app's patient message,
+            // and the side menu becomes that patient's context menu, whose items open their pages.
+            await Do("tap Patients");
+            Assert.True(await Host.WaitFor(s => s.Find("Thandi Nkosi", i => i.Tap != null) != null), (await Host.Capture()).Render());
+            await Do("tap Thandi Nkosi");
+            Assert.True(await Host.WaitFor(s => s.Find("View Patient documents", i => i.Tap != null) != null), (await Host.Capture()).Render());
+            await Do("tap Patient Home");
+            await Shows("Patient Home");
         }
     }
 }
