@@ -909,7 +909,7 @@ namespace DorveLor.Core.PageModels
                     {
                         PageTitle = $"Profile Builder";
 
-                        CurrentItem = await _repo.Master.GetAsync<WoundcareWound>(o => o.Id == i);
+                        CurrentItem = await _repo.Master.GetAsync<Patient>(o => o.Id == i);
                         
                         CurrentItemId = ((Patient)CurrentItem).Id;
                         // Clear every control value so nothing from the previous record carries
@@ -923,7 +923,7 @@ namespace DorveLor.Core.PageModels
             {
                 Device.BeginInvokeOnMainThread(async delegate
                 {
-                    CurrentItem = await _repo.Master.GetAsync<WoundcareWound>(o => o.Id == i);
+                    CurrentItem = await _repo.Master.GetAsync<Patient>(o => o.Id == i);
                     CurrentItemId = ((Patient)CurrentItem).Id;
                 });
             });
