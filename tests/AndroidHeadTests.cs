@@ -30,26 +30,6 @@ namespace DorveLor.Tests
     /// </summary>
     public class AndroidHeadTests
     {
-        class Creds : ICredentialService
-        {
-            public string AccountName { get; set; } = "test";
-            public string UserName => "user";
-            public string Password => "pass";
-            public string AccessToken => "token";
-            public string RefreshToken => "refresh";
-            public string DeviceId => "device";
-            public Guid UserId { get; } = Guid.NewGuid();
-            public DateTime TokenExpires => DateTime.UtcNow.AddHours(1);
-            public string UniquePerProjectIdentifier => null;
-            public int ProjectIdentifierOffset => 0;
-            public Task SaveAccessToken(string userName, string accessToken, string refreshToken) => Task.CompletedTask;
-            public Task SaveCredentials(string Username, string Password, string AccessToken = "", string RefreshToken = "") => Task.CompletedTask;
-            public Task SaveUniquePerProjectIdentifier(string identifier) => Task.CompletedTask;
-            public Task SaveProjectIdentifierOffset(int offset) => Task.CompletedTask;
-            public Task DeleteCredentials() => Task.CompletedTask;
-            public Task<bool> DoCredentialsExist() => Task.FromResult(true);
-        }
-
         // An activity that hands checkout results to the payment, as MainActivity does.
         class PayingActivity : Activity
         {
@@ -72,10 +52,7 @@ namespace DorveLor.Tests
             var activity = StartAndroid();
 
             // The server: records what is uploaded.
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-            probe.Stop();
+            var url = TestSetup.FreeLocalUrl();
             var listener = new HttpListener();
             listener.Prefixes.Add(url);
             listener.Start();
@@ -97,7 +74,7 @@ namespace DorveLor.Tests
             var db = new SQLiteAsyncConnection(dbPath);
             await db.CreateTablesAsync<SyncAction, FollowUpType>();
             var repo = new RepoService(db);
-            var creds = new Creds();
+            var creds = new TestCredentials();
             TokenClientService.Configuration = new IdentityConfiguration { ServicesApi = url };
             var sync = new SyncDataProvider(new WebApiCommsService(repo, creds, null, "1", url + "comms/"), repo, creds);
             FreshTinyIoCContainer.Current.Register<ISyncDataProvider<SyncAction>>(sync);

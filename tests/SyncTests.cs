@@ -23,26 +23,6 @@ namespace DorveLor.Tests
     /// </summary>
     public class SyncTests : IAsyncLifetime
     {
-        class Creds : ICredentialService
-        {
-            public string AccountName { get; set; } = "test";
-            public string UserName => "user";
-            public string Password => "pass";
-            public string AccessToken => "token";
-            public string RefreshToken => "refresh";
-            public string DeviceId => "device";
-            public Guid UserId { get; } = Guid.NewGuid();
-            public DateTime TokenExpires => DateTime.UtcNow.AddHours(1);
-            public string UniquePerProjectIdentifier => null;
-            public int ProjectIdentifierOffset => 0;
-            public Task SaveAccessToken(string userName, string accessToken, string refreshToken) => Task.CompletedTask;
-            public Task SaveCredentials(string Username, string Password, string AccessToken = "", string RefreshToken = "") => Task.CompletedTask;
-            public Task SaveUniquePerProjectIdentifier(string identifier) => Task.CompletedTask;
-            public Task SaveProjectIdentifierOffset(int offset) => Task.CompletedTask;
-            public Task DeleteCredentials() => Task.CompletedTask;
-            public Task<bool> DoCredentialsExist() => Task.FromResult(true);
-        }
-
         readonly string _dbPath = Path.Combine(Path.GetTempPath(), $"synctests-{Guid.NewGuid()}.db3");
         readonly HttpListener _listener = new HttpListener();
         readonly List<(string Method, string Path, string Body)> _requests = new List<(string, string, string)>();
@@ -53,10 +33,7 @@ namespace DorveLor.Tests
 
         public async Task InitializeAsync()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-            probe.Stop();
+            var url = TestSetup.FreeLocalUrl();
             _listener.Prefixes.Add(url);
             _listener.Start();
             _ = Task.Run(Serve);
@@ -64,7 +41,7 @@ namespace DorveLor.Tests
             _db = new SQLiteAsyncConnection(_dbPath);
             await _db.CreateTablesAsync<SyncAction, FollowUpType>();
             _repo = new RepoService(_db);
-            var creds = new Creds();
+            var creds = new TestCredentials();
             TokenClientService.Configuration = new IdentityConfiguration { ServicesApi = url };
             var comms = new WebApiCommsService(_repo, creds, null, "1", url + "comms/");
             _sync = new SyncDataProvider(comms, _repo, creds);

@@ -37,6 +37,16 @@ namespace DorveLor.Tests
             SQLitePCL.raw.SetProvider(new SQLitePCL.SQLite3Provider_sqlite3mc());
         }
 
+        // An address on this machine with a port nothing listens on, for a test's own HTTP listener.
+        public static string FreeLocalUrl()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            var url = $"http://127.0.0.1:{((System.Net.IPEndPoint)probe.LocalEndpoint).Port}/";
+            probe.Stop();
+            return url;
+        }
+
         public static string TempFile(string name) => Path.Combine(Environment.GetEnvironmentVariable("DORVELOR_DATA"), Guid.NewGuid().ToString("N") + "-" + name);
 
         // The app's next dialog with this title (the dialog library holds it open until answered).
@@ -54,5 +64,26 @@ namespace DorveLor.Tests
     {
         public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections) =>
             collections.OrderBy(c => c.DisplayName == "App" ? 1 : 0);
+    }
+
+    // Credentials of a signed-in user, for tests that run the sync against their own listener.
+    class TestCredentials : Torretec.Interfaces.ICredentialService
+    {
+        public string AccountName { get; set; } = "test";
+        public string UserName => "user";
+        public string Password => "pass";
+        public string AccessToken => "token";
+        public string RefreshToken => "refresh";
+        public string DeviceId => "device";
+        public Guid UserId { get; } = Guid.NewGuid();
+        public DateTime TokenExpires => DateTime.UtcNow.AddHours(1);
+        public string UniquePerProjectIdentifier => null;
+        public int ProjectIdentifierOffset => 0;
+        public Task SaveAccessToken(string userName, string accessToken, string refreshToken) => Task.CompletedTask;
+        public Task SaveCredentials(string Username, string Password, string AccessToken = "", string RefreshToken = "") => Task.CompletedTask;
+        public Task SaveUniquePerProjectIdentifier(string identifier) => Task.CompletedTask;
+        public Task SaveProjectIdentifierOffset(int offset) => Task.CompletedTask;
+        public Task DeleteCredentials() => Task.CompletedTask;
+        public Task<bool> DoCredentialsExist() => Task.FromResult(true);
     }
 }

@@ -182,12 +182,14 @@ namespace Android.OS
     {
         public static string DirectoryMusic = "Music";
 
+        // The app's data folder on this machine: DORVELOR_DATA, else a folder of the user's local data.
+        internal static string AppData => System.Environment.GetEnvironmentVariable("DORVELOR_DATA")
+            ?? System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "DorveLor");
+
         // The device's shared storage is a folder beside the app's data on this machine.
         public static Java.IO.File GetExternalStoragePublicDirectory(string type)
         {
-            var root = System.Environment.GetEnvironmentVariable("DORVELOR_DATA")
-                ?? System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "DorveLor");
-            var path = System.IO.Path.Combine(root, "external", type);
+            var path = System.IO.Path.Combine(AppData, "external", type);
             System.IO.Directory.CreateDirectory(path);
             return new Java.IO.File(path);
         }

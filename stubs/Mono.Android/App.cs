@@ -170,8 +170,7 @@ namespace Android.App
         public static Application StartApplication(Type type)
         {
             // Android runs the app with its own files folder as HOME; the app keeps its database in the documents folder there.
-            var data = System.Environment.GetEnvironmentVariable("DORVELOR_DATA")
-                ?? System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "DorveLor");
+            var data = Android.OS.Environment.AppData;
             System.IO.Directory.CreateDirectory(System.IO.Path.Combine(data, "Documents"));
             System.Environment.SetEnvironmentVariable("DORVELOR_DATA", data);
             System.Environment.SetEnvironmentVariable("HOME", data);
