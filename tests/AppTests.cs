@@ -81,6 +81,31 @@ namespace DorveLor.Tests
             Assert.True(await Host.WaitFor(s => s.Find("View Patient documents", i => i.Tap != null) != null), (await Host.Capture()).Render());
             await Do("tap Patient Home");
             await Shows("Patient Home");
+
+            // Issues 12 and 14: a patient found online, downloaded by their home page; their consultation's
+            // context menu opens a form whose saving queues the worklist export, which puts their row on the share.
+            await Do("back");
+            Assert.True(await Host.WaitFor(s => s.Find("Patients", i => i.Tap != null) != null), (await Host.Capture()).Render());
+            await Do("tap Patients");
+            await Do("type \"Find Patients\" Sipho");
+            Assert.True(await Host.WaitFor(s => s.Find("Sipho Dlamini", i => i.Tap != null) != null), (await Host.Capture()).Render());
+            await Do("tap Sipho Dlamini");
+            await Do("tap Patient Home");
+            await Shows("Patient Home");
+            await Do("tap Consultation History");
+            Assert.True(await Host.WaitFor(s => s.Find("General consultation", i => i.Tap != null) != null), (await Host.Capture()).Render());
+            await Do("tap General consultation");
+            Assert.True(await Host.WaitFor(s => s.Find("Chest X-ray", i => i.Tap != null) != null), (await Host.Capture()).Render());
+            await Do("tap Chest X-ray");
+            Assert.True(await Host.WaitFor(s => s.Find("Barcode", i => i.Type != null) != null), (await Host.Capture()).Render());
+            var barcode = "TB" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            await Do("type Barcode " + barcode);
+            await Do("tap Save");
+            var id = "9005045800082-" + barcode;
+            bool onShare() { try { return WorklistTests.OnShare().RowsUsed().Any(r => r.Cell(1).GetString() == id); } catch (Exception) { return false; } }
+            for (var waited = 0; waited < 60 && !onShare(); waited++)
+                await Task.Delay(1000);
+            Assert.Equal("Dlamini^Sipho", WorklistTests.Row(WorklistTests.OnShare(), id)[2]);
         }
     }
 }

@@ -65,7 +65,7 @@ namespace DorveLor.Tests
         }
 
         // worklist.xlsx as another client on the network sees it: read it (or delete it) over SMB.
-        static IXLWorksheet OnShare(bool delete = false)
+        internal static IXLWorksheet OnShare(bool delete = false)
         {
             var client = new SMB2Client();
             Assert.True(client.Connect(IPAddress.Loopback, SMBTransportType.DirectTCPTransport));
@@ -96,7 +96,7 @@ namespace DorveLor.Tests
             finally { client.Disconnect(); }
         }
 
-        static string[] Row(IXLWorksheet sheet, string patientId) =>
+        internal static string[] Row(IXLWorksheet sheet, string patientId) =>
             Enumerable.Range(1, 10).Select(c => sheet.RowsUsed().Single(r => r.Cell(1).GetString() == patientId).Cell(c).GetString()).ToArray();
 
         static void SaveSambaSettings(string password)

@@ -197,7 +197,7 @@ namespace DorveLor.Server
             ["OnlinePatient"] = _identity.UserById(p.G("Id")) != null, ["FriendlyName"] = $"{p.S("FirstName")} {p.S("LastName")}".Trim(),
         };
 
-        // SearchParams: Filters [{ColumnName, FilterValue}] match by "contains"; a filter without a column matches any field.
+        // SearchParams: Filters [{ColumnName, FilterValue}] match by "contains"; a filter without a column, or on "anySearch", matches any field.
         static IEnumerable<JObject> Search(IEnumerable<JObject> items, JObject sp)
         {
             foreach (JObject f in (sp?.P("Filters") as JArray) ?? new JArray())
@@ -205,7 +205,7 @@ namespace DorveLor.Server
                 var col = f.S("ColumnName");
                 var val = f.S("FilterValue");
                 if (string.IsNullOrEmpty(val)) continue;
-                items = items.Where(i => (string.IsNullOrEmpty(col) || col == "AnySearchField"
+                items = items.Where(i => (string.IsNullOrEmpty(col) || col == "anySearch"
                     ? i.Properties().Where(p => p.Value.Type == JTokenType.String).Select(p => (string)p.Value)
                     : new[] { i.S(col) ?? (col == "FriendlyName" ? $"{i.S("FirstName")} {i.S("LastName")}" : null) })
                     .Any(v => v != null && v.Contains(val, StringComparison.OrdinalIgnoreCase)));

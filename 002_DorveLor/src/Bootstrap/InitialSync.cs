@@ -75,6 +75,8 @@ namespace DorveLor.Bootstrap
 			{
 				FromBroker = true,
 				MobileDbType = "ConsultationType",
+				// Its app links, questionnaire categories and workflows build the consultation menu.
+				WithChildren = true,
 				Url = "api/consultationType/availableConsultationTypes",
 				Type = typeof(ConsultationType).AssemblyQualifiedName,
 				Priority = 7,

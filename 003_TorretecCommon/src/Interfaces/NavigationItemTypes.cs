@@ -37,6 +37,9 @@ namespace Torretec.Interfaces
         Profile = ConsultationSelected,
         Wounds = ConsultationSelected,
         List = ConsultationSelected,
+        // The same menu with the workflow actions of an open or a finished consultation.
+        Work = ConsultationSelected,
+        WorkCompleted = ConsultationSelected,
 
         // A consultation batch is selected.
         ParticipantsSelected,
@@ -47,10 +50,6 @@ namespace Torretec.Interfaces
         Wound = BookingSelected,
         Progress = BookingSelected,
         ProfileBuilder = BookingSelected,
-
-        // The workflow actions of an open or a finished consultation.
-        Work,
-        WorkCompleted,
 
         ProjectCoordinatorDashboard
     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Windows.Input;
 using CYVOVAN.Core.Models;
 using CYVOVAN.Core.Models.Mobile;
 using Acr.UserDialogs;
@@ -142,9 +143,8 @@ namespace DorveLor.Core.PageModels
 
                 DirtyControls.Clear();
 
-                // CurrentItem is persisted only after the mapped values are final, which requires
-                // waiting for any control still being edited.
-                await MapValues(waitForDoneEditingValue: true);
+                // The control values are written onto CurrentItem before it is persisted.
+                await MapValues(true, true);
 
                 await _repo.InsertOrUpdateWithChildrenAsync(CurrentItem);
 
@@ -439,5 +439,16 @@ namespace DorveLor.Core.PageModels
             LoadingText = "Loading...";
         }
 
+        /// <summary>
+        /// The form's Save button.
+        /// </summary>
+        public ICommand SaveCommand => _saveCommand ?? (_saveCommand = new Command(async () => await SaveFormData()));
+        private ICommand _saveCommand;
+
+        /// <summary>
+        /// The top-X calculation over ruler sliders. This app holds no rule for it and builds no
+        /// ruler-slider control (ControlFactory shows one as a label), so there is nothing to work out.
+        /// </summary>
+        private Task CalculateTopXControls(string identifier, int count) => Task.CompletedTask;
     }
 }
