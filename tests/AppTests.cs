@@ -106,6 +106,17 @@ namespace DorveLor.Tests
             for (var waited = 0; waited < 60 && !onShare(); waited++)
                 await Task.Delay(1000);
             Assert.Equal("Dlamini^Sipho", WorklistTests.Row(WorklistTests.OnShare(), id)[2]);
+
+            // Issue 13: a notification tap naming the patient's consultation that awaits payment opens its menu;
+            // its status page asks for the card payment, whose checkout is left unpaid, and the page says so.
+            for (var i = 0; i < 4 && (await Host.Capture()).Find("Patients", s => s.Tap != null) == null; i++)
+                await Do("back");
+            await Do("intent [{\"Type\":\"Consultation\",\"AffectedId\":\"e3000000-0000-4000-8000-000000000002\"}]");
+            Assert.True(await Host.WaitFor(s => s.Find("Consultation Status", i => i.Tap != null) != null), (await Host.Capture()).Render());
+            await Do("tap Consultation Status");
+            (await TestSetup.Dialog("No payment details stored")).Answer("Ok");
+            (await TestSetup.Dialog("No payment details stored")).Answer("Cancel");
+            Assert.True(await Host.WaitFor(s => s.Find("Payment Required", i => i.Kind == null) != null), (await Host.Capture()).Render());
         }
     }
 }
