@@ -93,19 +93,22 @@ namespace DorveLor.Tests
             await Do("tap Patient Home");
             await Shows("Patient Home");
             await Do("tap Consultation History");
-            Assert.True(await Host.WaitFor(s => s.Find("General consultation", i => i.Tap != null) != null), (await Host.Capture()).Render());
-            await Do("tap General consultation");
+            Assert.True(await Host.WaitFor(s => s.Find("05 Jan 2026", i => i.Tap != null) != null), (await Host.Capture()).Render());
+            await Do("tap 05 Jan 2026");
             Assert.True(await Host.WaitFor(s => s.Find("Chest X-ray", i => i.Tap != null) != null), (await Host.Capture()).Render());
             await Do("tap Chest X-ray");
             Assert.True(await Host.WaitFor(s => s.Find("Barcode", i => i.Type != null) != null), (await Host.Capture()).Render());
-            var barcode = "TB" + Guid.NewGuid().ToString("N").Substring(0, 6);
-            await Do("type Barcode " + barcode);
+            await Do("type Barcode TB" + Guid.NewGuid().ToString("N").Substring(0, 6));
+            WorklistTests.OnShare(delete: true);
             await Do("tap Save");
-            var id = "9005045800082-" + barcode;
-            bool onShare() { try { return WorklistTests.OnShare().RowsUsed().Any(r => r.Cell(1).GetString() == id); } catch (Exception) { return false; } }
-            for (var waited = 0; waited < 60 && !onShare(); waited++)
-                await Task.Delay(1000);
-            Assert.Equal("Dlamini^Sipho", WorklistTests.Row(WorklistTests.OnShare(), id)[2]);
+            string name = null;
+            for (var waited = 0; waited < 60 && name == null; waited++, await Task.Delay(1000))
+                try { name = WorklistTests.OnShare().RowsUsed().Single(r => r.Cell(1).GetString().StartsWith("9005045800082-")).Cell(3).GetString(); }
+                catch (Exception) { }
+            Assert.Equal("Dlamini^Sipho", name);
+            // A form's picker offers the values of its questionnaire lookup group.
+            await Do("tap Symptoms");
+            Assert.True(await Host.WaitFor(s => s.Find("Gender", i => i.Pick != null)?.Text.EndsWith("(Male, Female)") == true), (await Host.Capture()).Render());
 
             // Issue 13: a notification tap naming the patient's consultation that awaits payment opens its menu;
             // its status page asks for the card payment, whose checkout is left unpaid, and the page says so.

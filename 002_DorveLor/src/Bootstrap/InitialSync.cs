@@ -95,6 +95,8 @@ namespace DorveLor.Bootstrap
 			});
 			await repoProvider.Insert(new SyncAction(typeof(QuestionnaireLookupGroup))
 			{
+				// Run by the "QuestionnaireLookupGroup" download, which stores the groups with their values.
+				CustomSyncType = "QuestionnaireLookupGroup",
 				WithChildren = true,
 				Url = "api/QuestionnaireCategory/lookups",
 				CustomProgressCount = 2,

@@ -173,6 +173,17 @@ namespace CYVOVAN.Core.Models.Mobile
             Guid? projectId, FormBuilder formBuilder = null, ISelectedUser selectedUser = null, List<PermissionWithRights> permissions = null)
         {
             var control = new List<TorretecControl>();
+            // A lookup group is stored under a local Id with the server's id in QuestionnaireLookupGroupId, and
+            // its values (not stored with it) point at that local Id: both are joined to the property items here.
+            foreach (var qi in QuestionnaireItems.SelectMany(o => o.QuestionnaireItemPropertyItems).Where(o => o.QuestionnaireLookupGroupId.HasValue))
+            {
+                var serverGroupId = qi.QuestionnaireLookupGroupId.Value;
+                qi.QuestionnaireLookupGroup = await _repo.Database.Table<QuestionnaireLookupGroup>()
+                    .Where(o => o.QuestionnaireLookupGroupId == serverGroupId && (o.ProjectId == null || o.ProjectId == projectId)).FirstOrDefaultAsync();
+                if (qi.QuestionnaireLookupGroup == null) continue;
+                var localGroupId = qi.QuestionnaireLookupGroup.Id;
+                qi.QuestionnaireLookupGroup.QuestionnaireLookupValues = await _repo.Database.Table<QuestionnaireLookupValue>().Where(o => o.QuestionnaireLookupGroupId == localGroupId).ToListAsync();
+            }
             foreach (var n in QuestionnaireItems.OrderBy(o => o.Sequence))
             {
                 try
