@@ -287,6 +287,16 @@ namespace DorveLor.Core.PageModels
                 // A blank patient makes the reload below fetch the selected one or start a new one.
                 if (CurrentItem == null) CurrentItem = new Patient();
             }
+            // A woundcare form takes its controls from its own model in the same way.
+            if (TorretecControls.Count == 0 && (_setup?.Type == typeof(WoundcareAssessment) || _setup?.Type == typeof(WoundcareWound) || _setup?.Type == typeof(WoundcareProgres)))
+            {
+                var excludedObjects = await _repo.Database.GetAllWithChildrenAsync<ExcludedObjectModel>(o => o.ParentName != null, true);
+                TorretecControls = _setup.Type == typeof(WoundcareAssessment) ? await WoundcareAssessment.GetControls(_repo, excludedObjects, App.SelectedProjectId.Value)
+                    : _setup.Type == typeof(WoundcareWound) ? await WoundcareWound.GetControls(_repo, excludedObjects, App.SelectedProjectId.Value)
+                    : await WoundcareProgres.GetControls(_repo, excludedObjects, App.SelectedProjectId.Value);
+                IsControlsLoaded = true;
+                if (CurrentItem == null) CurrentItem = Activator.CreateInstance(_setup.Type);
+            }
             if (CurrentItem != null)
             {
                 if (CurrentItem is Patient)
