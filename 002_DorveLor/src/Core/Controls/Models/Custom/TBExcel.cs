@@ -353,9 +353,11 @@ namespace DorveLor.Core.Controls.Models.Custom
                 throw new Exception("Export empty"); ;
 
             int numberOfBytesWritten;
-            // The write always starts at offset 0. The file is not truncated first, so a shorter
-            // export can leave old trailing bytes.
+            // The write starts at offset 0 and the file is then cut at the export's end, so a
+            // shorter export leaves no old trailing bytes.
             NTStatus status = fileStore.WriteFile(out numberOfBytesWritten, handle, 0, data);
+            if (status == NTStatus.STATUS_SUCCESS)
+                status = fileStore.SetFileInformation(handle, new FileEndOfFileInformation { EndOfFile = data.Length });
             if (status != NTStatus.STATUS_SUCCESS)
                 this.ThrowError(new Exception("Failed to write to file", new Exception(status.ToString())));
         }
