@@ -96,7 +96,7 @@ namespace DorveLor.Tests
             finally { client.Disconnect(); }
         }
 
-        internal static string[] Row(IXLWorksheet sheet, string patientId) =>
+        static string[] Row(IXLWorksheet sheet, string patientId) =>
             Enumerable.Range(1, 10).Select(c => sheet.RowsUsed().Single(r => r.Cell(1).GetString() == patientId).Cell(c).GetString()).ToArray();
 
         static void SaveSambaSettings(string password)
