@@ -110,6 +110,28 @@ namespace DorveLor.Tests
             await Do("tap Symptoms");
             Assert.True(await Host.WaitFor(s => s.Find("Gender", i => i.Pick != null)?.Text.EndsWith("(Male, Female)") == true), (await Host.Capture()).Render());
 
+            // Issue 12: a saved woundcare assessment adds the consultation's wound and progress lists; a wound
+            // saved from its form, with the looked-up location, category and types, is listed there.
+            await Do("tap Woundcare Assessment");
+            Assert.True(await Host.WaitFor(s => s.Find("Hospital", i => i.Pick != null) != null), (await Host.Capture()).Render());
+            foreach (var field in new[] { "Pr No", "Referring Dr", "Assessment Done by", "Territory Manager", "Ward", "Location" })
+                await Do($"type \"{field}\" 7");
+            await Do("pick \"Sales Territory\" \"Gauteng North\"");
+            await Do("pick Hospital \"Steve Biko Hospital\"");
+            await Do("tap Save");
+            Assert.True(await Host.WaitFor(s => s.Find("Assessment Wound List", i => i.Tap != null) != null), (await Host.Capture()).Render());
+            await Do("tap Wounds");
+            await Do("tap \"Add new  Wound\"");
+            Assert.True(await Host.WaitFor(s => s.Find("Wound Category", i => i.Pick != null) != null), (await Host.Capture()).Render());
+            await Do("pick \"Wound Location\" \"Left heel\"");
+            await Do("pick \"Wound Category\" Ulcer");
+            foreach (var tap in new[] { "Wound Type", "Pressure ulcer", "Wound Sub Type", "Stage 2" })
+                await Do($"tap \"{tap}\"");
+            foreach (var field in new[] { "Primary Diagnosis", "Secondary Diagnosis", "ICD10 Codes", "PMB" })
+                await Do($"type \"{field}\" 7");
+            await Do("tap Save");
+            Assert.True(await Host.WaitFor(s => s.Find("Pressure ulcer", i => i.Kind == "tap") != null), (await Host.Capture()).Render());
+
             // Issue 13: a notification tap naming the patient's consultation that awaits payment opens its menu;
             // its status page asks for the card payment, whose checkout is left unpaid, and the page says so.
             for (var i = 0; i < 4 && (await Host.Capture()).Find("Patients", s => s.Tap != null) == null; i++)

@@ -76,7 +76,7 @@ namespace AndroidHost
                     Items.Add(new Item { Kind = "button", Text = imageButton.AutomationId ?? imageButton.Source?.ToString(), Element = imageButton, Tap = imageButton.SendClicked });
                     return;
                 case Entry entry:
-                    Items.Add(new Item { Kind = "entry", Text = $"{entry.Placeholder}: {(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}", Element = entry, Type = t => { entry.Text = t; entry.SendCompleted(); } });
+                    Items.Add(new Item { Kind = "entry", Text = $"{entry.Placeholder}: {(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}", Element = entry, Tap = TapOf(entry), Type = t => { entry.Text = t; entry.SendCompleted(); } });
                     return;
                 case Editor editor:
                     Items.Add(new Item { Kind = "entry", Text = $"{editor.Placeholder}: {editor.Text}", Element = editor, Type = t => editor.Text = t });

@@ -670,5 +670,11 @@ namespace DorveLor.Core.PageModels
                     UserDialogs.Instance.Toast($"Not Saved. { missingFields.Count} validation error(s) needs your attention");
             }
         }
+
+        /// <summary>
+        /// The form's Save button.
+        /// </summary>
+        public System.Windows.Input.ICommand SaveCommand => _saveCommand ?? (_saveCommand = new Command(async () => await SaveData()));
+        private System.Windows.Input.ICommand _saveCommand;
     }
 }

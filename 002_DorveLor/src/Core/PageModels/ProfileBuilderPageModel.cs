@@ -288,14 +288,17 @@ namespace DorveLor.Core.PageModels
                 if (CurrentItem == null) CurrentItem = new Patient();
             }
             // A woundcare form takes its controls from its own model in the same way.
-            if (TorretecControls.Count == 0 && (_setup?.Type == typeof(WoundcareAssessment) || _setup?.Type == typeof(WoundcareWound) || _setup?.Type == typeof(WoundcareProgres)))
+            if (TorretecControls.Count == 0 && (_setup?.Type == typeof(WoundcareAssessment) || _setup?.Type == typeof(WoundcareWound) || _setup?.Type == typeof(WoundcareProgres) || _setup?.Type == typeof(WoundcareWoundProgres)))
             {
                 var excludedObjects = await _repo.Database.GetAllWithChildrenAsync<ExcludedObjectModel>(o => o.ParentName != null, true);
                 TorretecControls = _setup.Type == typeof(WoundcareAssessment) ? await WoundcareAssessment.GetControls(_repo, excludedObjects, App.SelectedProjectId.Value)
                     : _setup.Type == typeof(WoundcareWound) ? await WoundcareWound.GetControls(_repo, excludedObjects, App.SelectedProjectId.Value)
-                    : await WoundcareProgres.GetControls(_repo, excludedObjects, App.SelectedProjectId.Value);
+                    : _setup.Type == typeof(WoundcareProgres) ? await WoundcareProgres.GetControls(_repo, excludedObjects, App.SelectedProjectId.Value)
+                    : await WoundcareWoundProgres.GetControls(_repo, excludedObjects, App.SelectedProjectId.Value);
                 IsControlsLoaded = true;
                 if (CurrentItem == null) CurrentItem = Activator.CreateInstance(_setup.Type);
+                // The form is built now, without showing it, as the progress form's wound list below needs its controls.
+                ControlsLoaded?.Invoke(null, null);
             }
             if (CurrentItem != null)
             {
@@ -896,6 +899,10 @@ namespace DorveLor.Core.PageModels
             });
 
             TorretecControls = new List<TorretecControl>();
+
+            // The patient messages below load a patient into the form, so only a patient form takes them.
+            if (_setup?.Type != typeof(Patient))
+                return;
 
             MessagingCenter.Instance.Subscribe<string, Guid>("PatientSelectedMessage", "RefreshPatient", (o, i) =>
             {

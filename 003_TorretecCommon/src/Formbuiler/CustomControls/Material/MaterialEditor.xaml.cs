@@ -17,7 +17,7 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
         /// from the Editor's binding. Listeners get the old and new text before the pattern test
         /// runs. The pattern is only tested when Pattern is non-empty.
         /// </summary>
-        public static BindableProperty TextProperty = BindableProperty.Create("Text", typeof(string), typeof(MaterialEditor), null, BindingMode.OneWay, null, (a, o, n) =>
+        public static BindableProperty TextProperty = BindableProperty.Create("Text", typeof(string), typeof(MaterialEditor), null, BindingMode.TwoWay, null, (a, o, n) =>
         {
             (a as MaterialEditor).TextChanged?.Invoke(a, new TextChangedEventArgs(o as string, n as string));
             var view = (a as MaterialEditor);
