@@ -1107,15 +1107,15 @@ namespace Torretec.Common.FormBuilder
 		private object TryConvertToDefaultTypes(object value, Type t)
 		{
 			// For a Nullable target, null stays null and anything else converts to the underlying
-			// type: "12" to int? gives 12.
+			// type: "12" to int? gives 12, and a lookup's id text to Guid? gives that Guid.
 			Type u = Nullable.GetUnderlyingType(t);
 			if (u != null)
 			{
-				return value == null ? null : Convert.ChangeType(value, u);
+				return value == null ? null : TryConvertToDefaultTypes(value, u);
 			}
 			else
 			{
-				return Convert.ChangeType(value, t);
+				return t == typeof(Guid) && value is string id ? Guid.Parse(id) : Convert.ChangeType(value, t);
 			}
 		}
 

@@ -930,8 +930,9 @@ namespace DorveLor.Core.PageModels
                         
                         CurrentItemId = ((Patient)CurrentItem).Id;
                         // Clear every control value so nothing from the previous record carries
-                        // over to the newly loaded item.
+                        // over to the newly loaded item, which the form loads when it next appears.
                         ControlValues.ForEach((k, v) => ControlValues[k] = null);
+                        ReloadPending = true;
                     }
                 });
             });
