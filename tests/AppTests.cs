@@ -92,7 +92,7 @@ namespace DorveLor.Tests
             await Do("tap Sipho Dlamini");
             await Do("tap Patient Home");
             await Shows("Patient Home");
-            // Issue 12: the details page shows the downloaded patient; saving it keeps the lookups picked on it.
+            // Issue 12: the details page shows the downloaded patient; saving it keeps the lookups picked on it and goes home.
             await Do("tap Patient Details");
             Assert.True(await Host.WaitFor(s => s.Find("First Name", i => i.Type != null)?.Text == "First Name: Sipho"), (await Host.Capture()).Render());
             foreach (var pick in new[] { "Title Mr", "\"Identification Type\" \"South African ID\"", "\"Gender at Birth\" Male", "Nationality \"South African\"", "Race African", "\"Home Language\" English" })
@@ -104,6 +104,7 @@ namespace DorveLor.Tests
             for (var waited = 0; waited < 30 && gender == null; waited++, await Task.Delay(1000))
                 gender = (await repo.Database.FindAsync<CYVOVAN.Core.Models.Mobile.Patient>(Guid.Parse("8d7e6f50-4a3b-4c2d-9e1f-0a1b2c3d4e02")))?.Gender;
             Assert.Equal(Guid.Parse("b2000000-0000-4000-9000-000000000001"), gender);
+            await Shows("Patient Home");
             await Do("tap Consultation History");
             Assert.True(await Host.WaitFor(s => s.Find("05 Jan 2026", i => i.Tap != null) != null), (await Host.Capture()).Render());
             await Do("tap 05 Jan 2026");

@@ -45,6 +45,7 @@ namespace Torretec.Common.FormBuilder.Models
         SubForm,
         Form,
         CustomControl,
+        ProfilePicker,
 
         // Names the questionnaire mapping, the model forms and the pages use for the controls above.
         SingleLineEntry = Entry,
@@ -61,7 +62,6 @@ namespace Torretec.Common.FormBuilder.Models
         LookupComboBox = BindablePicker,
         ListView = BindablePicker,
         FixedList = BindablePicker,
-        ProfilePicker = BindablePicker,
         Fodacode = BindablePicker,
         ToggleSwitch = CustomSwitch,
         Toggle = CustomSwitch,
