@@ -41,6 +41,10 @@ namespace DorveLor.Tests
         static async Task Shows(string title, int seconds = 60) =>
             Assert.True(await Host.WaitFor(s => s.Header.Contains("title: " + title), seconds * 1000), (await Host.Capture()).Render());
 
+        // Something the screen must come to hold, found as a user's command would find it.
+        static async Task Finds(string text, Func<Screen.Item, bool> can) =>
+            Assert.True(await Host.WaitFor(s => s.Find(text, can) != null), (await Host.Capture()).Render());
+
         // Issue 10: with a fresh data folder the app opens on the sign-in screen.
         [Fact]
         public void StartShowsTheSignInScreen()
@@ -76,19 +80,19 @@ namespace DorveLor.Tests
             // Issue 12: choosing a patient from the side menu's list sends the app's patient message,
             // and the side menu becomes that patient's context menu, whose items open their pages.
             await Do("tap Patients");
-            Assert.True(await Host.WaitFor(s => s.Find("Thandi Nkosi", i => i.Tap != null) != null), (await Host.Capture()).Render());
+            await Finds("Thandi Nkosi", i => i.Tap != null);
             await Do("tap Thandi Nkosi");
-            Assert.True(await Host.WaitFor(s => s.Find("View Patient documents", i => i.Tap != null) != null), (await Host.Capture()).Render());
+            await Finds("View Patient documents", i => i.Tap != null);
             await Do("tap Patient Home");
             await Shows("Patient Home");
 
             // Issues 12 and 14: a patient found online, downloaded by their home page; their consultation's
             // context menu opens a form whose saving queues the worklist export, which puts their row on the share.
             await Do("back");
-            Assert.True(await Host.WaitFor(s => s.Find("Patients", i => i.Tap != null) != null), (await Host.Capture()).Render());
+            await Finds("Patients", i => i.Tap != null);
             await Do("tap Patients");
             await Do("type \"Find Patients\" Sipho");
-            Assert.True(await Host.WaitFor(s => s.Find("Sipho Dlamini", i => i.Tap != null) != null), (await Host.Capture()).Render());
+            await Finds("Sipho Dlamini", i => i.Tap != null);
             await Do("tap Sipho Dlamini");
             await Do("tap Patient Home");
             await Shows("Patient Home");
@@ -106,11 +110,11 @@ namespace DorveLor.Tests
             Assert.Equal(Guid.Parse("b2000000-0000-4000-9000-000000000001"), gender);
             await Shows("Patient Home");
             await Do("tap Consultation History");
-            Assert.True(await Host.WaitFor(s => s.Find("05 Jan 2026", i => i.Tap != null) != null), (await Host.Capture()).Render());
+            await Finds("05 Jan 2026", i => i.Tap != null);
             await Do("tap 05 Jan 2026");
-            Assert.True(await Host.WaitFor(s => s.Find("Chest X-ray", i => i.Tap != null) != null), (await Host.Capture()).Render());
+            await Finds("Chest X-ray", i => i.Tap != null);
             await Do("tap Chest X-ray");
-            Assert.True(await Host.WaitFor(s => s.Find("Barcode", i => i.Type != null) != null), (await Host.Capture()).Render());
+            await Finds("Barcode", i => i.Type != null);
             await Do("type Barcode TB" + Guid.NewGuid().ToString("N").Substring(0, 6));
             WorklistTests.OnShare(delete: true);
             await Do("tap Save");
@@ -126,16 +130,16 @@ namespace DorveLor.Tests
             // Issue 12: a saved woundcare assessment adds the consultation's wound and progress lists; a wound
             // saved from its form, with the looked-up location, category and types, is listed there.
             await Do("tap Woundcare Assessment");
-            Assert.True(await Host.WaitFor(s => s.Find("Hospital", i => i.Pick != null) != null), (await Host.Capture()).Render());
+            await Finds("Hospital", i => i.Pick != null);
             foreach (var field in new[] { "Pr No", "Referring Dr", "Assessment Done by", "Territory Manager", "Ward", "Location" })
                 await Do($"type \"{field}\" 7");
             await Do("pick \"Sales Territory\" \"Gauteng North\"");
             await Do("pick Hospital \"Steve Biko Hospital\"");
             await Do("tap Save");
-            Assert.True(await Host.WaitFor(s => s.Find("Assessment Wound List", i => i.Tap != null) != null), (await Host.Capture()).Render());
+            await Finds("Assessment Wound List", i => i.Tap != null);
             await Do("tap Wounds");
             await Do("tap \"Add new  Wound\"");
-            Assert.True(await Host.WaitFor(s => s.Find("Wound Category", i => i.Pick != null) != null), (await Host.Capture()).Render());
+            await Finds("Wound Category", i => i.Pick != null);
             await Do("pick \"Wound Location\" \"Left heel\"");
             await Do("pick \"Wound Category\" Ulcer");
             foreach (var tap in new[] { "Wound Type", "Pressure ulcer", "Wound Sub Type", "Stage 2" })
@@ -143,18 +147,18 @@ namespace DorveLor.Tests
             foreach (var field in new[] { "Primary Diagnosis", "Secondary Diagnosis", "ICD10 Codes", "PMB" })
                 await Do($"type \"{field}\" 7");
             await Do("tap Save");
-            Assert.True(await Host.WaitFor(s => s.Find("Pressure ulcer", i => i.Kind == "tap") != null), (await Host.Capture()).Render());
+            await Finds("Pressure ulcer", i => i.Kind == "tap");
 
             // Issue 13: a notification tap naming the patient's consultation that awaits payment opens its menu;
             // its status page asks for the card payment, whose checkout is left unpaid, and the page says so.
             for (var i = 0; i < 4 && (await Host.Capture()).Find("Patients", s => s.Tap != null) == null; i++)
                 await Do("back");
             await Do("intent [{\"Type\":\"Consultation\",\"AffectedId\":\"e3000000-0000-4000-8000-000000000002\"}]");
-            Assert.True(await Host.WaitFor(s => s.Find("Consultation Status", i => i.Tap != null) != null), (await Host.Capture()).Render());
+            await Finds("Consultation Status", i => i.Tap != null);
             await Do("tap Consultation Status");
             (await TestSetup.Dialog("No payment details stored")).Answer("Ok");
             (await TestSetup.Dialog("No payment details stored")).Answer("Cancel");
-            Assert.True(await Host.WaitFor(s => s.Find("Payment Required", i => i.Kind == null) != null), (await Host.Capture()).Render());
+            await Finds("Payment Required", i => i.Kind == null);
         }
     }
 }
