@@ -68,7 +68,7 @@ namespace DorveLor.Tests
         internal static IXLWorksheet OnShare(bool delete = false)
         {
             var client = new SMB2Client();
-            Assert.True(client.Connect(IPAddress.Loopback, SMBTransportType.DirectTCPTransport));
+            Assert.True(client.Connect(IPAddress.Parse(new Uri(TestSetup.Server).Host), SMBTransportType.DirectTCPTransport));
             try
             {
                 Assert.Equal(NTStatus.STATUS_SUCCESS, client.Login("", "dorvelor", "dorvelor"));
@@ -151,7 +151,7 @@ namespace DorveLor.Tests
         {
             var type = typeof(SetupCustomUploadSyncActions).Assembly.GetType("DorveLor.Core.PageModels.SambaSettingsPageModel");
             var model = FreshIOC.Container.Resolve(type);
-            foreach (var (name, value) in new (string, object)[] { ("IPAddress", "127.0.0.1"), ("ShareLocation", "DCMWL"), ("AnonymousLogin", false),
+            foreach (var (name, value) in new (string, object)[] { ("IPAddress", new Uri(TestSetup.Server).Host), ("ShareLocation", "DCMWL"), ("AnonymousLogin", false),
                 ("DomainName", ""), ("Username", "dorvelor"), ("Password", password), ("ClearfileDaily", true) })
                 type.GetProperty(name).SetValue(model, value);
 

@@ -20,15 +20,16 @@ namespace DorveLor.Server
 
         public static void Main(string[] args)
         {
-            // Port: first argument (a number or a URL), else DORVELOR_SERVER, else 5080.
+            // Address: first argument (a port or a URL), else DORVELOR_SERVER, else port 5080 on 127.0.0.1.
             var setting = args.FirstOrDefault(a => !a.StartsWith("-")) ?? Environment.GetEnvironmentVariable("DORVELOR_SERVER") ?? "5080";
             var port = int.TryParse(setting, out var n) ? n : new Uri(setting).Port;
+            var host = int.TryParse(setting, out _) ? "127.0.0.1" : new Uri(setting).Host;
             var home = AppContext.BaseDirectory;
             var dataDir = Environment.GetEnvironmentVariable("DORVELOR_SERVER_DATA") ?? Path.Combine(Directory.GetCurrentDirectory(), "var", "data");
             var seed = Environment.GetEnvironmentVariable("DORVELOR_SERVER_SEED") ?? Path.Combine(home, "seed.json");
 
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = new string[0], ContentRootPath = home });
-            builder.WebHost.UseUrls($"http://127.0.0.1:{port}", $"http://127.0.0.1:{ModalityPort}");
+            builder.WebHost.UseUrls($"http://{host}:{port}", $"http://{host}:{ModalityPort}");
             builder.Logging.ClearProviders().AddSimpleConsole(o => o.SingleLine = true).SetMinimumLevel(LogLevel.Warning);
             var app = builder.Build();
 
