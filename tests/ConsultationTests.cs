@@ -1,0 +1,65 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using AndroidHost;
+using Xunit;
+
+namespace DorveLor.Tests
+{
+    // A consultation's jobs: its questionnaire forms, their exports, its status and payment.
+    public class ConsultationTests : AppTest
+    {
+        public ConsultationTests(AppFixture app) : base(app) { }
+
+        async Task AtConsultation(string date)
+        {
+            await AtPatientHome("Sipho Dlamini");
+            await Do("tap Consultation History");
+            await Finds(date, i => i.Tap != null);
+            await Do($"tap \"{date}\"");
+        }
+
+        // Issues 12 and 14: the consultation's context menu opens a form whose saving queues the worklist
+        // export, which puts the patient's row on the share.
+        [Fact]
+        public async Task SavedChestXrayPutsThePatientOnTheWorklist()
+        {
+            await AtConsultation("05 Jan 2026");
+            await Finds("Chest X-ray", i => i.Tap != null);
+            await Do("tap Chest X-ray");
+            await Finds("Barcode", i => i.Type != null);
+            await Do("type Barcode TB" + Guid.NewGuid().ToString("N").Substring(0, 6));
+            WorklistTests.OnShare(delete: true);
+            await Do("tap Save");
+            string name = null;
+            for (var waited = 0; waited < 60 && name == null; waited++, await Task.Delay(1000))
+                try { name = WorklistTests.OnShare().RowsUsed().Single(r => r.Cell(1).GetString().StartsWith("9005045800082-")).Cell(3).GetString(); }
+                catch (Exception) { }
+            Assert.Equal("Dlamini^Sipho", name);
+        }
+
+        // A form's picker offers the values of its questionnaire lookup group.
+        [Fact]
+        public async Task FormPickerOffersItsLookupGroup()
+        {
+            await AtConsultation("05 Jan 2026");
+            await Finds("Symptoms", i => i.Tap != null);
+            await Do("tap Symptoms");
+            Assert.True(await Host.WaitFor(s => s.Find("Gender", i => i.Pick != null)?.Text.EndsWith("(Male, Female)") == true), (await Host.Capture()).Render());
+        }
+
+        // Issue 13: a notification tap naming the patient's consultation that awaits payment opens its menu; its
+        // status page asks for the card payment, whose checkout is left unpaid, and the page says so.
+        [Fact]
+        public async Task NotificationTapOpensTheConsultationAndItsCheckoutStaysUnpaid()
+        {
+            await AtPatientHome("Sipho Dlamini");
+            await Do("intent [{\"Type\":\"Consultation\",\"AffectedId\":\"e3000000-0000-4000-8000-000000000002\"}]");
+            await Finds("Consultation Status", i => i.Tap != null);
+            await Do("tap Consultation Status");
+            (await TestSetup.Dialog("No payment details stored")).Answer("Ok");
+            (await TestSetup.Dialog("No payment details stored")).Answer("Cancel");
+            await Finds("Payment Required", i => i.Kind == null);
+        }
+    }
+}
