@@ -1,4 +1,5 @@
 // The launcher's entry point: starts the app as Android would and reads the user's commands from standard input.
+// Its screens go to standard output, each followed by the prompt "> "; the app's own log lines go to standard error.
 using System;
 using System.Threading.Tasks;
 
@@ -8,15 +9,17 @@ namespace AndroidHost
     {
         public static async Task Main(string[] args)
         {
+            var screens = Console.Out;
+            Console.SetOut(Console.Error);
             var host = new Host();
             await host.StartAsync();
-            Console.WriteLine((await Host.Capture()).Render());
+            screens.Write((await Host.Capture()).Render() + Environment.NewLine + "> ");
             string line;
             while ((line = Console.ReadLine()) != null)
             {
                 var reply = await host.Command(line);
                 if (reply == null) break;
-                Console.WriteLine(reply);
+                screens.Write(reply + Environment.NewLine + "> ");
             }
         }
     }

@@ -1,0 +1,82 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace DorveLor.Tests
+{
+    // The launcher run as a user runs it, as a child process with a data folder (and HOME) of its own: for jobs that
+    // need a fresh install, a restart of the same data or another user. Each reply is the screen up to the prompt;
+    // the app's log goes to launcher.log in the data folder.
+    sealed class Launcher : IDisposable
+    {
+        readonly Process _process;
+        readonly StringBuilder _out = new StringBuilder();
+        public string Data { get; }
+
+        public Launcher(string data = null, string server = null)
+        {
+            Data = data ?? Path.Combine(Path.GetTempPath(), "dorvelor-launcher-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(Data, "Documents"));
+            var start = new ProcessStartInfo("dotnet", $"\"{typeof(AndroidHost.Host).Assembly.Location}\"")
+            {
+                RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
+            };
+            start.Environment["DORVELOR_DATA"] = start.Environment["HOME"] = Data;
+            start.Environment["DORVELOR_SERVER"] = server ?? TestSetup.Server;
+            _process = Process.Start(start);
+            var log = new StreamWriter(Path.Combine(Data, "launcher.log"), true) { AutoFlush = true };
+            _process.ErrorDataReceived += (s, e) => { lock (log) log.WriteLine(e.Data); };
+            _process.BeginErrorReadLine();
+            Task.Run(async () =>
+            {
+                var buffer = new char[4096];
+                int n;
+                while ((n = await _process.StandardOutput.ReadAsync(buffer, 0, buffer.Length)) > 0)
+                    lock (_out) _out.Append(buffer, 0, n);
+            });
+        }
+
+        // The next reply: what the launcher wrote up to its prompt.
+        public async Task<string> Reply(int seconds = 60)
+        {
+            for (var end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; await Task.Delay(50))
+                lock (_out)
+                {
+                    var text = _out.ToString();
+                    var prompted = text.EndsWith("\n> ");
+                    if (prompted || _process.HasExited)
+                    {
+                        _out.Clear();
+                        return prompted ? text.Substring(0, text.Length - 3) : text;
+                    }
+                }
+            Assert.Fail("no reply from the launcher; log: " + Path.Combine(Data, "launcher.log"));
+            return null;
+        }
+
+        public Task<string> Do(string command)
+        {
+            _process.StandardInput.WriteLine(command);
+            return Reply();
+        }
+
+        // Asks for the screen until it holds the text, as a user waits for a page.
+        public async Task<string> Until(string text, int seconds = 60)
+        {
+            var screen = "";
+            for (var end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end && !screen.Contains(text); await Task.Delay(200))
+                screen = await Do("screen");
+            Assert.True(screen.Contains(text), screen);
+            return screen;
+        }
+
+        public void Dispose()
+        {
+            if (!_process.HasExited) _process.StandardInput.WriteLine("quit");
+            if (!_process.WaitForExit(10000)) _process.Kill(true);
+        }
+    }
+}
