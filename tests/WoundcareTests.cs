@@ -37,7 +37,7 @@ namespace DorveLor.Tests
             foreach (var field in new[] { "Primary Diagnosis", "Secondary Diagnosis", "ICD10 Codes", "PMB" })
                 await Do($"type \"{field}\" 7");
             await Do("tap Save");
-            await Finds("Pressure ulcer", i => i.Kind == "tap");
+            await Finds("Pressure ulcer", i => i.Kind == "item");
         }
     }
 }

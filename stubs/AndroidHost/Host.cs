@@ -76,17 +76,30 @@ namespace AndroidHost
                 case "answer":
                     error = await Act(words, 2, (s, w) => Answer(w[1]));
                     break;
+                case "wait":
+                    var text = string.Join(" ", words.Skip(1));
+                    if (!await WaitFor(s => s.Render().IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)) error = $"the screen did not come to hold '{text}'";
+                    break;
                 default:
                     var device = Devices.FirstOrDefault(d => d.verb == verb);
-                    if (device.run == null) error = "commands: screen, tap <text>, type <field> <text>, pick <field> <item>, back, answer <text>, quit" + string.Concat(Devices.Select(d => ", " + d.verb + " " + d.usage));
+                    if (device.run == null) error = "commands: screen, tap <text>, type <field> <text>, pick <field> <item>, back, answer <text>, wait <text>, quit" + string.Concat(Devices.Select(d => ", " + d.verb + " " + d.usage));
                     else await MainLoop.InvokeAsync(() => device.run(line.Trim().Substring(words[0].Length).Trim().Split(' ')));
                     break;
             }
             if (Activity.IsFinishing) return null;
             await Settle();
             var screen = (await Capture()).Render();
+            var requests = Xamarin.Essentials.Launcher.Requests;
+            lock (requests)
+            {
+                screen = string.Concat(requests.Skip(shownRequests).Select(r => "device: " + r + Environment.NewLine)) + screen;
+                shownRequests = requests.Count;
+            }
             return error == null ? screen : error + Environment.NewLine + screen;
         }
+
+        // What the app handed to the device (links, files, dialled numbers) is printed before the screen that follows it.
+        static int shownRequests;
 
         // Commands for the device stand-ins (a photo file, a position, a push ...), added where those stand-ins are joined.
         public static System.Collections.Generic.List<(string verb, string usage, Action<string[]> run)> Devices { get; } = new System.Collections.Generic.List<(string, string, Action<string[]>)>();

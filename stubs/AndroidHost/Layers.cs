@@ -1,6 +1,7 @@
-// Joins the launcher's screen to the stand-ins that draw above the pages: the popup stack and the dialog library's open dialogs, toasts and loading.
+// Joins the launcher's screen to the stand-ins that draw above the pages: the popup stack, the dialog library's open dialogs, toasts and loading, and the notifications on show.
 using System.Linq;
 using Acr.UserDialogs;
+using Plugin.LocalNotifications;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 
@@ -18,6 +19,10 @@ namespace AndroidHost
             }));
             Screen.Layers.Add(() => UserDialogs.Toasts.Skip(System.Math.Max(0, UserDialogs.Toasts.Count - 1)).Select(t => new Screen.Item { Kind = "toast", Text = t }));
             Screen.Layers.Add(() => UserDialogs.IsLoading ? new[] { new Screen.Item { Kind = "loading", Text = UserDialogs.LoadingTitle } } : new Screen.Item[0]);
+            Screen.Layers.Add(() =>
+            {
+                lock (LocalNotificationsImplementation.Shown) return LocalNotificationsImplementation.Shown.Values.Select(n => new Screen.Item { Kind = "notification", Text = $"{n.Title}: {n.Body}" }).ToList();
+            });
             Host.Answerers.Add(answer => UserDialogs.Open.FirstOrDefault()?.Answer(answer) ?? false);
         }
     }

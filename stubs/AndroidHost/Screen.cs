@@ -1,8 +1,11 @@
-// The launcher's text screen: shows what the Forms pages would draw (pages, menus, labels, fields, buttons, lists, popups, dialogs) and works them as a user's taps and typing would.
+// The launcher's text screen: shows what the Forms pages would draw (pages, menus, labels, links, fields, buttons, web views, lists, popups, dialogs) and works them as a user's taps and typing would.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using ButtonCircle.FormsPlugin.Abstractions;
+using Telerik.XamarinForms.DataControls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
@@ -29,6 +32,9 @@ namespace AndroidHost
         public List<string> Header { get; } = new List<string>();
         public List<Item> Items { get; } = new List<Item>();
 
+        // The items of the Telerik list being walked: a view that shows one of them is a row.
+        HashSet<object> rows;
+
         public static Screen Capture()
         {
             var screen = new Screen();
@@ -44,6 +50,7 @@ namespace AndroidHost
                 if (!string.IsNullOrEmpty(page.Title)) screen.Header.Add("title: " + page.Title);
                 foreach (var tool in page.ToolbarItems)
                     screen.Items.Add(new Item { Kind = "toolbar", Text = tool.Text, Element = tool, Tap = ((IMenuItemController)tool).Activate });
+                screen.Walk(NavigationPage.GetTitleView(page));
                 if (page is ContentPage content) screen.Walk(content.Content);
             }
             return screen;
@@ -63,20 +70,39 @@ namespace AndroidHost
         public void Walk(Element element)
         {
             if (element == null || element is VisualElement v && !v.IsVisible) return;
+            if (rows != null && element is View row && row.BindingContext != null && rows.Contains(row.BindingContext) && row.Parent?.BindingContext != row.BindingContext)
+            {
+                WalkRow(row);
+                return;
+            }
             switch (element)
             {
                 case Label label:
                     var text = label.FormattedText?.ToString() ?? label.Text;
-                    if (!string.IsNullOrWhiteSpace(text)) Add(label, null, text.Trim());
+                    if (!string.IsNullOrWhiteSpace(text)) Add(label, null, Named(text.Trim(), TapOf(label).Gesture, TapGestureRecognizer.CommandProperty));
+                    foreach (var span in label.FormattedText?.Spans.Where(s => s.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) ?? new Span[0])
+                    {
+                        var link = span.GestureRecognizers.OfType<TapGestureRecognizer>().First();
+                        Items.Add(new Item { Kind = "link", Text = Named(span.Text, link, TapGestureRecognizer.CommandProperty), Element = label, Tap = () => link.SendTapped(label) });
+                    }
                     return;
                 case Button button:
-                    Items.Add(new Item { Kind = "button", Text = button.Text, Element = button, Tap = button.SendClicked });
+                    Items.Add(new Item { Kind = "button", Text = Named(button.Text, button, Button.CommandProperty, (button as CircleButton)?.Icon), Element = button, Tap = button.SendClicked });
                     return;
                 case ImageButton imageButton:
-                    Items.Add(new Item { Kind = "button", Text = imageButton.AutomationId ?? imageButton.Source?.ToString(), Element = imageButton, Tap = imageButton.SendClicked });
+                    Items.Add(new Item { Kind = "button", Text = Named(imageButton.AutomationId, imageButton, ImageButton.CommandProperty, (imageButton.Source as FileImageSource)?.File), Element = imageButton, Tap = imageButton.SendClicked });
+                    return;
+                case WebView web:
+                    Items.Add(new Item { Kind = "web", Text = (web.Source as UrlWebViewSource)?.Url, Element = web });
+                    return;
+                case RadListView list:
+                    var outer = rows;
+                    rows = new HashSet<object>(list.ItemsSource?.Cast<object>() ?? new object[0]);
+                    Walk(list.Content);
+                    rows = outer;
                     return;
                 case Entry entry:
-                    Items.Add(new Item { Kind = "entry", Text = $"{entry.Placeholder}: {(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}", Element = entry, Tap = TapOf(entry), Type = t => { entry.Text = t; entry.SendCompleted(); } });
+                    Items.Add(new Item { Kind = "entry", Text = $"{entry.Placeholder}: {(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}", Element = entry, Tap = TapOf(entry).Tap, Type = t => { entry.Text = t; entry.SendCompleted(); } });
                     return;
                 case Editor editor:
                     Items.Add(new Item { Kind = "entry", Text = $"{editor.Placeholder}: {editor.Text}", Element = editor, Type = t => editor.Text = t });
@@ -118,8 +144,17 @@ namespace AndroidHost
 
         void Add(Element element, string kind, string text)
         {
-            var tap = TapOf(element);
+            var tap = TapOf(element).Tap;
             Items.Add(new Item { Kind = kind ?? (tap != null ? "tap" : null), Text = text, Element = element, Tap = tap });
+        }
+
+        // A text with no letter or digit (an icon, or none) is named by its icon or image and the command it is bound to, e.g. "md-add AddPatientCommand".
+        static string Named(string text, BindableObject bindable, BindableProperty command, string icon = null)
+        {
+            if (text != null && text.Any(char.IsLetterOrDigit)) return text;
+            var context = bindable == null ? null : typeof(BindableObject).GetMethod("GetContext", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(bindable, new object[] { command });
+            var bound = (context?.GetType().GetField("Binding").GetValue(context) as Binding)?.Path;
+            return string.Join(" ", new[] { text, icon, bound }.Where(t => !string.IsNullOrWhiteSpace(t)));
         }
 
         static List<string> Names(Picker picker)
@@ -134,15 +169,24 @@ namespace AndroidHost
         }
 
         // A tap reaches the nearest tap gesture of the element or of the views around it.
-        static Action TapOf(Element element)
+        static (TapGestureRecognizer Gesture, Action Tap) TapOf(Element element)
         {
             for (var e = element; e != null && !(e is Page); e = e.Parent)
                 if (e is View view)
                 {
                     var tap = view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
-                    if (tap != null) return () => tap.SendTapped(view);
+                    if (tap != null) return (tap, () => tap.SendTapped(view));
                 }
-            return null;
+            return (null, null);
+        }
+
+        // A row of a Telerik list is one item, as other lists show it; the buttons and fields in it stay usable.
+        void WalkRow(View row)
+        {
+            var inner = new Screen();
+            inner.Walk(row);
+            Items.Add(new Item { Kind = "item", Text = string.Join(" | ", inner.Items.Select(i => i.Text).Where(t => !string.IsNullOrWhiteSpace(t))), Element = row, Tap = TapOf(row).Tap });
+            Items.AddRange(inner.Items.Where(i => !(i.Element is Label)));
         }
 
         void WalkList(ListView list)
@@ -206,11 +250,11 @@ namespace AndroidHost
             return string.Join(" | ", inner.Items.Select(i => i.Text).Where(t => !string.IsNullOrWhiteSpace(t)));
         }
 
-        // The first thing whose text is the one asked for, else the first that contains it.
+        // The first thing whose text (or a part of a row's) is the one asked for, else the first that contains it.
         public Item Find(string text, Func<Item, bool> can)
         {
             var usable = Items.Where(can).ToList();
-            return usable.FirstOrDefault(i => string.Equals(i.Text?.Trim(), text, StringComparison.OrdinalIgnoreCase))
+            return usable.FirstOrDefault(i => i.Text != null && i.Text.Split(" | ").Any(t => string.Equals(t.Trim(), text, StringComparison.OrdinalIgnoreCase)))
                 ?? usable.FirstOrDefault(i => i.Text != null && i.Text.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
         }
 

@@ -1,4 +1,4 @@
-// Stands in for Xam.Plugin.Connectivity: the state of this machine's network (read through the Xamarin.Essentials stand-in) and a real TCP reachability test.
+// Stands in for Xam.Plugin.Connectivity: the state of this machine's network (read through the Xamarin.Essentials stand-in) and a real TCP reachability test (none while the network is off).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -45,6 +45,7 @@ namespace Plugin.Connectivity
         public async Task<bool> IsRemoteReachable(string host, int port = 80, int msTimeout = 5000)
         {
             if (string.IsNullOrWhiteSpace(host)) throw new ArgumentNullException(nameof(host));
+            if (!IsConnected) return false;
             if (Uri.TryCreate(host, UriKind.Absolute, out var uri) && !string.IsNullOrEmpty(uri.Host))
             {
                 host = uri.Host;

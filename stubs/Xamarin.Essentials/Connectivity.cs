@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Essentials.Connectivity: network access read from this machine's network interfaces.
+// Stands in for Xamarin.Essentials.Connectivity: network access read from this machine's network interfaces, unless the host has switched the device's network off (Offline).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -35,7 +35,20 @@ namespace Xamarin.Essentials
         static NetworkAccess _lastAccess;
         static List<ConnectionProfile> _lastProfiles;
 
-        static IEnumerable<NetworkInterface> Up() =>
+        static bool _offline;
+
+        // The host's "network off": no network is reported, and ConnectivityChanged is raised, until it is switched on again.
+        public static bool Offline
+        {
+            get => _offline;
+            set
+            {
+                _offline = value;
+                OnNetworkChange(null, EventArgs.Empty);
+            }
+        }
+
+        static IEnumerable<NetworkInterface> Up() => _offline ? Enumerable.Empty<NetworkInterface>() :
             NetworkInterface.GetAllNetworkInterfaces().Where(n =>
                 n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback);
 
@@ -89,7 +102,7 @@ namespace Xamarin.Essentials
             var profiles = ConnectionProfiles.ToList();
             lock (LanTypes)
             {
-                if (access == _lastAccess && profiles.SequenceEqual(_lastProfiles)) return;
+                if (_changed == null || access == _lastAccess && profiles.SequenceEqual(_lastProfiles)) return;
                 _lastAccess = access;
                 _lastProfiles = profiles;
                 handler = _changed;
