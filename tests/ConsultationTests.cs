@@ -61,5 +61,23 @@ namespace DorveLor.Tests
             (await TestSetup.Dialog("No payment details stored")).Answer("Cancel");
             await Finds("Payment Required", i => i.Kind == null);
         }
+
+        // Issue 22: a broker message of type ConsultationType, sent through the comms server, downloads the type
+        // with its lookup category, which the app stores: its sync action is done.
+        [Fact]
+        public async Task ConsultationTypeMessageIsDownloaded()
+        {
+            await AtHome();
+            var id = Guid.NewGuid();
+            using (var http = new System.Net.Http.HttpClient())
+                (await http.PostAsync(TestSetup.Server + "/comms/api/notification", new System.Net.Http.StringContent(
+                    $"{{\"Users\":[\"5b0c6c1e-3f1a-4d8e-9a51-1d2f7e0a9c01\"],\"MessageActions\":[{{\"Id\":\"{id}\",\"Type\":\"ConsultationType\",\"AffectedId\":\"c7000000-0000-4000-8000-000000000001\"}}]}}",
+                    System.Text.Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
+            var repo = FreshMvvm.FreshIOC.Container.Resolve<Torretec.Interfaces.IRepoService<SQLite.SQLiteAsyncConnection>>();
+            Torretec.Common.Sync.SyncAction action = null;
+            for (var waited = 0; waited < 30 && action?.Processed != true; waited++, await Task.Delay(1000))
+                action = await repo.Database.Table<Torretec.Common.Sync.SyncAction>().Where(a => a.Id == id).FirstOrDefaultAsync();
+            Assert.True(action?.Processed, action?.ErrorResponse);
+        }
     }
 }

@@ -44,5 +44,23 @@ namespace DorveLor.Tests
             Assert.Equal(Guid.Parse("b2000000-0000-4000-9000-000000000001"), gender);
             await Shows("Patient Home");
         }
+
+        // Issue 22: the Home tile that the project's barcode setting adds scans the camera's picture of a
+        // patient's ID number barcode and finds them.
+        [Fact]
+        public async Task BarCodeTileFindsThePatientByTheirIdNumber()
+        {
+            await AtHome();
+            var pixels = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.CODE_128, Options = new ZXing.Common.EncodingOptions { Width = 400, Height = 120 } }.Write("9005045800082");
+            var image = TestSetup.TempFile("barcode.png");
+            using (var bitmap = new SkiaSharp.SKBitmap(pixels.Width, pixels.Height, SkiaSharp.SKColorType.Bgra8888, SkiaSharp.SKAlphaType.Premul))
+            {
+                System.Runtime.InteropServices.Marshal.Copy(pixels.Pixels, 0, bitmap.GetPixels(), pixels.Pixels.Length);
+                System.IO.File.WriteAllBytes(image, SkiaSharp.SKImage.FromBitmap(bitmap).Encode(SkiaSharp.SKEncodedImageFormat.Png, 100).ToArray());
+            }
+            await Do("barcode " + image);
+            await Do("tap Bar Code");
+            await Finds("Sipho Dlamini", i => i.Tap != null);
+        }
     }
 }

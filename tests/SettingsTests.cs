@@ -35,5 +35,23 @@ namespace DorveLor.Tests
             Assert.Contains("Patients: True", results.Message);
             results.Answer("Ok");
         }
+
+        // Issue 22: Resync NAPPI Codes (shown by the project's NAPPI setting) queues the category and medicine
+        // counts; the background sync runs them from the queue ("What" stored with the action), and their pages.
+        [Fact]
+        public async Task ResyncNappiCodesDownloadsCategoriesAndMedicines()
+        {
+            await AtHome();
+            var repo = FreshMvvm.FreshIOC.Container.Resolve<Torretec.Interfaces.IRepoService<SQLite.SQLiteAsyncConnection>>();
+            await repo.Database.DeleteAllAsync<CYVOVAN.Core.Models.Mobile.MedicineCategory>();
+            await repo.Database.DeleteAllAsync<CYVOVAN.Core.Models.Mobile.Medicine>();
+            await Do("tap Settings");
+            await Do("tap Resync NAPPI Codes");
+            var categories = 0;
+            for (var waited = 0; waited < 60 && (categories < 2 || await repo.Database.Table<CYVOVAN.Core.Models.Mobile.Medicine>().CountAsync() < 3); waited++, await Task.Delay(1000))
+                categories = await repo.Database.Table<CYVOVAN.Core.Models.Mobile.MedicineCategory>().Where(c => c.MedicineCategoryId == "MedicineCategory").CountAsync();
+            Assert.Equal(2, categories);
+            Assert.Equal(3, await repo.Database.Table<CYVOVAN.Core.Models.Mobile.Medicine>().CountAsync());
+        }
     }
 }

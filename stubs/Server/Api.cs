@@ -185,7 +185,17 @@ namespace DorveLor.Server
 
             app.MapGet("api/consultationType/availableConsultationTypes", (HttpRequest r) => Json.Ok(Arr(_store.All("ConsultationType", t =>
                 Project(r) == null || ((t.P("AppConsultationTypes") as JArray) ?? new JArray()).Cast<JObject>().Any(a => a.G("AppId") == Project(r))))));
-            app.MapGet("api/ConsultationType/Id/{id:guid}", (Guid id) => OkOrEmpty(_store.Get("ConsultationType", id)));
+            // A consultation type with its lookup category (the lookup group that names the type) and its element settings.
+            app.MapGet("api/ConsultationType/Id/{id:guid}", (Guid id) =>
+            {
+                var t = _store.Get("ConsultationType", id);
+                if (t != null)
+                {
+                    t["QuestionnaireCategory"] = _store.All("QuestionnaireLookupGroup", g => g.Is("ConsultationTypeId", id)).Select(LookupGroup).FirstOrDefault();
+                    t["ElementSettings"] = Arr(_store.All("ElementSetting", e => e.Is("ConsultationTypeId", id)));
+                }
+                return OkOrEmpty(t);
+            });
 
             // Categories with their groups and each group's items.
             app.MapGet("api/QuestionnaireCategory", () => Json.Ok(Arr(_store.All("QuestionnaireCategory").Select(cat =>
@@ -201,11 +211,7 @@ namespace DorveLor.Server
             app.MapGet("api/QuestionnaireCategory/lookups", (HttpRequest r) =>
             {
                 var perProject = string.Equals(r.Query["perProject"], "true", StringComparison.OrdinalIgnoreCase);
-                return Json.Ok(Arr(_store.All("QuestionnaireLookupGroup", g => !perProject || InProject(g, Project(r))).Select(g =>
-                {
-                    g["QuestionnaireLookupValues"] = Arr(_store.All("QuestionnaireLookupValue", v => v.Is("QuestionnaireLookupGroupId", g.G("Id"))));
-                    return g;
-                })));
+                return Json.Ok(Arr(_store.All("QuestionnaireLookupGroup", g => !perProject || InProject(g, Project(r))).Select(LookupGroup)));
             });
 
             app.MapGet("api/user/facilitiesForApps", (HttpContext c) =>
@@ -221,6 +227,12 @@ namespace DorveLor.Server
                 OkOrEmpty(Guid.TryParse(id, out var g) ? Facility(_store.Get("Facility", g)) : Facilities(Project(r)).FirstOrDefault()));
 
             app.MapGet("api/qaprocess/dropdown", (HttpRequest r) => Json.Ok(Arr(_store.All("QAProcess", q => r.Header("organisation-context") == null || q.Is("OrganisationId", r.Header("organisation-context"))))));
+        }
+
+        JObject LookupGroup(JObject g)
+        {
+            g["QuestionnaireLookupValues"] = Arr(_store.All("QuestionnaireLookupValue", v => v.Is("QuestionnaireLookupGroupId", g.G("Id"))));
+            return g;
         }
 
         JObject Facility(JObject f)

@@ -163,17 +163,18 @@ namespace DorveLor.Server
                     })));
                 });
 
-            // Medicines: counts and pages by category name ("what") and overall.
+            // Medicines: counts of items (the app cuts its own pages) and pages, of the medicines and of the names of the type the app names ("what").
             int size = (int)_store.Seed["MedicineBatchSize"];
-            List<JObject> Meds(string what) => _store.All("Medicine", m => what == null || _store.Get("MedicineCategory", m.G("MedicineCategoryId"))?.S("Name") == what).OrderBy(m => m.S("Name")).ToList();
-            app.MapGet("api/Medicines/batchCount", () => Json.Ok(Math.Min(500, (Meds(null).Count + size - 1) / size)));
-            app.MapGet("api/Medicines/batchCount/{what}", (string what) => Json.Ok((Meds(what).Count + size - 1) / size));
-            app.MapGet("api/Medicines/batchValues/{what}/page/{page:int}/size/{n:int}", (string what, int page, int n) => Json.Ok(new JArray(Meds(what).Skip(page * n).Take(n).Select(m => m.S("Name")))));
-            app.MapGet("api/Medicines/batchList/page/{page:int}/size/{n:int}", (int page, int n) => Json.Ok(Arr(Meds(null).Skip(page * n).Take(n))));
+            List<JObject> Meds() => _store.All("Medicine").OrderBy(m => m.S("Name")).ToList();
+            List<string> Names(string what) => _store.All(what).Select(e => e.S("Name")).Where(n => n != null).OrderBy(n => n).ToList();
+            app.MapGet("api/Medicines/batchCount", () => Json.Ok(Meds().Count));
+            app.MapGet("api/Medicines/batchCount/{what}", (string what) => Json.Ok(Names(what).Count));
+            app.MapGet("api/Medicines/batchValues/{what}/page/{page:int}/size/{n:int}", (string what, int page, int n) => Json.Ok(new JArray(Names(what).Skip(page * n).Take(n))));
+            app.MapGet("api/Medicines/batchList/page/{page:int}/size/{n:int}", (int page, int n) => Json.Ok(Arr(Meds().Skip(page * n).Take(n))));
             app.MapGet("api/medicine/batchingCategoryCount", () => Json.Ok(new JObject { ["Total"] = _store.All("MedicineCategory").Count, ["BatchSize"] = size }));
-            app.MapGet("api/medicine/batchingCount", () => Json.Ok(new JObject { ["Total"] = Meds(null).Count, ["BatchSize"] = size }));
+            app.MapGet("api/medicine/batchingCount", () => Json.Ok(new JObject { ["Total"] = Meds().Count, ["BatchSize"] = size }));
             app.MapPost("api/medicine/lazyCategory", async (HttpRequest r) => { var sp = (JObject)await Json.Body(r); return Json.Ok(Arr(Page(Search(_store.All("MedicineCategory"), sp), sp))); });
-            app.MapPost("api/medicine/lazy", async (HttpRequest r) => { var sp = (JObject)await Json.Body(r); return Json.Ok(Arr(Page(Search(Meds(null), sp), sp))); });
+            app.MapPost("api/medicine/lazy", async (HttpRequest r) => { var sp = (JObject)await Json.Body(r); return Json.Ok(Arr(Page(Search(Meds(), sp), sp))); });
 
             // Project settings: the project's settings answers, settings per menu, and their documents.
             app.MapGet("api/app/GetProjectSettingsForUser", (HttpContext c) =>

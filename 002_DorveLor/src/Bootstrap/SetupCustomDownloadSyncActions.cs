@@ -681,6 +681,9 @@ namespace DorveLor.Bootstrap
 
             _sync.RegisterCustomSyncDownloadVisitor(Constants.Constants.CustomSyncActions.ProjectSettings, async o =>
             {
+                // The user's project settings answers (ProjectSpecificSettings.LoadSettings) come first.
+                if (!(await ProjectSettingsDownload(o)).Success)
+                    return new SyncActionWithData { Success = false };
                 // The project id is reparsed into a Guid, so it must be in Guid format.
                 Guid SelectedProjectId = new Guid(App.SelectedProjectId.ToString());
                 Guid elementId = new Guid(V2MobilePages.ReferralSubMenu.ToString());
@@ -877,7 +880,7 @@ namespace DorveLor.Bootstrap
             _sync.RegisterCustomSyncDownloadVisitor(Constants.Constants.CustomSyncActions.ProjectSettingDocuments, async o =>
             {
                 
-                string projectSettingId = o.AdditionalData["ProjectSettingId"].ToString();
+                string projectSettingId = o.AffectedId.ToString();
                 var config = await _comms.GetAsync<List<ProjectSettingDocument>>($"api/Project/Settings/Documents/{projectSettingId}", "");
 
                 if (config.Success)

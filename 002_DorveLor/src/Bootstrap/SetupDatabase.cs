@@ -180,7 +180,9 @@ namespace DorveLor.Bootstrap
                 await db.CreateTablesAsync<
                     Core.PageModels.Appointment.BookingTimeSlot,
                     Core.PageModels.Appointment.UserAvailability,
-                    Core.Models.BannerInfo>();
+                    Core.Models.BannerInfo,
+                    ProjectSetting,
+                    ProjectSettingDocument>();
 
                 // A sync action left busy by a run that was cut short would otherwise stay busy;
                 // clearing the flag here lets the sync provider pick it up again.

@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
+using System.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Torretec.Interfaces;
 using SQLite;
 
@@ -61,10 +65,16 @@ namespace Torretec.Common.Sync
         public string sAffectedId => AffectedId?.ToString();
         public string ExtraData { get; set; }
         /// <summary>
-        /// Values a custom sync step hands to the step that runs the action; kept in memory only.
+        /// Values a custom sync step hands to the step that runs the action; stored with it in
+        /// AdditionalDataJson, each value with its type, so a later run reads them as they were set.
         /// </summary>
         [Ignore]
         public System.Collections.Generic.Dictionary<string, object> AdditionalData { get; set; }
+        public string AdditionalDataJson
+        {
+            get => AdditionalData == null ? null : JsonConvert.SerializeObject(AdditionalData.ToDictionary(o => o.Key, o => new object[] { o.Value?.GetType().AssemblyQualifiedName, o.Value }));
+            set => AdditionalData = value == null ? null : JsonConvert.DeserializeObject<Dictionary<string, JArray>>(value).ToDictionary(o => o.Key, o => o.Value[0].Type == JTokenType.Null ? null : o.Value[1].ToObject(System.Type.GetType((string)o.Value[0])));
+        }
         public bool? Background { get; set; }
         public int? CustomProgressCount { get; set; }
         public string ErrorResponse { get; set; }

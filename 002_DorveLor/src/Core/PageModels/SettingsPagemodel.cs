@@ -285,7 +285,7 @@ namespace DorveLor.Core.PageModels
                 return new Command(async () =>
                 {
                     //Queue NAPPI re-Download
-                    await _repo.Insert(new SyncAction(typeof(CYVOVAN.Core.Models.Mobile.MedicineCategory), Bootstrap.Constants.Constants.CustomSyncActions.MedicineCategoryBatchingCount) { GroupingId = Guid.NewGuid() });
+                    await _repo.Insert(new SyncAction(typeof(CYVOVAN.Core.Models.Mobile.MedicineCategory), Bootstrap.Constants.Constants.CustomSyncActions.MedicineCategoryBatchingCount) { GroupingId = Guid.NewGuid(), AdditionalData = new Dictionary<string, object> { { "What", nameof(CYVOVAN.Core.Models.Mobile.MedicineCategory) } } });
                     await _repo.Insert(new SyncAction(typeof(CYVOVAN.Core.Models.Mobile.Medicine), Bootstrap.Constants.Constants.CustomSyncActions.MedicineBatchingCount) { GroupingId = Guid.NewGuid() });
 
                     //Trigger syncing queue as one

@@ -201,7 +201,7 @@ namespace DorveLor.Core.Navigation.Containers
                 if (user != null && ProjectSpecificSettings.DownloadNappiCodes && user.MedicineDownloadAdded != true)
 	            {
                     CrossLocalNotifications.Current.Show("Background sync", "NAPPI codes will downloaded in the background");
-                    await _repo.Insert(new SyncAction(typeof(MedicineCategory), Constants.CustomSyncActions.MedicineCategoryBatchingCount) {GroupingId = Guid.NewGuid()});
+                    await _repo.Insert(new SyncAction(typeof(MedicineCategory), Constants.CustomSyncActions.MedicineCategoryBatchingCount) {GroupingId = Guid.NewGuid(), AdditionalData = new Dictionary<string, object> {{"What", nameof(MedicineCategory)}}});
                     await _repo.Insert(new SyncAction(typeof(Medicine), Constants.CustomSyncActions.MedicineBatchingCount) {GroupingId = Guid.NewGuid()});
                     user.MedicineDownloadAdded = true;
                     await _repo.InsertOrUpdate(user);
