@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -99,7 +100,13 @@ namespace DorveLor.Server
                 var b = (JObject)await Json.Body(r);
                 var u = _identity.FindUser(b?.S("Username"));
                 if (u == null) return Json.Bad("Unknown user name.");
-                _store.Add("PasswordResetRequests", new JObject { ["Username"] = u["Username"], ["Requested"] = DateTime.UtcNow });
+                // The old password and sessions end; the temporary password is "sent" to the server's log and kept with the request.
+                var temporary = $"Tmp{RandomNumberGenerator.GetInt32(1000000):D6}!";
+                u["Password"] = temporary;
+                u["PasswordChangeRequired"] = true;
+                _store.Take("RefreshTokens", t => (string)t["Username"] == (string)u["Username"]);
+                _store.Add("PasswordResetRequests", new JObject { ["Username"] = u["Username"], ["Requested"] = DateTime.UtcNow, ["TemporaryPassword"] = temporary });
+                Console.WriteLine($"Temporary password for {u["Username"]}: {temporary}");
                 return Json.Ok(true);
             });
 

@@ -89,7 +89,7 @@ namespace DorveLor.Server
             {
                 case "password":
                     user = FindUser(form["username"]);
-                    if (user == null || (string)user["Password"] != form["password"]) return Error("invalid_grant");
+                    if (user == null || (string)user["Password"] != form["password"]) return Error("invalid_grant", description: "invalid_username_or_password");
                     scope = string.IsNullOrEmpty(scope) ? string.Join(" ", _store.Seed["Scopes"]) : scope;
                     break;
                 case "refresh_token":
@@ -141,7 +141,8 @@ namespace DorveLor.Server
 
         public JObject UserById(Guid? id) => (JObject)_store.List("Users").FirstOrDefault(u => Guid.TryParse(u["Id"]?.ToString(), out var g) && g == id);
 
-        static IResult Error(string error, int status = 400) => Json.Ok(new JObject { ["error"] = error }, status);
+        static IResult Error(string error, int status = 400, string description = null) =>
+            Json.Ok(description == null ? new JObject { ["error"] = error } : new JObject { ["error"] = error, ["error_description"] = description }, status);
 
         // Bearer check for every /api/ route except the few the app calls before it has a token.
         public async Task Check(HttpContext ctx, RequestDelegate next)
