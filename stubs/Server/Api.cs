@@ -148,6 +148,7 @@ namespace DorveLor.Server
 
             app.MapGet("termsAndConditions.html", () => Results.Content($"<html><body><h1>Terms and conditions</h1><p>{_store.Seed["TermsAndConditions"]}</p></body></html>", "text/html"));
             app.MapGet("privacyPolicy.html", () => Results.Content($"<html><body><h1>Privacy policy</h1><p>{_store.Seed["PrivacyPolicy"]}</p></body></html>", "text/html"));
+            app.MapGet("Tutorial.html", () => Results.Content($"<html><body><h1>How the app works</h1><p>{_store.Seed["Tutorial"]}</p></body></html>", "text/html"));
         }
 
         void MapLookups(WebApplication app)

@@ -441,7 +441,7 @@ namespace DorveLor.Bootstrap
                 // Success here depends on data being present, not on the response's Success flag.
                 if (config.Data != null)
                 {
-                    await _repoProvider.Insert(config.Data);
+                    await _repoProvider.InsertOrUpdate(config.Data);
                     return new SyncActionWithData { Success = true };
                 }
                 else

@@ -60,7 +60,8 @@ namespace Repository
     }
 
     /// <summary>
-    /// Reason the app is blocked. None means usable.
+    /// Reason the app is blocked. None means usable. SyncActivity (the shell's name) and
+    /// blocking_sync_items (the outstanding downloads page's) are OutstandingInitialSync.
     /// </summary>
     public enum AppBlockType
     {
@@ -70,12 +71,12 @@ namespace Repository
         NewMobileRegistrationNoPractitionerLinked = 3,
         OutstandingInitialSync = 4,
         Payment = 5,
-        SyncActivity = 6,
+        SyncActivity = OutstandingInitialSync,
         NewlyRegistered = 7,
         ServiceProvider = 8,
         Waiting = 9,
         Linking = 10,
-        blocking_sync_items = 11
+        blocking_sync_items = OutstandingInitialSync
     }
 
     /// <summary>

@@ -662,6 +662,9 @@ namespace DorveLor.Core.PageModels
 
             ReloadRequested = false;
 
+            // A resync request (Settings, or config changes on the server) runs the initial sync again.
+            _sync.RegisterCustomSyncDownloadVisitor("InitialSync", ReinitialiseApp2);
+
             // These event handlers are added on every Init call and are never removed here.
             // Re-initialising the page model adds duplicate handlers.
             _videoCallProvider.OnRequestTextConsultation += (sender, args) =>
