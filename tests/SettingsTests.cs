@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading.Tasks;
 using AndroidHost;
 using Xunit;
@@ -52,6 +53,51 @@ namespace DorveLor.Tests
                 categories = await repo.Database.Table<CYVOVAN.Core.Models.Mobile.MedicineCategory>().Where(c => c.MedicineCategoryId == "MedicineCategory").CountAsync();
             Assert.Equal(2, categories);
             Assert.Equal(3, await repo.Database.Table<CYVOVAN.Core.Models.Mobile.Medicine>().CountAsync());
+        }
+
+        // Issue 21: Resync Metadata runs the initial sync again (ReinitialiseApp2, the InitialSync visitor) and, once
+        // its new config is down, reloading the app brings it back to Home.
+        [Fact]
+        public async Task ResyncMetadataReloadsTheAppIntoHome()
+        {
+            await AtHome();
+            await Do("tap Settings");
+            await Do("tap Resync Metadata");
+            (await TestSetup.Dialog("Confirm resync")).Answer("Confirm");
+            (await TestSetup.Dialog("Reload app recommended", 120)).Answer("Reload");
+            await Finds("View list of Patients", i => i.Tap != null);
+            await Shows("Home");
+        }
+
+        // Issue 21: Notifications Debug opens its page; Send Data reaches the comms server, whose message comes back
+        // through the broker into the page's list.
+        [Fact]
+        public async Task NotificationsDebugListsTheDataMessageItSent()
+        {
+            await AtHome();
+            await Do("tap Settings");
+            await Do("tap Notifications Debug");
+            await Shows("Notifications");
+            await Do("tap Send Data");
+            await Finds("Data message received", i => i.Kind == "item");
+            // The test message has no download of its own: it is taken off the sync queue, which other tests read.
+            var repo = FreshMvvm.FreshIOC.Container.Resolve<Torretec.Interfaces.IRepoService<SQLite.SQLiteAsyncConnection>>();
+            var queued = repo.Database.Table<Torretec.Common.Sync.SyncAction>().Where(a => a.MobileDbType == "TestNotification");
+            for (var waited = 0; waited < 30 && await queued.CountAsync() == 0; waited++) await Task.Delay(1000);
+            foreach (var action in await queued.ToListAsync()) await repo.Database.DeleteAsync(action);
+        }
+
+        // Issue 21: the side menu's Tutorial shows the server's tutorial page; Get Started returns to Home.
+        [Fact]
+        public async Task TutorialShowsTheServersPageAndGetStartedReturnsHome()
+        {
+            await AtHome();
+            await Do("tap Tutorial");
+            await Shows("Tutorial");
+            var page = (await Host.Capture()).Items.Single(i => i.Kind == "web").Text;
+            Assert.Contains("How the app works", await new System.Net.Http.HttpClient().GetStringAsync(page));
+            await Do("tap Get Started");
+            await Shows("Home");
         }
     }
 }

@@ -37,7 +37,8 @@ namespace DorveLor.Tests
         }
 
         // Initial downloads left over (one fails during the sign-in's initial sync) block the app on its
-        // "Outstanding downloads" page, and the next start of the same data opens there again.
+        // "Outstanding downloads" page, and the next start of the same data opens there again, with the count and
+        // the reason (issue 21); once the download works, Retry takes the app to Home.
         [Fact]
         public async Task LeftOverInitialDownloadsBlockTheApp()
         {
@@ -47,6 +48,7 @@ namespace DorveLor.Tests
             listener.Prefixes.Add(address);
             listener.Start();
             var client = new HttpClient();
+            var failing = true;
             _ = Task.Run(async () =>
             {
                 while (listener.IsListening)
@@ -57,7 +59,7 @@ namespace DorveLor.Tests
                     foreach (var name in context.Request.Headers.AllKeys.Where(n => n != "Host"))
                         if (!request.Headers.TryAddWithoutValidation(name, context.Request.Headers[name]))
                             request.Content?.Headers.TryAddWithoutValidation(name, context.Request.Headers[name]);
-                    var response = context.Request.RawUrl.StartsWith("/api/QuestionnaireCategory/lookups")
+                    var response = failing && context.Request.RawUrl.StartsWith("/api/QuestionnaireCategory/lookups")
                         ? new HttpResponseMessage(HttpStatusCode.InternalServerError)
                         : await client.SendAsync(request);
                     context.Response.StatusCode = (int)response.StatusCode;
@@ -81,6 +83,11 @@ namespace DorveLor.Tests
                     var screen = await again.Until("title: Outstanding Config");
                     Assert.Contains("[button] Retry", screen);
                     Assert.DoesNotContain("View list of Patients", screen);
+                    Assert.Contains("1 outstanding item(s)", screen);
+                    Assert.Contains("could not download all the required config data", screen);
+                    failing = false;
+                    await again.Do("tap Retry");
+                    await again.Until("View list of Patients", 120);
                 }
             }
             finally { listener.Stop(); }
