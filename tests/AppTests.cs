@@ -51,7 +51,7 @@ namespace DorveLor.Tests
         static bool AtMainMenu(Screen s) => s.Header.Contains("title: Home") && s.Find("View list of Patients", i => i.Tap != null) != null && s.Find("Patient Home", i => i.Tap != null) == null;
 
         // Signed in as the practitioner, on Home with the side menu. The first time it signs in (the initial sync
-        // runs); later it closes what a test left open and goes back to Home.
+        // runs); later it closes what a test left open (a form's changes ignored) and goes back to Home.
         protected async Task AtHome()
         {
             if ((await Host.Capture()).Header.Contains("title: Sign in"))
@@ -63,7 +63,7 @@ namespace DorveLor.Tests
             }
             for (var i = 0; i < 10 && !AtMainMenu(await Host.Capture()); i++)
             {
-                foreach (var dialog in UserDialogs.Open.ToList()) dialog.Answer(dialog.Choices.Last());
+                foreach (var dialog in UserDialogs.Open.ToList()) dialog.Answer(dialog.Choices.Contains("Ignore Changes") ? "Ignore Changes" : dialog.Choices.Last());
                 await Do("back");
             }
             Assert.True(AtMainMenu(await Host.Capture()), (await Host.Capture()).Render());

@@ -17,9 +17,9 @@ namespace DorveLor.Tests
         {
             await AtHome();
             await Do("tap Patients");
-            await Do("type \"Find Patients\" Thandi");
-            await Finds("Thandi Nkosi", i => i.Tap != null);
-            await Do("tap Thandi Nkosi");
+            await Do("type \"Find Patients\" Lerato");
+            await Finds("Lerato Mokoena", i => i.Tap != null);
+            await Do("tap \"Lerato Mokoena\"");
             await Finds("View Patient documents", i => i.Tap != null);
             await Do("tap Patient Home");
             await Shows("Patient Home");
@@ -45,8 +45,43 @@ namespace DorveLor.Tests
             await Shows("Patient Home");
         }
 
+        // Issue 27: a downloaded patient belongs to the selected project, so the list finds them on the device
+        // when the online search can't run.
+        [Fact]
+        public async Task DownloadedPatientIsListedOffline()
+        {
+            await AtPatientHome("Lerato Mokoena");
+            await AtHome();
+            await Do("network off");
+            try
+            {
+                await Do("tap Patients");
+                await Do("type \"Find Patients\" Mokoena");
+                await Finds("No internet connection available to search online", i => true);
+                await Finds("Lerato Mokoena", i => i.Tap != null);
+            }
+            finally { await Do("network on"); }
+        }
+
+        // Issue 27: a downloaded patient's details show their identification type from the lookups.
+        [Fact]
+        public async Task DownloadedPatientShowsTheirIdentificationType()
+        {
+            await AtPatientHome("Lerato Mokoena");
+            await Do("tap Patient Details");
+            await Finds("Identification Type: South African ID", i => i.Pick != null);
+        }
+
+        // Issue 27: the patient's banner, downloaded with them, shows on their home page.
+        [Fact]
+        public async Task PatientHomeShowsTheirBanner()
+        {
+            await AtPatientHome("Sipho Dlamini");
+            await Finds("Allergic to penicillin", i => true);
+        }
+
         // Issue 22: the Home tile that the project's barcode setting adds scans the camera's picture of a
-        // patient's ID number barcode and finds them.
+        // patient's ID number barcode and finds them; the one patient found on the device opens.
         [Fact]
         public async Task BarCodeTileFindsThePatientByTheirIdNumber()
         {
@@ -60,7 +95,7 @@ namespace DorveLor.Tests
             }
             await Do("barcode " + image);
             await Do("tap Bar Code");
-            await Finds("Sipho Dlamini", i => i.Tap != null);
+            Assert.True(await Host.WaitFor(s => s.Find("First Name", i => i.Type != null)?.Text == "First Name: Sipho"), (await Host.Capture()).Render());
         }
     }
 }

@@ -22,7 +22,7 @@ namespace DorveLor.Server
         // A patient with the child rows the app reads, rebuilt from their tables.
         JObject Patient(Guid? id)
         {
-            var p = _store.Get("Patient", id) ?? _store.Get("Person", id);
+            var p = _store.Get("Patient", id);
             if (p == null) return null;
             foreach (var (list, type, fk) in PersonChildren) p[list] = Arr(_store.All(type, x => x.Is(fk, id)));
             p["ChildMasterPatientIds"] = new JArray(_store.All("Patient", x => x.Is("MasterPartyId", id)).Select(x => x["Id"]));

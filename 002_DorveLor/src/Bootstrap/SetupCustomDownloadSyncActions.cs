@@ -94,9 +94,8 @@ namespace DorveLor.Bootstrap
 
             _sync.RegisterCustomSyncDownloadVisitor(Constants.Constants.CustomSyncActions.ScheduledConsultations, async o =>
             {
-                // Each returned entry queues one Patient action. Its AffectedId comes from the
-                // triggering action, not from the entry. After it comes one FullConsultation
-                // action per consultation id in that entry.
+                // Each returned entry queues one Patient action for its patient, then one
+                // FullConsultation action per consultation id in that entry.
                 var latestDateModifiedServer = await _comms.GetAsync<System.Collections.Generic.List<SpPatientHomePageModel.JsonScheduledConsultations>>("api/practitioner/scheduledConsultations", "");
                 System.Collections.Generic.List<System.Guid> consultationsToDownload = new System.Collections.Generic.List<Guid>();
                 System.Collections.Generic.List<SyncAction> syncActions = new System.Collections.Generic.List<SyncAction>();
@@ -111,7 +110,7 @@ namespace DorveLor.Bootstrap
                             {
                                 FromBroker = true,
                                 CustomSyncType = Constants.Constants.CustomSyncActions.Patient,
-                                AffectedId = o.AffectedId,
+                                AffectedId = pat.PatientId,
                                 FriendlyName = "Scheduled Consultations"
                             };
                             await _repoProvider.Insert(patientSync);
