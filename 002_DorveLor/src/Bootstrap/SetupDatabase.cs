@@ -180,7 +180,6 @@ namespace DorveLor.Bootstrap
                 await db.CreateTablesAsync<
                     Core.PageModels.Appointment.BookingTimeSlot,
                     Core.PageModels.Appointment.UserAvailability,
-                    Core.Models.BannerInfo,
                     ProjectSetting,
                     ProjectSettingDocument>();
 

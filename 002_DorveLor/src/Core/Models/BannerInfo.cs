@@ -1,22 +1,14 @@
-using System;
 using SQLite;
+using Repository.Models.BackendModels;
 
 namespace DorveLor.Core.Models
 {
     /// <summary>
-    /// A patient's banner as sent by api/Patient/BannerInfo/{patientId}, stored as received.
+    /// A patient's banner as sent by api/Patient/BannerInfo/{patientId}: a PatientBanners row, stored in its table,
+    /// where the banner strips read it.
     /// </summary>
-    public class BannerInfo
+    [Table(nameof(PatientBanners))]
+    public class BannerInfo : PatientBanners
     {
-        [PrimaryKey]
-        public Guid Id { get; set; }
-        public Guid PatientId { get; set; }
-        public Guid? ProjectId { get; set; }
-        public DateTime? StartDate { get; set; }
-        public DateTime? EndDate { get; set; }
-        public string BannerText { get; set; }
-        public string BannerIcon { get; set; }
-        public string BannerColor { get; set; }
-        public int? Sequence { get; set; }
     }
 }

@@ -166,6 +166,7 @@ namespace DorveLor.Core.PageModels
                 await IsLatestData();
             else
                 await LoadData(true);
+            await LoadBannersAsync();
             _patientCreds.LatestPatientChecked = _patientCreds.SelectedPersonId;
         }
 
