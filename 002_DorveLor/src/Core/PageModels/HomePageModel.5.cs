@@ -248,7 +248,7 @@ namespace DorveLor.Core.PageModels
                             consultation.WorkFlowId = (QuestionnaireCategories.ContainsKey(o.Cat.Id) && QuestionnaireCategories[o.Cat.Id] == true) ? 23 : 0;
                             consultation.AppId = App.SelectedProjectId.Value;
                             _patientCreds.ConsultationId = consultation.Id;
-                            MessagingCenter.Instance.Send("PatientSelectedMessage", "SelectedConsultation", new SelectedConsultationModel(patientId.Value, consultation.Id, null, null, o.Cat.Id, null));
+                            MessagingCenter.Instance.Send("PatientSelectedMessage", "SelectedConsultation", new SelectedConsultationModel(patientId.Value, consultation.Id, null, consultation, o.Cat.Id, null));
                         }
 
                     })

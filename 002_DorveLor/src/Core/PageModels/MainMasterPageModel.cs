@@ -766,7 +766,7 @@ namespace DorveLor.Core.PageModels
         // The handlers subscribed in Init; each hands the message to the handler of the same shape.
         private void Current_OnNotificationOpened(object sender, FirebasePushNotificationResponseEventArgs p) => PatientSelectedTaskCompleted(sender, p);
 
-        private void SelectedFamilys(string s, Tuple<Guid?, string> dat) => PatientSelectedMessage(s, dat);
+        private async void SelectedFamilys(string s, Tuple<Guid?, string> dat) => await SelectPatientAsync(dat.Item1, dat.Item2);
 
         private void OpenPatientProfile(string s, Guid patientId) => PatientSelectedMessageOld(s, patientId);
 
