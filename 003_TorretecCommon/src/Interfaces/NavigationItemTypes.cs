@@ -20,7 +20,6 @@ namespace Torretec.Interfaces
         SelectedPatientShellItem = PatientSelected,
         SelectedPatient = PatientSelected,
         MasterDetailPage = PatientSelected,
-        QuestionnaireCategory = PatientSelected,
         Patient = PatientSelected,
 
         // A new patient: only the patient details page.
@@ -50,6 +49,9 @@ namespace Torretec.Interfaces
         Wound = BookingSelected,
         Progress = BookingSelected,
         ProfileBuilder = BookingSelected,
+
+        // A questionnaire not tied to a consultation: the questionnaire pages, of its category only.
+        QuestionnaireCategory,
 
         ProjectCoordinatorDashboard
     }

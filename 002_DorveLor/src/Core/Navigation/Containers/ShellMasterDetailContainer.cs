@@ -508,7 +508,7 @@ namespace DorveLor.Core.Navigation.Containers
 	                    $"{questionnaire.QuestionnaireCategoryId.ToString()}|{questionnaire.Name}", null,
 	                    "\uF46D",
 	                    "medication_blue.png", questionnaireCategories[questionnaire.QuestionnaireCategoryId].Item2, navigationCommand: null,
-	                    initData: new Tuple<Guid, bool>(questionnaire.Id, isOutcome), navType: type
+	                    initData: new Tuple<Guid, bool>(questionnaire.Id, isOutcome), navType: new[] { type, NavigationItemTypes.QuestionnaireCategory }
 	                );
 	                pageMetadata.Collapsed = true;
 	                pageMetadata.QuestionnaireGroupId = questionnaire.Id;
@@ -522,7 +522,7 @@ namespace DorveLor.Core.Navigation.Containers
 	                    $"{questionnaire.QuestionnaireCategoryId.ToString()}|{questionnaire.Name}", null,
 	                    "\uF46D",
 	                    "medication_blue.png", questionnaireCategories[questionnaire.QuestionnaireCategoryId].Item2, navigationCommand: null,
-	                    initData: new Tuple<Guid, bool>(questionnaire.Id, isOutcome), navType: type
+	                    initData: new Tuple<Guid, bool>(questionnaire.Id, isOutcome), navType: new[] { type, NavigationItemTypes.QuestionnaireCategory }
 	                );
 	                pageMetadata.Collapsed = true;
 	                pageMetadata.QuestionnaireGroupId = questionnaire.Id;

@@ -1,0 +1,43 @@
+using System;
+using System.Threading.Tasks;
+using CYVOVAN.Core.Models.Mobile;
+using Torretec.Common.Sync;
+using Xunit;
+
+namespace DorveLor.Tests
+{
+    // The practitioner's Home tiles that the seed reaches: a questionnaire of its own and the scheduled bookings.
+    public class HomeTileTests : AppTest
+    {
+        public HomeTileTests(AppFixture app) : base(app) { }
+
+        // Issue 27: a questionnaire not tied to a consultation (its category of type 4) opens from its Home tile, and
+        // its form is saved and sent to the server.
+        [Fact]
+        public async Task QuestionnaireTileFormIsSavedAndSent()
+        {
+            await AtHome();
+            await Do("tap \"Visitor Register\"");
+            await Finds("Visitor", i => i.Type != null);
+            await Do("type Visitor \"Jane Doe\"");
+            await Do("tap Save");
+            var repo = FreshMvvm.FreshIOC.Container.Resolve<Torretec.Interfaces.IRepoService<SQLite.SQLiteAsyncConnection>>();
+            var group = Guid.Parse("d2000000-0000-4000-8000-000000000002");
+            SyncAction action = null;
+            for (var waited = 0; waited < 30 && action?.Processed != true; waited++, await Task.Delay(1000))
+                action = await repo.Database.Table<SyncAction>().Where(a => a.AffectedId == group).FirstOrDefaultAsync();
+            Assert.True(action?.Processed, action?.ErrorResponse);
+            Assert.Equal(1, await repo.Database.Table<QuestionnaireItemPropertyItemAnswer>().Where(a => a.StringValue == "Jane Doe").CountAsync());
+        }
+
+        // Issue 27: with the bookings permission, Home has the Scheduled Bookings tile, which opens its page.
+        [Fact]
+        public async Task ScheduledBookingsTileOpensItsPage()
+        {
+            await AtHome();
+            await Finds("Scheduled Bookings", i => i.Tap != null && i.Text?.Contains("View all") == false);
+            await Do("tap \"Scheduled Bookings\"");
+            await Shows("Scheduled Bookings");
+        }
+    }
+}
