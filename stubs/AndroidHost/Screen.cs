@@ -92,6 +92,10 @@ namespace AndroidHost
                 case ImageButton imageButton:
                     Items.Add(new Item { Kind = "button", Text = Named(imageButton.AutomationId, imageButton, ImageButton.CommandProperty, (imageButton.Source as FileImageSource)?.File), Element = imageButton, Tap = imageButton.SendClicked });
                     return;
+                case Image image when image.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
+                    var imageName = Named(null, TapOf(image).Gesture, TapGestureRecognizer.CommandProperty, (image.Source as FileImageSource)?.File);
+                    if (imageName.Length > 0) Add(image, null, imageName);
+                    return;
                 case WebView web:
                     Items.Add(new Item { Kind = "web", Text = (web.Source as UrlWebViewSource)?.Url, Element = web });
                     return;
