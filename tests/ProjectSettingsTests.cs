@@ -1,11 +1,12 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using AndroidHost;
 using Xunit;
 
 namespace DorveLor.Tests
 {
-    // The project's settings (downloaded at sign-in) and what they turn on in the side menu.
+    // The project's settings (downloaded at sign-in) and what they turn on: the side menu's pages, Home's SOS button.
     public class ProjectSettingsTests : AppTest
     {
         public ProjectSettingsTests(AppFixture app) : base(app) { }
@@ -24,13 +25,55 @@ namespace DorveLor.Tests
             await Finds("Nothing is waiting to sync", i => true);
         }
 
-        // Issue 22: the project's Terms of Use address adds its menu item, which opens its page.
+        // Issue 22: Privacy Policy shows the project's address, and the project's Terms of Use address adds its
+        // menu item, which opens it.
         [Fact]
-        public async Task TermsOfUseOpensFromTheMenu()
+        public async Task PrivacyPolicyAndTermsOfUseShowTheProjectAddresses()
         {
             await AtHome();
+            await Do("tap Privacy Policy");
+            await Finds("https://clinic.test/privacy-policy", i => i.Kind == "web");
             await Do("tap Terms of Use");
-            await Shows("Terms of Use");
+            await Finds("https://clinic.test/terms-of-use", i => i.Kind == "web");
+        }
+
+        // Issue 22: the project's emergency number shows Home's SOS button, which dials it.
+        [Fact]
+        public async Task SosButtonDialsTheEmergencyNumber()
+        {
+            await AtHome();
+            await Do("tap emergency");
+            Assert.True(await Host.WaitFor(s => { lock (Xamarin.Essentials.Launcher.Requests) return Xamarin.Essentials.Launcher.Requests.Contains("dial 10177"); }), (await Host.Capture()).Render());
+        }
+    }
+
+    // What the project's settings turn on before sign-in and for the patient, each through the launcher run as a
+    // user runs it, on a fresh install.
+    public class ProjectSettingsLauncherTests
+    {
+        // Issue 22: the Sign Up view's Privacy Policy link opens the Privacy Policy page.
+        [Fact]
+        public async Task SignUpPrivacyLinkOpensThePrivacyPolicy()
+        {
+            using var app = new Launcher();
+            Assert.Contains("title: Sign in", await app.Reply());
+            await app.Do("tap Sign Up");
+            await app.Do("tap Privacy Policy");
+            Assert.Contains("title: Privacy Policy", await app.Until("[web] https://"));
+        }
+
+        // Issue 22: the patient's Home has the project's Education articles tile, which opens its address.
+        [Fact]
+        public async Task EducationArticlesTileOpensTheProjectAddress()
+        {
+            using var app = new Launcher();
+            Assert.Contains("title: Sign in", await app.Reply());
+            await app.Do("type Username patient@clinic.test");
+            await app.Do("type Password Patient1!");
+            await app.Do("tap Login");
+            await app.Until("Educational Articles", 120);
+            await app.Do("tap Educational Articles");
+            await app.Until("[web] https://clinic.test/education-articles");
         }
     }
 }
