@@ -62,6 +62,23 @@ namespace DorveLor.Tests
             Assert.Contains("title: Privacy Policy", await app.Until("[web] https://"));
         }
 
+        // Issue 22: after the patient's fresh sign-in (their family members' download among its actions), nothing
+        // is left waiting to sync once the queue has run.
+        [Fact]
+        public async Task PatientSignInLeavesNothingToSync()
+        {
+            using var app = new Launcher();
+            Assert.Contains("title: Sign in", await app.Reply());
+            await app.Do("type Username patient@clinic.test");
+            await app.Do("type Password Patient1!");
+            await app.Do("tap Login");
+            await app.Until("Educational Articles", 120);
+            await app.Do("tap Settings");
+            await app.Do("tap Outstanding Sync");
+            await app.Do("tap Sync Now");
+            await app.Until("Nothing is waiting to sync");
+        }
+
         // Issue 22: the patient's Home has the project's Education articles tile, which opens its address.
         [Fact]
         public async Task EducationArticlesTileOpensTheProjectAddress()

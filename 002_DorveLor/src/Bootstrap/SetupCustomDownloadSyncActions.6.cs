@@ -124,6 +124,7 @@ namespace DorveLor.Bootstrap
                     FromBroker = true,
                     MobileDbType = Constants.Constants.CustomSyncActions.FamilyMembers,
                     CustomSyncType = Constants.Constants.CustomSyncActions.FamilyMembers,
+                    AffectedId = _creds.UserId,
                     FriendlyName = "History"
                 };
                 await _repoProvider.Insert(action1);
