@@ -3,8 +3,8 @@ using Xunit;
 
 namespace DorveLor.Tests
 {
-    // The seed patient signed in to the launcher run as a child process, their details saved once from "My Details"
-    // (the Home tiles below need the profile).
+    // The seed patient signed in to the launcher run as a child process; the sign-in's history download brings their
+    // profile (the Home tiles below need it).
     public class PatientAppFixture : IAsyncLifetime
     {
         internal Launcher App { get; } = new Launcher();
@@ -15,14 +15,7 @@ namespace DorveLor.Tests
             await App.Do("type Username patient@clinic.test");
             await App.Do("type Password Patient1!");
             await App.Do("tap Login");
-            await App.Until("My Details", 120);
-            await App.Do("tap \"My Details\"");
-            await App.Until("Identification Number");
-            foreach (var command in new[] { "pick Title Mr", "pick \"Identification Type\" \"South African ID\"", "type \"Identification Number\" 9005045800082",
-                "pick \"Date of Birth\" 1990-05-04", "type \"Current Age\" 36", "pick \"Home Language\" English", "pick \"Gender at Birth\" Male",
-                "pick Nationality \"South African\"", "pick Race African", "type \"Cell Number\" 0820000002", "tap Save" })
-                await App.Do(command);
-            await App.Until("Add Profile");
+            await App.Until("Add Profile", 120);
         }
 
         public Task DisposeAsync()
