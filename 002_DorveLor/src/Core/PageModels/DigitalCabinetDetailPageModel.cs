@@ -327,16 +327,16 @@ namespace DorveLor.Core.PageModels
                 {
                     // The document row is written first, so the record saved next never references
                     // a document that is not yet stored.
-                    await _repo.InsertOrUpdate(DigitalCabinet.DigitalCabinetDocument);
+                    await _repo.InsertOrUpdate(DigitalCabinet.DigitalCabinetDocument, true);
                     // Description may have been edited after CreateDigitalCabinet ran, so it is
                     // copied again just before saving.
                     DigitalCabinetPatient.Description = DigitalCabinet.Description;
                     // Only one record is saved, chosen by context. The other copy stays in memory
                     // only.
                     if (IsConsultationContext)
-                        await _repo.InsertOrUpdate(DigitalCabinet);
+                        await _repo.InsertOrUpdate(DigitalCabinet, true);
                     else
-                        await _repo.InsertOrUpdate(DigitalCabinetPatient);
+                        await _repo.InsertOrUpdate(DigitalCabinetPatient, true);
      
                     // Sync is triggered only after the local writes, so the pushed data includes
                     // this save.

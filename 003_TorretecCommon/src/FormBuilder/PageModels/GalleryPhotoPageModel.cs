@@ -78,7 +78,7 @@ namespace Torretec.Common.FormBuilder.PageModels
             RaisePropertyChanged(nameof(LoadingPhoto));
             var file = await FreshTinyIoCContainer.Current.Resolve<IMediaProvider>().TakePhoto();
             if (file != null)
-                Add(new PhotoPageModelItem { Id = Guid.NewGuid(), Path = file.Path, Datestamp = DateTime.Now });
+                Add(new PhotoPageModelItem { Path = file.Path, Datestamp = DateTime.Now });
             LoadingPhoto = false;
             RaisePropertyChanged(nameof(LoadingPhoto));
         });
@@ -89,7 +89,7 @@ namespace Torretec.Common.FormBuilder.PageModels
             RaisePropertyChanged(nameof(LoadingImage));
             var file = await FreshTinyIoCContainer.Current.Resolve<IMediaProvider>().PickPhoto();
             if (file != null)
-                Add(new PhotoPageModelItem { Id = Guid.NewGuid(), Path = file.Path, PhotoPicked = true, Datestamp = DateTime.Now });
+                Add(new PhotoPageModelItem { Path = file.Path, PhotoPicked = true, Datestamp = DateTime.Now });
             LoadingImage = false;
             RaisePropertyChanged(nameof(LoadingImage));
         });
@@ -100,7 +100,7 @@ namespace Torretec.Common.FormBuilder.PageModels
             if (file == null)
                 return;
             var path = await FreshTinyIoCContainer.Current.Resolve<IFileProvider>().SaveFileToAppFolder(File.ReadAllBytes(file.FilePath), $"{Guid.NewGuid()}_{file.FileName}");
-            Add(new PhotoPageModelItem { Id = Guid.NewGuid(), Path = path, IsPhoto = false, DisplayName = file.FileName, Datestamp = DateTime.Now });
+            Add(new PhotoPageModelItem { Path = path, IsPhoto = false, DisplayName = file.FileName, Datestamp = DateTime.Now });
         });
 
         public ICommand PreviewImageCommand => new Command(item => Show(item as PhotoPageModelItem));

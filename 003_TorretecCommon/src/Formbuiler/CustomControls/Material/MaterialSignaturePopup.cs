@@ -33,7 +33,6 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
                         var fileProvider = FreshTinyIoCContainer.Current.Resolve<IFileProvider>();
                         signatureView.SignatureValue = new PhotoPageModelItem
                         {
-                            Id = Guid.NewGuid(),
                             Path = await fileProvider.SaveFileToAppFolder(bytes.ToArray(), $"{Guid.NewGuid()}.png"),
                             Datestamp = DateTime.Now
                         };

@@ -211,6 +211,13 @@ namespace CYVOVAN.Core.Models.Mobile
                             Id = qi.Id,
                             IsQiControl = true,
                             ControlType = (TorretecControlType)qi.TypeId,
+                            // Dates are answered in DateValue, photos and signatures as cabinet documents, the rest as text.
+                            ValueType = (TorretecControlType)qi.TypeId switch
+                            {
+                                TorretecControlType.DatePicker => TorretecValueType.DateTime,
+                                TorretecControlType.ImageGallery or TorretecControlType.Signature => TorretecValueType.File,
+                                _ => default
+                            },
                             IsVisible = true,
                             Header = qi.Name,
                             Message = qi.Message,

@@ -5,6 +5,6 @@ namespace CYVOVAN.Core.Models.Mobile.Enums
     /// </summary>
     public enum ConsultationSection
     {
-        ConsultationDigitalCabinet = 139
+        ConsultationDigitalCabinet = 30
     }
 }

@@ -5,6 +5,6 @@ namespace CYVOVAN.Core.Models.Mobile.Enums
     /// </summary>
     public enum PatientSection
     {
-        DigitalCabinet = 140
+        DigitalCabinet = 63
     }
 }
