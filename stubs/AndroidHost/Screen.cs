@@ -200,8 +200,8 @@ namespace AndroidHost
             foreach (var item in Flatten(list.ItemsSource, list.IsGroupingEnabled))
             {
                 var row = index++;
-                var text = TextOf(list.ItemTemplate, item, list);
-                Items.Add(new Item { Kind = "item", Text = text, Tap = () => list.NotifyRowTapped(row, null) });
+                var text = TextOf(list.ItemTemplate, item, list, out var rowTap);
+                Items.Add(new Item { Kind = "item", Text = text, Tap = rowTap ?? (() => list.NotifyRowTapped(row, null)) });
             }
         }
 
@@ -211,7 +211,7 @@ namespace AndroidHost
             var grouped = view is GroupableItemsView g && g.IsGrouped;
             foreach (var item in Flatten(source, grouped))
             {
-                var text = TextOf(view.ItemTemplate, item, view);
+                var text = TextOf(view.ItemTemplate, item, view, out _);
                 Items.Add(new Item
                 {
                     Kind = "item",
@@ -235,9 +235,10 @@ namespace AndroidHost
             }
         }
 
-        // A row shows the labels its template makes for the item.
-        static string TextOf(DataTemplate template, object item, BindableObject container)
+        // A row shows the labels its template makes for the item; a tap gesture of its view is where a finger on the row lands.
+        static string TextOf(DataTemplate template, object item, BindableObject container, out Action tap)
         {
+            tap = null;
             if (template is DataTemplateSelector selector) template = selector.SelectTemplate(item, container);
             if (template == null) return item?.ToString();
             var content = template.CreateContent();
@@ -249,6 +250,7 @@ namespace AndroidHost
             var view = (content as ViewCell)?.View ?? content as View;
             if (view == null) return item?.ToString();
             view.BindingContext = item;
+            tap = TapOf(view).Tap;
             var inner = new Screen();
             inner.Walk(view);
             return string.Join(" | ", inner.Items.Select(i => i.Text).Where(t => !string.IsNullOrWhiteSpace(t)));
