@@ -354,7 +354,8 @@ namespace Torretec.Common.Formbuiler.Controls
                         }
 
                         // Set after all limits are computed, since Init() reads these values.
-                        popup.ConsultationTypeId = _selectedUser.ConsultationTypeId ?? _selectedUser.Consultation?.ConsultationTypeId;
+                        popup.ConsultationTypeId = _selectedUser.ConsultationTypeId ?? _selectedUser.Consultation?.ConsultationTypeId
+                            ?? (await _repo.Database.Table<Consultation>().Where(o => o.Id == _selectedUser.ConsultationId).FirstOrDefaultAsync())?.ConsultationTypeId;
                         popup.ProjectId = DorveLor.App.SelectedProjectId;
                         popup.OrganisationId = DorveLor.App.SelectedOrganisationId;
                         popup.Label = TorretecControl.Text;
