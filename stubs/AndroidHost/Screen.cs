@@ -111,6 +111,10 @@ namespace AndroidHost
                 case Editor editor:
                     Items.Add(new Item { Kind = "entry", Text = $"{editor.Placeholder}: {editor.Text}", Element = editor, Type = t => editor.Text = t });
                     return;
+                case SignaturePad.Forms.SignaturePadView pad:
+                    // Typing on a signature pad signs it: one stroke as wide as the text.
+                    Items.Add(new Item { Kind = "pad", Text = $"{pad.CaptionText}: {(pad.IsBlank ? "" : "signed")}", Element = pad, Type = t => pad.Strokes = new[] { new[] { new Point(0, 0), new Point(10 * t.Length, 20) } } });
+                    return;
                 case SearchBar search:
                     Items.Add(new Item { Kind = "entry", Text = $"{search.Placeholder}: {search.Text}", Element = search, Type = t => { search.Text = t; search.OnSearchButtonPressed(); } });
                     return;
