@@ -134,24 +134,25 @@ namespace AndroidHost
             });
         }
 
-        // Words split on spaces; "quoted words" stay together.
+        // Words split on spaces; "quoted words" stay together, and "" is an empty word (to clear a field).
         static string[] Split(string line)
         {
             var parts = new System.Collections.Generic.List<string>();
             var current = new System.Text.StringBuilder();
-            var quoted = false;
+            bool quoted = false, kept = false;
             foreach (var c in line.Trim())
             {
-                if (c == '"') { quoted = !quoted; continue; }
+                if (c == '"') { quoted = !quoted; kept = true; continue; }
                 if (c == ' ' && !quoted)
                 {
-                    if (current.Length > 0) parts.Add(current.ToString());
+                    if (current.Length > 0 || kept) parts.Add(current.ToString());
                     current.Clear();
+                    kept = false;
                     continue;
                 }
                 current.Append(c);
             }
-            if (current.Length > 0) parts.Add(current.ToString());
+            if (current.Length > 0 || kept) parts.Add(current.ToString());
             return parts.ToArray();
         }
     }
