@@ -80,6 +80,15 @@ namespace DorveLor.Tests
             await Do("tap Patient Home");
             await Shows("Patient Home");
         }
+
+        // A consultation of Sipho's history, with its menu of forms.
+        protected async Task AtConsultation(string date)
+        {
+            await AtPatientHome("Sipho Dlamini");
+            await Do("tap Consultation History");
+            await Finds(date, i => i.Tap != null);
+            await Do($"tap \"{date}\"");
+        }
     }
 
     public class StartTests : AppTest

@@ -11,14 +11,6 @@ namespace DorveLor.Tests
     {
         public ConsultationTests(AppFixture app) : base(app) { }
 
-        async Task AtConsultation(string date)
-        {
-            await AtPatientHome("Sipho Dlamini");
-            await Do("tap Consultation History");
-            await Finds(date, i => i.Tap != null);
-            await Do($"tap \"{date}\"");
-        }
-
         // Issues 12 and 14: the consultation's context menu opens a form whose saving queues the worklist
         // export, which puts the patient's row on the share.
         [Fact]
