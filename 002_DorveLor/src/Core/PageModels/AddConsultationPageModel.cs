@@ -336,9 +336,12 @@ namespace DorveLor.Core.PageModels
             }
             else
             {
-                // A missing row gives null here, and the next line then dereferences it.
-                Consultation = await _repo.Database.Table<Consultation>().FirstOrDefaultAsync(o => o.Id == ConsultationId);
+                // A consultation not stored yet is the one the selection keeps in memory.
+                Consultation = await _repo.Database.Table<Consultation>().FirstOrDefaultAsync(o => o.Id == ConsultationId) ?? _patientCreds.Consultation;
                 SelectedMedicalAidId = Consultation.MedicalAidId;
+                // Without a type it takes the first offered one (as below) before its type's pages are chosen.
+                if (Consultation.ConsultationTypeId == null && ConsultationTypes.Count > 0)
+                    Consultation.ConsultationTypeId = new Guid(ConsultationTypes.FirstOrDefault()?.Id);
                 var cats = await _repo.Database.Table<ConsultationTypeQuestionnaireCategory>().Where(o=>o.ConsultationTypeId==Consultation.ConsultationTypeId).ToListAsync();
 
                 var questionnaireCategoryIds = cats.Select(o => o.QuestionnaireCategoryId)
