@@ -1,8 +1,8 @@
 namespace Repository
 {
     /// <summary>
-    /// Consultation status ids as compared with WorkFlowId/StatusId. Completed (8) and Cancelled (9)
-    /// match WorkFlows; the other numbers are only kept distinct.
+    /// Consultation status ids as compared with WorkFlowId/StatusId. Completed and WorkListComplete (8),
+    /// Cancelled and WorkListCancelled (9) match WorkFlows; the other numbers are only kept distinct.
     /// </summary>
     public enum WorkflowStatus
     {
@@ -17,8 +17,8 @@ namespace Repository
         Cancelled = 9,
         Declined = 10,
         ActionRequired = 11,
-        WorkListComplete = 12,
-        WorkListCancelled = 13,
+        WorkListComplete = 8,
+        WorkListCancelled = 9,
         VaccinationSearchCreate = 14
     }
 }

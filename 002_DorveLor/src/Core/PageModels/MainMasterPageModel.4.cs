@@ -214,7 +214,7 @@ namespace DorveLor.Core.PageModels
                         completed = ((ShellMasterDetailContainer)_shell).AddPageWithMetaDataWithHeader<ProfileConsultationDetailPageModel>($"{new Guid("fe8493d3-52bf-4735-8b11-e9598669bb9a")}_Cancelled Details", "Details of cancelled consultation", "\uF00C", "medication_blue.png", null, null, null, NavigationItemTypes.WorkCompleted);
 
 
-                    var consultationTypeWorkflow = (await _repo.Database.GetAllWithChildrenAsync<ConsultationType>(o => o.Id == consultation.ConsultationTypeId))
+                    var consultationTypeWorkflow = (await _repo.Database.GetAllWithChildrenAsync<ConsultationType>(o => o.Id == consultation.ConsultationTypeId, true))
                                                                          .SelectMany(o => o.ConsultationTypeWorkflows)
                                                                          .ToList();
 
