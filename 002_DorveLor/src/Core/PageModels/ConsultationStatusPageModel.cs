@@ -1540,7 +1540,9 @@ namespace DorveLor.Core.PageModels
                                     }
                                     else
                                     {
-                                        SetupScreen();
+                                        // SetupScreen would clear the message again after its practitioner check.
+                                        ClearScreen();
+                                        PaymentRequired = AllowVouchers = true;
                                         StatusTitle = "Could not complete payment";
                                         StatusDetail = "Voucher is not valid";
                                         IsError = true;
@@ -1550,7 +1552,8 @@ namespace DorveLor.Core.PageModels
                                 else
                                 {
 
-                                    SetupScreen();
+                                    ClearScreen();
+                                    PaymentRequired = AllowVouchers = true;
 
                                     StatusTitle = "Could not complete payment";
 
