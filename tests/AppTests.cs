@@ -81,10 +81,10 @@ namespace DorveLor.Tests
             await Shows("Patient Home");
         }
 
-        // A consultation of Sipho's history, with its menu of forms.
-        protected async Task AtConsultation(string date)
+        // A consultation of a patient's history (Sipho's unless named), with its menu of forms.
+        protected async Task AtConsultation(string date, string patient = "Sipho Dlamini")
         {
-            await AtPatientHome("Sipho Dlamini");
+            await AtPatientHome(patient);
             await Do("tap Consultation History");
             await Finds(date, i => i.Tap != null);
             await Do($"tap \"{date}\"");

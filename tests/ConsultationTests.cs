@@ -41,7 +41,7 @@ namespace DorveLor.Tests
         }
 
         // Issue 13: a notification tap naming the patient's consultation that awaits payment opens its menu; its
-        // status page asks for the card payment, whose checkout is left unpaid, and the page says so.
+        // status page offers the card payment (beside a voucher), whose checkout is left unpaid, and the page says so.
         [Fact]
         public async Task NotificationTapOpensTheConsultationAndItsCheckoutStaysUnpaid()
         {
@@ -49,8 +49,9 @@ namespace DorveLor.Tests
             await Do("intent [{\"Type\":\"Consultation\",\"AffectedId\":\"e3000000-0000-4000-8000-000000000002\"}]");
             await Finds("Consultation Status", i => i.Tap != null);
             await Do("tap Consultation Status");
+            await Finds("Pay", i => i.Kind == "button");
+            await Do("tap Pay");
             (await TestSetup.Dialog("No payment details stored")).Answer("Ok");
-            (await TestSetup.Dialog("No payment details stored")).Answer("Cancel");
             await Finds("Payment Required", i => i.Kind == null);
         }
 
@@ -70,6 +71,62 @@ namespace DorveLor.Tests
             for (var waited = 0; waited < 30 && action?.Processed != true; waited++, await Task.Delay(1000))
                 action = await repo.Database.Table<Torretec.Common.Sync.SyncAction>().Where(a => a.Id == id).FirstOrDefaultAsync();
             Assert.True(action?.Processed, action?.ErrorResponse);
+        }
+
+        // Issue 23: the consultation type's workflows offer Complete; once run, the consultation's menu offers its
+        // completed details, and its details are read-only, as the completed workflow says.
+        [Fact]
+        public async Task CompleteLeadsToReadOnlyCompletedDetails()
+        {
+            await AtConsultation("09 Jan 2026", "Nomsa Khumalo");
+            await Finds("Complete", i => i.Tap != null);
+            await Do("tap Complete");
+            await AtConsultation("09 Jan 2026", "Nomsa Khumalo");
+            await Finds("Completed Details", i => i.Tap != null);
+            await Do("tap Details");
+            static bool Disabled(Xamarin.Forms.Element e) => e != null && (e is Xamarin.Forms.VisualElement { IsEnabled: false } || Disabled(e.Parent));
+            Assert.True(await Host.WaitFor(s => s.Find("Medical Aid Number", i => i.Type != null) is Screen.Item entry && Disabled(entry.Element)), (await Host.Capture()).Render());
+        }
+
+        // Issue 23: Cancel asks first, then the consultation shows its cancelled details.
+        [Fact]
+        public async Task CancelShowsTheCancelledDetails()
+        {
+            await AtConsultation("10 Jan 2026", "Nomsa Khumalo");
+            await Finds("Cancel", i => i.Tap != null);
+            await Do("tap Cancel");
+            (await TestSetup.Dialog("Are you sure you would like to cancel this consultation")).Answer("Yes");
+            await Shows("Process Cancelled");
+        }
+
+        // Issue 23: the practitioner's scheduled consultation, downloaded with its patient at sign-in, is listed
+        // under its day and opens.
+        [Fact]
+        public async Task ScheduledConsultationIsListedAndOpens()
+        {
+            await AtHome();
+            await Do("tap Scheduled Consultations");
+            await Finds("07 Jan 2030", i => i.Tap != null);
+            await Do("tap \"07 Jan 2030\"");
+            await Finds("Nomsa Khumalo", i => i.Tap != null);
+            await Do("tap \"Nomsa Khumalo\"");
+            await Shows("Existing Consultation");
+        }
+
+        // Issue 23: a consultation awaiting payment takes a voucher: a wrong code gets its message, a valid one pays
+        // the reserve fee and the consultation is requested.
+        [Fact]
+        public async Task VoucherPaysTheReserveFee()
+        {
+            await AtConsultation("08 Jan 2026", "Nomsa Khumalo");
+            await Do("tap Consultation Status");
+            await Finds("Use voucher", i => i.Kind == "button");
+            await Do("tap Use voucher");
+            (await TestSetup.Dialog("Voucher Code Required")).Answer("WRONG1");
+            await Finds("Voucher is not valid", i => i.Kind == null);
+            await Do("tap Use voucher");
+            (await TestSetup.Dialog("Voucher Code Required")).Answer("CLINIC150");
+            await Finds("Please wait for a Doctor to accept the request", i => i.Kind == null);
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -55,9 +56,29 @@ namespace DorveLor.Tests
         {
             await AtHome();
             await App.Do("tap Symptoms");
-            await App.Until("title: New Consultation");
+            await App.Until("Consultation Type: General consultation");
             await App.Do("tap Symptoms");
             await App.Until("Do you have a fever?");
+        }
+
+        // Issue 23: the consultation type's tile starts a consultation in memory; its details page shows the type,
+        // and Save creates it on the server.
+        [Fact]
+        public async Task ConsultationTypeTileCreatesTheConsultation()
+        {
+            await AtHome();
+            await App.Do("tap \"General consultation\"");
+            await App.Until("Consultation Type: General consultation");
+            await App.Do("tap Update");
+            using var http = new System.Net.Http.HttpClient();
+            var token = Newtonsoft.Json.Linq.JObject.Parse(await (await http.PostAsync(TestSetup.Server + "/connect/token", new System.Net.Http.FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string>
+                { ["grant_type"] = "password", ["username"] = "practitioner@clinic.test", ["password"] = "Practitioner1!", ["client_id"] = "<client-id>", ["client_secret"] = "<client-secret>" }))).Content.ReadAsStringAsync())["access_token"];
+            http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token.ToString());
+            var created = false;
+            for (var waited = 0; waited < 30 && !created; waited++, await Task.Delay(1000))
+                created = Newtonsoft.Json.Linq.JObject.Parse(await http.GetStringAsync(TestSetup.Server + "/api/patient/lastModifiedWithConsultations/8d7e6f50-4a3b-4c2d-9e1f-0a1b2c3d4e02"))["Consultations"]
+                    .Any(c => (string)c["RequestedById"] == "8d7e6f50-4a3b-4c2d-9e1f-0a1b2c3d4e02");
+            Assert.True(created);
         }
     }
 }
