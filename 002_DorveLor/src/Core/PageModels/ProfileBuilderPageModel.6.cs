@@ -284,7 +284,7 @@ namespace DorveLor.Core.PageModels
 
                     wca.Datestamp = DateTime.Now;
 
-                    await _repo.InsertOrUpdateWithChildrenAsync(wca);
+                    await _repo.InsertOrUpdateWithChildrenAsync(wca, true, false, "WoundcareAssessment");
 
                     // The first progress note is filled in only when it has not been saved before.
                     // It copies date, assessor and timestamp from the assessment so both start out
@@ -302,7 +302,7 @@ namespace DorveLor.Core.PageModels
 
                     if (wca.FirstWoundcareProgress != null)
                     {
-                        await _repo.InsertOrUpdate(wca.FirstWoundcareProgress, true);
+                        await _repo.InsertOrUpdate(wca.FirstWoundcareProgress, true, false, "WoundcareProgres");
                     }
 
                     // The sync is started before the consultation date update is awaited, so that
@@ -328,7 +328,7 @@ namespace DorveLor.Core.PageModels
 
                     wound.Datestamp = DateTime.Now;
 
-                    await _repo.InsertOrUpdateWithChildrenAsync(wound);
+                    await _repo.InsertOrUpdateWithChildrenAsync(wound, true);
 
                     if (wound.FirstWoundcareWoundProgress != null && wound.FirstWoundcareWoundProgress.Id == Guid.Empty)
                     {
@@ -427,7 +427,7 @@ namespace DorveLor.Core.PageModels
                         // Extra form values are saved before the progress row itself is written.
                         await wound.FirstWoundcareWoundProgress.SaveExtraFormValues(_repo, _selectedUser.SelectedPersonId);
                         
-                        await _repo.InsertOrUpdate(wound.FirstWoundcareWoundProgress, true);
+                        await _repo.InsertOrUpdate(wound.FirstWoundcareWoundProgress, true, false, "WoundcareWoundProgres");
                     }
 
                     _repo.TriggerBackgroundSync();
@@ -482,7 +482,7 @@ namespace DorveLor.Core.PageModels
                                     Datestamp = DateTime.Now,
                                     WoundcareProgressId = gp.Id,
                                     WoundcareWoundId = id
-                                }, true);
+                                }, true, false, "WoundcareWoundProgres");
                             }
                         }
 
@@ -502,7 +502,7 @@ namespace DorveLor.Core.PageModels
                         }
                     }
 
-                    await _repo.InsertOrUpdateWithChildrenAsync(gp);
+                    await _repo.InsertOrUpdateWithChildrenAsync(gp, true, false, "WoundcareProgres");
 
                     await UpdateConsultationDate(gp.WoundcareAssessmentId, gp.Datestamp);
 
@@ -585,7 +585,7 @@ namespace DorveLor.Core.PageModels
                         }
                     }
 
-                    await _repo.InsertOrUpdateWithChildrenAsync(wwp, true, true);
+                    await _repo.InsertOrUpdateWithChildrenAsync(wwp, true, true, "WoundcareWoundProgres");
 
                     // The parent progress is looked up to find the consultation whose date must
                     // change.

@@ -297,8 +297,9 @@ namespace DorveLor.Core.PageModels
                     : await WoundcareWoundProgres.GetControls(_repo, excludedObjects, App.SelectedProjectId.Value);
                 IsControlsLoaded = true;
                 if (CurrentItem == null) CurrentItem = Activator.CreateInstance(_setup.Type);
-                // The form is built now, without showing it, as the progress form's wound list below needs its controls.
-                ControlsLoaded?.Invoke(null, null);
+                // The form is built now, without showing it, as the progress form's wound list below needs its controls;
+                // on the main thread, so that its bindings are not still settling there when the values below load.
+                await Device.InvokeOnMainThreadAsync(() => ControlsLoaded?.Invoke(null, null));
             }
             if (CurrentItem != null)
             {
@@ -738,6 +739,7 @@ namespace DorveLor.Core.PageModels
                 }
                 else if (CurrentItem is WoundcareWoundProgres)
                 {
+                    CurrentItemId = PageSetup?.Item2;
                     if (CurrentItemId != null)
                     {
                         CurrentItem = (await _repo.Database.GetAllWithChildrenAsync<WoundcareWoundProgres>(o => o.Id == CurrentItemId)).FirstOrDefault();
@@ -802,7 +804,9 @@ namespace DorveLor.Core.PageModels
                     // off those values.
                     this.FormBuilder.ResetVisDependents(this.FormBuilder.Controls);
 
-                    this.ControlValues.PropertyChanged += ControlValues_PropertyChanged;
+                    // The loaded values become the baseline that edits are compared with, as a
+                    // form built before they loaded (woundcare) took its baseline from the blank form.
+                    SetupControlValues();
                     // Focusing must run on the UI thread. Any failure is ignored because focus is
                     // cosmetic.
                     Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
