@@ -128,5 +128,28 @@ namespace DorveLor.Tests
             (await TestSetup.Dialog("Voucher Code Required")).Answer("CLINIC150");
             await Finds("Please wait for a Doctor to accept the request", i => i.Kind == null);
         }
+
+        // Issue 23: a broker message of type ScheduledBooking brings the booking (the download stores it, its visitor
+        // fetches its time slots); the list shows it, its refresh runs without an error, and the booking opens a
+        // consultation of the booked patient.
+        [Fact]
+        public async Task ScheduledBookingMessageIsListedAndOpens()
+        {
+            await AtHome();
+            await Do("tap Scheduled Bookings");
+            using (var http = new System.Net.Http.HttpClient())
+                (await http.PostAsync(TestSetup.Server + "/comms/api/notification", new System.Net.Http.StringContent(
+                    $"{{\"Users\":[\"5b0c6c1e-3f1a-4d8e-9a51-1d2f7e0a9c01\"],\"MessageActions\":[{{\"Id\":\"{Guid.NewGuid()}\",\"Type\":\"ScheduledBooking\",\"AffectedId\":\"e4000000-0000-4000-8000-000000000002\"}}]}}",
+                    System.Text.Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
+            await Finds("Lerato Mokoena", i => i.Tap != null);
+            await Do("tap RefreshCommand");
+            var repo = FreshMvvm.FreshIOC.Container.Resolve<Torretec.Interfaces.IRepoService<SQLite.SQLiteAsyncConnection>>();
+            Torretec.Common.Sync.SyncAction refresh = null;
+            for (var waited = 0; waited < 30 && refresh?.Processed != true; waited++, await Task.Delay(1000))
+                refresh = await repo.Database.Table<Torretec.Common.Sync.SyncAction>().Where(a => a.FriendlyName == "Scheduled Bookings").FirstOrDefaultAsync();
+            Assert.True(refresh?.Processed, refresh?.ErrorResponse);
+            await Do("tap \"Lerato Mokoena\"");
+            await Shows("Existing Consultation");
+        }
     }
 }

@@ -266,11 +266,18 @@ namespace Torretec.Common.Sync
             var visitors = action.FromBroker ? _customDownloadVisitors : _customUploadVisitors;
             var name = action.CustomSyncType ?? (string.IsNullOrEmpty(action.Url) ? action.MobileDbType ?? ShortName(action.Type) : null);
             if (name != null && visitors.TryGetValue(name, out var visitor))
-                return visitor(action);
+                return action.CustomSyncType == null && action.UseTypeMapping == true && ResolveType(action) != null ? DownloadThen(action, visitor) : visitor(action);
             if (action.CustomSyncType != null)
                 return Task.FromResult<ISyncActionWithData>(Failed(action, $"No {(action.FromBroker ? "download" : "upload")} visitor registered for {action.CustomSyncType}"));
 
             return action.FromBroker ? Download(action) : Upload(action);
+        }
+
+        // A broker message of a stored type is downloaded first; the visitor of its type then works on the stored record.
+        async Task<ISyncActionWithData> DownloadThen(SyncAction action, Func<SyncAction, Task<ISyncActionWithData>> visitor)
+        {
+            var downloaded = await Download(action);
+            return downloaded.Success ? await visitor(action) : downloaded;
         }
 
         async Task<ISyncActionWithData> Ack(SyncAction action)

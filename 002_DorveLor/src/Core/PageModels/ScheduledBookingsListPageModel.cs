@@ -211,6 +211,8 @@ public class ScheduledBookingsListPageModel : FreshBasePageModel
                     FromBroker = true,
                     CustomSyncType = DorveLor.Bootstrap.Constants.Constants.CustomSyncActions.ScheduledBookingInitial,
                     AffectedId = _creds.UserId,
+                    // The dates its visitor reads: the list's day, in the booking control's 15-minute slots.
+                    AdditionalData = new Dictionary<string, object> { { "FromDate", SelectedDate }, { "ToDate", SelectedDate }, { "Duration", 15 } },
                     Priority = 2,
                     FriendlyName = "Scheduled Bookings"
                 };
