@@ -11,13 +11,8 @@ namespace DorveLor.Tests
     public class AppFixture : IAsyncLifetime
     {
         public Host Host { get; } = new Host();
-        public Screen FirstScreen { get; private set; }
 
-        public async Task InitializeAsync()
-        {
-            await Host.StartAsync();
-            FirstScreen = await Host.Capture();
-        }
+        public Task InitializeAsync() => Host.StartAsync();
 
         public Task DisposeAsync() => Task.CompletedTask;
     }
@@ -69,6 +64,10 @@ namespace DorveLor.Tests
             Assert.True(AtMainMenu(await Host.Capture()), (await Host.Capture()).Render());
         }
 
+        // What the server holds at this address, asked through the app's own signed-in API client.
+        protected static async Task<Newtonsoft.Json.Linq.JObject> OnServer(string path) =>
+            (await FreshMvvm.FreshIOC.Container.Resolve<Torretec.Interfaces.IWebApiComms>().GetAsync<Newtonsoft.Json.Linq.JObject>(path)).Data;
+
         // A seed patient's home page, after the online search found them and the page downloaded them.
         protected async Task AtPatientHome(string name)
         {
@@ -94,14 +93,6 @@ namespace DorveLor.Tests
     public class StartTests : AppTest
     {
         public StartTests(AppFixture app) : base(app) { }
-
-        // Issue 10: with a fresh data folder the app opens on the sign-in screen.
-        [Fact]
-        public void StartShowsTheSignInScreen()
-        {
-            Assert.Contains("title: Sign in", App.FirstScreen.Header);
-            Assert.Contains(App.FirstScreen.Items, i => i.Kind == "button" && i.Text == "Login");
-        }
 
         // Sign-in and the initial sync end on Home with the practitioner's side menu.
         [Fact]

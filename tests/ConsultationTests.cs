@@ -42,8 +42,9 @@ namespace DorveLor.Tests
 
         // Issue 13: a notification tap naming the patient's consultation that awaits payment opens its menu; its
         // status page offers the card payment (beside a voucher), whose checkout is left unpaid, and the page says so.
+        // Its chat shows a message typed there with its sender, and sends it to the server.
         [Fact]
-        public async Task NotificationTapOpensTheConsultationAndItsCheckoutStaysUnpaid()
+        public async Task NotificationTapOpensTheConsultationWhoseCheckoutStaysUnpaidAndChatSends()
         {
             await AtPatientHome("Sipho Dlamini");
             await Do("intent [{\"Type\":\"Consultation\",\"AffectedId\":\"e3000000-0000-4000-8000-000000000002\"}]");
@@ -53,6 +54,33 @@ namespace DorveLor.Tests
             await Do("tap Pay");
             (await TestSetup.Dialog("No payment details stored")).Answer("Ok");
             await Finds("Payment Required", i => i.Kind == null);
+
+            await Do("tap \"Request chat\"");
+            await Shows("Virtual Consultation Chat");
+            var message = "Hello " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            await Do($"type \"Type a message...\" \"{message}\"");
+            await Finds("Thandi Nkosi: " + message, i => i.Kind == null);
+            var repo = FreshMvvm.FreshIOC.Container.Resolve<Torretec.Interfaces.IRepoService<SQLite.SQLiteAsyncConnection>>();
+            var thread = await repo.Database.Table<CYVOVAN.Core.Models.Mobile.ConsultationThread>().Where(t => t.Message == message).FirstAsync();
+            string sent = null;
+            for (var waited = 0; waited < 30 && sent == null; waited++, await Task.Delay(1000))
+                sent = (string)(await OnServer($"api/ConsultationThread/{thread.Id}"))?["Message"];
+            Assert.Equal(message, sent);
+        }
+
+        // The consultation's Details: an updated medical aid number is saved and reaches the server.
+        [Fact]
+        public async Task UpdatedDetailsReachTheServer()
+        {
+            await AtConsultation("07 Jan 2026", "Lerato Mokoena");
+            await Finds("Medical Aid Number", i => i.Type != null);
+            await Do("type \"Medical Aid Number\" MA7007");
+            await Do("tap Update");
+            await Finds("Consultation Saved", i => i.Kind == "toast");
+            string number = null;
+            for (var waited = 0; waited < 30 && number == null; waited++, await Task.Delay(1000))
+                number = (string)(await OnServer("api/Consultation/e3000000-0000-4000-8000-000000000007"))?["MedicalAidNumber"];
+            Assert.Equal("MA7007", number);
         }
 
         // Issue 22: a broker message of type ConsultationType, sent through the comms server, downloads the type

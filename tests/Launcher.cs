@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using Xunit;
@@ -15,6 +17,7 @@ namespace DorveLor.Tests
         readonly Process _process;
         readonly StringBuilder _out = new StringBuilder();
         public string Data { get; }
+        public bool Exited => _process.WaitForExit(5000);
 
         public Launcher(string data = null, string server = null)
         {
@@ -63,6 +66,15 @@ namespace DorveLor.Tests
             return Reply();
         }
 
+        // From the fresh install's sign-in screen, as this user.
+        public async Task SignIn(string user, string password)
+        {
+            Assert.Contains("title: Sign in", await Reply());
+            await Do("type Username " + user);
+            await Do("type Password " + password);
+            await Do("tap Login");
+        }
+
         // Asks for the screen until it holds the text, as a user waits for a page.
         public async Task<string> Until(string text, int seconds = 60)
         {
@@ -71,6 +83,19 @@ namespace DorveLor.Tests
                 screen = await Do("screen");
             Assert.True(screen.Contains(text), screen);
             return screen;
+        }
+
+        // The server's answer to the practitioner posting this body, for checking what the app uploaded.
+        public static async Task<Newtonsoft.Json.Linq.JArray> Server(string path, Newtonsoft.Json.Linq.JObject body)
+        {
+            using var http = new HttpClient();
+            var token = Newtonsoft.Json.Linq.JObject.Parse(await (await http.PostAsync(TestSetup.Server + "/connect/token", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                ["grant_type"] = "password", ["username"] = "practitioner@clinic.test", ["password"] = "Practitioner1!", ["client_id"] = "<client-id>", ["client_secret"] = "<client-secret>",
+            }))).Content.ReadAsStringAsync());
+            http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", (string)token["access_token"]);
+            var answer = await http.PostAsync(TestSetup.Server + "/" + path, new StringContent(body.ToString(), Encoding.UTF8, "application/json"));
+            return Newtonsoft.Json.Linq.JArray.Parse(await answer.Content.ReadAsStringAsync());
         }
 
         public void Dispose()

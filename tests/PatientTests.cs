@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using AndroidHost;
 using Xunit;
@@ -96,6 +97,87 @@ namespace DorveLor.Tests
             await Do("barcode " + image);
             await Do("tap Bar Code");
             Assert.True(await Host.WaitFor(s => s.Find("First Name", i => i.Type != null)?.Text == "First Name: Sipho"), (await Host.Capture()).Render());
+        }
+
+        // The patient form once it has loaded the patient and rebuilt its fields (the same form shows each patient in turn).
+        static async Task FormShows(string value)
+        {
+            for (var i = 0; i < 2; i++, await Task.Delay(500), await Host.Settle())
+                Assert.True(await Host.WaitFor(s => s.Find("Loading...", i => i.Kind == null) == null && s.Find("First Name: " + value, i => i.Type != null) != null), (await Host.Capture()).Render());
+        }
+
+        static Torretec.Interfaces.IRepoService<SQLite.SQLiteAsyncConnection> Repo => FreshMvvm.FreshIOC.Container.Resolve<Torretec.Interfaces.IRepoService<SQLite.SQLiteAsyncConnection>>();
+
+        // Patient Home offers the patient's tiles, and Consultation History lists their consultations.
+        [Fact]
+        public async Task PatientHomeAndConsultationHistoryShowThePatient()
+        {
+            await AtPatientHome("Sipho Dlamini");
+            foreach (var tile in new[] { "Patient Details", "Digital Cabinet", "Symptoms", "Chest X-ray" })
+                await Finds(tile, i => i.Tap != null);
+            await Do("tap Consultation History");
+            await Finds("06 Jan 2026 | General consultation", i => i.Tap != null);
+            await Finds("05 Jan 2026 | General consultation", i => i.Tap != null);
+        }
+
+        // Leaving a changed form asks about its unsaved changes: Cancel stays on it, Save stores it, Ignore drops it.
+        [Fact]
+        public async Task UnsavedChangesAreKeptSavedOrIgnoredAsAnswered()
+        {
+            await AtPatientHome("Sipho Dlamini");
+            await Do("tap Patient Details");
+            await FormShows("Sipho");
+            foreach (var pick in new[] { "Title Mr", "\"Identification Type\" \"South African ID\"", "\"Gender at Birth\" Male", "Nationality \"South African\"", "Race African", "\"Home Language\" English" })
+                await Do("pick " + pick);
+            await Do("type \"Cell Number\" 0820000002");
+            await Do("type \"Home Doctor\" Ndlovu");
+            await Do("back");
+            (await TestSetup.Dialog("Unsaved changes")).Answer("Cancel");
+            await Finds("Home Doctor: Ndlovu", i => i.Type != null);
+            await Do("back");
+            (await TestSetup.Dialog("Unsaved changes")).Answer("Save Changes");
+            await Shows("Patient Home");
+            string doctor = null;
+            for (var waited = 0; waited < 20 && doctor == null; waited++, await Task.Delay(500))
+                doctor = (await Repo.Database.FindAsync<CYVOVAN.Core.Models.Mobile.Patient>(Guid.Parse("8d7e6f50-4a3b-4c2d-9e1f-0a1b2c3d4e02"))).DoctorName;
+            Assert.Equal("Ndlovu", doctor);
+
+            await AtPatientHome("Lerato Mokoena");
+            await Do("tap Patient Details");
+            await FormShows("Lerato");
+            await Do("type \"Home Doctor\" Ndlovu");
+            await Do("back");
+            (await TestSetup.Dialog("Unsaved changes")).Answer("Ignore Changes");
+            await Shows("Patient Home");
+            Assert.Null((await Repo.Database.FindAsync<CYVOVAN.Core.Models.Mobile.Patient>(Guid.Parse("8d7e6f50-4a3b-4c2d-9e1f-0a1b2c3d4e03"))).DoctorName);
+        }
+    }
+
+    // Jobs of a fresh install of their own, through the launcher run as a child process.
+    public class NewAppPatientTests
+    {
+        // Add Patient (Home tile): an empty form is refused; a filled one is saved, opens the new patient's home and
+        // is uploaded to the server.
+        [Fact]
+        public async Task AddedPatientIsSavedAndUploadedAndAnEmptyOneRefused()
+        {
+            using var app = new Launcher();
+            await app.SignIn("practitioner@clinic.test", "Practitioner1!");
+            await app.Until("View list of Patients", 120);
+            await app.Do("tap \"Add Patient\"");
+            await app.Until("[entry] First Name: ");
+            Assert.Contains("[toast] Not Saved.", await app.Do("tap Save"));
+            foreach (var pick in new[] { "Title Ms", "\"Identification Type\" \"South African ID\"", "\"Gender at Birth\" Female", "Nationality \"South African\"", "Race African", "\"Home Language\" English", "\"Date of Birth\" 1992-02-02" })
+                await app.Do("pick " + pick);
+            foreach (var type in new[] { "\"First Name\" Zanele", "\"Last Name\" Khumalo", "\"Identification Number\" 9202020800087", "\"Current Age\" 33", "\"Cell Number\" 0820000009" })
+                await app.Do("type " + type);
+            await app.Do("tap Save");
+            await app.Until("SpPatientHomePage");
+            var search = new Newtonsoft.Json.Linq.JObject { ["Filters"] = new Newtonsoft.Json.Linq.JArray(new Newtonsoft.Json.Linq.JObject { ["FilterValue"] = "Zanele" }) };
+            Newtonsoft.Json.Linq.JToken found = null;
+            for (var waited = 0; waited < 30 && found == null; waited++, await Task.Delay(1000))
+                found = (await Launcher.Server("api/patient/lazy", search)).FirstOrDefault();
+            Assert.Equal("Khumalo", (string)found?["LastName"]);
         }
     }
 }

@@ -99,5 +99,56 @@ namespace DorveLor.Tests
             await Do("tap Get Started");
             await Shows("Home");
         }
+
+        async Task<int> PatientsInDatabase()
+        {
+            await Do("tap \"View Database Size\"");
+            var size = await TestSetup.Dialog("Database size");
+            size.Answer("Ok");
+            return int.Parse(System.Text.RegularExpressions.Regex.Match(size.Message, @"Patients: (\d+)").Groups[1].Value);
+        }
+
+        // The database size counts the downloaded patients; clearing the cached data removes them, and says how
+        // many it removed.
+        [Fact]
+        public async Task ClearedCacheLeavesFewerPatientsInTheDatabaseSize()
+        {
+            await AtPatientHome("Sipho Dlamini");
+            await AtHome();
+            await Do("tap Settings");
+            var before = await PatientsInDatabase();
+            await Do("tap \"Clear Cached Data\"");
+            (await TestSetup.Dialog("Confirm Clear data")).Answer("Clear");
+            var cleared = await TestSetup.Dialog("Clearing Complete!", 60);
+            cleared.Answer("Ok");
+            var count = int.Parse(System.Text.RegularExpressions.Regex.Match(cleared.Message, @"Patients cleared: (\d+)").Groups[1].Value);
+            Assert.True(count >= 1, cleared.Message);
+            Assert.True(await PatientsInDatabase() <= before - count);
+        }
+
+        // Outstanding Sync lists what waits to sync, and reports it to the developer.
+        [Fact]
+        public async Task OutstandingSyncListsAndReportsTheQueue()
+        {
+            await AtHome();
+            await Do("tap Settings");
+            await Do("tap \"Outstanding Sync\"");
+            await Shows("Sync actions");
+            await Finds("item(s) waiting to sync", i => i.Kind == null);
+            await Do("tap \"Report Items to developer\"");
+            await Finds("Sent to the developer", i => i.Kind == "toast");
+        }
+
+        // Test Connection reaches the services API.
+        [Fact]
+        public async Task ConnectionTestReachesTheApi()
+        {
+            await AtHome();
+            await Do("tap Settings");
+            await Do("tap \"Test Connection to API\"");
+            var result = await TestSetup.Dialog("Success");
+            Assert.Equal("Connection test successfull", result.Message);
+            result.Answer("Ok");
+        }
     }
 }

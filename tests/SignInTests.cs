@@ -92,4 +92,22 @@ namespace DorveLor.Tests
             Assert.True(refused == null || refused.IsError);
         }
     }
+
+    // Forgot password, from the sign-in screen of a fresh install: a known user is told a temporary password was
+    // sent and goes back to sign-in; an unknown one is refused.
+    public class ForgotPasswordTests
+    {
+        [Fact]
+        public async Task KnownUserGetsATemporaryPasswordAndAnUnknownOneIsRefused()
+        {
+            using var app = new Launcher();
+            Assert.Contains("title: Sign in", await app.Reply());
+            await app.Do("tap \"Forgot password?\"");
+            await app.Do("type Username nobody@clinic.test");
+            Assert.Contains("[toast] Password reset failed.", await app.Do("tap Send"));
+            await app.Do("type Username patient@clinic.test");
+            Assert.Contains("[dialog] : Your password has been reset and a temporary password has been sent to you. (Ok)", await app.Do("tap Send"));
+            Assert.Contains("[button] Login", await app.Do("answer Ok"));
+        }
+    }
 }

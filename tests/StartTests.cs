@@ -10,24 +10,20 @@ namespace DorveLor.Tests
     // The start's branches, each through the launcher run as a user runs it, on a data folder of its own.
     public class StartBranchTests
     {
-        static async Task SignIn(Launcher app, string user, string password)
-        {
-            Assert.Contains("title: Sign in", await app.Reply());
-            await app.Do("type Username " + user);
-            await app.Do("type Password " + password);
-            await app.Do("tap Login");
-        }
-
-        // A fresh install opens on sign-in; once signed in, the next start of the same data opens on Home.
+        // A fresh install opens on sign-in; once signed in, back pressed twice on Home closes the app, and the next
+        // start of the same data opens on Home.
         [Fact]
-        public async Task SignedInUserStartsOnHomeNextTime()
+        public async Task SignedInUserLeavesByBackTwiceAndStartsOnHomeNextTime()
         {
             string data;
             using (var app = new Launcher())
             {
                 data = app.Data;
-                await SignIn(app, "practitioner@clinic.test", "Practitioner1!");
+                await app.SignIn("practitioner@clinic.test", "Practitioner1!");
                 await app.Until("View list of Patients", 120);
+                Assert.Contains("[toast] Press back again to exit app", await app.Do("back"));
+                await app.Do("back");
+                Assert.True(app.Exited);
             }
             using (var again = new Launcher(data))
             {
@@ -75,7 +71,7 @@ namespace DorveLor.Tests
                 using (var app = new Launcher(server: server))
                 {
                     data = app.Data;
-                    await SignIn(app, "practitioner@clinic.test", "Practitioner1!");
+                    await app.SignIn("practitioner@clinic.test", "Practitioner1!");
                     await app.Until("title: Outstanding Config", 120);
                 }
                 using (var again = new Launcher(data, server))
