@@ -138,9 +138,13 @@ namespace DorveLor.Tests
             (await TestSetup.Dialog("Unsaved changes")).Answer("Save Changes");
             await Shows("Patient Home");
             string doctor = null;
-            for (var waited = 0; waited < 20 && doctor == null; waited++, await Task.Delay(500))
+            for (var waited = 0; waited < 20 && doctor != "Ndlovu"; waited++, await Task.Delay(500))
                 doctor = (await Repo.Database.FindAsync<CYVOVAN.Core.Models.Mobile.Patient>(Guid.Parse("8d7e6f50-4a3b-4c2d-9e1f-0a1b2c3d4e02"))).DoctorName;
             Assert.Equal("Ndlovu", doctor);
+            // This save (AddNewItemCommand) looks the ID number up on the server, which offers Sipho himself as an existing patient.
+            await Host.Settle();
+            if ((await Host.Capture()).Find("Existing Patients with these details", i => true) != null)
+                await Do("tap CloseCommand");
 
             await AtPatientHome("Lerato Mokoena");
             await Do("tap Patient Details");
@@ -164,6 +168,12 @@ namespace DorveLor.Tests
             using var app = new Launcher();
             await app.SignIn("practitioner@clinic.test", "Practitioner1!");
             await app.Until("View list of Patients", 120);
+            // A patient download finishing while the form is open empties it (the sign-in's downloads of the
+            // scheduled consultations' patients): the queue is waited out first.
+            await app.Do("tap \"App settings\"");
+            await app.Do("tap \"Outstanding Sync\"");
+            await app.Until("Nothing is waiting to sync");
+            await app.Do("tap \"Home Page\"");
             await app.Do("tap \"Add Patient\"");
             await app.Until("[entry] First Name: ");
             Assert.Contains("[toast] Not Saved.", await app.Do("tap Save"));

@@ -93,8 +93,9 @@ namespace DorveLor.Tests
         }
     }
 
-    // Forgot password, from the sign-in screen of a fresh install: a known user is told a temporary password was
-    // sent and goes back to sign-in; an unknown one is refused.
+    // Forgot password, from the sign-in screen of a fresh install: a known user (one no other test signs in as, since
+    // the reset replaces their password) is told a temporary password was sent and goes back to sign-in; an unknown
+    // one is refused.
     public class ForgotPasswordTests
     {
         [Fact]
@@ -105,7 +106,7 @@ namespace DorveLor.Tests
             await app.Do("tap \"Forgot password?\"");
             await app.Do("type Username nobody@clinic.test");
             Assert.Contains("[toast] Password reset failed.", await app.Do("tap Send"));
-            await app.Do("type Username patient@clinic.test");
+            await app.Do("type Username thabo@clinic.test");
             Assert.Contains("[dialog] : Your password has been reset and a temporary password has been sent to you. (Ok)", await app.Do("tap Send"));
             Assert.Contains("[button] Login", await app.Do("answer Ok"));
         }
