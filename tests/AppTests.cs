@@ -56,6 +56,8 @@ namespace DorveLor.Tests
                 await Do("tap Login");
                 await Host.WaitFor(AtMainMenu, 90000);
             }
+            // A popup a test left open (some block the back button) is closed first.
+            await await Xamarin.Forms.Platform.Android.MainLoop.InvokeAsync(() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync(false));
             for (var i = 0; i < 10 && !AtMainMenu(await Host.Capture()); i++)
             {
                 foreach (var dialog in UserDialogs.Open.ToList()) dialog.Answer(dialog.Choices.Contains("Ignore Changes") ? "Ignore Changes" : dialog.Choices.Last());

@@ -141,10 +141,6 @@ namespace DorveLor.Tests
             for (var waited = 0; waited < 20 && doctor != "Ndlovu"; waited++, await Task.Delay(500))
                 doctor = (await Repo.Database.FindAsync<CYVOVAN.Core.Models.Mobile.Patient>(Guid.Parse("8d7e6f50-4a3b-4c2d-9e1f-0a1b2c3d4e02"))).DoctorName;
             Assert.Equal("Ndlovu", doctor);
-            // This save (AddNewItemCommand) looks the ID number up on the server, which offers Sipho himself as an existing patient.
-            await Host.Settle();
-            if ((await Host.Capture()).Find("Existing Patients with these details", i => true) != null)
-                await Do("tap CloseCommand");
 
             await AtPatientHome("Lerato Mokoena");
             await Do("tap Patient Details");
@@ -168,20 +164,22 @@ namespace DorveLor.Tests
             using var app = new Launcher();
             await app.SignIn("practitioner@clinic.test", "Practitioner1!");
             await app.Until("View list of Patients", 120);
-            // A patient download finishing while the form is open empties it (the sign-in's downloads of the
-            // scheduled consultations' patients): the queue is waited out first.
-            await app.Do("tap \"App settings\"");
-            await app.Do("tap \"Outstanding Sync\"");
-            await app.Until("Nothing is waiting to sync");
-            await app.Do("tap \"Home Page\"");
             await app.Do("tap \"Add Patient\"");
             await app.Until("[entry] First Name: ");
             Assert.Contains("[toast] Not Saved.", await app.Do("tap Save"));
-            foreach (var pick in new[] { "Title Ms", "\"Identification Type\" \"South African ID\"", "\"Gender at Birth\" Female", "Nationality \"South African\"", "Race African", "\"Home Language\" English", "\"Date of Birth\" 1992-02-02" })
-                await app.Do("pick " + pick);
-            foreach (var type in new[] { "\"First Name\" Zanele", "\"Last Name\" Khumalo", "\"Identification Number\" 9202020800087", "\"Current Age\" 33", "\"Cell Number\" 0820000009" })
-                await app.Do("type " + type);
-            await app.Do("tap Save");
+            // A patient message arriving meanwhile (from the broker, which other servers share) empties the open
+            // form: the filling is tried twice.
+            var screen = "";
+            for (var attempt = 0; attempt < 2 && !screen.Contains("SpPatientHomePage"); attempt++)
+            {
+                foreach (var pick in new[] { "Title Ms", "\"Identification Type\" \"South African ID\"", "\"Gender at Birth\" Female", "Nationality \"South African\"", "Race African", "\"Home Language\" English", "\"Date of Birth\" 1992-02-02" })
+                    await app.Do("pick " + pick);
+                foreach (var type in new[] { "\"First Name\" Zanele", "\"Last Name\" Khumalo", "\"Identification Number\" 9202020800087", "\"Current Age\" 33", "\"Cell Number\" 0820000009" })
+                    await app.Do("type " + type);
+                await app.Do("tap Save");
+                for (var waited = 0; waited < 20 && !screen.Contains("SpPatientHomePage"); waited++, await Task.Delay(250))
+                    screen = await app.Do("screen");
+            }
             await app.Until("SpPatientHomePage");
             var search = new Newtonsoft.Json.Linq.JObject { ["Filters"] = new Newtonsoft.Json.Linq.JArray(new Newtonsoft.Json.Linq.JObject { ["FilterValue"] = "Zanele" }) };
             Newtonsoft.Json.Linq.JToken found = null;
