@@ -66,10 +66,6 @@ namespace DorveLor.Tests
             Assert.True(AtMainMenu(await Host.Capture()), (await Host.Capture()).Render());
         }
 
-        // What the server holds at this address, asked through the app's own signed-in API client.
-        protected static async Task<Newtonsoft.Json.Linq.JObject> OnServer(string path) =>
-            (await FreshMvvm.FreshIOC.Container.Resolve<Torretec.Interfaces.IWebApiComms>().GetAsync<Newtonsoft.Json.Linq.JObject>(path)).Data;
-
         // A seed patient's home page, after the online search found them and the page downloaded them.
         protected async Task AtPatientHome(string name)
         {

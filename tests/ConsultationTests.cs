@@ -60,12 +60,8 @@ namespace DorveLor.Tests
             var message = "Hello " + Guid.NewGuid().ToString("N").Substring(0, 6);
             await Do($"type \"Type a message...\" \"{message}\"");
             await Finds("Thandi Nkosi: " + message, i => i.Kind == null);
-            var repo = FreshMvvm.FreshIOC.Container.Resolve<Torretec.Interfaces.IRepoService<SQLite.SQLiteAsyncConnection>>();
-            var thread = await repo.Database.Table<CYVOVAN.Core.Models.Mobile.ConsultationThread>().Where(t => t.Message == message).FirstAsync();
-            string sent = null;
-            for (var waited = 0; waited < 30 && sent == null; waited++, await Task.Delay(1000))
-                sent = (string)(await OnServer($"api/ConsultationThread/{thread.Id}"))?["Message"];
-            Assert.Equal(message, sent);
+            var thread = await FormTests.Repo.Database.Table<CYVOVAN.Core.Models.Mobile.ConsultationThread>().Where(t => t.Message == message).FirstAsync();
+            Assert.NotNull(await FormTests.OnServer($"api/ConsultationThread/{thread.Id}", o => (string)o["Message"] == message));
         }
 
         // The consultation's Details: an updated medical aid number is saved and reaches the server.
@@ -77,10 +73,7 @@ namespace DorveLor.Tests
             await Do("type \"Medical Aid Number\" MA7007");
             await Do("tap Update");
             await Finds("Consultation Saved", i => i.Kind == "toast");
-            string number = null;
-            for (var waited = 0; waited < 30 && number == null; waited++, await Task.Delay(1000))
-                number = (string)(await OnServer("api/Consultation/e3000000-0000-4000-8000-000000000007"))?["MedicalAidNumber"];
-            Assert.Equal("MA7007", number);
+            Assert.NotNull(await FormTests.OnServer("api/Consultation/e3000000-0000-4000-8000-000000000007", o => (string)o["MedicalAidNumber"] == "MA7007"));
         }
 
         // Issue 22: a broker message of type ConsultationType, sent through the comms server, downloads the type

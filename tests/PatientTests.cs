@@ -106,8 +106,6 @@ namespace DorveLor.Tests
                 Assert.True(await Host.WaitFor(s => s.Find("Loading...", i => i.Kind == null) == null && s.Find("First Name: " + value, i => i.Type != null) != null), (await Host.Capture()).Render());
         }
 
-        static Torretec.Interfaces.IRepoService<SQLite.SQLiteAsyncConnection> Repo => FreshMvvm.FreshIOC.Container.Resolve<Torretec.Interfaces.IRepoService<SQLite.SQLiteAsyncConnection>>();
-
         // Patient Home offers the patient's tiles, and Consultation History lists their consultations.
         [Fact]
         public async Task PatientHomeAndConsultationHistoryShowThePatient()
@@ -139,7 +137,7 @@ namespace DorveLor.Tests
             await Shows("Patient Home");
             string doctor = null;
             for (var waited = 0; waited < 20 && doctor != "Ndlovu"; waited++, await Task.Delay(500))
-                doctor = (await Repo.Database.FindAsync<CYVOVAN.Core.Models.Mobile.Patient>(Guid.Parse("8d7e6f50-4a3b-4c2d-9e1f-0a1b2c3d4e02"))).DoctorName;
+                doctor = (await FormTests.Repo.Database.FindAsync<CYVOVAN.Core.Models.Mobile.Patient>(Guid.Parse("8d7e6f50-4a3b-4c2d-9e1f-0a1b2c3d4e02"))).DoctorName;
             Assert.Equal("Ndlovu", doctor);
 
             await AtPatientHome("Lerato Mokoena");
@@ -149,7 +147,7 @@ namespace DorveLor.Tests
             await Do("back");
             (await TestSetup.Dialog("Unsaved changes")).Answer("Ignore Changes");
             await Shows("Patient Home");
-            Assert.Null((await Repo.Database.FindAsync<CYVOVAN.Core.Models.Mobile.Patient>(Guid.Parse("8d7e6f50-4a3b-4c2d-9e1f-0a1b2c3d4e03"))).DoctorName);
+            Assert.Null((await FormTests.Repo.Database.FindAsync<CYVOVAN.Core.Models.Mobile.Patient>(Guid.Parse("8d7e6f50-4a3b-4c2d-9e1f-0a1b2c3d4e03"))).DoctorName);
         }
     }
 
