@@ -197,9 +197,19 @@ namespace Torretec.Common.Sync
             return allDone;
         }
 
+        // Subscribers get a copy taken under the lock: runs on other threads change the counts while they read them.
         void SendProgress()
         {
-            MessagingCenter.Send<string, SyncActionProgress>(Message, "Trigger", _progress);
+            SyncActionProgress copy;
+            lock (_progress)
+                copy = new SyncActionProgress
+                {
+                    TotalSyncActions = new Dictionary<Guid, int>(_progress.TotalSyncActions),
+                    CompleteSyncActions = new Dictionary<Guid, int>(_progress.CompleteSyncActions),
+                    SyncInProgress = _progress.SyncInProgress,
+                    Type = _progress.Type
+                };
+            MessagingCenter.Send<string, SyncActionProgress>(Message, "Trigger", copy);
         }
         #endregion
 
