@@ -49,10 +49,7 @@ namespace DorveLor.Tests
         public async Task ForcedPasswordChangeRefusesTheUsersNameAndSignsInWithTheNewOne()
         {
             using var app = new Launcher();
-            Assert.Contains("title: Sign in", await app.Reply());
-            await app.Do("type Username lerato@clinic.test");
-            await app.Do("type Password Temporary1!");
-            await app.Do("tap Login");
+            await app.SignIn("lerato@clinic.test", "Temporary1!");
             await app.Until("[button] Update Password");
             await Type(app, "New Password", "Lerato7Kq!");
             await Type(app, "Confirm Password", "Lerato7Kq!");
@@ -85,10 +82,7 @@ namespace DorveLor.Tests
             using (var app = new Launcher())
             {
                 data = app.Data;
-                await app.Reply();
-                await app.Do("type Username " + user);
-                await app.Do("type Password Kx7mQ2wz!");
-                await app.Do("tap Login");
+                await app.SignIn(user, "Kx7mQ2wz!");
                 await app.Until("title: Home", 120);
             }
             (await http.PostAsync(TestSetup.Server + "/api/user/forgotPasswordPost", new StringContent(new JObject { ["Username"] = user }.ToString(), Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();

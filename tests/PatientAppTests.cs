@@ -12,10 +12,7 @@ namespace DorveLor.Tests
 
         public async Task InitializeAsync()
         {
-            Assert.Contains("title: Sign in", await App.Reply());
-            await App.Do("type Username patient@clinic.test");
-            await App.Do("type Password Patient1!");
-            await App.Do("tap Login");
+            await App.SignIn("patient@clinic.test", "Patient1!");
             await App.Until("Add Profile", 120);
         }
 

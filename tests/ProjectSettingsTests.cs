@@ -68,10 +68,7 @@ namespace DorveLor.Tests
         public async Task PatientSignInLeavesNothingToSync()
         {
             using var app = new Launcher();
-            Assert.Contains("title: Sign in", await app.Reply());
-            await app.Do("type Username patient@clinic.test");
-            await app.Do("type Password Patient1!");
-            await app.Do("tap Login");
+            await app.SignIn("patient@clinic.test", "Patient1!");
             await app.Until("Educational Articles", 120);
             await app.Do("tap Settings");
             await app.Do("tap Outstanding Sync");
@@ -84,10 +81,7 @@ namespace DorveLor.Tests
         public async Task EducationArticlesTileOpensTheProjectAddress()
         {
             using var app = new Launcher();
-            Assert.Contains("title: Sign in", await app.Reply());
-            await app.Do("type Username patient@clinic.test");
-            await app.Do("type Password Patient1!");
-            await app.Do("tap Login");
+            await app.SignIn("patient@clinic.test", "Patient1!");
             await app.Until("Educational Articles", 120);
             await app.Do("tap Educational Articles");
             await app.Until("[web] https://clinic.test/education-articles");
