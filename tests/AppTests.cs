@@ -43,6 +43,13 @@ namespace DorveLor.Tests
         protected static async Task Finds(string text, Func<Screen.Item, bool> can) =>
             Assert.True(await Host.WaitFor(s => s.Find(text, can) != null), (await Host.Capture()).Render());
 
+        // Taps an item once the screen holds it tappable.
+        protected async Task Taps(string text)
+        {
+            await Finds(text, i => i.Tap != null);
+            await Do($"tap \"{text}\"");
+        }
+
         static bool AtMainMenu(Screen s) => s.Header.Contains("title: Home") && s.Find("View list of Patients", i => i.Tap != null) != null && s.Find("Patient Home", i => i.Tap != null) == null;
 
         // Signed in as the practitioner, on Home with the side menu. The first time it signs in (the initial sync
@@ -72,8 +79,7 @@ namespace DorveLor.Tests
             await AtHome();
             await Do("tap Patients");
             await Do($"type \"Find Patients\" {name.Split(' ')[0]}");
-            await Finds(name, i => i.Tap != null);
-            await Do($"tap \"{name}\"");
+            await Taps(name);
             await Do("tap Patient Home");
             await Shows("Patient Home");
         }
@@ -83,8 +89,7 @@ namespace DorveLor.Tests
         {
             await AtPatientHome(patient);
             await Do("tap Consultation History");
-            await Finds(date, i => i.Tap != null);
-            await Do($"tap \"{date}\"");
+            await Taps(date);
         }
     }
 

@@ -17,8 +17,7 @@ namespace DorveLor.Tests
         public async Task SavedChestXrayPutsThePatientOnTheWorklist()
         {
             await AtConsultation("05 Jan 2026");
-            await Finds("Chest X-ray", i => i.Tap != null);
-            await Do("tap Chest X-ray");
+            await Taps("Chest X-ray");
             await Finds("Barcode", i => i.Type != null);
             await Do("type Barcode TB" + Guid.NewGuid().ToString("N").Substring(0, 6));
             WorklistTests.OnShare(delete: true);
@@ -35,8 +34,7 @@ namespace DorveLor.Tests
         public async Task FormPickerOffersItsLookupGroup()
         {
             await AtConsultation("05 Jan 2026");
-            await Finds("Symptoms", i => i.Tap != null);
-            await Do("tap Symptoms");
+            await Taps("Symptoms");
             Assert.True(await Host.WaitFor(s => s.Find("Gender", i => i.Pick != null)?.Text.EndsWith("(Male, Female)") == true), (await Host.Capture()).Render());
         }
 
@@ -48,8 +46,7 @@ namespace DorveLor.Tests
         {
             await AtPatientHome("Sipho Dlamini");
             await Do("intent [{\"Type\":\"Consultation\",\"AffectedId\":\"e3000000-0000-4000-8000-000000000002\"}]");
-            await Finds("Consultation Status", i => i.Tap != null);
-            await Do("tap Consultation Status");
+            await Taps("Consultation Status");
             await Finds("Pay", i => i.Kind == "button");
             await Do("tap Pay");
             (await TestSetup.Dialog("No payment details stored")).Answer("Ok");
@@ -87,11 +84,7 @@ namespace DorveLor.Tests
                 (await http.PostAsync(TestSetup.Server + "/comms/api/notification", new System.Net.Http.StringContent(
                     $"{{\"Users\":[\"5b0c6c1e-3f1a-4d8e-9a51-1d2f7e0a9c01\"],\"MessageActions\":[{{\"Id\":\"{id}\",\"Type\":\"ConsultationType\",\"AffectedId\":\"c7000000-0000-4000-8000-000000000001\"}}]}}",
                     System.Text.Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
-            var repo = FreshMvvm.FreshIOC.Container.Resolve<Torretec.Interfaces.IRepoService<SQLite.SQLiteAsyncConnection>>();
-            Torretec.Common.Sync.SyncAction action = null;
-            for (var waited = 0; waited < 30 && action?.Processed != true; waited++, await Task.Delay(1000))
-                action = await repo.Database.Table<Torretec.Common.Sync.SyncAction>().Where(a => a.Id == id).FirstOrDefaultAsync();
-            Assert.True(action?.Processed, action?.ErrorResponse);
+            await FormTests.Processed(a => a.Id == id);
         }
 
         // Issue 23: the consultation type's workflows offer Complete; once run, the consultation's menu offers its
@@ -100,8 +93,7 @@ namespace DorveLor.Tests
         public async Task CompleteLeadsToReadOnlyCompletedDetails()
         {
             await AtConsultation("09 Jan 2026", "Nomsa Khumalo");
-            await Finds("Complete", i => i.Tap != null);
-            await Do("tap Complete");
+            await Taps("Complete");
             await AtConsultation("09 Jan 2026", "Nomsa Khumalo");
             await Finds("Completed Details", i => i.Tap != null);
             await Do("tap Details");
@@ -114,8 +106,7 @@ namespace DorveLor.Tests
         public async Task CancelShowsTheCancelledDetails()
         {
             await AtConsultation("10 Jan 2026", "Nomsa Khumalo");
-            await Finds("Cancel", i => i.Tap != null);
-            await Do("tap Cancel");
+            await Taps("Cancel");
             (await TestSetup.Dialog("Are you sure you would like to cancel this consultation")).Answer("Yes");
             await Shows("Process Cancelled");
         }
@@ -127,10 +118,8 @@ namespace DorveLor.Tests
         {
             await AtHome();
             await Do("tap Scheduled Consultations");
-            await Finds("07 Jan 2030", i => i.Tap != null);
-            await Do("tap \"07 Jan 2030\"");
-            await Finds("Nomsa Khumalo", i => i.Tap != null);
-            await Do("tap \"Nomsa Khumalo\"");
+            await Taps("07 Jan 2030");
+            await Taps("Nomsa Khumalo");
             await Shows("Existing Consultation");
         }
 
@@ -164,11 +153,7 @@ namespace DorveLor.Tests
                     System.Text.Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
             await Finds("Lerato Mokoena", i => i.Tap != null);
             await Do("tap RefreshCommand");
-            var repo = FreshMvvm.FreshIOC.Container.Resolve<Torretec.Interfaces.IRepoService<SQLite.SQLiteAsyncConnection>>();
-            Torretec.Common.Sync.SyncAction refresh = null;
-            for (var waited = 0; waited < 30 && refresh?.Processed != true; waited++, await Task.Delay(1000))
-                refresh = await repo.Database.Table<Torretec.Common.Sync.SyncAction>().Where(a => a.FriendlyName == "Scheduled Bookings").FirstOrDefaultAsync();
-            Assert.True(refresh?.Processed, refresh?.ErrorResponse);
+            await FormTests.Processed(a => a.FriendlyName == "Scheduled Bookings");
             await Do("tap \"Lerato Mokoena\"");
             await Shows("Existing Consultation");
         }

@@ -64,8 +64,7 @@ namespace DorveLor.Tests
             await Eventually(() => Repo.Database.Table<DigitalCabinetDocument>().Where(d => d.Id == document && d.FilePath != null).CountAsync(), n => n > 0);
             await Eventually(() => Repo.Database.Table<DigitalCabinet>().Where(d => d.Id == entry).CountAsync(), n => n > 0);
             await Do("tap \"View Patient documents\"");
-            await Finds("Referral letter", i => i.Tap != null);
-            await Do("tap \"Referral letter\"");
+            await Taps("Referral letter");
             await Do("answer \"Open Document\"");
             var opened = Xamarin.Essentials.Launcher.Requests.Last();
             Assert.EndsWith("Referral letter.pdf", opened);

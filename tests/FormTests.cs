@@ -38,6 +38,13 @@ namespace DorveLor.Tests
         internal static async Task<JObject> OnServer(string url, Func<JObject, bool> ready) =>
             await Eventually(async () => await Server(url) is JObject o && ready(o) ? o : null, o => o != null);
 
+        // The queued action that matches, once it has run; it must have succeeded.
+        internal static async Task Processed(System.Linq.Expressions.Expression<Func<SyncAction, bool>> which)
+        {
+            var action = await Eventually(() => Repo.Database.Table<SyncAction>().Where(which).FirstOrDefaultAsync(), a => a?.Processed == true);
+            Assert.True(action?.Processed, action?.ErrorResponse);
+        }
+
         // The bytes of a document on the server (sent base64 by the upload visitor).
         internal static async Task<byte[]> ServerBytes(Guid documentId) =>
             Convert.FromBase64String((string)(await OnServer($"api/DigitalCabinetDocument/{documentId}", o => o["Data"] != null))?["Data"] ?? "");
@@ -70,8 +77,7 @@ namespace DorveLor.Tests
                 await Do("type \"Blood pressure\" 120");
                 await Do("tap Save");
             }
-            await Finds("02 Nov 2026", i => i.Tap != null);
-            await Do("tap \"02 Nov 2026\"");
+            await Taps("02 Nov 2026");
             await Do("answer \"Edit Readings\"");
             await Finds("Blood pressure: 120", i => i.Type != null);
             await Do("pick \"Reading date\" 2026-11-03");
@@ -117,8 +123,7 @@ namespace DorveLor.Tests
             await Do("tap Follow-up");
             await Do("tap BookingCommand");
             await Do($"tap {DateTime.Now.Day}");
-            await Finds("Available", i => i.Tap != null);
-            await Do("tap Available");
+            await Taps("Available");
             await Finds("Booking @", i => i.Tap != null);
             await Do("tap Save");
             var item = new Guid("d4000000-0000-4000-8000-000000000015");

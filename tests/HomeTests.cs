@@ -39,8 +39,7 @@ namespace DorveLor.Tests
             }
             await AtPatientHome("Sipho Dlamini");
             await Do("tap Consultation History");
-            await Finds("05 Jan 2026", i => i.Tap != null);
-            await Do("tap \"05 Jan 2026\"");
+            await Taps("05 Jan 2026");
             await Shows("Existing Consultation");
             await Do("back");
             await Shows("Patient Home");
@@ -55,8 +54,7 @@ namespace DorveLor.Tests
         {
             await AtHome();
             await Scan("8d7e6f50-4a3b-4c2d-9e1f-0a1b2c3d4e03");
-            await Finds("Patient Home", i => i.Tap != null);
-            await Do("tap Patient Home");
+            await Taps("Patient Home");
             await Shows("Patient Home");
             await Do("tap Consultation History");
             await Finds("07 Jan 2026", i => i.Tap != null);

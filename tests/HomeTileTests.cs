@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using CYVOVAN.Core.Models.Mobile;
-using Torretec.Common.Sync;
 using Xunit;
 
 namespace DorveLor.Tests
@@ -21,13 +20,9 @@ namespace DorveLor.Tests
             await Finds("Visitor", i => i.Type != null);
             await Do("type Visitor \"Jane Doe\"");
             await Do("tap Save");
-            var repo = FreshMvvm.FreshIOC.Container.Resolve<Torretec.Interfaces.IRepoService<SQLite.SQLiteAsyncConnection>>();
             var group = Guid.Parse("d2000000-0000-4000-8000-000000000002");
-            SyncAction action = null;
-            for (var waited = 0; waited < 30 && action?.Processed != true; waited++, await Task.Delay(1000))
-                action = await repo.Database.Table<SyncAction>().Where(a => a.AffectedId == group).FirstOrDefaultAsync();
-            Assert.True(action?.Processed, action?.ErrorResponse);
-            Assert.Equal(1, await repo.Database.Table<QuestionnaireItemPropertyItemAnswer>().Where(a => a.StringValue == "Jane Doe").CountAsync());
+            await FormTests.Processed(a => a.AffectedId == group);
+            Assert.Equal(1, await FormTests.Repo.Database.Table<QuestionnaireItemPropertyItemAnswer>().Where(a => a.StringValue == "Jane Doe").CountAsync());
         }
 
         // Issue 27: with the bookings permission, Home has the Scheduled Bookings tile, which opens its page.

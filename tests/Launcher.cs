@@ -85,15 +85,22 @@ namespace DorveLor.Tests
             return screen;
         }
 
-        // The server's answer to the practitioner posting this body, for checking what the app uploaded.
-        public static async Task<Newtonsoft.Json.Linq.JArray> Server(string path, Newtonsoft.Json.Linq.JObject body)
+        // A web client signed in to the server as the practitioner, for checking what the app uploaded.
+        public static async Task<HttpClient> AsPractitioner()
         {
-            using var http = new HttpClient();
+            var http = new HttpClient();
             var token = Newtonsoft.Json.Linq.JObject.Parse(await (await http.PostAsync(TestSetup.Server + "/connect/token", new FormUrlEncodedContent(new Dictionary<string, string>
             {
                 ["grant_type"] = "password", ["username"] = "practitioner@clinic.test", ["password"] = "Practitioner1!", ["client_id"] = "<client-id>", ["client_secret"] = "<client-secret>",
             }))).Content.ReadAsStringAsync());
             http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", (string)token["access_token"]);
+            return http;
+        }
+
+        // The server's answer to the practitioner posting this body.
+        public static async Task<Newtonsoft.Json.Linq.JArray> Server(string path, Newtonsoft.Json.Linq.JObject body)
+        {
+            using var http = await AsPractitioner();
             var answer = await http.PostAsync(TestSetup.Server + "/" + path, new StringContent(body.ToString(), Encoding.UTF8, "application/json"));
             return Newtonsoft.Json.Linq.JArray.Parse(await answer.Content.ReadAsStringAsync());
         }

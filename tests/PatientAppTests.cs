@@ -67,15 +67,9 @@ namespace DorveLor.Tests
             await App.Do("tap \"General consultation\"");
             await App.Until("Consultation Type: General consultation");
             await App.Do("tap Update");
-            using var http = new System.Net.Http.HttpClient();
-            var token = Newtonsoft.Json.Linq.JObject.Parse(await (await http.PostAsync(TestSetup.Server + "/connect/token", new System.Net.Http.FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string>
-                { ["grant_type"] = "password", ["username"] = "practitioner@clinic.test", ["password"] = "Practitioner1!", ["client_id"] = "<client-id>", ["client_secret"] = "<client-secret>" }))).Content.ReadAsStringAsync())["access_token"];
-            http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token.ToString());
-            var created = false;
-            for (var waited = 0; waited < 30 && !created; waited++, await Task.Delay(1000))
-                created = Newtonsoft.Json.Linq.JObject.Parse(await http.GetStringAsync(TestSetup.Server + "/api/patient/lastModifiedWithConsultations/8d7e6f50-4a3b-4c2d-9e1f-0a1b2c3d4e02"))["Consultations"]
-                    .Any(c => (string)c["RequestedById"] == "8d7e6f50-4a3b-4c2d-9e1f-0a1b2c3d4e02");
-            Assert.True(created);
+            using var http = await Launcher.AsPractitioner();
+            Assert.True(await FormTests.Eventually(async () => Newtonsoft.Json.Linq.JObject.Parse(await http.GetStringAsync(TestSetup.Server + "/api/patient/lastModifiedWithConsultations/8d7e6f50-4a3b-4c2d-9e1f-0a1b2c3d4e02"))["Consultations"]
+                .Any(c => (string)c["RequestedById"] == "8d7e6f50-4a3b-4c2d-9e1f-0a1b2c3d4e02"), created => created));
         }
     }
 }

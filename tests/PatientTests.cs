@@ -19,8 +19,7 @@ namespace DorveLor.Tests
             await AtHome();
             await Do("tap Patients");
             await Do("type \"Find Patients\" Lerato");
-            await Finds("Lerato Mokoena", i => i.Tap != null);
-            await Do("tap \"Lerato Mokoena\"");
+            await Taps("Lerato Mokoena");
             await Finds("View Patient documents", i => i.Tap != null);
             await Do("tap Patient Home");
             await Shows("Patient Home");
@@ -38,10 +37,7 @@ namespace DorveLor.Tests
                 await Do("pick " + pick);
             await Do("type \"Cell Number\" 0820000002");
             await Do("tap Save");
-            var repo = FreshMvvm.FreshIOC.Container.Resolve<Torretec.Interfaces.IRepoService<SQLite.SQLiteAsyncConnection>>();
-            Guid? gender = null;
-            for (var waited = 0; waited < 30 && gender == null; waited++, await Task.Delay(1000))
-                gender = (await repo.Database.FindAsync<CYVOVAN.Core.Models.Mobile.Patient>(Guid.Parse("8d7e6f50-4a3b-4c2d-9e1f-0a1b2c3d4e02")))?.Gender;
+            var gender = await FormTests.Eventually(async () => (await FormTests.Repo.Database.FindAsync<CYVOVAN.Core.Models.Mobile.Patient>(Guid.Parse("8d7e6f50-4a3b-4c2d-9e1f-0a1b2c3d4e02")))?.Gender, g => g != null);
             Assert.Equal(Guid.Parse("b2000000-0000-4000-9000-000000000001"), gender);
             await Shows("Patient Home");
         }
@@ -180,9 +176,7 @@ namespace DorveLor.Tests
             }
             await app.Until("SpPatientHomePage");
             var search = new Newtonsoft.Json.Linq.JObject { ["Filters"] = new Newtonsoft.Json.Linq.JArray(new Newtonsoft.Json.Linq.JObject { ["FilterValue"] = "Zanele" }) };
-            Newtonsoft.Json.Linq.JToken found = null;
-            for (var waited = 0; waited < 30 && found == null; waited++, await Task.Delay(1000))
-                found = (await Launcher.Server("api/patient/lazy", search)).FirstOrDefault();
+            var found = await FormTests.Eventually(async () => (await Launcher.Server("api/patient/lazy", search)).FirstOrDefault(), f => f != null);
             Assert.Equal("Khumalo", (string)found?["LastName"]);
         }
     }

@@ -17,7 +17,7 @@ namespace DorveLor.Tests
         public async Task SignInStoresTheProjectDocumentAndLeavesNothingToSync()
         {
             await AtHome();
-            var repo = FreshMvvm.FreshIOC.Container.Resolve<Torretec.Interfaces.IRepoService<SQLite.SQLiteAsyncConnection>>();
+            var repo = FormTests.Repo;
             Assert.NotNull(await repo.Database.FindAsync<CYVOVAN.Core.Models.Mobile.ProjectSettingDocument>(Guid.Parse("a3c1e5f7-2b4d-4f60-8e1a-3c5e7a9b1d20")));
             await Do("tap Settings");
             await Do("tap Outstanding Sync");

@@ -43,7 +43,7 @@ namespace DorveLor.Tests
         public async Task ResyncNappiCodesDownloadsCategoriesAndMedicines()
         {
             await AtHome();
-            var repo = FreshMvvm.FreshIOC.Container.Resolve<Torretec.Interfaces.IRepoService<SQLite.SQLiteAsyncConnection>>();
+            var repo = FormTests.Repo;
             await repo.Database.DeleteAllAsync<CYVOVAN.Core.Models.Mobile.MedicineCategory>();
             await repo.Database.DeleteAllAsync<CYVOVAN.Core.Models.Mobile.Medicine>();
             await Do("tap Settings");
@@ -81,9 +81,9 @@ namespace DorveLor.Tests
             await Do("tap Send Data");
             await Finds("Data message received", i => i.Kind == "item");
             // The test message has no download of its own: it is taken off the sync queue, which other tests read.
-            var repo = FreshMvvm.FreshIOC.Container.Resolve<Torretec.Interfaces.IRepoService<SQLite.SQLiteAsyncConnection>>();
+            var repo = FormTests.Repo;
             var queued = repo.Database.Table<Torretec.Common.Sync.SyncAction>().Where(a => a.MobileDbType == "TestNotification");
-            for (var waited = 0; waited < 30 && await queued.CountAsync() == 0; waited++) await Task.Delay(1000);
+            await FormTests.Eventually(() => queued.CountAsync(), c => c > 0);
             foreach (var action in await queued.ToListAsync()) await repo.Database.DeleteAsync(action);
         }
 

@@ -21,10 +21,8 @@ namespace DorveLor.Tests
         {
             await AtPatientHome("Sipho Dlamini");
             await Do("tap Consultation History");
-            await Finds("05 Jan 2026", i => i.Tap != null);
-            await Do("tap \"05 Jan 2026\"");
-            await Finds("Woundcare Assessment", i => i.Tap != null);
-            await Do("tap Woundcare Assessment");
+            await Taps("05 Jan 2026");
+            await Taps("Woundcare Assessment");
             await Finds("Hospital", i => i.Pick != null);
             foreach (var field in new[] { "Pr No", "Referring Dr", "Assessment Done by", "Territory Manager", "Ward", "Location" })
                 await Do($"type \"{field}\" 7");
@@ -33,7 +31,7 @@ namespace DorveLor.Tests
             await Do("tap Save");
             await Finds("Assessment Wound List", i => i.Tap != null);
             await Do("tap Wounds");
-            var repo = FreshMvvm.FreshIOC.Container.Resolve<Torretec.Interfaces.IRepoService<SQLite.SQLiteAsyncConnection>>();
+            var repo = FormTests.Repo;
             if (await repo.Database.Table<WoundcareWound>().Where(w => w.WoundcareAssessmentId == Consultation).CountAsync() > 0)
                 return;
             await Do("tap \"Add new  Wound\"");
