@@ -113,6 +113,19 @@ namespace DorveLor.Tests
             Assert.True((await Stored(queued.Id)).Processed);
         }
 
+        // The background service unbinding (OnDestroy) while the app's own run goes on leaves nothing of that run queued.
+        [Fact]
+        public async Task RunGoesOnWhenTheServiceUnbinds()
+        {
+            await _repo.InsertOrUpdate(new FollowUpType { Name = "First" }, addSync: true);
+            await _repo.InsertOrUpdate(new FollowUpType { Name = "Second" }, addSync: true);
+            _answer = (method, path) => { _sync.OnDestroy(); return (200, ""); };
+
+            await _sync.SyncData();
+
+            Assert.All(await _db.Table<SyncAction>().ToListAsync(), o => Assert.True(o.Processed));
+        }
+
         [Fact]
         public async Task DownloadActionStoresTheRows()
         {

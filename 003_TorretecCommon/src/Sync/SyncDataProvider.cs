@@ -38,7 +38,6 @@ namespace Torretec.Common.Sync
         // action runs, so the claim is per action and not one lock for the whole queue.
         readonly ConcurrentDictionary<Guid, bool> _running = new ConcurrentDictionary<Guid, bool>();
         readonly SyncActionProgress _progress = new SyncActionProgress();
-        bool _destroyed;
 
         public bool BlockTillAppIsLoaded { get; set; }
         public bool SkipBackground { get; set; }
@@ -118,9 +117,12 @@ namespace Torretec.Common.Sync
             }
         }
 
+        // The service calls this when its last client unbinds, which happens once none of the service's own runs is
+        // left ("Complete"). The runs still going are the app's (a foreground sync, or the one run in this process
+        // while the service was binding), so they go on: stopping them left their remaining actions queued until a
+        // later run, which nothing might start.
         public void OnDestroy()
         {
-            _destroyed = true;
         }
 
         async Task<List<SyncAction>> Outstanding()
@@ -133,7 +135,6 @@ namespace Torretec.Common.Sync
 
         async Task<bool> RunQueue(List<SyncAction> syncActions, bool triggerNotifications = true, bool log = false)
         {
-            _destroyed = false;
             while (BlockTillAppIsLoaded)
                 await Task.Delay(200);
 
@@ -173,7 +174,6 @@ namespace Torretec.Common.Sync
             var allDone = true;
             foreach (var action in actions)
             {
-                if (_destroyed) return false;
                 if (!_running.TryAdd(action.Id, true))
                 {
                     allDone = false;
