@@ -112,12 +112,15 @@ namespace DorveLor.Tests
         }
 
         // Issue 23: the practitioner's scheduled consultation, downloaded with its patient at sign-in, is listed
-        // under its day and opens.
+        // under its day and opens; issue 31: the list is searched by the patient's name.
         [Fact]
         public async Task ScheduledConsultationIsListedAndOpens()
         {
             await AtHome();
             await Do("tap Scheduled Consultations");
+            await Do("type \"Find Patients\" Thabo");
+            await Finds("No Scheduled Consultations", i => i.Kind == null);
+            await Do("type \"Find Patients\" nomsa");
             await Taps("07 Jan 2030");
             await Taps("Nomsa Khumalo");
             await Shows("Existing Consultation");

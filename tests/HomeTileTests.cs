@@ -11,13 +11,15 @@ namespace DorveLor.Tests
         public HomeTileTests(AppFixture app) : base(app) { }
 
         // Issue 27: a questionnaire not tied to a consultation (its category of type 4) opens from its Home tile, and
-        // its form is saved and sent to the server.
+        // its form is saved and sent to the server; issue 31: its required visitor is refused empty.
         [Fact]
         public async Task QuestionnaireTileFormIsSavedAndSent()
         {
             await AtHome();
             await Do("tap \"Visitor Register\"");
             await Finds("Visitor", i => i.Type != null);
+            await Do("tap Save");
+            await Finds("Not Saved. 1 validation error(s) needs your attention", i => i.Kind == "toast");
             await Do("type Visitor \"Jane Doe\"");
             await Do("tap Save");
             var group = Guid.Parse("d2000000-0000-4000-8000-000000000002");

@@ -38,14 +38,15 @@ namespace DorveLor.Tests
         }
 
         // Issue 22: Resync NAPPI Codes (shown by the project's NAPPI setting) queues the category and medicine
-        // counts; the background sync runs them from the queue ("What" stored with the action), and their pages.
+        // counts; the background sync runs them from the queue ("What" stored with the action), and their pages;
+        // issue 31: a medicine missing from the device is added beside those it holds.
         [Fact]
         public async Task ResyncNappiCodesDownloadsCategoriesAndMedicines()
         {
             await AtHome();
             var repo = FormTests.Repo;
             await repo.Database.DeleteAllAsync<CYVOVAN.Core.Models.Mobile.MedicineCategory>();
-            await repo.Database.DeleteAllAsync<CYVOVAN.Core.Models.Mobile.Medicine>();
+            await repo.Database.DeleteAsync<CYVOVAN.Core.Models.Mobile.Medicine>(System.Guid.Parse("e6000000-0000-4000-8000-000000000002"));
             await Do("tap Settings");
             await Do("tap Resync NAPPI Codes");
             var categories = 0;

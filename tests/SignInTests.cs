@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using FreshTinyIoC;
 using SQLite;
@@ -95,7 +96,8 @@ namespace DorveLor.Tests
 
     // Forgot password, from the sign-in screen of a fresh install: a known user (one no other test signs in as, since
     // the reset replaces their password) is told a temporary password was sent and goes back to sign-in; an unknown
-    // one is refused.
+    // one is refused. Issue 31: signed in with the temporary password (from the server's log), he changes it and
+    // reaches Home.
     public class ForgotPasswordTests
     {
         [Fact]
@@ -109,6 +111,16 @@ namespace DorveLor.Tests
             await app.Do("type Username thabo@clinic.test");
             Assert.Contains("[dialog] : Your password has been reset and a temporary password has been sent to you. (Ok)", await app.Do("tap Send"));
             Assert.Contains("[button] Login", await app.Do("answer Ok"));
+
+            var log = System.IO.File.ReadAllLines(System.IO.Path.Combine(AppContext.BaseDirectory, "../../../../stubs/Server/var/run/server.log"));
+            await app.Do("type Username thabo@clinic.test");
+            await app.Do("type Password " + log.Last(l => l.StartsWith("Temporary password for thabo@clinic.test: ")).Split(' ').Last());
+            await app.Do("tap Login");
+            await app.Until("[button] Update Password");
+            await app.Do("type \"New Password\" Mq8vT3rz!");
+            await app.Do("type \"Confirm Password\" Mq8vT3rz!");
+            await app.Do("tap \"Update Password\"");
+            await app.Until("title: Home", 120);
         }
     }
 }

@@ -29,7 +29,7 @@ namespace DorveLor.Server
             return p;
         }
 
-        // Patient and person are one party: a saved patient updates both tables, its children go to theirs.
+        // Patient and person are one party: a saved patient updates both tables (with its display name), its children go to theirs.
         JObject SavePatient(JObject p, Guid? project)
         {
             if (p.G("Id") == null) p["Id"] = Guid.NewGuid();
@@ -38,6 +38,7 @@ namespace DorveLor.Server
             p["Datestamp"] = DateTime.UtcNow;
             var old = _store.Get("Patient", p.G("Id")) ?? new JObject();
             old.Merge(p, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
+            old["DisplayName"] = $"{old.S("FirstName")} {old.S("LastName")}".Trim();
             _store.Put("Person", (JObject)old.DeepClone(), save: false);
             return _store.Put("Patient", old);
         }
