@@ -21,8 +21,8 @@ namespace DorveLor.Tests
     {
         static async Task Type(Launcher app, string field, string text) => await app.Do($"type \"{field}\" {text}");
 
-        // Sign Up refuses a password with a character three times in a row, then registers with a strong one and
-        // signs the new user in.
+        // Sign Up refuses a password with a character three times in a row and a confirmation that doesn't match
+        // (its message under Confirm Password), then registers with a strong one and signs the new user in.
         [Fact]
         public async Task RegistrationRefusesAWeakPasswordAndSignsUpWithAStrongOne()
         {
@@ -38,6 +38,8 @@ namespace DorveLor.Tests
             Assert.Contains("characters repeated more than three (3) times", await app.Do("tap \"Sign Up\""));
 
             await Type(app, "Password *", "Bt4-Lp9q!");
+            await Type(app, "Confirm Password *", "Bt4-Lp9q?");
+            Assert.Contains("[entry] Confirm Password *: *********\n  Passwords do not match", await app.Do("tap \"Sign Up\""));
             await Type(app, "Confirm Password *", "Bt4-Lp9q!");
             await app.Do("tap \"Sign Up\"");
             await app.Until("title: Home", 120);

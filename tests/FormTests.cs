@@ -63,7 +63,8 @@ namespace DorveLor.Tests
             Assert.Equal(exports, await Repo.Database.Table<SyncAction>().Where(a => a.CustomSyncType == "TBExcelModality").CountAsync());
         }
 
-        // Issue 25: a Multiple group lists its instances by date; two are added, one edited and one deleted.
+        // Issue 25: a Multiple group lists its instances by date; two are added, one edited and one deleted. Issue 33:
+        // one added after the delete is a new instance beside the one left.
         [Fact]
         public async Task ReadingsAreAddedEditedAndDeleted()
         {
@@ -86,6 +87,12 @@ namespace DorveLor.Tests
             await Do("tap \"01 Nov 2026\"");
             await Do("answer \"Delete Readings\"");
             Assert.True(await AndroidHost.Host.WaitFor(s => s.Find("01 Nov 2026", i => true) == null && s.Find("03 Nov 2026", i => true) != null));
+            await Do("tap \"Add New\"");
+            await Finds("Blood pressure", i => i.Type != null);
+            await Do("pick \"Reading date\" 2026-11-04");
+            await Do("type \"Blood pressure\" 130");
+            await Do("tap Save");
+            Assert.True(await AndroidHost.Host.WaitFor(s => s.Find("03 Nov 2026", i => true) != null && s.Find("04 Nov 2026", i => true) != null));
         }
 
         // Issue 25: a photo, a signature and the consultation's position are saved with the form: the photo and the

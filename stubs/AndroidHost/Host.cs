@@ -62,7 +62,7 @@ namespace AndroidHost
                 case "screen":
                     break;
                 case "back":
-                    await MainLoop.InvokeAsync(() => ActivityThread.BackPressed(Activity));
+                    await MainLoop.InvokeAsync(() => Run(() => ActivityThread.BackPressed(Activity)));
                     break;
                 case "tap":
                     error = await Act(words, 2, (s, w) => s.Find(w[1], i => i.Tap != null)?.Tap);
@@ -129,9 +129,17 @@ namespace AndroidHost
             {
                 var action = find(Screen.Capture(), words);
                 if (action == null) return $"nothing on the screen matches '{words[1]}'";
-                action();
+                Run(action);
                 return null;
             });
+        }
+
+        // A user's action runs as the main loop runs its work: what it throws goes to the app's handler, as on a
+        // device, and ends the launcher only when the handler leaves it unhandled.
+        static void Run(Action action)
+        {
+            try { action(); }
+            catch (Exception ex) when (Android.Runtime.AndroidEnvironment.RaiseUnhandled(ex)) { Console.Error.WriteLine(ex); }
         }
 
         // Words split on spaces; "quoted words" stay together, and "" is an empty word (to clear a field).

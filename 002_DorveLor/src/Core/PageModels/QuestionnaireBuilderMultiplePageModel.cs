@@ -177,10 +177,9 @@ namespace DorveLor.Core.PageModels
             {
                 if (item == null)
                 {
-                    // A new entry takes the next instance number after the current count. With
-                    // three entries that is 4, even if earlier deletions have left gaps in the
-                    // numbering.
-                    var instanceCount = Items?.Count ?? 0;
+                    // A new entry takes the number after the highest one in use, so an entry left
+                    // after earlier deletions keeps its own number.
+                    var instanceCount = Items?.Max(i => i.Instance) ?? 0;
                     await CoreMethods.PushPageModel<QuestionnaireBuilderPageModel>(new Tuple<Guid, double?, bool>(questionnaireGroupId, instanceCount + 1, false), animate: true, modal: true);
                     return;
                 }
