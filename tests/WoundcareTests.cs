@@ -69,6 +69,29 @@ namespace DorveLor.Tests
                 && c["WoundcareAssessment"]["WoundcareWoundDTOs"].Any(w => (string)w["PrimaryDiagnosis"] == "7"));
         }
 
+        // Issue 32: a fresh install downloads the consultation with its woundcare: the assessment opens with its saved
+        // values, and the wound list (offered with it) holds the wound.
+        [Fact]
+        public async Task DownloadedConsultationKeepsItsWoundcare()
+        {
+            await AtWoundList();
+            await OnServer(c => c["WoundcareAssessment"]?["WoundcareWoundDTOs"].Any() == true);
+            using var app = new Launcher();
+            await app.SignIn("practitioner@clinic.test", "Practitioner1!");
+            await app.Until("View list of Patients", 120);
+            await app.Do("tap Patients");
+            await app.Do("type \"Find Patients\" Sipho");
+            await app.Until("Sipho Dlamini");
+            foreach (var tap in new[] { "Sipho Dlamini", "Patient Home", "Consultation History" })
+                await app.Do($"tap \"{tap}\"");
+            await app.Until("05 Jan 2026");
+            await app.Do("tap \"05 Jan 2026\"");
+            await app.Do("tap \"Woundcare Assessment\"");
+            await app.Until("[entry] Ward: 7");
+            await app.Do("tap Wounds");
+            await app.Until("| Ulcer | Left heel | Pressure ulcer |");
+        }
+
         // The consultation's progress (the assessment's first) opened from its list's menu for editing.
         async Task EditProgress()
         {

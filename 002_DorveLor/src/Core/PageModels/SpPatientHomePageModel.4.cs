@@ -164,9 +164,10 @@ namespace DorveLor.Core.PageModels
         }
 
         /// <summary>
-        /// The FullConsultation download: fetches one consultation with its answers
-        /// (api/Consultation/Overview/v3/{id}) and stores both. Static because the sync visitor
-        /// runs without a page.
+        /// The FullConsultation download: fetches one consultation with its answers and its
+        /// woundcare (api/Consultation/Overview/v3/{id}) and stores them as downloaded records: the
+        /// assessment, its wounds, and its progresses with their per-wound entries. Static because
+        /// the sync visitor runs without a page.
         /// </summary>
         public static async Task DownloadConsultation(Guid consultationId)
         {
@@ -182,6 +183,28 @@ namespace DorveLor.Core.PageModels
 
             foreach (var answer in consultation.Data.QuestionnaireGroupAnswers ?? new List<QuestionnaireGroupAnswer>())
                 await repo.InsertOrUpdateWithChildrenAsync(answer);
+
+            var assessment = consultation.Data.WoundcareAssessment;
+            if (assessment == null)
+                return;
+
+            assessment.ServerCreated = true;
+            await repo.InsertOrUpdate(assessment);
+            foreach (var wound in assessment.WoundcareWoundDTOs ?? new List<WoundcareWound>())
+            {
+                wound.ServerCreated = true;
+                await repo.InsertOrUpdate(wound);
+            }
+            foreach (var progress in assessment.WoundcareProgressDTOs ?? new List<WoundcareProgres>())
+            {
+                progress.ServerCreated = true;
+                await repo.InsertOrUpdate(progress);
+                foreach (var entry in progress.WoundcareWoundProgressDTOs ?? new List<WoundcareWoundProgres>())
+                {
+                    entry.ServerCreated = true;
+                    await repo.InsertOrUpdate(entry);
+                }
+            }
         }
 
         /// <summary>
