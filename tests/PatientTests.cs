@@ -162,9 +162,9 @@ namespace DorveLor.Tests
             await app.Until("[entry] First Name: ");
             Assert.Contains("[toast] Not Saved.", await app.Do("tap Save"));
             // A patient message arriving meanwhile (from the broker, which other servers share) empties the open
-            // form: the filling is tried twice.
+            // form: the filling is tried up to three times.
             var screen = "";
-            for (var attempt = 0; attempt < 2 && !screen.Contains("SpPatientHomePage"); attempt++)
+            for (var attempt = 0; attempt < 3 && !screen.Contains("SpPatientHomePage"); attempt++)
             {
                 foreach (var pick in new[] { "Title Ms", "\"Identification Type\" \"South African ID\"", "\"Gender at Birth\" Female", "Nationality \"South African\"", "Race African", "\"Home Language\" English", "\"Date of Birth\" 1992-02-02" })
                     await app.Do("pick " + pick);
