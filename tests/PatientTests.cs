@@ -161,19 +161,11 @@ namespace DorveLor.Tests
             await app.Do("tap \"Add Patient\"");
             await app.Until("[entry] First Name: ");
             Assert.Contains("[toast] Not Saved.", await app.Do("tap Save"));
-            // A patient message arriving meanwhile (from the broker, which other servers share) empties the open
-            // form: the filling is tried up to three times.
-            var screen = "";
-            for (var attempt = 0; attempt < 3 && !screen.Contains("SpPatientHomePage"); attempt++)
-            {
-                foreach (var pick in new[] { "Title Ms", "\"Identification Type\" \"South African ID\"", "\"Gender at Birth\" Female", "Nationality \"South African\"", "Race African", "\"Home Language\" English", "\"Date of Birth\" 1992-02-02" })
-                    await app.Do("pick " + pick);
-                foreach (var type in new[] { "\"First Name\" Zanele", "\"Last Name\" Khumalo", "\"Identification Number\" 9202020800087", "\"Current Age\" 33", "\"Cell Number\" 0820000009" })
-                    await app.Do("type " + type);
-                await app.Do("tap Save");
-                for (var waited = 0; waited < 20 && !screen.Contains("SpPatientHomePage"); waited++, await Task.Delay(250))
-                    screen = await app.Do("screen");
-            }
+            foreach (var pick in new[] { "Title Ms", "\"Identification Type\" \"South African ID\"", "\"Gender at Birth\" Female", "Nationality \"South African\"", "Race African", "\"Home Language\" English", "\"Date of Birth\" 1992-02-02" })
+                await app.Do("pick " + pick);
+            foreach (var type in new[] { "\"First Name\" Zanele", "\"Last Name\" Khumalo", "\"Identification Number\" 9202020800087", "\"Current Age\" 33", "\"Cell Number\" 0820000009" })
+                await app.Do("type " + type);
+            await app.Do("tap Save");
             await app.Until("SpPatientHomePage");
             var search = new Newtonsoft.Json.Linq.JObject { ["Filters"] = new Newtonsoft.Json.Linq.JArray(new Newtonsoft.Json.Linq.JObject { ["FilterValue"] = "Zanele" }) };
             var found = await FormTests.Eventually(async () => (await Launcher.Server("api/patient/lazy", search)).FirstOrDefault(), f => f != null);

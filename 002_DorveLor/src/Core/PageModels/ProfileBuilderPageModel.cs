@@ -286,6 +286,9 @@ namespace DorveLor.Core.PageModels
                 IsControlsLoaded = true;
                 // A blank patient makes the reload below fetch the selected one or start a new one.
                 if (CurrentItem == null) CurrentItem = new Patient();
+                // The form is built now, on the main thread, so that its entries' bindings are not set
+                // from this thread while the main thread sets them too; the values below then load into it.
+                await Device.InvokeOnMainThreadAsync(() => ControlsLoaded?.Invoke(null, null));
             }
             // A woundcare form takes its controls from its own model in the same way.
             if (TorretecControls.Count == 0 && (_setup?.Type == typeof(WoundcareAssessment) || _setup?.Type == typeof(WoundcareWound) || _setup?.Type == typeof(WoundcareProgres) || _setup?.Type == typeof(WoundcareWoundProgres)))
