@@ -25,8 +25,8 @@ namespace DorveLor.Tests
             await Shows("Patient Home");
         }
 
-        // Issue 12: a patient found online is downloaded by their home page; the details page shows them, and
-        // saving it keeps the lookups picked on it and goes home.
+        // Issue 12: a patient found online is downloaded by their home page; the details page shows them with their
+        // cell number (issue 40), and saving it keeps the lookups picked on it and goes home.
         [Fact]
         public async Task PatientFoundOnlineIsDownloadedAndTheirDetailsSave()
         {
@@ -35,7 +35,8 @@ namespace DorveLor.Tests
             Assert.True(await Host.WaitFor(s => s.Find("First Name", i => i.Type != null)?.Text == "First Name: Sipho"), (await Host.Capture()).Render());
             foreach (var pick in new[] { "Title Mr", "\"Identification Type\" \"South African ID\"", "\"Gender at Birth\" Male", "Nationality \"South African\"", "Race African", "\"Home Language\" English" })
                 await Do("pick " + pick);
-            await Do("type \"Cell Number\" 0820000002");
+            await Finds("Cell Number: 0820000002", i => i.Type != null);
+            await Do("type Occupation Teacher");
             await Do("tap Save");
             var gender = await FormTests.Eventually(async () => (await FormTests.Repo.Database.FindAsync<CYVOVAN.Core.Models.Mobile.Patient>(Guid.Parse("8d7e6f50-4a3b-4c2d-9e1f-0a1b2c3d4e02")))?.Gender, g => g != null);
             Assert.Equal(Guid.Parse("b2000000-0000-4000-9000-000000000001"), gender);
@@ -151,7 +152,7 @@ namespace DorveLor.Tests
     public class NewAppPatientTests
     {
         // Add Patient (Home tile): an empty form is refused; a filled one is saved, opens the new patient's home and
-        // is uploaded to the server.
+        // is uploaded to the server with its cell number (issue 39).
         [Fact]
         public async Task AddedPatientIsSavedAndUploadedAndAnEmptyOneRefused()
         {
@@ -170,6 +171,8 @@ namespace DorveLor.Tests
             var search = new Newtonsoft.Json.Linq.JObject { ["Filters"] = new Newtonsoft.Json.Linq.JArray(new Newtonsoft.Json.Linq.JObject { ["FilterValue"] = "Zanele" }) };
             var found = await FormTests.Eventually(async () => (await Launcher.Server("api/patient/lazy", search)).FirstOrDefault(), f => f != null);
             Assert.Equal("Khumalo", (string)found?["LastName"]);
+            using var http = await Launcher.AsPractitioner();
+            Assert.Contains("0820000009", await http.GetStringAsync($"{TestSetup.Server}/api/person/contactDetails/{found?["Id"]}"));
         }
     }
 }

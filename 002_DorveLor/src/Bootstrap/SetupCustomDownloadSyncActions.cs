@@ -594,8 +594,11 @@ namespace DorveLor.Bootstrap
                 if (config.Success)
                 {
                     await _repoProvider.InsertOrReplaceWithChildren(config.Data, true);
-                    // After the patient is saved, its addresses, contact details and next of kin
-                    // are reloaded from the local database onto the same object.
+                    // Its addresses, contact details and next of kin are read-only relations, so
+                    // each downloaded row is stored on its own; they are then reloaded from the
+                    // local database onto the same object.
+                    foreach (var child in new IEnumerable<object>[] { config.Data.Addresses, config.Data.ContactDetails, config.Data.NextOfKins }.Where(l => l != null).SelectMany(l => l))
+                        await _repoProvider.InsertOrUpdate(child);
                     config.Data.Addresses = await _repoProvider.Database.GetAllWithChildrenAsync<Address>(d => d.PersonId == config.Data.Id);
                     config.Data.ContactDetails = await _repoProvider.Database.GetAllWithChildrenAsync<ContactDetail>(d => d.PersonId == config.Data.Id);
                     config.Data.NextOfKins = await _repoProvider.Database.GetAllWithChildrenAsync<NextOfKin>(d => d.PatientId == config.Data.Id);

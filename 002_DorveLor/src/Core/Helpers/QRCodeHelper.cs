@@ -421,7 +421,7 @@ namespace DorveLor.Core.Helpers
                 // This runs again so that the new latest medical aid is reflected in the patient's
                 // collections before the second save.
                 patient.SetExtraFormValues();
-                await repo.InsertOrUpdateWithChildrenAsync(patient, true);
+                await repo.InsertOrUpdateWithChildrenAsync(patient, true, false, "Patient");
                 if (patient.MedicalAids != null)
                     foreach (var medicalAid in patient.MedicalAids)
                     {

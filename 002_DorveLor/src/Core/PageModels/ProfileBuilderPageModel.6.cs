@@ -233,7 +233,7 @@ namespace DorveLor.Core.PageModels
 
                     // RefreshPatient is sent only after the patient and its children are in the
                     // database, so listeners read the saved state.
-                    await _repo.InsertOrUpdateWithChildrenAsync(p, true, true);
+                    await _repo.InsertOrUpdateWithChildrenAsync(p, true, true, "Patient");
 
                     MessagingCenter.Instance.Send<string, Guid>("PatientUpdatedMessage", "RefreshPatient", p.Id);
 
