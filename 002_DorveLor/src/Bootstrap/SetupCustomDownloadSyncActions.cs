@@ -597,8 +597,9 @@ namespace DorveLor.Bootstrap
                     // Its addresses, contact details and next of kin are read-only relations, so
                     // each downloaded row is stored on its own; they are then reloaded from the
                     // local database onto the same object.
-                    foreach (var child in new IEnumerable<object>[] { config.Data.Addresses, config.Data.ContactDetails, config.Data.NextOfKins }.Where(l => l != null).SelectMany(l => l))
-                        await _repoProvider.InsertOrUpdate(child);
+                    await _repoProvider.InsertOrUpdateRange(config.Data.Addresses);
+                    await _repoProvider.InsertOrUpdateRange(config.Data.ContactDetails);
+                    await _repoProvider.InsertOrUpdateRange(config.Data.NextOfKins);
                     config.Data.Addresses = await _repoProvider.Database.GetAllWithChildrenAsync<Address>(d => d.PersonId == config.Data.Id);
                     config.Data.ContactDetails = await _repoProvider.Database.GetAllWithChildrenAsync<ContactDetail>(d => d.PersonId == config.Data.Id);
                     config.Data.NextOfKins = await _repoProvider.Database.GetAllWithChildrenAsync<NextOfKin>(d => d.PatientId == config.Data.Id);
