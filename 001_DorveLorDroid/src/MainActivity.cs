@@ -326,6 +326,7 @@ namespace DorveLor.Droid
 
         protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
         {
+            base.OnActivityResult(requestCode, resultCode, data);
 
             FreshTinyIoCContainer.Current.Resolve<IPeachPayment>().OnActivityResult(requestCode, (int)resultCode, data);
 
