@@ -38,8 +38,8 @@ namespace DorveLor
 
         /// <summary>
         /// Restores the signed-in context on start-up. Item1 reports whether credentials exist and
-        /// Item2 whether initial sync is complete. Both are false when there are no credentials,
-        /// and then nothing else runs.
+        /// Item2 whether initial sync is complete. Both are false when there are no credentials or
+        /// no stored row for the signed-in user, and then nothing else runs.
         /// </summary>
         internal async Task<Tuple<bool, bool>> SetupBackgroundTasks()
         {
@@ -48,6 +48,8 @@ namespace DorveLor
             if (credsExist)
             {   
                 var user = await _repoProvider.Database.Table<Repository.Models.DBUser>().FirstOrDefaultAsync(z => z.Id == _creds.UserId);
+                if (user == null)
+                    return new Tuple<bool, bool>(false, false);
                 App.AppId = user.AppId;
                 App.SelectedOrganisationId = user.OrganisationId;
                 App.SelectedProjectId = user.ProjectId;
