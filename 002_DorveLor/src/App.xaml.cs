@@ -143,10 +143,18 @@ namespace DorveLor
         /// <param name="notificationAction"></param>
         public App(List<VMMessageAction> notificationAction)
         {
-            // Unlike the parameterless constructor, this one sets no device flags, runs no build
-            // config and does not call SetThemeColors. The XAML colours stay unless one of the
-            // flags below is set.
+            // Sets the same device flags, build config and theme colours as the parameterless
+            // constructor. The flags below can then override some of those colours.
+            Device.SetFlags(new List<string>()
+            {
+                "AppTheme_Experimental",
+            });
+
             InitializeComponent();
+
+            Bootstrap.SetupBuildConfig.Run();
+
+            App.SetThemeColors();
             Resources["PageWithNavBarTemplate"] = CreateBottomBarTemplate();
 
             if (Constants.CurrentAppConfigEnvironment.IsFendabex)
