@@ -120,7 +120,7 @@ namespace DorveLor.Bootstrap
                 catch (Exception) { }
             }
 
-            await _repo.Database.DeleteAllIdsAsync<CYVOVAN.Core.Models.Mobile.DigitalCabinetDocument>(digitalCabinetDocumentIds);
+            await _repo.Database.DeleteAllIdsAsync<CYVOVAN.Core.Models.Mobile.DigitalCabinetDocument>(digitalCabinetDocuments.Select(o => (object)o.Id).ToList());
 
             await _repo.Database.DeleteAllIdsAsync<CYVOVAN.Core.Models.Mobile.DigitalCabinet>(digitalCabinets.Select(o => (object)o.Id).ToList());
 
