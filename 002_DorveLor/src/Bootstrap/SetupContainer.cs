@@ -90,9 +90,19 @@ namespace DorveLor.Bootstrap
 
 						// Attaches the encrypted file with the key, copies every object into it
 						// with sqlcipher_export, and detaches it before closing.
-						connection.Execute($"ATTACH DATABASE '{Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), _enryptedDbName)}' AS encrypted KEY '{_password}';");
-						connection.ExecuteScalar<object>("SELECT sqlcipher_export('encrypted');");
-						connection.Execute("DETACH DATABASE encrypted;");
+						try
+						{
+							connection.Execute($"ATTACH DATABASE '{Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), _enryptedDbName)}' AS encrypted KEY '{_password}';");
+							connection.ExecuteScalar<object>("SELECT sqlcipher_export('encrypted');");
+							connection.Execute("DETACH DATABASE encrypted;");
+						}
+						catch
+						{
+							// Removes the partial encrypted file so the migration runs again next start.
+							connection.Close();
+							File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), _enryptedDbName));
+							throw;
+						}
 
 						connection.Close();
 						// Deletes the plain file only after the export, so an error before this
