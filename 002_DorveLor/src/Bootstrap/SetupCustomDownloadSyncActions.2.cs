@@ -134,10 +134,9 @@ namespace DorveLor.Bootstrap
 
                         if (!string.IsNullOrEmpty(profileData.Data.Photo))
                         {
-                            // Only png and jpeg data-URI prefixes are removed. Any other prefix
-                            // stays in the string, and Convert.FromBase64String then throws
-                            // FormatException.
-                            profileData.Data.Photo = profileData.Data.Photo.Replace("data:image/png;base64,", "").Replace("data:image/jpeg;base64,", "");
+                            // Any data-URI prefix up to the first comma is removed. Base64 text
+                            // has no comma, so a bare Base64 string is kept whole.
+                            profileData.Data.Photo = profileData.Data.Photo.Substring(profileData.Data.Photo.IndexOf(',') + 1);
                             var imageBytes = Convert.FromBase64String(profileData.Data.Photo);
                             IFileProvider fileProvider = FreshTinyIoCContainer.Current.Resolve<IFileProvider>();
                             // The file name combines the current user id with a new Guid, so each
@@ -239,7 +238,7 @@ namespace DorveLor.Bootstrap
                         profileData.Data.IsPractitioner = true;
                         if (!string.IsNullOrEmpty(profileData.Data.Photo))
                         {
-                            profileData.Data.Photo = profileData.Data.Photo.Replace("data:image/png;base64,", "").Replace("data:image/jpeg;base64,", "");
+                            profileData.Data.Photo = profileData.Data.Photo.Substring(profileData.Data.Photo.IndexOf(',') + 1);
                             var imageBytes = Convert.FromBase64String(profileData.Data.Photo);
                             IFileProvider fileProvider = FreshTinyIoCContainer.Current.Resolve<IFileProvider>();
                             var fileString =

@@ -117,9 +117,9 @@ namespace DorveLor.Bootstrap
 
                     if (!string.IsNullOrEmpty(profileData.Data.Photo))
                     {
-                        // Strips only the PNG and JPEG data-URI prefixes. Any other prefix stays
-                        // in the string, and Convert.FromBase64String then throws FormatException.
-                        profileData.Data.Photo = profileData.Data.Photo.Replace("data:image/png;base64,", "").Replace("data:image/jpeg;base64,", "");
+                        // Strips any data-URI prefix up to the first comma. Base64 text has no
+                        // comma, so a bare Base64 string is kept whole.
+                        profileData.Data.Photo = profileData.Data.Photo.Substring(profileData.Data.Photo.IndexOf(',') + 1);
                         var document = Convert.FromBase64String(profileData.Data.Photo);
                         var dep = FreshTinyIoCContainer.Current.Resolve<IFileProvider>();
                         // The file name is the user id plus a new Guid, so every download writes a

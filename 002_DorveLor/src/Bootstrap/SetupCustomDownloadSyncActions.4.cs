@@ -119,13 +119,13 @@ namespace DorveLor.Bootstrap
                                 // If successful.
                                 if (practitionerProfileData.Success)
                                 {
-                                    // The png and jpeg data URI prefixes are stripped so only raw
-                                    // base64 reaches FromBase64String. Any other prefix or bad
-                                    // padding throws FormatException, and the outer catch then
+                                    // Any data URI prefix up to the first comma is stripped so only raw
+                                    // base64 reaches FromBase64String. Bad padding still
+                                    // throws FormatException, and the outer catch then
                                     // reports the whole action as failed.
                                     if (!string.IsNullOrEmpty(practitionerProfileData.Data.Photo))
                                     {
-                                        practitionerProfileData.Data.Photo = practitionerProfileData.Data.Photo.Replace("data:image/png;base64,", "").Replace("data:image/jpeg;base64,", "");
+                                        practitionerProfileData.Data.Photo = practitionerProfileData.Data.Photo.Substring(practitionerProfileData.Data.Photo.IndexOf(',') + 1);
                                         
                                         var data = Convert.FromBase64String(practitionerProfileData.Data.Photo);
                                         var fileProvider = FreshTinyIoCContainer.Current.Resolve<IFileProvider>();

@@ -44,9 +44,9 @@ namespace DorveLor.Bootstrap
 					IApiResponse<Person> profileData = await _webApi.GetAsync<Person>("api/practitioner/" + rec.PractitionerId.ToString(), "", false);
 					if (!string.IsNullOrEmpty(profileData.Data.Photo))
 					{
-						// The photo may arrive as a data URI; only the PNG and JPEG prefixes are
-						// stripped, and any other prefix makes FromBase64String throw.
-						profileData.Data.Photo = profileData.Data.Photo.Replace("data:image/png;base64,", "").Replace("data:image/jpeg;base64,", "");
+						// The photo may arrive as a data URI; any prefix up to the first comma is
+						// stripped, and a bare Base64 string has no comma, so it is kept whole.
+						profileData.Data.Photo = profileData.Data.Photo.Substring(profileData.Data.Photo.IndexOf(',') + 1);
 						byte[] document = System.Convert.FromBase64String(profileData.Data.Photo);
 
 						var dep = FreshTinyIoC.FreshTinyIoCContainer.Current.Resolve<IFileProvider>();
