@@ -19,13 +19,13 @@ namespace DorveLor.Bootstrap
     {
         public async Task<ISyncActionWithData> SetupData(SyncAction o, IWebApiComms _comms, IRepoService<SQLite.SQLiteAsyncConnection> _repoProvider, ISyncDataProvider<SyncAction> _sync)
         {
-            // The local categories are wiped before the count request. If that request fails, the
-            // table stays empty until a later run succeeds.
-            await _repoProvider.Database.DeleteAllAsync<MedicineCategory>();
-
+            // The local categories are wiped only after the count request succeeds. If that
+            // request fails, the stored table is kept until a later run succeeds.
             var projectSettings = await _comms.GetAsync<JsonBatchingCount>("api/medicine/batchingCategoryCount");
             if (projectSettings.Success)
             {
+                await _repoProvider.Database.DeleteAllAsync<MedicineCategory>();
+
                 // One batch action is queued per page. With Total 250 and BatchSize 100, it queues
                 // StartCount 0, 100 and 200: three actions, the last asking for 100 rows and
                 // getting 50. BatchSize must be positive, or startCount never grows and the loop
@@ -97,13 +97,13 @@ namespace DorveLor.Bootstrap
         }
         public async Task<ISyncActionWithData> SetupMedicineData(SyncAction o, IWebApiComms _comms, IRepoService<SQLite.SQLiteAsyncConnection> _repoProvider, ISyncDataProvider<SyncAction> _sync)
         {
-            // The local medicines are wiped before the count request. If that request fails, the
-            // table stays empty until a later run succeeds.
-            await _repoProvider.Database.DeleteAllAsync<Medicine>();
-
+            // The local medicines are wiped only after the count request succeeds. If that
+            // request fails, the stored table is kept until a later run succeeds.
             var projectSettings = await _comms.GetAsync<JsonBatchingCount>("api/medicine/batchingCount");
             if (projectSettings.Success)
             {
+                await _repoProvider.Database.DeleteAllAsync<Medicine>();
+
                 // This works like the category loop: StartCount steps by BatchSize up to Total, so
                 // BatchSize must be positive.
                 for (var startCount = 0; startCount < projectSettings.Data.Total; startCount += projectSettings.Data.BatchSize)
@@ -305,7 +305,10 @@ namespace DorveLor.Bootstrap
                     }
                     catch (Exception)
                     {
-
+                        return new SyncActionWithData
+                        {
+                            Success = false
+                        };
                     }
 
                 }
@@ -314,8 +317,8 @@ namespace DorveLor.Bootstrap
 
 
 
-            // Success reflects only the download. An empty batch list is a success, and it leaves
-            // the table empty.
+            // Success reflects the download and the storing of the batches. An empty batch list is
+            // a success, and it leaves the table empty.
             return new SyncActionWithData
             {
                 Success = cbatches.Success
@@ -388,7 +391,10 @@ namespace DorveLor.Bootstrap
                 }
                 catch (Exception)
                 {
-
+                    return new SyncActionWithData
+                    {
+                        Success = false
+                    };
                 }
             }
 
