@@ -216,7 +216,7 @@ namespace DorveLor.Bootstrap
                         // The other value in the same lookup group that has C set is looked for
                         // here.
                         var hasNoBeenDone = await _repoProvider.Database.Table<LookupValue>().FirstOrDefaultAsync(d => d.LookupId == lookupVal.LookupId && d.C == true);
-                        if (hasNoBeenDone.C == true)
+                        if (hasNoBeenDone != null && hasNoBeenDone.C == true)
                         {
                             var config = await _comms.GetAsync<LookupValue>($"api/LookupValue/{o.AffectedId}", "");
                             if (config.Success)
