@@ -630,6 +630,7 @@ namespace DorveLor.Bootstrap
                 {
                     // ServerCreated is stored after the first successful post so that later syncs
                     // use the update endpoint instead of creating a duplicate.
+                    if (consultation == null) return new SyncActionWithData { Success = true };
                     consultation.ServerCreated = true;
                     await _repoProvider.InsertOrUpdate(consultation);
                     return new SyncActionWithData { Success = true };
