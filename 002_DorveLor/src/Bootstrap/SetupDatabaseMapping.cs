@@ -209,7 +209,7 @@ namespace DorveLor.Bootstrap
 								}
 							}
 						}
-						catch { }
+						catch { throw; }
 					}
 					else
 					{
@@ -226,7 +226,7 @@ namespace DorveLor.Bootstrap
 								}
 							}
 						}
-						catch { }
+						catch { throw; }
 					}
 				}
 
