@@ -105,9 +105,10 @@ namespace DorveLor.Core.Controls
                 tapGestureRecognizer.Tapped += (s, r) =>
                 {
                     OnSelectedItemTapped(item);
-                    // This cast throws for items that are not NavigationItemModel, after the
+                    // Only NavigationItemModel items are sent to the button bar navigation, after the
                     // SelectedItemTapped event has already fired.
-                    MessagingCenter.Send<string, NavigationItemModel>("ButtonBarNav", "ButtonBarNavEvent", (NavigationItemModel)item);
+                    if (item is NavigationItemModel navItem)
+                        MessagingCenter.Send<string, NavigationItemModel>("ButtonBarNav", "ButtonBarNavEvent", navItem);
                 };
 
                 view.BindingContext = item;
