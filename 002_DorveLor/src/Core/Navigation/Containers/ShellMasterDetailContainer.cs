@@ -146,9 +146,13 @@ namespace DorveLor.Core.Navigation.Containers
             var blockApp = Task.Factory.StartNew(async () =>
             {
                 userApps = await _repo.Database.Table<AppModel>().ToListAsync();
-                // FirstOrDefaultAsync yields null when no row matches the credential user id. The
-                // dereferences that follow assume a row exists.
+                // FirstOrDefaultAsync yields null when no row matches the credential user id. A
+                // missing row returns None before the dereferences that follow.
                 user = await _repo.Database.Table<DBUser>().FirstOrDefaultAsync(z => z.Id == _cred.UserId);
+                if (user == null)
+                {
+                    return AppBlockType.None;
+                }
                 var org = await _repo.Database.Table<Organisation>().ToListAsync();
                 var orgs =org;
                 
@@ -304,11 +308,11 @@ namespace DorveLor.Core.Navigation.Containers
 	                }
 	                case false:
 	                {
-	                    this.AddPageWithMetaDataWithHeader<OverallHealthAssessmentPageModel>("Overall Health", "My medical stats at a glance", "chart_white.png", "chart_blue.png", null, null, NavigationItemTypes.Home, NavigationItemTypes.Main);
-	                    if (Constants.CurrentAppConfigEnvironment.IsFendabex) this.AddPageWithMetaDataWithHeader<NewConsultationPageModel>("Virtual consultation", "Virtual text / video consultation", "add_white.png", "add_white_solid.png", null, null, NavigationItemTypes.Home, NavigationItemTypes.Main);
+	                    this.AddPageWithMetaDataWithHeader<OverallHealthAssessmentPageModel>("Overall Health", "My medical stats at a glance", "chart_white.png", "chart_blue.png", null, null, null, NavigationItemTypes.Home, NavigationItemTypes.Main);
+	                    if (Constants.CurrentAppConfigEnvironment.IsFendabex) this.AddPageWithMetaDataWithHeader<NewConsultationPageModel>("Virtual consultation", "Virtual text / video consultation", "add_white.png", "add_white_solid.png", null, null, null, NavigationItemTypes.Home, NavigationItemTypes.Main);
 	                    this.AddPageWithMetaDataWithHeader<DigitalCabinetPageModel>("Digital cabinet", "My photos, videos, voice notes and files",
-	                        "photos_round_white.png", "photos_round_blue.png", null, null, NavigationItemTypes.Home, NavigationItemTypes.Main);
-                        this.AddPageWithMetaDataWithHeader<AboutPageModel>("About", "About Fendabex", "about.png", null, null, null, NavigationItemTypes.Home);
+	                        "photos_round_white.png", "photos_round_blue.png", null, null, null, NavigationItemTypes.Home, NavigationItemTypes.Main);
+                        this.AddPageWithMetaDataWithHeader<AboutPageModel>("About", "About Fendabex", "about.png", null, null, null, null, NavigationItemTypes.Home);
                         break;
 	                }
 	            }
