@@ -319,6 +319,7 @@ namespace DorveLor.Core.PageModels
 
                 // Re-applied after construction so ShowMedicalAidName is evaluated against the new
                 // consultation.
+                selectedMedicalAidId = null;
                 SelectedMedicalAidId = Consultation.MedicalAidId;
                 ConsultationId = Consultation?.Id;
                 Title = "New Consultation";
@@ -494,9 +495,8 @@ namespace DorveLor.Core.PageModels
                 await _repo.InsertOrUpdate(Consultation);
                 UserDialogs.Instance.Toast("Consultation has been completed");
 
-                // Where() returns a query object, not a result, so this test does not read the
-                // permission table.
-                if (_repo.Database.Table<UserPermission>().Where(o => o.Name == "CYVOVANPatientConsultationsManage" && o.UserId == _cred.UserId) != null)
+                // The permission table is counted for a matching row for the current user.
+                if (await _repo.Database.Table<UserPermission>().Where(o => o.Name == "CYVOVANPatientConsultationsManage" && o.UserId == _cred.UserId).CountAsync() > 0)
                 {
                     // user is patient so unselect screen.
                     MessagingCenter.Instance.Send(
@@ -514,12 +514,12 @@ namespace DorveLor.Core.PageModels
                 // Requires a selected project; Value throws when App.SelectedProjectId is null.
                 Consultation.AppId = App.SelectedProjectId.Value;
                 // Only the first category linked to the type decides the workflow. A type with no
-                // category gives null here and the next line dereferences it.
+                // category gives null here and the category lookup is skipped.
                 var consCat = await _repo.Database.Table<ConsultationTypeQuestionnaireCategory>().FirstOrDefaultAsync(o => o.ConsultationTypeId == Consultation.ConsultationTypeId);
-                var cat = await _repo.Database.Table<CYVOVAN.Core.Models.Mobile.QuestionnaireCategory>().FirstOrDefaultAsync(o => o.Id == consCat.QuestionnaireCategoryId);
+                var cat = consCat == null ? null : await _repo.Database.Table<CYVOVAN.Core.Models.Mobile.QuestionnaireCategory>().FirstOrDefaultAsync(o => o.Id == consCat.QuestionnaireCategoryId);
                 // Category type 3 starts the consultation at workflow 23; other types keep the
                 // current WorkFlowId.
-                if (cat.TypeId == 3)
+                if (cat?.TypeId == 3)
                     Consultation.WorkFlowId = 23;
                 await _repo.InsertOrUpdate(Consultation, true, true);
 
