@@ -127,18 +127,23 @@ namespace DorveLor.Core.PageModels
 
         /// <summary>
         /// Runs on every appearance and on return from a child page, so overrides should reload in
-        /// place rather than append. If loading throws, Loading stays true.
+        /// place rather than append. If loading throws, Loading is cleared and the exception propagates.
         /// </summary>
         public async Task<bool> LoadDataAsync(object currentItem = null)
         {
             Loading = true;
-            // currentItem is not passed on here, so overrides always receive null through this
-            // path.
-            var count = await SetupLoadCustomDataAsync();
-            // NoItems is set before Loading is cleared so the empty state is already correct when
-            // the busy message goes away.
-            NoItems = count == 0;
-            Loading = false;
+            try
+            {
+                // currentItem is passed on so overrides can load data for that item.
+                var count = await SetupLoadCustomDataAsync(currentItem);
+                // NoItems is set before Loading is cleared so the empty state is already correct when
+                // the busy message goes away.
+                NoItems = count == 0;
+            }
+            finally
+            {
+                Loading = false;
+            }
             return true;
         }
 
