@@ -188,6 +188,8 @@ namespace DorveLor.Core.PageModels
                         response.Data.Item2.ServerCreated = true;
                         await _repo.InsertOrUpdate(response.Data.Item2);
                     }
+                    else
+                        Init(AppBlockType.Payment);
                 });
             }
         }
