@@ -1019,14 +1019,16 @@ namespace DorveLor.Core.PageModels
 
 
 
-                        // When nobody is online, CheckOnlinePractitioners has already moved the
-                        // consultation to the waiting step. The call here without autoOpen then
-                        // renders that step and does not start another check.
+                        // When nobody is online, CheckOnlinePractitioners has already tried to move
+                        // the consultation to the waiting step. If it moved, the call here without
+                        // autoOpen renders that step and does not start another check.
                         if (!await CheckOnlinePractitioners())
 
                         {
 
-                            SetupScreen();
+                            if (ConsultancyMetaData.WorkFlowId != Workflow.Awaitingtype)
+
+                                SetupScreen();
 
                             return;
 
@@ -1205,8 +1207,21 @@ namespace DorveLor.Core.PageModels
 
 
                 // SetupScreen is called without autoOpen. With autoOpen, the waiting step would
-                // start another check and loop.
-                SetupScreen();
+                // start another check and loop. If the step is still awaiting type, rendering it
+                // again would also start another check, so the message is shown directly.
+                if (ConsultancyMetaData.WorkFlowId != Workflow.Awaitingtype)
+
+                    SetupScreen();
+
+                else
+
+                {
+
+                    Loading = false;
+
+                    StatusTitle = "Currently there are no doctors available. You will be notified once a doctor becomes available.";
+
+                }
 
                 return false;
 
