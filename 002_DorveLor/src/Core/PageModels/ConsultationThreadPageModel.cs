@@ -128,9 +128,9 @@ namespace DorveLor.Core.PageModels
                         var successUploaded1 = await _webApi.PostAsync<object>($"api/workflow/updateAutoWorkflow?consultationId={ConsultationId}&workflowStatusId={(pickerContext.SelectedItem.ToString().Equals(acceptVideo) ? 3 : 12)}", CurrentConsultation);
                         if (successUploaded1.Success)
                         {
-                            //update the state of current consultation to indicate it's beginning
+                            //update the state of current consultation to the status that was sent
                             var status = await _repo.Database.Table<Consultation>().Where(o => o.Id.Equals(ConsultationId)).FirstOrDefaultAsync();
-                            status.WorkFlowId = 3;
+                            status.WorkFlowId = pickerContext.SelectedItem.ToString().Equals(acceptVideo) ? 3 : 12;
                             await _repo.InsertOrUpdate(status);
                             // remove the picker view
                             Device.BeginInvokeOnMainThread(() => Messages.Remove(pickerMessage));
