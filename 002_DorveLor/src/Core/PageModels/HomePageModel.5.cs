@@ -272,9 +272,9 @@ namespace DorveLor.Core.PageModels
                 if (identifierValueResult != null)
                 {
                     var setting = identifierProperties.First(z => z.QuestionnaireItemPropertyItemId == identifierValueResult.QuestionnaireItemPropertyItemId);
-                    // Ids are compared as lower-case text against the setting's value. If no
+                    // Ids are compared as lower-case text against the answer's value. If no
                     // option matches, the raw answer value is shown instead.
-                    var result = setting.QuestionnaireResponseOptions.FirstOrDefault(z => z.QuestionnaireItemPropertyItemId.ToString().ToLower() == setting.Value.ToLower())?.Label;
+                    var result = setting.QuestionnaireResponseOptions.FirstOrDefault(z => z.QuestionnaireItemPropertyItemId.ToString().ToLower() == identifierValueResult.Value?.ToLower())?.Label;
                     identifierValue = result.IsEmpty() ? identifierValueResult.Value : result;
                 }
             }

@@ -33,7 +33,7 @@ namespace DorveLor.Core.PageModels
         /// </summary>
         public string Value { get; }
         /// <summary>
-        /// The identifier question's answer options; Value may name one of them by its property item id.
+        /// The identifier question's answer options; the answer's Value may name one of them by its property item id.
         /// </summary>
         public List<QuestionnaireResponseOption> QuestionnaireResponseOptions { get; } = new List<QuestionnaireResponseOption>();
 
