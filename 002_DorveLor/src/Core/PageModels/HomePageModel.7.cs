@@ -192,13 +192,12 @@ namespace DorveLor.Core.PageModels
                     .OrderBy(o => o.Sequence).ThenBy(o => o.Sequence);
 
                 // Consultation type groups are numbered from 5 upward in the order they are
-                // enumerated. The counter is captured by the lazy Select below, so it advances
-                // each time groupNames is enumerated. Each item's FirstOrDefault re-runs the query
-                // and creates new HomeItemGroup instances with higher sequences.
+                // enumerated. The list is built once, so every item's FirstOrDefault looks up
+                // the same HomeItemGroup instances.
                 var currentGroupingSequence = 5;
                 var groupNames = consultationTypes.Where(o => o.GroupLabel != null && o.GroupLabel != "")
                     .Select(o => new HomeItemGroup(currentGroupingSequence++, ProjectSpecificSettings.GroupingNames.ContainsKey(o.GroupLabel) ?
-                    ProjectSpecificSettings.GroupingNames[o.GroupLabel] : o.GroupLabel));
+                    ProjectSpecificSettings.GroupingNames[o.GroupLabel] : o.GroupLabel)).ToList();
 
                 List<HomeItem> ctypeHomeItems = new List<HomeItem>();
                 if(Constants.CurrentAppConfigEnvironment.IsZENSAVIO)
@@ -340,8 +339,8 @@ namespace DorveLor.Core.PageModels
                         }
                     }
                 }
-                // This filter reads currentGroupingSequence only after groupNames has been
-                // enumerated, so its threshold depends on how many times that query ran.
+                // This filter reads currentGroupingSequence after groupNames has been built, so
+                // its threshold follows the number of grouped consultation types.
                 newItems.AddRange(SeperateQuestionnaireCategories
                     .Where(o => currentGroupingSequence <= o.Sequence).OrderBy(o => o.Sequence).ThenBy(o => o.Grp.Sequence)
                     .Select(o => new HomeItem
