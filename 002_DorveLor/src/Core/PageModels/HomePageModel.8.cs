@@ -8,6 +8,7 @@ namespace DorveLor.Core.PageModels
 {
     public partial class HomePageModel : FreshMvvm.FreshBasePageModel
     {
+        private bool _bannersHandlerAdded;
 
         private async Task LoadBanners()
         {
@@ -19,12 +20,16 @@ namespace DorveLor.Core.PageModels
         {
             await LoadBanners();
 
-            // Each call adds another handler, and each handler reloads the banners when they
+            // The first call adds a handler, and the handler reloads the banners when they
             // change, without waiting for the load to finish.
-            _patientCreds.OnBannersUpdated += (s, e) =>
+            if (!_bannersHandlerAdded)
             {
-                _ = LoadBanners();
-            };
+                _bannersHandlerAdded = true;
+                _patientCreds.OnBannersUpdated += (s, e) =>
+                {
+                    _ = LoadBanners();
+                };
+            }
 
             // Banners are loaded first, so the rest of the screen's data loads only after they
             // arrive.
