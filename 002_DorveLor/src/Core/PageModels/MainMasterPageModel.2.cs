@@ -313,7 +313,7 @@ namespace DorveLor.Core.PageModels
             // reloading the user.
             get => new Command(async () =>
             {
-                // Loading is set to true here but is never cleared in this command.
+                // Loading is set to true here and cleared once the menu has been rebuilt.
                 Loading = true;
 
                 Device.BeginInvokeOnMainThread(async () =>
@@ -330,6 +330,8 @@ namespace DorveLor.Core.PageModels
                     await LoadUser();
 
                     ((ShellMasterDetailContainer)_shell).SetListSource(NavigationItemTypes.ContinueConsultationsShellItem, true, null, false, false);
+
+                    Loading = false;
                 });
             });
         }
