@@ -34,6 +34,7 @@ namespace DorveLor.Core.PageModels
             // inside an async void handler, so the exception is not returned to the sender.
             var consultationId = (Guid)o;
             var consultation = await _repo.Database.Table<CYVOVAN.Core.Models.Mobile.Consultation>().Where(q => q.Id == consultationId).FirstOrDefaultAsync();
+            if (consultation == null) return;
 
             // Workflow status 12 is sent to the server first, and the local row changes only after
             // the server accepts it. The query string carries the ids, and the consultation row
@@ -70,18 +71,17 @@ namespace DorveLor.Core.PageModels
                 var actions = JsonConvert.DeserializeObject<List<VMMessageAction>>(p.Data["ext"].ToString());
                 if (actions.Any(o => o.Type == "Consultation" || o.Type == "PractitionersAvailable"))
                 {
-                    // The id comes from the first action in the list, even when the action that
-                    // matched the type check is a later one.
-                    Guid? consultationId = actions.First().AffectedId;
+                    // The id comes from the first action in the list that matched the type check.
+                    Guid? consultationId = actions.First(o => o.Type == "Consultation" || o.Type == "PractitionersAvailable").AffectedId;
                     var consulation = await _repo.Database.Table<CYVOVAN.Core.Models.Mobile.Consultation>().Where(o => o.Id == consultationId).FirstOrDefaultAsync();
                     if (consulation != null) MessagingCenter.Instance.Send<string, SelectedConsultationModel>("PatientSelectedMessage", "SelectedConsultation", new SelectedConsultationModel(consulation.PatientId, consulation.Id));
                 }
 
                 if (actions.Any(o => o.Type == "ConsultationThread"))
                 {
-                    // The first action's id is read as a thread id. The thread's consultation is
+                    // The first thread action's id is read as a thread id. The thread's consultation is
                     // then looked up, so the patient can be resolved from it.
-                    Guid? consultationThreaedId = actions.First().AffectedId;
+                    Guid? consultationThreaedId = actions.First(o => o.Type == "ConsultationThread").AffectedId;
                     var consulationThread = await _repo.Database.Table<CYVOVAN.Core.Models.Mobile.ConsultationThread>().Where(o => o.Id == consultationThreaedId).FirstOrDefaultAsync();
                     if (consulationThread != null)
                     {
@@ -108,6 +108,8 @@ namespace DorveLor.Core.PageModels
             // back to the main thread.
             Task.Factory.StartNew(async () =>
             {
+                try
+                {
                 // Guid.Empty means a new patient is being started. A null id also takes this
                 // branch and is stored as SelectedPatientId.
                 if(patientId != Guid.Empty)
@@ -147,6 +149,11 @@ namespace DorveLor.Core.PageModels
 
                 // The master pane is closed only in the non-patient app.
                 if (!_selectedUser.IsPatientApp) _shell.SetIsPresented(false);
+                }
+                finally
+                {
+                    Loading = false;
+                }
             });
         }
         /// <summary>
@@ -159,6 +166,8 @@ namespace DorveLor.Core.PageModels
             MessagingCenter.Send("MasterPageGroupingToggle", "Toggle", false);
             Task.Factory.StartNew(async () =>
             {
+                try
+                {
                 if (patientId != Guid.Empty)
                 {
                     ((ShellMasterDetailContainer)_shell).SetListSource(NavigationItemTypes.MasterDetailPage, true, null, false, true);
@@ -184,6 +193,11 @@ namespace DorveLor.Core.PageModels
                 await LoadUser(false);
                 Loading = false;
                 if (!_selectedUser.IsPatientApp) ((ShellMasterDetailContainer)_shell).SetIsPresented(false);
+                }
+                finally
+                {
+                    Loading = false;
+                }
             });
         }
         /// <summary>
