@@ -19,6 +19,7 @@ namespace DorveLor.Core.PageModels
 {
     public partial class MainMasterPageModel : FreshMvvm.FreshBasePageModel
     {
+        private CYVOVAN.Core.Models.Mobile.Consultation _heartbeatConsultation;
         /// <summary>
         /// Handles a "PatientSelectedMessage" carrying the chosen consultation, or a new-patient
         /// selection when ConsultationId is null or empty. It rebuilds the side menu on a
@@ -43,10 +44,11 @@ namespace DorveLor.Core.PageModels
             }
 
             // StartNew with an async lambda returns a Task of a Task that nobody awaits.
-            // Exceptions inside are not observed here, and Loading stays true if one is thrown
-            // before the end.
+            // Exceptions inside are caught and logged below, and Loading is cleared.
             Task.Factory.StartNew(async () =>
             {
+                try
+                {
                 // The id is captured in a local so the action commands built below keep acting on
                 // this consultation even after the selected user moves on.
                 var consultationId = dat.ConsultationId;
@@ -77,6 +79,7 @@ namespace DorveLor.Core.PageModels
                     // it.
                     if (dat.PrependWorkflow.HasValue)
                         consultation.WorkFlowId = (int)dat.PrependWorkflow.Value;
+                    _heartbeatConsultation = consultation;
 
                     IsPatientSelected = false;
                     ShowProjects = true;
@@ -430,19 +433,20 @@ namespace DorveLor.Core.PageModels
 
                             Device.StartTimer(TimeSpan.FromSeconds(30), () =>
                             {
-                                // The timer checks the captured consultation object, not a fresh
-                                // copy from the database. It stops once no consultation is
-                                // selected or that object leaves the waiting and video statuses.
+                                // The timer checks the most recently loaded consultation. It stops
+                                // once no consultation is selected or that consultation leaves the
+                                // waiting and video statuses.
                                 // On stop, it resets the flag and the offline counter so a later
                                 // selection can start a new timer.
-                                var isWaiting = _selectedUser.ConsultationId != null && _selectedUser.ConsultationId != Guid.Empty && (consultation.WorkFlowId == (int)WorkflowStatus.VideoCall || consultation.WorkFlowId == (int)WorkflowStatus.WaitingForPractitioner);
+                                var current = _heartbeatConsultation;
+                                var isWaiting = _selectedUser.ConsultationId != null && _selectedUser.ConsultationId != Guid.Empty && current != null && current.Id == _selectedUser.ConsultationId && (current.WorkFlowId == (int)WorkflowStatus.VideoCall || current.WorkFlowId == (int)WorkflowStatus.WaitingForPractitioner);
                                 if (isWaiting)
                                 {
                                     // The heartbeat task is fire-and-forget, so a slow call does
                                     // not block the timer callback.
                                     var task = Task.Run(async () =>
                                     {
-                                        await PerformHeartBeatCall(consultation.Id);
+                                        await PerformHeartBeatCall(current.Id);
                                     });
                                 }
                                 else
@@ -493,6 +497,12 @@ namespace DorveLor.Core.PageModels
                 // Runs on both branches, after the menu has been rebuilt.
                 await LoadUser(false);
                 Loading = false;
+                }
+                catch (Exception ex)
+                {
+                    Loading = false;
+                    System.Diagnostics.Debug.WriteLine(ex);
+                }
 
             });
         }
