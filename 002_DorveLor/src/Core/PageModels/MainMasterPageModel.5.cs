@@ -146,8 +146,9 @@ namespace DorveLor.Core.PageModels
                         foreach (var prog in progresses.OrderBy(o => o.WoundcareWound?.WoundNumber))
                         {
                             // If a progress points to a wound missing from the second query, wound
-                            // is null and the title below throws.
+                            // is null and that progress is skipped.
                             var wound = wounds.FirstOrDefault(o => o.Id == prog.WoundcareWoundId);
+                            if (wound == null) continue;
                             ((ShellMasterDetailContainer)_shell).AddPageWithMetaDataWithHeader<ProfileBuilderPageModel>($"{prog.Id}_{wound.WoundNumber}. {wound.WoundcareLocation?.Name}", wound.WoundcareType?.Name ?? "", "\uF7F7", "medication_blue.png", "3. Wounds", null,
                                 new Tuple<ProfileBuilderSetup, Guid?>(new ProfileBuilderSetup { PageTitle = $"{wound.WoundNumber}. {wound.WoundcareLocation?.Name}", Type = typeof(WoundcareWoundProgres) }, prog.Id),
                                 new[] { NavigationItemTypes.Progress });
