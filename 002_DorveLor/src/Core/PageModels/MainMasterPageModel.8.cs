@@ -122,11 +122,11 @@ namespace DorveLor.Core.PageModels
                 var consultationBatchTypeQAProcesses = await _repo.Database.Table<ConsultationBatchTypeQAProcess>().Where(ct => ct.ConsultationBatchTypeId == consultationBatch.ConsultationBatchTypeId && ct.QAProcessId == consultationBatch.QAProcessId).FirstOrDefaultAsync();
 
 
-                // A batch with no BatchWorkflowId matches no row here, and the Id access on the
-                // next line then throws.
+                // A batch with no BatchWorkflowId matches no row here, and then no
+                // prerequisites are loaded.
                 var consultationBatchTypeQAProcessBatchWorkflow = await _repo.Database.Table<ConsultationBatchTypeQAProcessBatchWorkflow>().Where(a => a.ConsultationBatchTypeQAProcessId == consultationBatchTypeQAProcesses.Id && a.BatchWorkflowId == consultationBatch.BatchWorkflowId).FirstOrDefaultAsync();
 
-                var preRequsities = await _repo.Database.Table<WorkflowPreRequisite>().Where(a => a.ConsultationBatchTypeQAProcessBatchWorkflowId == consultationBatchTypeQAProcessBatchWorkflow.Id).ToListAsync();
+                var preRequsities = consultationBatchTypeQAProcessBatchWorkflow == null ? new List<WorkflowPreRequisite>() : await _repo.Database.Table<WorkflowPreRequisite>().Where(a => a.ConsultationBatchTypeQAProcessBatchWorkflowId == consultationBatchTypeQAProcessBatchWorkflow.Id).ToListAsync();
 
                 var availableWorkflowIds = preRequsities.Select(d => d.WorkflowId).ToList();
 
