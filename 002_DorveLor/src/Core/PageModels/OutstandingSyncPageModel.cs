@@ -160,14 +160,25 @@ namespace DorveLor.Core.PageModels
         public ICommand RetryCommand => new Command(async () =>
         {
             Loading = true;
-            // Passes the current unprocessed initial-sync actions to the sync provider, then
-            // re-counts below so the display reflects what is still unprocessed afterwards.
-            await _sync.SyncData(await _repo.Database.Table<SyncAction>().Where(o => o.GroupingId == Bootstrap.Constants.Constants.CustomSyncActions.InitialSync && !o.Processed).ToListAsync());
-            var count = await _repo.Database.Table<SyncAction>().Where(o => o.GroupingId == Bootstrap.Constants.Constants.CustomSyncActions.InitialSync && !o.Processed).CountAsync();
+            int count;
+            try
+            {
+                // Passes the current unprocessed initial-sync actions to the sync provider, then
+                // re-counts below so the display reflects what is still unprocessed afterwards.
+                await _sync.SyncData(await _repo.Database.Table<SyncAction>().Where(o => o.GroupingId == Bootstrap.Constants.Constants.CustomSyncActions.InitialSync && !o.Processed).ToListAsync());
+                count = await _repo.Database.Table<SyncAction>().Where(o => o.GroupingId == Bootstrap.Constants.Constants.CustomSyncActions.InitialSync && !o.Processed).CountAsync();
 
-            OutstandingCount = $"{count} outstanding item(s)";
-            // If SyncData throws, this line is not reached and Loading stays true.
-            Loading = false;
+                OutstandingCount = $"{count} outstanding item(s)";
+            }
+            catch (Exception)
+            {
+                return;
+            }
+            finally
+            {
+                // Cleared whether or not SyncData throws, so the user can retry.
+                Loading = false;
+            }
 
             // Only when nothing is left outstanding is the reload popup triggered; this cast
             // requires the shell to be a ShellMasterDetailContainer whose menu page is bound to a
