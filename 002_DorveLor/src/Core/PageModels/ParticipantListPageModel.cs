@@ -519,9 +519,8 @@ namespace DorveLor.Core.PageModels
                             PatientFilter.AnySearchField = SearchText;
                             var patientResults = new List<VMPatient>();
 
-                            // StartNew with an async lambda returns a Task<Task>. WhenAll
-                            // therefore waits only until the first await inside, not until the
-                            // results are added.
+                            // StartNew with an async lambda returns a Task<Task>. It is
+                            // unwrapped, so WhenAll waits for the inner search to finish.
                             var onlineSearchTask = Task.Factory.StartNew(async () =>
                             {
                                 // An empty search never goes online. Lazy loading is switched off
@@ -563,10 +562,11 @@ namespace DorveLor.Core.PageModels
                             });
 
 
-                            await Task.WhenAll(onlineSearchTask);
+                            await Task.WhenAll(onlineSearchTask.Unwrap());
                         }
                         catch (Exception ex)
                         {
+                            Device.BeginInvokeOnMainThread(() => SearchingOnline = false);
                             UserDialogs.Instance.Toast("Failed to search");
                         }
                         finally
@@ -965,6 +965,7 @@ namespace DorveLor.Core.PageModels
                     else
                         qpa = new QuestionnaireItemPropertyItemAnswer()
                         {
+                            Id = idgme.Id,
                             StringValue = photo.Id.ToString(),
                             QuestionnaireGroupAnswerId = currentQuestionnaireGroupAnswerId,
                             QuestionnaireItemPropertyItemId = currentSignatureId,
