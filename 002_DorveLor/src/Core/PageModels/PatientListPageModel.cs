@@ -969,7 +969,7 @@ namespace DorveLor.Core.PageModels
 
                 _selectedDefaultPracticeId = value;
 
-                SearchCommand.Execute(null);
+                Device.BeginInvokeOnMainThread(() => SearchCommand.Execute(null));
 
                 RaisePropertyChanged();
             }
