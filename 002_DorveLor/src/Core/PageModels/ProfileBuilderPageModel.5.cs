@@ -293,7 +293,7 @@ namespace DorveLor.Core.PageModels {
                        string.IsNullOrWhiteSpace(nextOfKin.Suburb) || string.IsNullOrWhiteSpace(nextOfKin.StreetAddress) ||
                        string.IsNullOrWhiteSpace(nextOfKin.StreetNo) || string.IsNullOrWhiteSpace(nextOfKin.Town)) {
                         allSectionsValid = false;
-                        if(allSectionsValid) {
+                        if(!allSectionsValid) {
                             _repo.TelerikInAppAlert("Alert", "Please complete all required fields (*) in all sections, before saving.");
                         }
                         _repo.Database.Rollback();
@@ -347,7 +347,7 @@ namespace DorveLor.Core.PageModels {
                     if(string.IsNullOrWhiteSpace(nextOfKin.FirstName) || string.IsNullOrWhiteSpace(nextOfKin.LastName) ||
                        string.IsNullOrWhiteSpace(nextOfKin.CellNo) || string.IsNullOrWhiteSpace(nextOfKin.Relationship)) {
                         allSectionsValid = false;
-                        if(allSectionsValid) {
+                        if(!allSectionsValid) {
                             _repo.TelerikInAppAlert("Alert", "Please complete all required fields (*) in all sections, before saving.");
                         }
                         _repo.Database.Rollback();
@@ -426,7 +426,7 @@ namespace DorveLor.Core.PageModels {
 
                 try {
                     var p_old = await _repo.Database.Table<Patient>().Where(c => c.Id == p.Id).FirstOrDefaultAsync();
-                    if(!p_old.MyPatientMedicalAids.Contains(patientMedicalAid)) {
+                    if(p_old == null || !p_old.MyPatientMedicalAids.Contains(patientMedicalAid)) {
                         await _repo.Database.InsertOrReplaceWithChildrenAsync(patientMedicalAid.TryCast<Repository.Models.DbModels.PatientMedicalAid>());
                         p.MyPatientMedicalAids.Add(patientMedicalAid);
                         await _repo.Database.UpdateWithChildrenAsync<Patient>(p);
