@@ -100,12 +100,12 @@ namespace DorveLor.Core.PageModels
                     {
                     }
 
-                    // This runs on the main thread without being awaited, so it may finish after
-                    // the patient has been written below. The intent is to drop duplicate group
-                    // answers that share patient, consultation, set and group.
+                    // This runs on the main thread and is awaited, so it finishes before the
+                    // patient is written below. It drops duplicate group answers that share
+                    // patient, consultation, set and group.
                     if (p.QuestionnaireGroupAnswers != null)
                     {
-                        Device.BeginInvokeOnMainThread(() =>
+                        await Device.InvokeOnMainThreadAsync(() =>
                         {
                             var groupAnswers = p.QuestionnaireGroupAnswers.ToList();
 
@@ -117,16 +117,14 @@ namespace DorveLor.Core.PageModels
                                     o.PartyId == ga.PartyId && o.ConsultationId == ga.ConsultationId &&
                                     o.SetId == ga.SetId && o.QuestionnaireGroupId == ga.QuestionnaireGroupId))
                                 {
+                                    // Later copies of a key already kept are removed from the
+                                    // live collection while the loop walks a snapshot.
+                                    p.QuestionnaireGroupAnswers.Remove(ga);
                                     continue;
                                 }
                                 else
                                 {
                                     localGroupAnswers.Add(ga);
-
-                                    // The first copy of each key is removed from the live
-                                    // collection while the loop walks a snapshot. Later duplicates
-                                    // of that key hit continue and stay in the collection.
-                                    p.QuestionnaireGroupAnswers.Remove(ga);
                                 }
 
                              }   
