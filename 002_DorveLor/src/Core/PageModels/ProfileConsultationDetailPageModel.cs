@@ -514,16 +514,16 @@ namespace DorveLor.Core.PageModels
         }
 
         /// <summary>
-        /// Only workflow ids 8 and 9 load the outcome. Any other id leaves the page unfilled, and a
-        /// missing consultation throws here because of the null.
+        /// Only workflow ids 8 and 9 load the outcome. Any other id, or a missing consultation,
+        /// leaves the page unfilled.
         /// </summary>
         protected override async void ViewIsAppearing(object sender, EventArgs e)
         {
             base.ViewIsAppearing(sender, e);
 
             var consultation = await _repo.Database.Table<Consultation>().Where(c => c.Id == _selectedUser.ConsultationId).FirstOrDefaultAsync();
-            if (consultation.WorkFlowId == 8 ||
-                consultation.WorkFlowId == 9)
+            if (consultation != null && (consultation.WorkFlowId == 8 ||
+                consultation.WorkFlowId == 9))
             {
                 WorkFlowId = consultation.WorkFlowId;
 
@@ -533,15 +533,17 @@ namespace DorveLor.Core.PageModels
 
                 if (!await CheckFullyDownloaded(consultation.Id))
                 {
-                    // Each appearance that finds pending sync adds another subscription, and
-                    // nothing here unsubscribes. Sync messages whose GroupingId belongs to other
+                    // Any earlier subscription is removed first, and the subscription ends once
+                    // the page loads or disappears. Sync messages whose GroupingId belongs to other
                     // consultations are ignored.
-                    MessagingCenter.Subscribe<string, Guid>(MessagingCenterMessages.SyncDataServiceMessage, "GroupingId", async (b, args) =>
+                    MessagingCenter.Unsubscribe<string, Guid>(this, "GroupingId");
+                    MessagingCenter.Subscribe<string, Guid>(this, "GroupingId", async (b, args) =>
                     {
                         if (args == consultation.Id)
                         {
                             if (await CheckFullyDownloaded(consultation.Id))
                             {
+                                MessagingCenter.Unsubscribe<string, Guid>(this, "GroupingId");
                                 IsFetchingData = false;
                             }
                         }
@@ -555,6 +557,7 @@ namespace DorveLor.Core.PageModels
         protected override void ViewIsDisappearing(object sender, EventArgs e)
         {
             base.ViewIsDisappearing(sender, e);
+            MessagingCenter.Unsubscribe<string, Guid>(this, "GroupingId");
         }
 
         private bool _IsFetchingData;
