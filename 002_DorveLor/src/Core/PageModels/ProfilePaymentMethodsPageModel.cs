@@ -308,7 +308,7 @@ namespace DorveLor.Core.PageModels
 
                     // A reload happens only when the registration succeeded. Otherwise the payment
                     // description is shown first, then the registration's own description.
-                    if(results.Data.Item1.RegistrationSuccess.GetValueOrDefault())
+                    if(results.Data.Item1?.RegistrationSuccess.GetValueOrDefault() == true)
                     {
                         await LoadData();
                     }
