@@ -94,13 +94,12 @@ namespace DorveLor.Core.PageModels
                     foreach (Guid c in controls
                         .ControlIds) //loop through controls from custom requires value, check if any is checked
                     {
-                        // The key is checked in ControlVisibility but read from ControlValues, so
-                        // a visible control with no stored value throws here; the catch below then
-                        // silently drops the remaining checkbox groups.
-                        if (ControlVisibility.ContainsKey(c.ToString()))
+                        // The key is checked in both ControlVisibility and ControlValues, so a
+                        // visible control with no stored value or a null value counts as unchecked.
+                        if (ControlVisibility.ContainsKey(c.ToString()) && ControlValues.ContainsKey(c.ToString()))
                         {
                             var value = ControlValues[c.ToString()];
-                            if (value.Equals(true))
+                            if (true.Equals(value))
                             {
                                 isValid = true;
                                 break;
@@ -113,12 +112,12 @@ namespace DorveLor.Core.PageModels
                     if (isValid)
                     {
                         //the below code is like this in case IsCheckboxGroup label is not visible
-                        if (ControlVisibility.ContainsKey(controls.LabeControlId?.ToString()))
+                        if (controls.LabeControlId != null && ControlVisibility.ContainsKey(controls.LabeControlId?.ToString()))
                             ControlVisibility[controls.LabeControlId?.ToString()] = false;
                     }
                     else
                     {
-                        if (ControlVisibility.ContainsKey(controls.LabeControlId?.ToString()))
+                        if (controls.LabeControlId != null && ControlVisibility.ContainsKey(controls.LabeControlId?.ToString()))
                             ControlVisibility[controls.LabeControlId?.ToString()] = true;
                         var lblControl = TorretecControls.Where(c =>
                                 c.ParentControlId == controls.LabeControlId && c.FormBuilderControlTypeId == 8)
@@ -215,10 +214,13 @@ namespace DorveLor.Core.PageModels
                         MasterLoading = true;
                         if (string.IsNullOrEmpty(LoadingText))
                             LoadingText = "Saving...";
-                        // A form with no answers returns here with MasterLoading still true and
+                        // A form with no answers clears MasterLoading and returns here with
                         // nothing saved.
                         if (((QuestionnaireGroupAnswer) CurrentItem).QuestionnaireItemPropertyItemAnswers.Count <= 0)
+                        {
+                            MasterLoading = false;
                             return;
+                        }
                         // Answers are mapped before validation and ReverseInit, so both work on
                         // the current control values.
                         await MapValues(false);
