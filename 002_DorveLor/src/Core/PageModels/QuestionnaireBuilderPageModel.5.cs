@@ -131,7 +131,7 @@ namespace DorveLor.Core.PageModels
                                 var newValues = (ObservableCollection<MultiInstanceModel>)ControlValues[suffix];
                                 // When there is no usable starting collection, the current one is
                                 // used, so the comparison finds no change.
-                                var oldValues = InitialControlValues.ContainsKey(key) && InitialControlValues[suffix] != null && InitialControlValues[suffix].GetType() == typeof(ObservableCollection<MultiInstanceModel>) ? (ObservableCollection<MultiInstanceModel>)InitialControlValues[suffix] : newValues;
+                                var oldValues = InitialControlValues.ContainsKey(suffix) && InitialControlValues[suffix] != null && InitialControlValues[suffix].GetType() == typeof(ObservableCollection<MultiInstanceModel>) ? (ObservableCollection<MultiInstanceModel>)InitialControlValues[suffix] : newValues;
                                 if (newValues.Count != oldValues.Count)
                                     dataDirty = true;
 
