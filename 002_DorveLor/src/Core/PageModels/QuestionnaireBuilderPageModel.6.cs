@@ -211,6 +211,7 @@ namespace DorveLor.Core.PageModels
 
                 // Inner controls are included so that date pickers nested in container controls
                 // get their limits too.
+                if (FormBuilder.Controls != null)
                 foreach (var control in FormBuilder.Controls.Union(FormBuilder.Controls.Where(o => o.InnerControls != null).SelectMany(o => o.InnerControls)))
                 {
                     if (control.MinValue != null && control.MinValue.ToString() == "ConsultationDate")
