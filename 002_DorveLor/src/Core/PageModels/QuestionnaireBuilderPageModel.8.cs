@@ -110,7 +110,7 @@ namespace DorveLor.Core.PageModels
                                 }
 
 
-                                var conditionalAnswers = allAnswers.Where(d => d.QuestionnaireItemPropertyItemId == questionnaireItemPropertyItem.Id).ToList();
+                                var conditionalAnswers = allAnswers.Where(d => linkedAnswersModel.RelatedQuestionnaireItemPropertyItems.Any(s => s.Id == d.QuestionnaireItemPropertyItemId)).ToList();
 
                                 // should only be 1 if filters are correctly used in creating questions
                                 var riskFactor = -1.00;
@@ -210,6 +210,7 @@ namespace DorveLor.Core.PageModels
                 catch (Exception ex)
                 {
                     System.Diagnostics.Debugger.Break();
+                    throw;
                 }
             }
             catch (Exception ex)
