@@ -315,6 +315,7 @@ namespace DorveLor.Core.PageModels
 
         Task<Location> _currentLocationTask;
         public bool delayedLoadDetails = false;
+        bool _bannersSubscribed = false;
 
         string _PageTitle;
         bool _isLoading;
@@ -398,9 +399,12 @@ namespace DorveLor.Core.PageModels
                 else MasterLoading = i;
             });
 
-            // A new handler is added on each PreLoad that gets past the guard and is never removed
-            // here, so repeated appearances add more SetBanners calls per banner update.
-            _patientCreds.OnBannersUpdated += (e, o) => SetBanners();
+            // The banner handler is added once, on the first PreLoad that gets past the guard.
+            if (!_bannersSubscribed)
+            {
+                _bannersSubscribed = true;
+                _patientCreds.OnBannersUpdated += (e, o) => SetBanners();
+            }
 
             // Both flags are raised before the background load starts, so the loading state is
             // showing before LoadDetails runs.
