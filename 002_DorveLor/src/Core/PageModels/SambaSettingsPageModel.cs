@@ -393,8 +393,7 @@ namespace DorveLor.Core.PageModels
                             // The count and test commands call the same port, so all three
                             // requests must change together.
                             var response = await httpClient.PostAsync($"http://{excel.IPAddress}:43561/Modality", content);
-                            // A non-success status raises no alert, and Loading stays true on that
-                            // path.
+                            // A non-success status clears Loading and raises no alert.
                             if (response.IsSuccessStatusCode)
                             {
                                 Loading = false;
@@ -402,6 +401,8 @@ namespace DorveLor.Core.PageModels
 
 
                             }
+                            else
+                                Loading = false;
 
                         }
                         else
