@@ -330,6 +330,7 @@ public class ScheduledBookingsListPageModel : FreshBasePageModel
                 // Selecting the same booking again does nothing. Setting null only raises the
                 // change and starts no work.
                 if (Equals(_selectedPatient, value)) return;
+                _selectedPatient = value;
 
                 if (value != null)
                 {
