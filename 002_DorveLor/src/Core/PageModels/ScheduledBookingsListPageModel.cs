@@ -218,12 +218,19 @@ public class ScheduledBookingsListPageModel : FreshBasePageModel
                 };
                 // The sync action is stored before it is run, so it is persisted like any other
                 // queued action.
-                await _repo.Insert(sync);
+                try
+                {
+                    await _repo.Insert(sync);
 
-                await _sync.SyncData(new List<SyncAction>() { sync });
+                    await _sync.SyncData(new List<SyncAction>() { sync });
+                }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Debug.WriteLine(ex);
+                }
 
                 // The list is rebuilt and both busy flags are cleared only after SyncData has
-                // finished.
+                // finished or failed.
                 Device.BeginInvokeOnMainThread(async () =>
                 {
                     Patients = new ObservableCollection<ScheduledBooking>(await GetPatients());

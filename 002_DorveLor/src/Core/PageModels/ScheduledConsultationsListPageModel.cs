@@ -178,10 +178,12 @@ namespace DorveLor.Core.PageModels
 
 
             // Runs the sync off the calling thread. The async lambda is not awaited, so
-            // RefreshData returns at once and Refreshing stays true until the sync finishes. If
-            // Insert or SyncData throws, Refreshing is never reset.
+            // RefreshData returns at once and Refreshing stays true until the sync finishes or
+            // fails, then it is reset on the main thread.
             Task.Factory.StartNew(async () =>
             {
+                try
+                {
 
                 var sync = new SyncAction
                 {
@@ -197,8 +199,15 @@ namespace DorveLor.Core.PageModels
                 await _repo.Insert(sync);
 
                 await _sync.SyncData(new List<SyncAction>() { sync });
-
-                Refreshing = false;
+                }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Debug.WriteLine(ex);
+                }
+                finally
+                {
+                    Device.BeginInvokeOnMainThread(() => Refreshing = false);
+                }
             });
         }
 
@@ -498,9 +507,9 @@ namespace DorveLor.Core.PageModels
             var patients = await GetPatients();
 
             // Null or empty text matches everyone. Matching ignores case and looks for the text
-            // anywhere in the ID number or display name. A patient with a null IdentificationNo or
-            // DisplayName would throw here.
-            var patientIds = new List<Guid>(patients.Where(p => val == null || val == "" || p.Person.IdentificationNo.ToLower().Contains(val) || p.Person.DisplayName.ToLower().Contains(val)).ToList().Select(p => p.Person.Id).ToList());
+            // anywhere in the ID number or display name. A null IdentificationNo or DisplayName
+            // does not match.
+            var patientIds = new List<Guid>(patients.Where(p => val == null || val == "" || (p.Person.IdentificationNo?.ToLower().Contains(val) ?? false) || (p.Person.DisplayName?.ToLower().Contains(val) ?? false)).ToList().Select(p => p.Person.Id).ToList());
 
             return patientIds;
         }
