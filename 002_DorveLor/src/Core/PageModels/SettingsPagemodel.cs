@@ -248,9 +248,16 @@ namespace DorveLor.Core.PageModels
                             MobileDbType = "InitialSync",
                             Type = "InitialSync"
                         };
-                        await _repo.Insert(sync);
-                        await _sync.DoSyncAction(sync);
-                        UserDialogs.Instance.Toast("Resync Requested...");
+                        try
+                        {
+                            await _repo.Insert(sync);
+                            await _sync.DoSyncAction(sync);
+                            UserDialogs.Instance.Toast("Resync Requested...");
+                        }
+                        catch (Exception ex)
+                        {
+                            UserDialogs.Instance.Alert(ex.Message, "Resync Failed");
+                        }
                     }
                     else
                     {
@@ -479,7 +486,8 @@ namespace DorveLor.Core.PageModels
                     if (!result.Ok)
                         return;
 
-                    var number = int.Parse(result.Value);
+                    if (!int.TryParse(result.Value, out var number))
+                        return;
 
                     System.Diagnostics.Stopwatch sw = new System.Diagnostics.Stopwatch();
                     sw.Start();
