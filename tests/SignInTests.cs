@@ -40,17 +40,15 @@ namespace DorveLor.Tests
 
         public Task DisposeAsync() => _db.CloseAsync();
 
-        // LoginAsync's steps: the password grant, then credentials are stored when none exist.
+        // LoginAsync's steps: the password grant, then any stored login is replaced by the new one.
         async Task<bool> Login(string username, string password)
         {
             var token = await TokenClientService.RequestResourceOwnerPasswordTokenAsync(username, password);
             if (token == null || token.IsError)
                 return false;
-            if (!await _cred.DoCredentialsExist())
-            {
+            if (await _cred.DoCredentialsExist())
                 await _cred.DeleteCredentials();
-                await _cred.SaveCredentials(username, password, token.AccessToken, token.RefreshToken);
-            }
+            await _cred.SaveCredentials(username, password, token.AccessToken, token.RefreshToken);
             return true;
         }
 

@@ -852,9 +852,12 @@ namespace DorveLor.Core.PageModels
                 return false;
             }
 
-            // Registration always ends with a login and always returns false. Callers cannot tell
-            // success from failure by the return value.
-            await Login(true);
+            // Registration ends with a login unless AutoSignIn is off, and always returns false.
+            // Callers cannot tell success from failure by the return value.
+            if (AutoSignIn)
+                await Login(true);
+            else
+                CarouselPosition = 0;
             GettingThingsReady = false;
             return false;
         }
@@ -962,17 +965,16 @@ namespace DorveLor.Core.PageModels
             // be the same registration.
             ICredentialService CredentialsService = FreshIOC.Container.Resolve<ICredentialService>();
 
-            // Credentials are saved only when none exist yet. An existing stored login keeps its
-            // old tokens and password.
+            // Any existing stored login is deleted, then the new tokens and password are saved.
             bool doCredentialsExist = await CredentialsService.DoCredentialsExist();
-            if (!doCredentialsExist)
+            if (doCredentialsExist)
             {
                 await CredentialsService.DeleteCredentials();
-                
-                await CredentialsService.SaveCredentials(Username: Username, Password: Password,
-                    AccessToken: _tokenResponse.AccessToken,
-                    RefreshToken: _tokenResponse.RefreshToken);
             }
+
+            await CredentialsService.SaveCredentials(Username: Username, Password: Password,
+                AccessToken: _tokenResponse.AccessToken,
+                RefreshToken: _tokenResponse.RefreshToken);
 
             var result = new LoginResult(true, true);
             return result;
@@ -1063,6 +1065,10 @@ namespace DorveLor.Core.PageModels
                         ConfirmPassword.Errors = new List<string>();
                         ConfirmPassword.IsValid = true;
                     }
+                }
+                else
+                {
+                    ConfirmPassword.Value = Password.Value;
                 }
 
                 // When validateVoucher is false, the voucher result is ignored entirely.
