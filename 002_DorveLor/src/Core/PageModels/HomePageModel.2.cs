@@ -227,7 +227,8 @@ namespace DorveLor.Core.PageModels
         {
             Task.Factory.StartNew(async() =>
             {
-                Banners = new ObservableCollection<Banner>(await _patientCreds.GetBanners(_repo));
+                var banners = new ObservableCollection<Banner>(await _patientCreds.GetBanners(_repo));
+                Device.BeginInvokeOnMainThread(() => Banners = banners);
             });
         }
 

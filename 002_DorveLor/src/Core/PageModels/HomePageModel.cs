@@ -453,14 +453,16 @@ namespace DorveLor.Core.PageModels
             // Banners load first and InitLoad runs after, inside the same background task.
             Task.Factory.StartNew(async () =>
             {
-                Banners = new ObservableCollection<Banner>(await _patientCreds.GetBanners(_repo));
+                var banners = new ObservableCollection<Banner>(await _patientCreds.GetBanners(_repo));
+                Device.BeginInvokeOnMainThread(() => Banners = banners);
                 // This subscription is made on each Init call and is never removed here; every
                 // banner update reloads the full banner list.
                 _patientCreds.OnBannersUpdated += (e, o) =>
                 {
                     Task.Factory.StartNew(async () =>
                     {
-                        Banners = new ObservableCollection<Banner>(await _patientCreds.GetBanners(_repo));
+                        var updatedBanners = new ObservableCollection<Banner>(await _patientCreds.GetBanners(_repo));
+                        Device.BeginInvokeOnMainThread(() => Banners = updatedBanners);
                     });
                 };
                 await InitLoad();

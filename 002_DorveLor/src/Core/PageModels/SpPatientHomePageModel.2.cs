@@ -264,7 +264,7 @@ namespace DorveLor.Core.PageModels
             {
                 // The whole collection is replaced rather than edited in place, so the setter
                 // raises a single change for the binding.
-                Task.Factory.StartNew(async () => { Banners = new ObservableCollection<Banner>((await _patientCreds.GetBanners(_repo))); });
+                Task.Factory.StartNew(async () => { var banners = new ObservableCollection<Banner>((await _patientCreds.GetBanners(_repo))); Device.BeginInvokeOnMainThread(() => Banners = banners); });
             };
             // Loading runs in the background so Init returns without waiting. A failure inside
             // InitLoad is not observed here.
