@@ -173,7 +173,7 @@ namespace DorveLor.Core.PageModels
                     // This is the answer linked to the property named
                     // "formIdentifierStringFormat". It is used both as the fallback identifier and
                     // for settings with an empty value.
-                    QuestionnaireItemPropertyItemAnswer formIdentifierStringFormatAnswer = answers.FirstOrDefault(o => o.QuestionnaireItemPropertyItemId == identifierProperties.FirstOrDefault(o => o.Name == "formIdentifierStringFormat").Id);
+                    QuestionnaireItemPropertyItemAnswer formIdentifierStringFormatAnswer = answers.FirstOrDefault(o => o.QuestionnaireItemPropertyItemId == identifierProperties.FirstOrDefault(o => o.Name == "formIdentifierStringFormat")?.Id);
 
                     string identifier = null;
                     var formIdentifierStringFormat = identifierProperties.FirstOrDefault(o => o.Name == "formIdentifierStringFormat")?.Value;
@@ -292,6 +292,8 @@ namespace DorveLor.Core.PageModels
                             await _repo.Database.InsertOrReplaceAndChildrenAsync(consultation);
                         }
                     }
+
+                    if (consultation == null) return;
 
                     await GotoSeperateQuestionnaire(o, consultation, _patientCreds.SelectedPatientId, consultation.Id,false);
                 })
