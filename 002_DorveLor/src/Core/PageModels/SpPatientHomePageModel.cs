@@ -407,7 +407,7 @@ namespace DorveLor.Core.PageModels
 
                     }
                     //Get latest local consultation dates
-                    if (latestDateModifiedServer.Data.Consultations != null)
+                    if (latestDateModifiedServer.Data?.Consultations != null)
                     {
                         foreach (var onlineCons in latestDateModifiedServer.Data.Consultations)
                         {
