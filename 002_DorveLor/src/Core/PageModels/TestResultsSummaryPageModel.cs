@@ -63,8 +63,13 @@ namespace DorveLor.Core.PageModels
             Guid testResultFormId = new Guid("606b68ee-f567-4144-b603-fd4d21b6031e");
             Guid testResultFormDayControlId = new Guid("36ba0a0e-ceab-436a-9f52-4b9fbc7f2214");
             // The first consultation for the selected patient is used; if none exists,
-            // consultation is null and the next query throws.
+            // an empty result list is shown.
             Consultation consultation = (await _repo.Database.Table<Consultation>().Where(q => q.PatientId == _selectedUser.SelectedPersonId).FirstOrDefaultAsync());
+            if (consultation == null)
+            {
+                ItemsSource = new ObservableCollection<TestResultSummary>();
+                return;
+            }
 
             var answers = (await _repo.Database.Table<QuestionnaireGroupAnswer>().Where(q => q.ConsultationId == consultation.Id && q.QuestionnaireGroupId == testResultFormId).ToListAsync()).Select(o => o.Id).ToList();
 
@@ -84,13 +89,16 @@ namespace DorveLor.Core.PageModels
 
                 // Loads each referenced lookup group once, with children, instead of per item.
                 var loadedLookups = await _repo.Database.GetAllWithChildrenAsync<QuestionnaireLookupGroup>(o => toLoad.Contains(o.QuestionnaireLookupGroupId), true);
+                foreach (var load in loadedLookups)
+                    load.QuestionnaireLookupValues = await _repo.Database.GetAllWithChildrenAsync<QuestionnaireLookupValue>(o => o.QuestionnaireLookupGroupId == load.Id, true);
 
                 // Attach
                 foreach (var questionnaireItem in questionnaireItems)
                 {
-                    foreach (var lookup in questionnaireItem.QuestionnaireItemPropertyItems.Where(o => o.QuestionnaireLookupGroupId.HasValue))
+                    foreach (var lookup in questionnaireItem.QuestionnaireItemPropertyItems.Where(o => o.QuestionnaireLookupGroupId.HasValue && o.QuestionnaireLookupGroup == null))
                     {
-                        lookup.QuestionnaireLookupGroup = loadedLookups.FirstOrDefault(o => o.Id == lookup.QuestionnaireLookupGroupId);
+                        // Groups are stored under a local Id, with the server id in QuestionnaireLookupGroupId.
+                        lookup.QuestionnaireLookupGroup = loadedLookups.FirstOrDefault(o => o.QuestionnaireLookupGroupId == lookup.QuestionnaireLookupGroupId);
                     }
                 }
 
