@@ -210,7 +210,7 @@ namespace DorveLor.Core.Providers
 
                 var ifValue = banner.FirstOrDefault(o => o.Name == "alertBannerIfValue");
                 var trueType = banner.FirstOrDefault(o => o.Name == "alertBannerTrueType");
-                var falseType = banner.FirstOrDefault(o => o.Name == "alertBannerTrueType");
+                var falseType = banner.FirstOrDefault(o => o.Name == "alertBannerFalseType");
                 var trueText = banner.FirstOrDefault(o => o.Name == "alertBannerTrueText");
                 var falseText = banner.FirstOrDefault(o => o.Name == "alertBannerFalseText");
                 var onlyLatestConsultation = banner.FirstOrDefault(o => o.Name == "alertBannerOnlyLatestConsultation");
