@@ -179,7 +179,7 @@ namespace DorveLor.Core.Views.Popup
             calendar.SelectedDate = MinDate ?? DateTime.Now;
             // Loading runs off the constructor path so Init returns at once; the Loading flag
             // drives the activity indicator while the request is pending.
-            Task.Factory.StartNew(async () =>
+            Device.BeginInvokeOnMainThread(async () =>
             {
                 await LoadBookings(calendar.SelectedDate.Value);
             });
@@ -326,7 +326,7 @@ namespace DorveLor.Core.Views.Popup
             // Slots are reloaded only when the displayed month changes, starting from the first
             // day of the new month; moving within a month keeps the current list.
             if (e.NewValue is DateTime newDate && e.PreviousValue is DateTime oldDate && newDate.Month != oldDate.Month)
-                Task.Factory.StartNew(async () =>
+                Device.BeginInvokeOnMainThread(async () =>
                 {
                     await LoadBookings(new DateTime(newDate.Year, newDate.Month, 1));
                 });
