@@ -13,6 +13,8 @@ namespace Torretec.Common.FormBuilder.Pages
         /// </summary>
         public event EventHandler<string> OnScanCompleted;
 
+        private bool _scanHandled;
+
         public ScanBarCodePopup()
         {
             InitializeComponent();
@@ -48,6 +50,10 @@ namespace Torretec.Common.FormBuilder.Pages
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
+                if (_scanHandled)
+                    return;
+                _scanHandled = true;
+
                 // Runs on the main thread because listeners and the view are touched here.
                 // Listeners get the text before scanning stops.
                 this.OnScanCompleted?.Invoke(this, result.Text);
@@ -72,6 +78,7 @@ namespace Torretec.Common.FormBuilder.Pages
             Device.BeginInvokeOnMainThread(async () =>
             {
                 // Scanning starts only once this queued action runs, after OnAppearing returns.
+                _scanHandled = false;
                 scanView.IsScanning=true;
                 scanView.IsAnalyzing=true;
             });

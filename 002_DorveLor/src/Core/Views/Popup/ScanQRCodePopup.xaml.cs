@@ -25,6 +25,8 @@ namespace DorveLor.Core.Views.Popup
         /// </summary>
         public event EventHandler<QRCodeResult> OnScanCompleted;
 
+        private bool _scanHandled;
+
         public ScanQRCodePopup()
         {
             InitializeComponent();
@@ -77,6 +79,10 @@ namespace DorveLor.Core.Views.Popup
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
+                if (_scanHandled)
+                    return;
+                _scanHandled = true;
+
                 var qrResult = new QRCodeResult()
                 {
                     Content = result.Text
@@ -113,6 +119,7 @@ namespace DorveLor.Core.Views.Popup
             base.OnAppearing();
             Device.BeginInvokeOnMainThread(async () =>
             {
+                _scanHandled = false;
                 scanView.IsScanning = true;
                 scanView.IsAnalyzing = true;
             });
