@@ -210,7 +210,7 @@ namespace Torretec.Common.Formbuiler.Controls
             {
                 // Returns null when the form holds no value for this control. Otherwise it picks
                 // the first lookup whose Id equals the stored value's string form.
-                if (MainContext.ControlValues.ContainsKey(this.TorretecControl.ControlId.ToString()) == false || MainContext.ControlValues[this.TorretecControl.ControlId.ToString()] == null) return null;
+                if (MainContext.ControlValues.ContainsKey(this.TorretecControl.BindingControlId) == false || MainContext.ControlValues[this.TorretecControl.BindingControlId] == null) return null;
                 return TorretecControl.ControlLookups.FirstOrDefault(o => o.Id == MainContext.ControlValues[this.TorretecControl.BindingControlId]?.ToString());
             }
             set

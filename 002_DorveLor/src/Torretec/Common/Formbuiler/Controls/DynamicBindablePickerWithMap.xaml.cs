@@ -46,7 +46,7 @@ namespace Torretec.Common.Formbuiler.Controls
                             // later selection has already changed it; the text shown is whichever
                             // call finishes last.
                             var initial = await control.TorretecControl.LookupSetup?.GetInitialValue(null, n.ToString());
-                            control.SelectedDisplay = initial?.DisplayText;
+                            Device.BeginInvokeOnMainThread(() => control.SelectedDisplay = initial?.DisplayText);
                         });
                     else
                         control.SelectedDisplay = "";
@@ -164,9 +164,8 @@ namespace Torretec.Common.Formbuiler.Controls
         {
             get
             {
-                // The null check reads ControlValues by ControlId, but the match below reads it by
-                // BindingControlId.
-                if (MainContext.ControlValues[TorretecControl.ControlId.ToString()] == null)
+                // Both the null check and the match below read ControlValues by BindingControlId.
+                if (MainContext.ControlValues[TorretecControl.BindingControlId] == null)
                     return null;
                 return TorretecControl.ControlLookups.FirstOrDefault(o =>
                     o.Id == MainContext.ControlValues[TorretecControl.BindingControlId]?.ToString());
