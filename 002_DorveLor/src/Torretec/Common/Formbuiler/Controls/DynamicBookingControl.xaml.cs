@@ -108,7 +108,7 @@ namespace Torretec.Common.Formbuiler.Controls
                 var itemAnsw = await _repo.Database.Table<QuestionnaireItemPropertyItemAnswer>().Where(o => o.QuestionnaireItemPropertyItemId == TorretecControl.ControlId && answeIds.Contains(o.QuestionnaireGroupAnswerId)).FirstOrDefaultAsync();
 
                 //Create Booking
-                if (SelectedBooking != null && itemAnsw?.GuidValue == null)
+                if (SelectedBooking != null && itemAnsw?.GuidValue == null && NewScheduledBookingId == null)
                 {
                     // The consultation type is taken from the in-memory consultation when it is
                     // present, otherwise from the stored row; it can still be null if neither
@@ -169,8 +169,8 @@ namespace Torretec.Common.Formbuiler.Controls
                 }
                 else
                 {
-                    // With no selection, or with a booking already stored, validation passes
-                    // without calling the service.
+                    // With no selection, or with a booking already stored or already made by this
+                    // control (NewScheduledBookingId), validation passes without calling the service.
                     return true;
                 }
             });
