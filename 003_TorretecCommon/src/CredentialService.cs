@@ -116,7 +116,7 @@ namespace Torretec.Common
         /// Waits synchronously on the storage lookup, so each property getter below reads secure
         /// storage again.
         /// </summary>
-        public Account CurrentAccount { get { return  GetCurrentAccount().Result; } }
+        public Account CurrentAccount { get { return  Task.Run(() => GetCurrentAccount()).Result; } }
 
         public string UniquePerProjectIdentifier
         {
