@@ -370,14 +370,14 @@ namespace Torretec.Common.FormBuilder.CustomControls.Material.Base
         {
             get
             {
-                return _showValidations;
+                return (bool)GetValue(ShowValidationsProperty);
             }
             set
             {
-                if (_showValidations == value)
+                if ((bool)GetValue(ShowValidationsProperty) == value)
                     return;
 
-                _showValidations = value;
+                SetValue(ShowValidationsProperty, value);
                 OnPropertyChanged("ShowValidations");
             }
         }
