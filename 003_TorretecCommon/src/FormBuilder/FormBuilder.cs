@@ -265,9 +265,9 @@ namespace Torretec.Common.FormBuilder
 
 		public void ResetForm()
 		{
-			// Keys are top-level ControlId strings. Any value whose key is not one of them is
-			// removed below.
-			var controlsById = this.Controls?.ToDictionary(o => o.ControlId.ToString(), i => i);
+			// Keys are ControlId strings of top-level and inner controls. Any value whose key is
+			// not one of them is removed below.
+			var controlsById = this.Controls?.Union(this.Controls.Where(o => o.InnerControls != null).SelectMany(o => o.InnerControls)).ToDictionary(o => o.ControlId.ToString(), i => i);
 			if (MainContext.ControlValidationMessages != null)
 			{
 				foreach (var validationKey in MainContext.ControlValidationMessages.Where(o => o.Value != null).Select(o => o.Key).ToList())
@@ -346,6 +346,7 @@ namespace Torretec.Common.FormBuilder
 
 		public void BuildForm(List<TorretecControl> controls)
 		{
+			var previousControls = this.Controls;
 			try
 			{
 				this.IsDirty = false;
@@ -413,6 +414,7 @@ namespace Torretec.Common.FormBuilder
 					groups.Add(controlGroup);
 				}
 
+				this.Controls = controls;
 				this.SetupFormulas(controls);
 
 				if (controls != null)
@@ -429,11 +431,12 @@ namespace Torretec.Common.FormBuilder
 			catch (Exception ex)
 			{
 				Console.WriteLine($"{ex.Message + " - " + ex.InnerException?.Message + " : " + ex.StackTrace}", "Error building form");
+				this.Controls = previousControls;
 				throw ex;
 			}
 
-			// Assigned only after a successful build; a failure rethrows and leaves the previous
-			// list in place.
+			// Also assigned before the initial visibility pass; a failure rethrows and restores the
+			// previous list.
 			this.Controls = controls;
 		}
 
@@ -991,7 +994,7 @@ namespace Torretec.Common.FormBuilder
 									q =>
 										q.BindingControlId == cont.BindingControlId &&
 										q.DependantType == DependantType.NestedVisibility && !controls.Any(c =>
-											c.BindingControlId == q.BindingControlId)))
+											c.BindingControlId == o.BindingControlId)))
 						.ToList();
 
 				this.GetAffectedControls(controls, inner, key);
@@ -1403,12 +1406,13 @@ namespace Torretec.Common.FormBuilder
 					{
 						// "CopyValue" takes the source control's current value as the value to
 						// set.
-						if (dependent.QuestionValue == "CopyValue")
+						var questionValue = dependent.QuestionValue;
+						if (questionValue == "CopyValue")
 						{
-							dependent.QuestionValue = this.GetDependantValue(dependent, dependent.BindingControlId)?.ToString();
+							questionValue = this.GetDependantValue(dependent, dependent.BindingControlId)?.ToString();
 						}
 
-						ret.Add(new Tuple<string, int, string, bool>(controlIdOfValToSet, dependent.DependentGroup, dependent.QuestionValue, this.IsDependentSatisfied(dependent, dependent.BindingControlId)));
+						ret.Add(new Tuple<string, int, string, bool>(controlIdOfValToSet, dependent.DependentGroup, questionValue, this.IsDependentSatisfied(dependent, dependent.BindingControlId)));
 					}
 				}
 
@@ -1603,11 +1607,11 @@ namespace Torretec.Common.FormBuilder
 					// The rule Value must contain the control value, not the reverse: Value
 					// "red,green" with control value "green" holds.
 					case VisibilityDependentType.Contains:
-						return (dependent.Value?.ToString().ToLower().Contains(controlValue?.ToString().ToLower()) ?? false);
+						return controlValue != null && (dependent.Value?.ToString().ToLower().Contains(controlValue.ToString().ToLower()) ?? false);
 
 					case VisibilityDependentType.NotContains:
-						return !(dependent.Value?.ToString().ToLower().Contains(controlValue?.ToString().ToLower()) ??
-								 false);
+						return !(controlValue != null && (dependent.Value?.ToString().ToLower().Contains(controlValue.ToString().ToLower()) ??
+								 false));
 
 					case VisibilityDependentType.IncrementFieldChange:
 						return true;
@@ -1755,6 +1759,7 @@ namespace Torretec.Common.FormBuilder
 							InstanceNum = o.Instance.GetValueOrDefault(),
 							Data = new Dictionary<string, object>()
 						}).ToList());
+				controlValues[control.BindingControlId] = val;
 				return;
 			}
 			else
