@@ -312,6 +312,7 @@ namespace Torretec.Common.FormBuilder.PageModels
             }
             catch (Exception ex)
             {
+                UserDialogs.Instance.HideLoading();
                 UserDialogs.Instance.Alert(ex.InnerException?.Message, title: ex.Message);
             }
         }
@@ -322,6 +323,8 @@ namespace Torretec.Common.FormBuilder.PageModels
         /// </summary>
         private async Task SendData()
         {
+            try
+            {
             UserDialogs.Instance.ShowLoading();
 
             using (HttpClient client = new HttpClient())
@@ -358,6 +361,12 @@ namespace Torretec.Common.FormBuilder.PageModels
                 {
                     UserDialogs.Instance.Toast("Failed");
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                UserDialogs.Instance.HideLoading();
+                UserDialogs.Instance.Alert(ex.InnerException?.Message, title: ex.Message);
             }
         }
 
