@@ -328,6 +328,11 @@ namespace Torretec.Common.FormBuilder.PageModels
                                                                                  OkText = "Yes"
                                                                              });
                                                    }
+
+                                                   if (nav)
+                                                   {
+                                                       await this.CoreMethods.PopPageModel();
+                                                   }
                                                }));
             }
         }
