@@ -59,7 +59,7 @@ namespace Torretec.Common.Formbuiler.Controls
             // The binding paths below resolve against the form context.
             BindingContext = MainContext;
             TorretecControl = control;
-            this.SetBinding(CustomToggleSwitch.IsToggledProperty, control.BindingProperty, BindingMode.TwoWay);
+            this.SetBinding(IsToggledProperty, control.BindingProperty, BindingMode.TwoWay);
             // InnerControls must hold at least one entry; its first one supplies the detail text
             // path.
             this.SetBinding(Editor.TextProperty, control.InnerControls.FirstOrDefault().BindingProperty, BindingMode.TwoWay);
@@ -122,10 +122,10 @@ namespace Torretec.Common.Formbuiler.Controls
                 {
                     return;
                 }
-                // The context must expose a public property named by BindingProperty, and its
-                // value is read as a string. Null or empty counts as unfilled.
-                var Value = MainContext.GetType().GetProperty(TorretecControl.BindingProperty).GetValue(MainContext);
-                if (value && string.IsNullOrEmpty((string)Value))
+                // The value is read from ControlValues by BindingControlId; null or empty counts as
+                // unfilled.
+                var Value = MainContext.ControlValues.ContainsKey(TorretecControl.BindingControlId) ? MainContext.ControlValues[TorretecControl.BindingControlId] : null;
+                if (value && string.IsNullOrEmpty(Value?.ToString()))
                 {
                     // The flash runs unawaited so the setter returns at once. It waits 400 ms,
                     // fades to red over 500 ms, then back to white over 500 ms, about 1.4 s in
