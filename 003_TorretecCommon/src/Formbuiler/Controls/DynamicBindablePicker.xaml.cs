@@ -274,7 +274,7 @@ namespace Torretec.Common.Formbuiler.Controls
                     {
                         if (control.TorretecControl.LookupSetup?.GetInitialValue != null)
                         {
-                            Task.Factory.StartNew(async () =>
+                            Device.BeginInvokeOnMainThread(async () =>
                             {
                                 var item = await control.TorretecControl.LookupSetup?.GetInitialValue.Invoke(control, n.ToString());
                                 control.SelectedDisplay = item?.DisplayText;
