@@ -99,7 +99,7 @@ namespace Torretec.Common.Formbuiler.Controls
             // reach the label.
             controlLabel.ShowAsRequired = IsRequired = control.IsRequired ?? false;
 
-            picker.IsEnabled = control.IsDisabled.GetValueOrDefault();
+            picker.IsEnabled = !control.IsDisabled.GetValueOrDefault();
 
 
 
