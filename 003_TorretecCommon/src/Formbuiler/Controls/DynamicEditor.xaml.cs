@@ -96,6 +96,7 @@ namespace Torretec.Common.Formbuiler.Controls
             {
                 InitEditor();
             }
+            txtEditor.IsEnabled = !value;
         }
         private TorretecControl bpt;
         public TorretecControl TorretecControl

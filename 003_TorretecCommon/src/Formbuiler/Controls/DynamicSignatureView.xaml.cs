@@ -99,7 +99,7 @@ namespace Torretec.Common.Formbuiler.Controls
 
         void IsDisabledChange(bool value)
         {
-
+            signature.IsEnabled = !value;
         }
     }
 }
