@@ -182,8 +182,8 @@ namespace Torretec.Common.Formbuiler.Controls
                     return;
 
                 SetValue(IsDisabledProperty, value);
-                // Runs InitEntry again, reapplying the keyboard, value binding and read-only
-                // setting.
+                // Runs InitEntry again, reapplying the keyboard, value binding, read-only and
+                // enabled state.
                 IsDisabledChange(value);
                 OnPropertyChanged("IsDisabled");
             }
@@ -192,6 +192,7 @@ namespace Torretec.Common.Formbuiler.Controls
         void IsDisabledChange(bool value)
         {
             InitEntry();
+            txtEntry.IsEnabled = !value;
 
             if (txtEntry == null)
             {
