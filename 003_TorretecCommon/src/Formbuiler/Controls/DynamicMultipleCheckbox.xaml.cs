@@ -37,6 +37,11 @@ namespace Torretec.Common.Formbuiler.Controls
                           foreach (var item in control.ControlLookups.Where(q => q.Checked).ToList())
                           {
                               item.Checked = false;
+                              var index = control.ControlLookups.IndexOf(item);
+                              if (index >= 0 && index < control.InstanceStack.Children.Count
+                                  && control.InstanceStack.Children[index] is StackLayout row
+                                  && row.Children.FirstOrDefault() is RadCheckBox box)
+                                  box.IsChecked = false;
                           }
                       }
                   }
@@ -51,7 +56,16 @@ namespace Torretec.Common.Formbuiler.Controls
                               // match.
                               var found = control.ControlLookups.FirstOrDefault(p => p.Id.ToLower() == check.ToString().ToLower());
                               if (found != null)
+                              {
                                   found.Checked = true;
+                                  // Rows are built in the same order as ControlLookups, so the shown
+                                  // checkbox is ticked to match the model.
+                                  var index = control.ControlLookups.IndexOf(found);
+                                  if (index >= 0 && index < control.InstanceStack.Children.Count
+                                      && control.InstanceStack.Children[index] is StackLayout row
+                                      && row.Children.FirstOrDefault() is RadCheckBox box)
+                                      box.IsChecked = true;
+                              }
                           }
                   }
               }, defaultBindingMode: BindingMode.OneWay);
