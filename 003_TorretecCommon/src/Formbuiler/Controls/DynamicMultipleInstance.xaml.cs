@@ -360,7 +360,8 @@ namespace Torretec.Common.Formbuiler.Controls
                 this.Instances.Add(instance);
             }
 
-            MainContext.FormBuilder.IsDirty = true;
+            if (addedFromUserCommand)
+                MainContext.FormBuilder.IsDirty = true;
             expander.Content = innerContent;
             expander.BackgroundColor = (Color)Application.Current.Resources["GroupFrameStackBackgroundColor"];
             this.InstanceStack.Children.Add(expander);
