@@ -134,8 +134,12 @@ namespace Torretec.Common.Formbuiler.Controls
                 currentText = e.NewTextValue??"";
                 // OnFilter runs off the UI thread. ItemsSource and Loading are set back on the
                 // main thread.
+                var query = currentText;
                 Task.Factory.StartNew(async () => {
-                    var res = await Control.LookupSetup.OnFilter(this, currentText, e.NewTextValue ?? "");
+                    try
+                    {
+                    var res = await Control.LookupSetup.OnFilter(this, query, e.NewTextValue ?? "");
+                    if (query != currentText) return;
                     var lst = res;
                     Device.BeginInvokeOnMainThread(() =>
                     {
@@ -165,6 +169,17 @@ namespace Torretec.Common.Formbuiler.Controls
                     {
                        LazyEmpty = false;
                        NoResults = false;
+                    }
+                    }
+                    catch (Exception)
+                    {
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            if (query != currentText) return;
+                            Loading = false;
+                            LazyEmpty = false;
+                            NoResults = true;
+                        });
                     }
                 });
                 currentText = e.NewTextValue ?? "";
