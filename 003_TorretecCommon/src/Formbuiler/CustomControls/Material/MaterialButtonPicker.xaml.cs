@@ -86,9 +86,9 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
                   btn.Item2.TextColor = Color.Black;
               }
 
-              if (obj.Buttons != null && obj.Buttons.Count > 0 && n != null)
+              if (obj.Buttons != null && obj.Buttons.Count > 0 && n != null && (int)n >= 0 && (int)n < obj.Buttons.Count)
               {
-                  // The index must be below Buttons.Count, because there is no range check here.
+                  // An index outside Buttons leaves no button highlighted.
                   // The highlight colour comes from the hidden "color" label, so it follows the
                   // PrimaryBlue resource.
                   obj.Buttons[(int)n].Item1.BackgroundColor = obj.color.BackgroundColor;
@@ -206,6 +206,11 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
                 Buttons.Add(new Tuple<Frame, Label>(frame, text));
                 frame.Content = stack;
                 ButtonStack.Children.Add(frame);
+            }
+            if (SelectedIndex.HasValue && SelectedIndex.Value >= 0 && SelectedIndex.Value < Buttons.Count)
+            {
+                Buttons[SelectedIndex.Value].Item1.BackgroundColor = color.BackgroundColor;
+                Buttons[SelectedIndex.Value].Item2.TextColor = Color.White;
             }
 
 
