@@ -36,7 +36,7 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
                     }
                     else
                     {
-                        parserControl.IsNA = false;
+                        parserControl._isNA = false;
                         parserControl.IsReadOnly = false;
                     }
                 }
