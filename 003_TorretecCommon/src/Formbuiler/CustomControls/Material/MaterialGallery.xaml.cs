@@ -258,7 +258,7 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
             await ((FreshMvvm.FreshBasePageModel) BindingContext).CoreMethods.PushPageModel<GalleryPhotoPageModel>(
                 new GalleryPhotoPageModelConfig
                 {
-                    Data = Items.Where(c => c.Item1.Path != "gallery_placeholder_invert.png").ToList(),
+                    Data = (Items ?? Enumerable.Empty<Tuple<PhotoPageModelItem, Position>>()).Where(c => c.Item1.Path != "gallery_placeholder_invert.png").ToList(),
                     Geotag = true,
                     SaveToDevice = false
                 }, modal: true, animate: true);
