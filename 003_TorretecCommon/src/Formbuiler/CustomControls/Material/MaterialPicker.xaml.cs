@@ -375,11 +375,12 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
 			if (oldValue == newValue) return;
 
 
-			// Cleared only when neither a Guid nor a text value is still set.
+			// Cleared only when no Guid value is set and the selected item still carries the old
+			// int value.
 			if (newValue == null)
 				{
 
-				if(!materialDatePicker.SelectedGuidValue.HasValue && string.IsNullOrEmpty(materialDatePicker.SelectedValue))
+				if(!materialDatePicker.SelectedGuidValue.HasValue && (materialDatePicker.SelectedItem == null || ((ControlLookup)materialDatePicker.SelectedItem).Id == oldValue?.ToString()))
 					materialDatePicker.SelectedItem = null; 
 
 				return;

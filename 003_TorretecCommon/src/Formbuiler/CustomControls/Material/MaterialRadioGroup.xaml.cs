@@ -326,8 +326,9 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
 
             if (newValue == null)
             {
-                // A null int keeps the selection while a GUID or text value is still set.
-                if (!MRSG.SelectedGuidValue.HasValue && string.IsNullOrEmpty(MRSG.SelectedValue))
+                // A null int clears the selection unless a GUID is set or the selected item no
+                // longer carries the old int.
+                if (!MRSG.SelectedGuidValue.HasValue && (MRSG.SelectedItem == null || ((ControlLookup)MRSG.SelectedItem).Id == oldValue?.ToString()))
                     MRSG.SelectedItem = null;
                 return;
             }
