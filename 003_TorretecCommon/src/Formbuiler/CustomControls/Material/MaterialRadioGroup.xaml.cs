@@ -91,13 +91,16 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
             }
         }
         /// <summary>
-        /// The GUID and int handlers return early while ItemsSource is null, so a value bound
+        /// The text, GUID and int handlers return early while ItemsSource is null, so a value bound
         /// before the list arrives is applied here. Passing null as the old value keeps their
         /// equality check from skipping it.
         /// </summary>
         void OnItemsSourceChanged(IList list)
         {
             BuildRadioButtons(list);
+            string pendingValue = SelectedValue;
+            if (pendingValue != null && (SelectedItem == null || ((ControlLookup)SelectedItem).Id.ToLower() != pendingValue.ToLower()) && list is IEnumerable<ControlLookup> items)
+                SelectedItem = items.FirstOrDefault(p => p.Id.ToLower() == pendingValue.ToLower());
             if (SelectedGuidValue.HasValue)
                 OnSelectedGuidItemChanged(this, null, SelectedGuidValue);
             if (SelectedIntValue.HasValue)
@@ -127,7 +130,10 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
                     TextColor = ItemTextColor,
                     ClickCommand = new Command(() =>
                     {
-                        SelectedGuidValue = new Guid(option.Id);
+                        if (Guid.TryParse(option.Id, out Guid optionGuid))
+                            SelectedGuidValue = optionGuid;
+                        else
+                            SelectedItem = option;
                         OnItemClick?.Invoke(this, null);
                     })
                 };
@@ -163,8 +169,8 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
             }
             ValidationMessage = null;
             txtEntryControl.SelectedItem = obj;
-            // GUID is tried before int. An Id that parses as neither clears SelectedGuidValue,
-            // SelectedIntValue and SelectedValue.
+            // GUID is tried before int. An Id that parses as neither clears SelectedGuidValue and
+            // SelectedIntValue, and SelectedValue takes the Id.
             Guid SelectedGuidValueTemp;
             if (obj != null && Guid.TryParse(((ControlLookup)obj).Id, out SelectedGuidValueTemp))
             {
@@ -184,7 +190,7 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
                 else
                 {
                     SelectedIntValue = null;
-                    SelectedValue = null;
+                    SelectedValue = obj != null ? ((ControlLookup)obj).Id : null;
                 }
             }
         }
