@@ -396,7 +396,7 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
                 // below can run before they are set.
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    VoiceNoteItem.Duration = TimeSpan.ParseExact(_audio.GetVoiceNoteLength(VoiceNoteItem.Path), "mm\\:ss", CultureInfo.CurrentCulture, TimeSpanStyles.AssumeNegative);
+                    VoiceNoteItem.Duration = TimeSpan.ParseExact(_audio.GetVoiceNoteLength(VoiceNoteItem.Path), "mm\\:ss", CultureInfo.CurrentCulture, TimeSpanStyles.None);
 
                     RecordingStatus = VoiceNoteItem.sDuration;
                 });
@@ -433,7 +433,7 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
                 ShowPlay = true;
                 ShowPause = false;
 
-                VoiceNoteItem.Duration = TimeSpan.ParseExact(_audio.GetVoiceNoteLength(VoiceNoteItem.Path), "mm\\:ss", CultureInfo.CurrentCulture, TimeSpanStyles.AssumeNegative);
+                VoiceNoteItem.Duration = TimeSpan.ParseExact(_audio.GetVoiceNoteLength(VoiceNoteItem.Path), "mm\\:ss", CultureInfo.CurrentCulture, TimeSpanStyles.None);
 
                 RecordingStatus = VoiceNoteItem.sDuration;
             });
@@ -469,7 +469,7 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
                         {
                             Device.BeginInvokeOnMainThread(() =>
                             {
-                                RecordingStatus = "Playing " + length.ToString("mm\\:ss") + " / " + VoiceNoteItem.sDuration;
+                                RecordingStatus = "Playing " + length.ToString("mm\\:ss") + " / " + VoiceNoteItem?.sDuration;
                             });
                         }
                         // The timer stops once pause or the finished event clears IsPlaying.
@@ -496,8 +496,13 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
         }
         public ICommand DeleteCommand => new Command(() =>
         {
-            // Only the model reference is cleared. Through the TwoWay binding the null reaches the
+            // Stops any playback, then clears the model reference. Through the TwoWay binding the null reaches the
             // source, and the property-changed handler only clears the validation message.
+            if (IsPlaying)
+            {
+                IsPlaying = false;
+                _audio.StopVoiceNote();
+            }
             VoiceNoteItem = null;
 
             Device.BeginInvokeOnMainThread(() =>
