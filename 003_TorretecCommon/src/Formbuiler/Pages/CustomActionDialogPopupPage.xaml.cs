@@ -12,6 +12,11 @@ namespace Torretec.Common.Formbuiler.Pages
         public CustomActionDialogPopup()
         {
             InitializeComponent();
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
 
             // Any "ItemSelected" message from a string sender under this key closes every open
             // popup, not just this one.
@@ -19,6 +24,15 @@ namespace Torretec.Common.Formbuiler.Pages
             "CustomActionDialogPopupModel",
             "ItemSelected",
             async (obj, input) => await Navigation.PopAllPopupAsync());
+        }
+
+        protected override void OnDisappearing()
+        {
+            Xamarin.Forms.MessagingCenter.Instance.Unsubscribe<string, bool>(
+            "CustomActionDialogPopupModel",
+            "ItemSelected");
+
+            base.OnDisappearing();
         }
 
         protected override void OnAppearingAnimationBegin()
