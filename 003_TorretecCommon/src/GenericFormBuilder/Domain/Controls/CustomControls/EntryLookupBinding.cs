@@ -36,7 +36,7 @@ namespace GenericFormBuilder.Domain.Controls.CustomControls
             // When SearchOnFilteredValue is set, only items whose ValueForVisible equals the
             // parent value as a Guid string are offered. A null FilteredValue then matches only
             // items whose ValueForVisible is null.
-            var a = new DropSearchPageModel(ItemsSource.Where(o =>
+            var a = new DropSearchPageModel((ItemsSource ?? new List<ControlLookup>()).Where(o =>
             {
                 if (SearchOnFilteredValue)
                 {
@@ -45,7 +45,7 @@ namespace GenericFormBuilder.Domain.Controls.CustomControls
 
                 return true;
             }).ToList(),
-                ItemsSource.FirstOrDefault(o => o.Id == SelectedValue)) { FilteredValue = FilteredValue, SearchEndpoint = SearchEndpoint, SearchOnFilteredValue = SearchOnFilteredValue };
+                ItemsSource?.FirstOrDefault(o => o.Id == SelectedValue)) { FilteredValue = FilteredValue, SearchEndpoint = SearchEndpoint, SearchOnFilteredValue = SearchOnFilteredValue };
             // The initializer sets SearchEndpoint only after the constructor has run, so the first
             // online load has to start here. It queries with empty search text and replaces the
             // local list when results arrive.
@@ -69,6 +69,8 @@ namespace GenericFormBuilder.Domain.Controls.CustomControls
                     // Online results are not in ItemsSource. Adding the item before SelectedValue
                     // is set lets OnSelectedItemChanged find its DisplayText. Adding in place does
                     // not raise OnItemsSourceChanged.
+                    if (ItemsSource == null)
+                        ItemsSource = new List<ControlLookup>();
                     if (ItemsSource.FirstOrDefault(z => z.Id == ((DropSearchPageModel)i).SelectedLookup.Id) == null)
                     {
                         ItemsSource.Add(((DropSearchPageModel)i).SelectedLookup);
