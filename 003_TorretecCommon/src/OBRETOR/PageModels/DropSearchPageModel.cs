@@ -100,6 +100,7 @@ namespace OBRETOR.PageModels
                 if (string.IsNullOrEmpty(_searchText))
                 {
                     // Clearing the text restores the full local list and drops any online results.
+                    tokenSource?.Cancel();
                     IsLocalData = true;
                     FilteredContacts = Contacts;
 
@@ -157,15 +158,18 @@ namespace OBRETOR.PageModels
                 tokenSource.Cancel();
             tokenSource = new CancellationTokenSource();
             token = tokenSource.Token;
+            var localToken = token;
             Task.Factory.StartNew(async () =>
             {
                 try
                 {
                     // Waits 300 ms before sending the request.
-                    await Task.Delay(300);
+                    await Task.Delay(300, localToken);
 
                     Loading = true;
                     var res = await _comms.GetAsync<List<SearchLookupModel>>($"{searchEndpoint}{(!searchFilteredValue ? "" : $"{filteredValue}/")}{searchText}");
+                    if (localToken.IsCancellationRequested)
+                        return;
 
                     if (res.Success)
                     {
@@ -189,6 +193,9 @@ namespace OBRETOR.PageModels
                     {
                         NoContacts = false;
                     }
+                }
+                catch (OperationCanceledException)
+                {
                 }
                 catch(Exception)
                 {
