@@ -113,6 +113,21 @@ namespace DorveLor.Tests
             Assert.True((await Stored(queued.Id)).Processed);
         }
 
+        // An upload that failed the tenth time goes again once its last failure is a day old.
+        [Fact]
+        public async Task UploadFailedTenTimesGoesAgainAfterADay()
+        {
+            await _repo.InsertOrUpdate(new FollowUpType { Name = "Call back" }, addSync: true);
+            var queued = await _db.Table<SyncAction>().FirstAsync();
+            queued.FailedCount = SyncDataProvider.MaxFailedCount;
+            queued.LastFail = DateTime.Now.AddDays(-2);
+            await _db.UpdateAsync(queued);
+
+            await _sync.SyncData();
+
+            Assert.True((await Stored(queued.Id)).Processed);
+        }
+
         // The background service unbinding (OnDestroy) while the app's own run goes on leaves nothing of that run queued.
         [Fact]
         public async Task RunGoesOnWhenTheServiceUnbinds()

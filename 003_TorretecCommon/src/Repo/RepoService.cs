@@ -404,8 +404,8 @@ namespace Torretec.Common.Repo
         }
 
         /// <summary>
-        /// Unprocessed actions with FailedCount under 10, or over 10 whose last failure is at least
-        /// a day old. A FailedCount of exactly 10 matches neither branch. Ordered by priority, then
+        /// Unprocessed actions with FailedCount under 10, or 10 or more whose last failure is at
+        /// least a day old. Ordered by priority, then
         /// by age.
         /// </summary>
         public async Task<List<SyncAction>> GetOustandingSyncActions()
@@ -413,7 +413,7 @@ namespace Torretec.Common.Repo
             DateTime OneDay = DateTime.Now.AddDays(-1);
 
             var messages = await Database.Table<SyncAction>()
-                .Where(o => o.Processed == false && (o.FailedCount < 10 || (o.FailedCount > 10 && o.LastFail <= OneDay))) // take each one a time
+                .Where(o => o.Processed == false && (o.FailedCount < 10 || (o.FailedCount >= 10 && o.LastFail <= OneDay))) // take each one a time
                 .OrderBy(o => o.Priority).OrderBy(o => o.DateAdded).ToListAsync();
 
             return messages;
@@ -430,7 +430,7 @@ namespace Torretec.Common.Repo
             DateTime OneDay = DateTime.Now.AddDays(-1);
 
             var messages = await Database.Table<SyncAction>()
-                .Where(o => o.Id == syncAction.Id && o.Processed == false && (o.FailedCount < 10 || (o.FailedCount > 10 && o.LastFail <= OneDay))) // take each one a time
+                .Where(o => o.Id == syncAction.Id && o.Processed == false && (o.FailedCount < 10 || (o.FailedCount >= 10 && o.LastFail <= OneDay))) // take each one a time
                 .OrderBy(o => o.Priority).OrderBy(o => o.DateAdded).CountAsync();
 
             return messages > 0;

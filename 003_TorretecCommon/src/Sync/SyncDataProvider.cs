@@ -129,7 +129,7 @@ namespace Torretec.Common.Sync
         {
             var oneDay = DateTime.Now.AddDays(-1);
             return await _repo.Database.Table<SyncAction>()
-                .Where(o => o.Processed == false && (o.FailedCount < MaxFailedCount || (o.FailedCount > MaxFailedCount && o.LastFail <= oneDay)))
+                .Where(o => o.Processed == false && (o.FailedCount < MaxFailedCount || (o.FailedCount >= MaxFailedCount && o.LastFail <= oneDay)))
                 .OrderBy(o => o.Priority).OrderBy(o => o.DateAdded).ToListAsync();
         }
 
