@@ -21,15 +21,16 @@ namespace Torretec.Common.PushNotifications
         {
             // Each call replaces the shared instance without stopping the previous one, so Stop
             // only reaches the most recent start.
-            pull = new RegisterMessageBrokerAndFCM(false, appName);
-            pull.SetProperties(BrokerLocation, 5672, "admin", "BROKER_PASSWORD", username, deviceId, projectId, firebaseServerKey);
+            var current = new RegisterMessageBrokerAndFCM(false, appName);
+            current.SetProperties(BrokerLocation, 5672, "admin", "BROKER_PASSWORD", username, deviceId, projectId, firebaseServerKey);
+            pull = current;
             try
             {
                 // The broker connection runs on a pool thread so Start returns at once; Start does
                 // not wait for the link to be up.
                 Task.Factory.StartNew(() =>
                 {
-                    pull.Execute(registerFCM, useWso2);
+                    current.Execute(registerFCM, useWso2);
                 }).ContinueWith(tsk =>
                 {
                     try
@@ -54,12 +55,13 @@ namespace Torretec.Common.PushNotifications
             try
             {
                 // Stop before any Start does nothing.
-                if (pull == null) return;
+                var current = pull;
+                if (current == null) return;
                 // Stop also returns before the shutdown finishes, so a Start right after may
                 // overlap with it.
                 Task.Factory.StartNew(() =>
                 {
-                    pull.Stop();
+                    current.Stop();
                 }).ContinueWith(tsk =>
                 {
                     try
