@@ -64,13 +64,18 @@ namespace Torretec.Common.Sync.BackgroundService.Android
 
                     var id = Guid.NewGuid();
 
-                    // The task is registered only after the provider call has already begun. If it
-                    // throws, it stays in the set and "Complete" is never sent.
+                    // The task is registered only after the provider call has already begun. It is
+                    // removed again whether it completes or faults.
                     activeTasks.TryAdd(id, task);
 
-                    await task;
-
-                    activeTasks.TryRemove(id, out _);
+                    try
+                    {
+                        await task;
+                    }
+                    finally
+                    {
+                        activeTasks.TryRemove(id, out _);
+                    }
 
 
                 }
@@ -110,6 +115,7 @@ namespace Torretec.Common.Sync.BackgroundService.Android
         /// </summary>
         public async Task<bool> DoDataSyncAsync(List<SyncAction> syncActions = null)
         {
+            var succeeded = false;
             #region
 
             try
@@ -122,9 +128,15 @@ namespace Torretec.Common.Sync.BackgroundService.Android
 
                 activeTasks.TryAdd(id, task);
 
-                await task;
-
-                activeTasks.TryRemove(id, out _);
+                try
+                {
+                    await task;
+                    succeeded = true;
+                }
+                finally
+                {
+                    activeTasks.TryRemove(id, out _);
+                }
             }
             catch (Exception e)
             {
@@ -146,8 +158,8 @@ namespace Torretec.Common.Sync.BackgroundService.Android
                 }
             }
 
-            // Always returns true, even when the provider sync threw.
-            return true;
+            // Returns false when the provider sync threw.
+            return succeeded;
 
             #endregion
 
