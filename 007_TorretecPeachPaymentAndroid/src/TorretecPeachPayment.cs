@@ -139,7 +139,7 @@ namespace Torretec.PeachPayment.Android
                 OnResult?.Invoke(null, new PeachPaymentTransaction()
                 {
                     IsAsync = false,
-                    ResourcePath = data.GetStringExtra(TorretecPeachPayment.CHECKOUT_RESULT_RESOURCE_PATH)
+                    ResourcePath = resourcePath
 
                 });
             }
