@@ -139,12 +139,12 @@ namespace CYVOVAN.Core.Models.Mobile
             List<ApplicationObjectExtendedSetting> extendedSettings = new List<ApplicationObjectExtendedSetting>();
             // Entries are visited in list order and each tier test uses "<", so among entries of
             // equal level the first one wins. A project entry is only considered while level is
-            // below 4, and an appId entry only while level is below 2.
+            // below 5, and an appId entry only while level is below 3.
             excludedObjects.Where(f => f.ExtendedSettings.Count > 0).ToList().ForEach(delegate (ExcludedObjectModel field)
             {
                 if (field.AppId != null)
                 {
-                    if ((level < 4) && (field.AppId == currentProjectId))
+                    if ((level < 5) && (field.AppId == currentProjectId))
                     {
                         if (field.OrganisationId != null)
                         {
@@ -163,7 +163,7 @@ namespace CYVOVAN.Core.Models.Mobile
                             }
                         }
                     }
-                    else if ((level < 2) && (field.AppId == appId))
+                    else if ((level < 3) && (field.AppId == appId))
                     {
                         if (field.OrganisationId != null)
                         {
@@ -370,7 +370,7 @@ namespace CYVOVAN.Core.Models.Mobile
                 {
                     if (field.AppId != null)
                     {
-                        if ((level < 4) && (field.AppId == currentProjectId))
+                        if ((level < 5) && (field.AppId == currentProjectId))
                         {
                             if (field.OrganisationId != null)
                             {
@@ -389,7 +389,7 @@ namespace CYVOVAN.Core.Models.Mobile
                                 }
                             }
                         }
-                        else if ((level < 2) && (field.AppId == appId))
+                        else if ((level < 3) && (field.AppId == appId))
                         {
                             if (field.OrganisationId != null)
                             {
@@ -435,7 +435,7 @@ namespace CYVOVAN.Core.Models.Mobile
                 {
                     if (field.AppId != null)
                     {
-                        if ((level < 4) && (field.AppId == currentProjectId))
+                        if ((level < 5) && (field.AppId == currentProjectId))
                         {
                             if (field.OrganisationId != null)
                             {
@@ -454,7 +454,7 @@ namespace CYVOVAN.Core.Models.Mobile
                                 }
                             }
                         }
-                        else if ((level < 2) && (field.AppId == appId))
+                        else if ((level < 3) && (field.AppId == appId))
                         {
                             if (field.OrganisationId != null)
                             {
