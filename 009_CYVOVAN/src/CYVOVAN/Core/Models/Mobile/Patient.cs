@@ -217,7 +217,7 @@ namespace CYVOVAN.Core.Models.Mobile
                 ControlType = TorretecControlType.PickerText,
                 Text = "Title",
                 ValueType = TorretecValueType.Number,
-                ControlLookups = (await _repo.Database.Table<LookupValue>().Where(z => z.ProjectId == user.ProjectId && z.LookupValueGroupId == Constants.LookupValueGroupTypes.PERSON_TITLE).ToListAsync()).OrderBy(o => o.Sequence).Select(o => new ControlLookup(o.Id.ToString(), o.Name)).ToList(),
+                ControlLookups = (await _repo.Database.Table<LookupValue>().Where(z => z.ProjectId == user.ProjectId && z.LookupValueGroupId == Constants.LookupValueGroupTypes.PERSON_TITLE).ToListAsync()).OrderBy(o => o.Sequence).Select(o => new ControlLookup(o.LookupId.ToString(), o.Name)).ToList(),
                 GroupName = "Personal Details",
                 PropertyName = "CurrentItem.TitleId",
                 FormIdentifier = "patientForm",
