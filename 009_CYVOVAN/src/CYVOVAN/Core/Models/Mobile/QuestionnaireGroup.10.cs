@@ -87,7 +87,7 @@ namespace CYVOVAN.Core.Models.Mobile
 				var lookupValueGroupIds = (await _repo.Database.Table<QuestionnaireLookupGroup>().Where(o => o.QuestionnaireLookupGroupId == questionnaireItemPropertyItem.QuestionnaireLookupGroupId && (o.ProjectId == null || o.ProjectId == projectId)).ToListAsync()).ToList().Select(o => o.Id).Distinct().ToList();
 				// With no consultation type chosen, only values with a null ConsultationTypeId
 				// match.
-				var lookupValues = await _repo.Database.Table<QuestionnaireLookupValue>().Where(z => lookupValueGroupIds.Contains(z.QuestionnaireLookupGroupId) && (z.ConsultationTypeId == consultationTypeId || z.ConsultationTypeId == null) && (z.ProjectId == null || z.ProjectId == projectId)).OrderBy(o => o.Name).ToListAsync();
+				var lookupValues = await _repo.Database.Table<QuestionnaireLookupValue>().Where(z => lookupValueGroupIds.Contains(z.QuestionnaireLookupGroupId) && (z.ConsultationTypeId == consultationTypeId || z.ConsultationTypeId == null) && (z.ProjectId == null || z.ProjectId == projectId) && (newVal == null || newVal == "" || z.Name.ToLower().Contains(newVal.ToLower()))).OrderBy(o => o.Name).ToListAsync();
 
 				return lookupValues.Select(o => new ControlLookup(o.QuestionnaireLookupValueId.ToString(), o.Name)).Distinct().ToList();
 			}
