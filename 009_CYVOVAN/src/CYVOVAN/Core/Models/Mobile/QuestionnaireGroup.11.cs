@@ -114,10 +114,9 @@ namespace CYVOVAN.Core.Models.Mobile
             if(qlk == null)
                  return "";
 
-            // This is an exact match, unlike the search, which also accepts rows with no
-            // consultation type. With filtering off, any row whose ConsultationTypeId is set
-            // returns an empty string.
-            if(qlk.ConsultationTypeId != consultationTypeId)
+            // This matches the search, which also accepts rows with no consultation type. With
+            // filtering off, or no consultation type chosen, any row is accepted.
+            if(consultationTypeId != null && qlk.ConsultationTypeId != null && qlk.ConsultationTypeId != consultationTypeId)
                  return "";
             
             return qlk.Name;
@@ -195,13 +194,13 @@ namespace CYVOVAN.Core.Models.Mobile
                     }
                 }
             }
-            // The same exact consultation type check applies here as in
+            // The same consultation type check applies here as in
             // GetQuestionnaireLookupValueAsync.
             var qlk = await _repo.Database.Table<QuestionnaireLookupValueGroupValue>().Where(o => o.Id == lookupId).FirstOrDefaultAsync();
             if (qlk == null)
                 return "";
 
-            if (qlk.ConsultationTypeId != consultationTypeId)
+            if (consultationTypeId != null && qlk.ConsultationTypeId != null && qlk.ConsultationTypeId != consultationTypeId)
                 return "";
 
             return qlk.Name;
