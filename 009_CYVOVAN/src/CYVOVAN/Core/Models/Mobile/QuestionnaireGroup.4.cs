@@ -43,10 +43,10 @@ namespace CYVOVAN.Core.Models.Mobile
             string formIdentifier = this.Name.Replace(" ", "") + "Form";
 
 
-            // Any property item carrying "multiInstanceStringFormat" must also carry
-            // "multiInstanceStringFormatControlIds". If that second setting is absent, Split
-            // throws on null. Guid.Parse throws on a non-GUID format value, and so does new Guid
-            // on an id segment, including an empty one left by a trailing ';'. The query is
+            // Any property item carrying "multiInstanceStringFormat" may also carry
+            // "multiInstanceStringFormatControlIds". If that second setting is absent, the id
+            // list is empty, and empty segments are skipped. Guid.Parse throws on a non-GUID
+            // format value, and so does new Guid on a non-GUID id segment. The query is
             // deferred, so these exceptions surface in the loop below, not here.
             var forbiddenMultiInputs = this.QuestionnaireItems
                 .OrderBy(o => o.Sequence)
@@ -59,7 +59,7 @@ namespace CYVOVAN.Core.Models.Mobile
                 .Select(a =>
                     new Tuple<Guid, List<Guid>>(
                         Guid.Parse(a.FormatString),
-                        a.ControlIds.Split(';').Select(z => new Guid(z)).ToList())
+                        (a.ControlIds ?? "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(z => new Guid(z)).ToList())
                 );
 
             // Enumerating here runs the deferred query once and copies the results into a concrete
@@ -86,12 +86,12 @@ namespace CYVOVAN.Core.Models.Mobile
             #endregion
 
             // The container takes its ControlId and settings from the item's first property item.
-            // An item with no property items throws here, because the first FirstOrDefault()
-            // result is dereferenced without a null check. ToDictionary also throws if that
+            // An item with no property items gets an empty ControlId. ToDictionary throws if that
             // property item has two settings with the same Name.
             var controls = this.QuestionnaireItems.Select(o => new TorretecControl
             {
-                ControlId = o.QuestionnaireItemPropertyItems.FirstOrDefault().Id,
+                ControlId = o.QuestionnaireItemPropertyItems.FirstOrDefault()?.Id ?? Guid.Empty,
+                ClassName = o.ClassName,
 
                 ControlType = TorretecControlType.CollapsableContainer,
 
@@ -102,8 +102,8 @@ namespace CYVOVAN.Core.Models.Mobile
                 {
                     HeaderBackgroundColor = o.QuestionnaireItemPropertyItems.FirstOrDefault()?.QuestionnaireItemPropertyItemSettings.Any(q => q.Name == "hexBackgroundColor") == true ?
                         Color.FromHex(o.QuestionnaireItemPropertyItems.FirstOrDefault().QuestionnaireItemPropertyItemSettings.FirstOrDefault(q => q.Name == "hexBackgroundColor").Value) :
-                        o.ClassName.Contains("mfx-consultation-fail") ? (Color)Application.Current.Resources["ErrorColor"] :
-                        o.ClassName.Contains("mfx-consultation-success") ? (Color)Application.Current.Resources["GreenColor"]
+                        o.ClassName?.Contains("mfx-consultation-fail") == true ? (Color)Application.Current.Resources["ErrorColor"] :
+                        o.ClassName?.Contains("mfx-consultation-success") == true ? (Color)Application.Current.Resources["GreenColor"]
                         : Color.FromHex("#1f78b1"),
 
                     Margin = GetThickness(o.QuestionnaireItemPropertyItems.FirstOrDefault()?.QuestionnaireItemPropertyItemSettings?.FirstOrDefault(i => i.Name == "popupMargin")?.Value ?? null)
@@ -112,11 +112,12 @@ namespace CYVOVAN.Core.Models.Mobile
                 Text = o.GroupName,
 
 
-                ControlVisibilityDependents = GetControlVisibilityDependants(o.QuestionnaireItemPropertyItems.FirstOrDefault(), patientControls, permissions),
+                ControlVisibilityDependents = o.QuestionnaireItemPropertyItems.FirstOrDefault() == null ? new List<ControlVisibilityDependent>() : GetControlVisibilityDependants(o.QuestionnaireItemPropertyItems.FirstOrDefault(), patientControls, permissions),
 
                 InnerControls = this.QuestionnaireItems.Where(z => z.ClassName != null && z.GroupName == o.GroupName).Select(z => new TorretecControl
                 {
-                    ControlId = z.QuestionnaireItemPropertyItems.FirstOrDefault().Id,
+                    ControlId = z.QuestionnaireItemPropertyItems.FirstOrDefault()?.Id ?? Guid.Empty,
+                    ClassName = z.ClassName,
                     ControlType = TorretecControlType.SubForm,
                     Text = "QuestionnaireItem: " + z.Name,
                     FormIdentifier = formIdentifier
@@ -151,7 +152,11 @@ namespace CYVOVAN.Core.Models.Mobile
                 }).Where(o => o != null).FirstOrDefault();
 
                 // getControl is null when the id belongs to a property item that is not the first
-                // of its item. In that case this line throws.
+                // of its item. In that case the entry is skipped.
+                if (getControl == null)
+                {
+                    continue;
+                }
                 getControl.CustomValidationTrigger = "condition-checker";
 
                 // When only a message is present, the trigger is still set but no requiresValue
@@ -170,8 +175,8 @@ namespace CYVOVAN.Core.Models.Mobile
 
             #region Formula Matrix Setup
 
-            // The controls built above never set ClassName, so this filter keeps nothing unless
-            // ClassName is filled elsewhere. Because the query is deferred, it reads the controls
+            // The controls built above carry their item's ClassName, and this filter keeps those
+            // that are not reports. Because the query is deferred, it reads the controls
             // as they are when the dependants loop enumerates it.
             var dependants = this.QuestionnaireItems
                 .OrderBy(o => o.Sequence)
