@@ -30,13 +30,12 @@ namespace CYVOVAN.Core.Models.Mobile
         /// </returns>
         private Torretec.Common.FormBuilder.Models.TorretecControl ConvertControl(QuestionnaireItem item, QuestionnaireItemPropertyItem ConsultationExamination, IRepoService<SQLiteAsyncConnection> _repo, DorveLor.Providers.Interfaces.ISelectedUser selectedUser, System.Collections.Generic.Dictionary<Guid, List<ControlLookup>> customLookups, Guid ?projectId, Guid userId, List<TorretecControl> patientControls, List<PermissionWithRights> permissions)
         {
-            // CustomSettings uses ToDictionary, so two settings with the same Name on one item
-            // throw ArgumentException and no control is built; the single-value properties below
-            // instead take the first match via FirstOrDefault.
+            // CustomSettings keeps the first value for each setting Name on one item, as the
+            // single-value properties below do via FirstOrDefault.
             return new TorretecControl
             {
                 DateSetup = ConsultationExamination.QuestionnaireItemPropertyItemSettings.Any(o => o.Name == "showSetCurrentTime") ? new DateSetup { ShowSetCurrentDateTime = true } : null,
-                CustomSettings = ConsultationExamination.QuestionnaireItemPropertyItemSettings.ToDictionary(o => o.Name, i => i.Value),
+                CustomSettings = ConsultationExamination.QuestionnaireItemPropertyItemSettings.GroupBy(o => o.Name).ToDictionary(g => g.Key, g => g.First().Value),
                 MinValueMessage = ConsultationExamination.QuestionnaireItemPropertyItemSettings.FirstOrDefault(o => o.Name == "minValueMessage")?.Value,
                 MaxValueMessage = ConsultationExamination.QuestionnaireItemPropertyItemSettings.FirstOrDefault(o => o.Name == "maxValueMessage")?.Value,
                 Pattern = ConsultationExamination.QuestionnaireItemPropertyItemSettings.FirstOrDefault(o => o.Name == "pattern")?.Value,
@@ -134,7 +133,7 @@ namespace CYVOVAN.Core.Models.Mobile
                 LookupSetup = GetLookupSetup(ConsultationExamination, _repo, this.QuestionnaireItems.SelectMany(q => q.QuestionnaireItemPropertyItems).ToList(), projectId, selectedUser),
                 InnerControls = ConsultationExamination.Nested == null ? null : ConsultationExamination.Nested.Select(n => new TorretecControl
                 {
-                    CustomSettings = n.QuestionnaireItemPropertyItemSettings.ToDictionary(o => o.Name, i => i.Value),
+                    CustomSettings = n.QuestionnaireItemPropertyItemSettings.GroupBy(o => o.Name).ToDictionary(g => g.Key, g => g.First().Value),
                     MinValueMessage = n.QuestionnaireItemPropertyItemSettings.FirstOrDefault(o => o.Name == "minValueMessage")?.Value,
                     MaxValueMessage = n.QuestionnaireItemPropertyItemSettings.FirstOrDefault(o => o.Name == "maxValueMessage")?.Value,
                     Pattern = n.QuestionnaireItemPropertyItemSettings.FirstOrDefault(o => o.Name == "pattern")?.Value,
@@ -151,7 +150,7 @@ namespace CYVOVAN.Core.Models.Mobile
                     TextColor = n.QuestionnaireItemPropertyItemSettings.FirstOrDefault(q => q.Name == "hexTextColor")?.Value,
                     ControlType = GetTorretecControlType(n.TypeId, n.ClassName),
                     Text = n.TypeId == (int)SupportedControlTypes.Label ? (item.Name ?? "") : item.Name,
-                    DefaultValue = GetDefaultValue(n.DefaultValue, GetTorretecControlType(n.TypeId, n.ClassName), ConsultationExamination, userId),
+                    DefaultValue = GetDefaultValue(n.DefaultValue, GetTorretecControlType(n.TypeId, n.ClassName), n, userId),
                     GroupName = item.GroupName,
                     FormIdentifier = $"{this.Name.Replace(" ", "")}Form",
                     ControlVisibilityDependents = GetControlVisibilityDependants(n, patientControls, permissions),
