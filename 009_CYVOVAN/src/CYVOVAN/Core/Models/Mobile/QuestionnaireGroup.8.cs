@@ -117,9 +117,8 @@ namespace CYVOVAN.Core.Models.Mobile
                     {
                         foreach (var lookup in lookupItem.QuestionnaireItemPropertyItems.Where(o => o.QuestionnaireLookupGroupId.HasValue))
                         {
-                            // Any lookup that matches no loaded group is set to null here,
-                            // including one that was already attached before this step.
-                            lookup.QuestionnaireLookupGroup = lookupGroups.FirstOrDefault(o => o.QuestionnaireLookupGroupId == lookup.QuestionnaireLookupGroupId);
+                            // A lookup that matches no loaded group keeps the group it already had.
+                            lookup.QuestionnaireLookupGroup = lookupGroups.FirstOrDefault(o => o.QuestionnaireLookupGroupId == lookup.QuestionnaireLookupGroupId) ?? lookup.QuestionnaireLookupGroup;
                         }
                     }
                 }
@@ -170,8 +169,8 @@ namespace CYVOVAN.Core.Models.Mobile
             {
                 var control = controls.FirstOrDefault(o => o.ControlId == requiresValue.ControlId);
                 // FirstOrDefault returns null for a dialog-popup control, because those were
-                // excluded from controls, and the property access then throws.
-                if (control.ControlType == TorretecControlType.Switch || control.ControlType == TorretecControlType.Toggle || control.ControlType == TorretecControlType.CheckBox)
+                // excluded from controls, and such a control is skipped here.
+                if (control != null && (control.ControlType == TorretecControlType.Switch || control.ControlType == TorretecControlType.Toggle || control.ControlType == TorretecControlType.CheckBox))
                 {
                     // For boolean controls, the stored setting "1" becomes true and any other
                     // value, including null, becomes false.
@@ -231,7 +230,7 @@ namespace CYVOVAN.Core.Models.Mobile
                     control.FormulaSetup = new FormulaSetup();
                     control.FormulaSetup.Formula = formulaControl.Formula;
                     // formulaValues holds a JSON array of Guids.
-                    control.FormulaSetup.FormulControlIds = JsonConvert.DeserializeObject<List<Guid>>(formulaControl.FormulaControlIds);
+                    control.FormulaSetup.FormulControlIds = formulaControl.FormulaControlIds != null ? JsonConvert.DeserializeObject<List<Guid>>(formulaControl.FormulaControlIds) : new List<Guid>();
                 }
             }
 
