@@ -85,9 +85,9 @@ namespace CYVOVAN.Core.Models.Mobile
                         && (z.ProjectId == null || z.ProjectId == projectId)
                         && (consultationTypeId == null || z.ConsultationTypeId == consultationTypeId || z.ConsultationTypeId == null))
                     .FirstOrDefaultAsync();
-                // This returns the row's Id, not the QuestionnaireLookupValueId used for matching.
-                // The stored value after a round trip can therefore differ from val.
-                if (lookupValueSource != null) return new ControlLookup(lookupValueSource.Id.ToString(), lookupValueSource.Name);
+                // This returns the QuestionnaireLookupValueId used for matching, so the stored value
+                // resolves again after a round trip.
+                if (lookupValueSource != null) return new ControlLookup(lookupValueSource.QuestionnaireLookupValueId.ToString(), lookupValueSource.Name);
                 return new ControlLookup(val, val);
             }
 
@@ -129,7 +129,7 @@ namespace CYVOVAN.Core.Models.Mobile
                         && (z.ProjectId == null || z.ProjectId == projectId)
                         && z.QuestionnaireLookupValueId == lookupId)
                     .FirstOrDefaultAsync();
-                if (lookupValueSource != null) return new ControlLookup(lookupValueSource.Id.ToString(), lookupValueSource.Name);
+                if (lookupValueSource != null) return new ControlLookup(lookupValueSource.QuestionnaireLookupValueId.ToString(), lookupValueSource.Name);
                 return new ControlLookup(val, val);
             }
             #endregion QuestionnaireLookupValue
