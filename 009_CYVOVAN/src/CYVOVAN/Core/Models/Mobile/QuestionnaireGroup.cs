@@ -149,10 +149,9 @@ namespace CYVOVAN.Core.Models.Mobile
                         groupsSatified.Add(andSatisfied);
                     }
 
-                    // Returning here abandons the whole method: background actions later in the
-                    // list are not run, and the caller receives false even though earlier actions
-                    // may already have been invoked.
-                    if (!groupsSatified.Any(o => o)) return false;
+                    // When no dependant group is satisfied, this action is skipped and background
+                    // actions later in the list still run.
+                    if (!groupsSatified.Any(o => o)) continue;
                     await contextFunctions[method].Invoke(extraParam);
                 }
                 else await contextFunctions[method].Invoke(extraParam);
@@ -362,7 +361,8 @@ namespace CYVOVAN.Core.Models.Mobile
                                .FirstOrDefaultAsync();
 
                         // projectCategory is null when no row matches the project and category,
-                        // and reading its Id will then throw.
+                        // and an empty list is then returned.
+                        if (projectCategory == null) return new List<ControlLookup>();
                         var p1 = SqliteExtensions.SQLiteParameter("p1", projectCategory.Id);
                         var sp = $"[{SQL.SP.GetCategoryItems}]({p1})";
 
@@ -621,10 +621,10 @@ namespace CYVOVAN.Core.Models.Mobile
             }
             else if (o.DependantType?.ToLower() == nameof(Repository.Constants.FixedControlIds.WorkflowId).ToLower())
             {
-                // An unparseable workflow value leaves the condition satisfied. consultation is
-                // null when no consultation was found, and this line then throws.
+                // An unparseable workflow value leaves the condition satisfied. When no
+                // consultation was found, the condition is not met.
                 if (int.TryParse(o.DependantValue, out int wf))
-                    andSatisfied = consultation.WorkFlowId == wf;
+                    andSatisfied = consultation?.WorkFlowId == wf;
             }
             return andSatisfied;
         }
