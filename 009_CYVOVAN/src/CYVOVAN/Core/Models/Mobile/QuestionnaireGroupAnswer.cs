@@ -514,7 +514,7 @@ namespace CYVOVAN.Core.Models.Mobile
 
         /// <summary>
         /// Files a document under linked cabinet records. With a consultation the chain is patient,
-        /// then consultation, then item, then answer. Without one it is group answer, then item. It
+        /// then consultation, then item, then answer. Without one it is group answer, then item, then answer. It
         /// returns the top record.
         /// </summary>
         private async Task<DigitalCabinet> CreateDigitalCabinet(DigitalCabinetDocument document, Guid referenceId, IRepoService<SQLiteAsyncConnection> _repo, Guid selectedPersonId, Guid questionnaireItemPropertyItemId, string filename, ITorretecFormBuilderContext context, Guid? qipiaId = null)
@@ -560,6 +560,12 @@ namespace CYVOVAN.Core.Models.Mobile
             var cabinetConsultationBatchGroupItemProperty = new DigitalCabinet { Id = Guid.NewGuid(), ReferenceId = referenceId, ReferenceTableName = "QuestionnaireItemPropertyItem", DigitalCabinetDocumentId = document.Id, ParentDigitalCabinetId = cabinetConsultationBatchGroup.Id, Status = 1, DateStamp = DateTime.Now, DigitalCabinetDocument = document, Description = description };
 
             await _repo.InsertOrUpdate(cabinetConsultationBatchGroupItemProperty, true, false, null, null, Id);
+            if (qipiaId.HasValue)
+            {
+                var cabinetConsultationBatchGroupItem = new DigitalCabinet { Id = Guid.NewGuid(), ReferenceId = qipiaId.Value, ReferenceTableName = "QuestionnaireItemPropertyItemAnswer", DigitalCabinetDocumentId = document.Id, ParentDigitalCabinetId = cabinetConsultationBatchGroupItemProperty.Id, Status = 1, DateStamp = DateTime.Now, DigitalCabinetDocument = document, Description = description };
+
+                await _repo.InsertOrUpdate(cabinetConsultationBatchGroupItem, true, false, null, null, Id);
+            }
             return cabinetConsultationBatchGroup;
         }
 
