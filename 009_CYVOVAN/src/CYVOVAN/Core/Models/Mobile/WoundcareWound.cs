@@ -33,10 +33,10 @@ namespace CYVOVAN.Core.Models.Mobile
         public DateTime Datestamp { get; set; }
         public string ChangedBy { get; set; }
         /// <summary>
-        /// Keyed on this wound's own Id. It is read-only and does not cascade, so saving the wound
+        /// Keyed on WoundcareAssessmentId. It is read-only and does not cascade, so saving the wound
         /// never writes the assessment.
         /// </summary>
-        [OneToOne("Id", CascadeOperations = CascadeOperation.None, ReadOnly = true)]
+        [OneToOne("WoundcareAssessmentId", CascadeOperations = CascadeOperation.None, ReadOnly = true)]
         public WoundcareAssessment WoundcareAssessment { get; set; }
         public Guid WoundcareAssessmentId { get; set; }
         public int WoundNumber { get; set; }
