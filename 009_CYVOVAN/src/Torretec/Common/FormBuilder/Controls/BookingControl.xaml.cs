@@ -117,9 +117,9 @@ namespace Torretec.Common.FormBuilder.Controls
         /// </summary>
         public async void ConfirmBooking(bool IsFollowup = false)
         {
-            // The booking date passed is DateTime.Now, not DatePick.Date. The time comes from the
+            // The booking date passed is DatePick.Date, or now when none is picked. The time comes from the
             // last start-time selection, or from the stored control value.
-            if (await _model.LoadDetals(pClinic.SelectedItem as Repository.Clinics, DateTime.Now, this.time, Environment.UserName, IsFollowup, _controls))
+            if (await _model.LoadDetals(pClinic.SelectedItem as Repository.Clinics, DatePick.Date ?? DateTime.Now, this.time, Environment.UserName, IsFollowup, _controls))
             {
                 _PageModel.NewScheduledBookingId = _model.Model.Id;
             }
