@@ -393,7 +393,7 @@ namespace DorveLor.Bootstrap
                 return new SyncActionWithData { Success = config.Success };
             });
 
-            // InitialSync's api/config action (DoWork in SetupCustomDownloadSyncActions.6).
+            // InitialSync's api/config action (DoWork in SetupCustomDownloadSyncActions.UserConfig).
             _sync.RegisterCustomSyncDownloadVisitor("UserConfig", o => DoWork());
 
             _sync.RegisterCustomSyncDownloadVisitor("Config", async o => {

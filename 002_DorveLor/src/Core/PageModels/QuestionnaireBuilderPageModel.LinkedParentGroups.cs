@@ -8,7 +8,7 @@ namespace DorveLor.Core.PageModels
 {
     public partial class QuestionnaireBuilderPageModel
     {
-        // Moved out of QuestionnaireBuilderPageModel.cs, where it came with piece .7; left out of the build.
+        // Left out of the build, as DorveLor.csproj says.
         /// <summary>
         /// Recursively adds the parent groups that the items link to. A cycle of links would keep
         /// recursing, and a group reached twice is added again.
