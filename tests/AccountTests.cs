@@ -15,7 +15,7 @@ using Xunit;
 
 namespace DorveLor.Tests
 {
-    // The account's jobs (issue 20): registration, the forced password change, and the sign-out when the stored password
+    // The account's jobs: registration, the forced password change, and the sign-out when the stored password
     // is refused. Each signs in as a user of its own, so each runs the launcher as a child process on fresh data.
     public class AccountTests
     {

@@ -11,7 +11,7 @@ namespace DorveLor.Tests
     {
         public ConsultationTests(AppFixture app) : base(app) { }
 
-        // Issues 12 and 14: the consultation's context menu opens a form whose saving queues the worklist
+        // The consultation's context menu opens a form whose saving queues the worklist
         // export, which puts the patient's row on the share.
         [Fact]
         public async Task SavedChestXrayPutsThePatientOnTheWorklist()
@@ -38,7 +38,7 @@ namespace DorveLor.Tests
             Assert.True(await Host.WaitFor(s => s.Find("Gender", i => i.Pick != null)?.Text.EndsWith("(Male, Female)") == true), (await Host.Capture()).Render());
         }
 
-        // Issue 13: a notification tap naming the patient's consultation that awaits payment opens its menu; its
+        // A notification tap naming the patient's consultation that awaits payment opens its menu; its
         // status page offers the card payment (beside a voucher), whose checkout is left unpaid, and the page says so.
         // Its chat shows a message typed there with its sender, and sends it to the server.
         [Fact]
@@ -73,7 +73,7 @@ namespace DorveLor.Tests
             Assert.NotNull(await FormTests.OnServer("api/Consultation/e3000000-0000-4000-8000-000000000007", o => (string)o["MedicalAidNumber"] == "MA7007"));
         }
 
-        // Issue 22: a broker message of type ConsultationType, sent through the comms server, downloads the type
+        // A broker message of type ConsultationType, sent through the comms server, downloads the type
         // with its lookup category, which the app stores: its sync action is done.
         [Fact]
         public async Task ConsultationTypeMessageIsDownloaded()
@@ -87,7 +87,7 @@ namespace DorveLor.Tests
             await FormTests.Processed(a => a.Id == id);
         }
 
-        // Issue 23: the consultation type's workflows offer Complete; once run, the consultation's menu offers its
+        // The consultation type's workflows offer Complete; once run, the consultation's menu offers its
         // completed details, and its details are read-only, as the completed workflow says.
         [Fact]
         public async Task CompleteLeadsToReadOnlyCompletedDetails()
@@ -101,7 +101,7 @@ namespace DorveLor.Tests
             Assert.True(await Host.WaitFor(s => s.Find("Medical Aid Number", i => i.Type != null) is Screen.Item entry && Disabled(entry.Element)), (await Host.Capture()).Render());
         }
 
-        // Issue 23: Cancel asks first, then the consultation shows its cancelled details.
+        // Cancel asks first, then the consultation shows its cancelled details.
         [Fact]
         public async Task CancelShowsTheCancelledDetails()
         {
@@ -111,8 +111,8 @@ namespace DorveLor.Tests
             await Shows("Process Cancelled");
         }
 
-        // Issue 23: the practitioner's scheduled consultation, downloaded with its patient at sign-in, is listed
-        // under its day and opens; issue 31: the list is searched by the patient's name.
+        // The practitioner's scheduled consultation, downloaded with its patient at sign-in, is listed
+        // under its day and opens; the list is searched by the patient's name.
         [Fact]
         public async Task ScheduledConsultationIsListedAndOpens()
         {
@@ -126,7 +126,7 @@ namespace DorveLor.Tests
             await Shows("Existing Consultation");
         }
 
-        // Issue 23: a consultation awaiting payment takes a voucher: a wrong code gets its message, a valid one pays
+        // A consultation awaiting payment takes a voucher: a wrong code gets its message, a valid one pays
         // the reserve fee and the consultation is requested.
         [Fact]
         public async Task VoucherPaysTheReserveFee()
@@ -142,7 +142,7 @@ namespace DorveLor.Tests
             await Finds("Please wait for a Doctor to accept the request", i => i.Kind == null);
         }
 
-        // Issue 23: a broker message of type ScheduledBooking brings the booking (the download stores it, its visitor
+        // A broker message of type ScheduledBooking brings the booking (the download stores it, its visitor
         // fetches its time slots); the list shows it, its refresh runs without an error, and the booking opens a
         // consultation of the booked patient.
         [Fact]

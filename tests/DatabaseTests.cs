@@ -12,7 +12,7 @@ using Xunit;
 namespace DorveLor.Tests
 {
     /// <summary>
-    /// The local database (issue 8): opened with a key as SetupContainer opens it, written and read
+    /// The local database: opened with a key as SetupContainer opens it, written and read
     /// through RepoService / RetrySQLiteAsyncConnection with children, as the download sync stores facilities.
     /// </summary>
     public class DatabaseTests

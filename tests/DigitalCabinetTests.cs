@@ -28,7 +28,7 @@ namespace DorveLor.Tests
         async Task<Guid> DocumentOf(string description) =>
             (await Repo.Database.Table<DigitalCabinet>().Where(c => c.Description == description).FirstAsync()).DigitalCabinetDocumentId;
 
-        // Issue 25: a file and a photo added to Sipho's cabinet, and a file to a consultation's Documents, are listed and
+        // A file and a photo added to Sipho's cabinet, and a file to a consultation's Documents, are listed and
         // reach the server with their bytes.
         [Fact]
         public async Task AddedDocumentsAreListedAndUploaded()
@@ -49,7 +49,7 @@ namespace DorveLor.Tests
             Assert.Equal(File.ReadAllBytes(pdf), await ServerBytes(await DocumentOf("Lab report")));
         }
 
-        // Issue 25: the referral letter on the server reaches Sipho's cabinet through broker messages (the cabinet entry
+        // The referral letter on the server reaches Sipho's cabinet through broker messages (the cabinet entry
         // and its document, which the download visitor writes to a file) and opens there; a picture added beside it
         // opens too, and is deleted, here and on the server.
         [Fact]

@@ -49,7 +49,7 @@ namespace DorveLor.Tests
         internal static async Task<byte[]> ServerBytes(Guid documentId) =>
             Convert.FromBase64String((string)(await OnServer($"api/DigitalCabinetDocument/{documentId}", o => o["Data"] != null))?["Data"] ?? "");
 
-        // Issue 25: an empty required barcode is refused with the form's message, and no worklist export is queued.
+        // An empty required barcode is refused with the form's message, and no worklist export is queued.
         [Fact]
         public async Task EmptyRequiredBarcodeIsRefusedAndNotExported()
         {
@@ -63,7 +63,7 @@ namespace DorveLor.Tests
             Assert.Equal(exports, await Repo.Database.Table<SyncAction>().Where(a => a.CustomSyncType == "TBExcelModality").CountAsync());
         }
 
-        // Issue 25: a Multiple group lists its instances by date; two are added, one edited and one deleted. Issue 33:
+        // A Multiple group lists its instances by date; two are added, one edited and one deleted.
         // one added after the delete is a new instance beside the one left.
         [Fact]
         public async Task ReadingsAreAddedEditedAndDeleted()
@@ -95,7 +95,7 @@ namespace DorveLor.Tests
             Assert.True(await AndroidHost.Host.WaitFor(s => s.Find("03 Nov 2026", i => true) != null && s.Find("04 Nov 2026", i => true) != null));
         }
 
-        // Issue 25: a photo, a signature and the consultation's position are saved with the form: the photo and the
+        // A photo, a signature and the consultation's position are saved with the form: the photo and the
         // signature reach the server as documents with their bytes, the position as the consultation's.
         [Fact]
         public async Task PhotoSignatureAndPositionReachTheServer()
@@ -121,7 +121,7 @@ namespace DorveLor.Tests
             Assert.NotNull(await OnServer("api/Consultation/e3000000-0000-4000-8000-000000000001", o => (double?)o["Lat"] == -26.2041 && (double?)o["Long"] == 28.0473));
         }
 
-        // Issue 25: the booking control offers the consultation type's slots; the picked one is booked on the server
+        // The booking control offers the consultation type's slots; the picked one is booked on the server
         // and its id kept in the answer.
         [Fact]
         public async Task PickedSlotIsBooked()

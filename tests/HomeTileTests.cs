@@ -10,8 +10,8 @@ namespace DorveLor.Tests
     {
         public HomeTileTests(AppFixture app) : base(app) { }
 
-        // Issue 27: a questionnaire not tied to a consultation (its category of type 4) opens from its Home tile, and
-        // its form is saved and sent to the server; issue 31: its required visitor is refused empty.
+        // A questionnaire not tied to a consultation (its category of type 4) opens from its Home tile, and
+        // its form is saved and sent to the server; its required visitor is refused empty.
         [Fact]
         public async Task QuestionnaireTileFormIsSavedAndSent()
         {
@@ -27,7 +27,7 @@ namespace DorveLor.Tests
             Assert.Equal(1, await FormTests.Repo.Database.Table<QuestionnaireItemPropertyItemAnswer>().Where(a => a.StringValue == "Jane Doe").CountAsync());
         }
 
-        // Issue 27: with the bookings permission, Home has the Scheduled Bookings tile, which opens its page.
+        // With the bookings permission, Home has the Scheduled Bookings tile, which opens its page.
         [Fact]
         public async Task ScheduledBookingsTileOpensItsPage()
         {

@@ -37,7 +37,7 @@ namespace DorveLor.Tests
             await App.Until("Add Profile");
         }
 
-        // Issue 27: the Consultation History tile opens the history of the patient's profile.
+        // The Consultation History tile opens the history of the patient's profile.
         [Fact]
         public async Task ConsultationHistoryTileOpensTheHistory()
         {
@@ -46,7 +46,7 @@ namespace DorveLor.Tests
             await App.Until("title: Consultation History");
         }
 
-        // Issue 27: the Screening tile, titled by its group's text, opens a consultation whose menu holds its
+        // The Screening tile, titled by its group's text, opens a consultation whose menu holds its
         // questionnaire, and that opens.
         [Fact]
         public async Task ScreeningTileOpensItsQuestionnaire()
@@ -58,7 +58,7 @@ namespace DorveLor.Tests
             await App.Until("Do you have a fever?");
         }
 
-        // Issue 23: the consultation type's tile starts a consultation in memory; its details page shows the type,
+        // The consultation type's tile starts a consultation in memory; its details page shows the type,
         // and Save creates it on the server.
         [Fact]
         public async Task ConsultationTypeTileCreatesTheConsultation()

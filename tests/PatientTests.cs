@@ -11,7 +11,7 @@ namespace DorveLor.Tests
     {
         public PatientTests(AppFixture app) : base(app) { }
 
-        // Issue 12: choosing a patient from the side menu's list sends the app's patient message, and the side
+        // Choosing a patient from the side menu's list sends the app's patient message, and the side
         // menu becomes that patient's context menu, whose items open their pages.
         [Fact]
         public async Task PatientFromTheListOpensTheirContextMenu()
@@ -25,8 +25,8 @@ namespace DorveLor.Tests
             await Shows("Patient Home");
         }
 
-        // Issue 12: a patient found online is downloaded by their home page; the details page shows them with their
-        // cell number (issue 40), and saving it keeps the lookups picked on it and goes home.
+        // A patient found online is downloaded by their home page; the details page shows them with their
+        // cell number, and saving it keeps the lookups picked on it and goes home.
         [Fact]
         public async Task PatientFoundOnlineIsDownloadedAndTheirDetailsSave()
         {
@@ -43,7 +43,7 @@ namespace DorveLor.Tests
             await Shows("Patient Home");
         }
 
-        // Issue 27: a downloaded patient belongs to the selected project, so the list finds them on the device
+        // A downloaded patient belongs to the selected project, so the list finds them on the device
         // when the online search can't run.
         [Fact]
         public async Task DownloadedPatientIsListedOffline()
@@ -61,7 +61,7 @@ namespace DorveLor.Tests
             finally { await Do("network on"); }
         }
 
-        // Issue 27: a downloaded patient's details show their identification type from the lookups.
+        // A downloaded patient's details show their identification type from the lookups.
         [Fact]
         public async Task DownloadedPatientShowsTheirIdentificationType()
         {
@@ -70,7 +70,7 @@ namespace DorveLor.Tests
             await Finds("Identification Type: South African ID", i => i.Pick != null);
         }
 
-        // Issue 27: the patient's banner, downloaded with them, shows on their home page.
+        // The patient's banner, downloaded with them, shows on their home page.
         [Fact]
         public async Task PatientHomeShowsTheirBanner()
         {
@@ -78,7 +78,7 @@ namespace DorveLor.Tests
             await Finds("Allergic to penicillin", i => true);
         }
 
-        // Issue 22: the Home tile that the project's barcode setting adds scans the camera's picture of a
+        // The Home tile that the project's barcode setting adds scans the camera's picture of a
         // patient's ID number barcode and finds them; the one patient found on the device opens.
         [Fact]
         public async Task BarCodeTileFindsThePatientByTheirIdNumber()
@@ -152,7 +152,7 @@ namespace DorveLor.Tests
     public class NewAppPatientTests
     {
         // Add Patient (Home tile): an empty form is refused; a filled one is saved, opens the new patient's home and
-        // is uploaded to the server with its cell number (issue 39).
+        // is uploaded to the server with its cell number.
         [Fact]
         public async Task AddedPatientIsSavedAndUploadedAndAnEmptyOneRefused()
         {

@@ -11,7 +11,7 @@ namespace DorveLor.Tests
     {
         public ProjectSettingsTests(AppFixture app) : base(app) { }
 
-        // Issue 22: the sign-in's project settings download stores the project's setting document, and nothing
+        // The sign-in's project settings download stores the project's setting document, and nothing
         // is left waiting to sync once the queue has run (uploads other jobs queued go with Sync Now).
         [Fact]
         public async Task SignInStoresTheProjectDocumentAndLeavesNothingToSync()
@@ -25,7 +25,7 @@ namespace DorveLor.Tests
             await Finds("Nothing is waiting to sync", i => true);
         }
 
-        // Issue 22: Privacy Policy shows the project's address, and the project's Terms of Use address adds its
+        // Privacy Policy shows the project's address, and the project's Terms of Use address adds its
         // menu item, which opens it.
         [Fact]
         public async Task PrivacyPolicyAndTermsOfUseShowTheProjectAddresses()
@@ -37,7 +37,7 @@ namespace DorveLor.Tests
             await Finds("https://clinic.test/terms-of-use", i => i.Kind == "web");
         }
 
-        // Issue 22: the project's emergency number shows Home's SOS button, which dials it.
+        // The project's emergency number shows Home's SOS button, which dials it.
         [Fact]
         public async Task SosButtonDialsTheEmergencyNumber()
         {
@@ -51,7 +51,7 @@ namespace DorveLor.Tests
     // user runs it, on a fresh install.
     public class ProjectSettingsLauncherTests
     {
-        // Issue 22: the Sign Up view's Privacy Policy link opens the Privacy Policy page.
+        // The Sign Up view's Privacy Policy link opens the Privacy Policy page.
         [Fact]
         public async Task SignUpPrivacyLinkOpensThePrivacyPolicy()
         {
@@ -62,7 +62,7 @@ namespace DorveLor.Tests
             Assert.Contains("title: Privacy Policy", await app.Until("[web] https://"));
         }
 
-        // Issue 22: after the patient's fresh sign-in (their family members' download among its actions), nothing
+        // After the patient's fresh sign-in (their family members' download among its actions), nothing
         // is left waiting to sync once the queue has run.
         [Fact]
         public async Task PatientSignInLeavesNothingToSync()
@@ -76,7 +76,7 @@ namespace DorveLor.Tests
             await app.Until("Nothing is waiting to sync");
         }
 
-        // Issue 22: the patient's Home has the project's Education articles tile, which opens its address.
+        // The patient's Home has the project's Education articles tile, which opens its address.
         [Fact]
         public async Task EducationArticlesTileOpensTheProjectAddress()
         {

@@ -10,7 +10,7 @@ namespace DorveLor.Tests
     {
         public SettingsTests(AppFixture app) : base(app) { }
 
-        // A page pushed from Settings by CoreMethods (issue 6) opens and goes back.
+        // A page pushed from Settings by CoreMethods opens and goes back.
         [Fact]
         public async Task NetworkShareSettingsOpenAndGoBack()
         {
@@ -37,9 +37,9 @@ namespace DorveLor.Tests
             results.Answer("Ok");
         }
 
-        // Issue 22: Resync NAPPI Codes (shown by the project's NAPPI setting) queues the category and medicine
+        // Resync NAPPI Codes (shown by the project's NAPPI setting) queues the category and medicine
         // counts; the background sync runs them from the queue ("What" stored with the action), and their pages;
-        // issue 31: a medicine missing from the device is added beside those it holds.
+        // a medicine missing from the device is added beside those it holds.
         [Fact]
         public async Task ResyncNappiCodesDownloadsCategoriesAndMedicines()
         {
@@ -56,7 +56,7 @@ namespace DorveLor.Tests
             Assert.Equal(3, await repo.Database.Table<CYVOVAN.Core.Models.Mobile.Medicine>().CountAsync());
         }
 
-        // Issue 21: Resync Metadata runs the initial sync again (ReinitialiseApp2, the InitialSync visitor) and, once
+        // Resync Metadata runs the initial sync again (ReinitialiseApp2, the InitialSync visitor) and, once
         // its new config is down, reloading the app brings it back to Home.
         [Fact]
         public async Task ResyncMetadataReloadsTheAppIntoHome()
@@ -70,7 +70,7 @@ namespace DorveLor.Tests
             await Shows("Home");
         }
 
-        // Issue 21: Notifications Debug opens its page; Send Data reaches the comms server, whose message comes back
+        // Notifications Debug opens its page; Send Data reaches the comms server, whose message comes back
         // through the broker into the page's list.
         [Fact]
         public async Task NotificationsDebugListsTheDataMessageItSent()
@@ -88,7 +88,7 @@ namespace DorveLor.Tests
             foreach (var action in await queued.ToListAsync()) await repo.Database.DeleteAsync(action);
         }
 
-        // Issue 21: the side menu's Tutorial shows the server's tutorial page; Get Started returns to Home.
+        // The side menu's Tutorial shows the server's tutorial page; Get Started returns to Home.
         [Fact]
         public async Task TutorialShowsTheServersPageAndGetStartedReturnsHome()
         {

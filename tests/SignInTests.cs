@@ -94,7 +94,7 @@ namespace DorveLor.Tests
 
     // Forgot password, from the sign-in screen of a fresh install: a known user (one no other test signs in as, since
     // the reset replaces their password) is told a temporary password was sent and goes back to sign-in; an unknown
-    // one is refused. Issue 31: signed in with the temporary password (from the server's log), he changes it and
+    // one is refused. Signed in with the temporary password (from the server's log), he changes it and
     // reaches Home.
     public class ForgotPasswordTests
     {

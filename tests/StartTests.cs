@@ -34,7 +34,7 @@ namespace DorveLor.Tests
 
         // Initial downloads left over (one fails during the sign-in's initial sync) block the app on its
         // "Outstanding downloads" page, and the next start of the same data opens there again, with the count and
-        // the reason (issue 21); once the download works, Retry takes the app to Home.
+        // the reason; once the download works, Retry takes the app to Home.
         [Fact]
         public async Task LeftOverInitialDownloadsBlockTheApp()
         {

@@ -25,7 +25,7 @@ using Xunit;
 namespace DorveLor.Tests
 {
     /// <summary>
-    /// The worklist export (issues 7/14) to the DCMWL share of the local Samba (stubs/Server/start).
+    /// The worklist export to the DCMWL share of the local Samba (stubs/Server/start).
     /// </summary>
     public class WorklistTests : IAsyncLifetime
     {

@@ -58,7 +58,7 @@ namespace DorveLor.Tests
             return held;
         }
 
-        // Issues 12, 24: a saved assessment adds the consultation's wound list; the assessment and a wound saved
+        // A saved assessment adds the consultation's wound list; the assessment and a wound saved
         // from its form are uploaded and stand on the server.
         [Fact]
         public async Task SavedAssessmentAndWoundStandOnTheServer()
@@ -69,7 +69,7 @@ namespace DorveLor.Tests
                 && c["WoundcareAssessment"]["WoundcareWoundDTOs"].Any(w => (string)w["PrimaryDiagnosis"] == "7"));
         }
 
-        // Issue 32: a fresh install downloads the consultation with its woundcare: the assessment opens with its saved
+        // A fresh install downloads the consultation with its woundcare: the assessment opens with its saved
         // values, and the wound list (offered with it) holds the wound.
         [Fact]
         public async Task DownloadedConsultationKeepsItsWoundcare()
@@ -101,7 +101,7 @@ namespace DorveLor.Tests
             await Finds("1. Left heel", i => i.Tap != null);
         }
 
-        // Issue 24: a progress is uploaded with its wound's entry; the entry refuses an empty required field, then
+        // A progress is uploaded with its wound's entry; the entry refuses an empty required field, then
         // saves its own row (not a new one under the consultation's id) and reopens with what was saved.
         [Fact]
         public async Task ProgressEntrySavesItsOwnRowAndReopensWithIt()
