@@ -88,21 +88,21 @@ namespace DorveLor.Core.PageModels
 
                 questionnaireCategoryIds = batchCategories.Select(o => o.QuestionnaireCategoryId).ToList();
                 await LoadQuestionnaireVisibilityDependants(questionnaireCategoryIds);
-                var visibility = await QuestionnaireGroup.GetVisibleCategoriesBasedOnDependants(_repo, null, SeperateQuestionnaireCategoriesDependants, SeperateQuestionnaireGroupDependants, null, null, _cred.UserId,
+                var excludedByDependants = await QuestionnaireGroup.GetExcludedBasedOnDependants(_repo, null, SeperateQuestionnaireCategoriesDependants, SeperateQuestionnaireGroupDependants, null, null, _cred.UserId,
                    _selectedUser.IsPatientApp);
 
 
-                // Entries whose category or group is in the visibility result are hidden, and all
+                // Entries whose category or group is in the excludedByDependants result are hidden, and all
                 // others are shown. Entries with null ids can only fall into the second set.
-                var items = ((ShellMasterDetailContainer)_shell).PageMetaData.ToList().Where(o => visibility.CategoryIds.ToList().Select(o => (Guid?)o).ToList().Contains(o.QuestionnaireCategoryId)
-                || visibility.GroupIds.ToList().Select(o => (Guid?)o).ToList().Contains(o.QuestionnaireGroupId)
+                var items = ((ShellMasterDetailContainer)_shell).PageMetaData.ToList().Where(o => excludedByDependants.CategoryIds.ToList().Select(o => (Guid?)o).ToList().Contains(o.QuestionnaireCategoryId)
+                || excludedByDependants.GroupIds.ToList().Select(o => (Guid?)o).ToList().Contains(o.QuestionnaireGroupId)
                 ).ToList();
 
                 foreach (var item in items)
                     item.IsHidden = true;
 
-                var restOfItems = ((ShellMasterDetailContainer)_shell).PageMetaData.ToList().Where(o => !visibility.CategoryIds.ToList().Select(o => (Guid?)o).ToList().Contains(o.QuestionnaireCategoryId)
-                && !visibility.GroupIds.ToList().Select(o => (Guid?)o).ToList().Contains(o.QuestionnaireGroupId)
+                var restOfItems = ((ShellMasterDetailContainer)_shell).PageMetaData.ToList().Where(o => !excludedByDependants.CategoryIds.ToList().Select(o => (Guid?)o).ToList().Contains(o.QuestionnaireCategoryId)
+                && !excludedByDependants.GroupIds.ToList().Select(o => (Guid?)o).ToList().Contains(o.QuestionnaireGroupId)
                ).ToList();
 
                 foreach (var item in restOfItems)

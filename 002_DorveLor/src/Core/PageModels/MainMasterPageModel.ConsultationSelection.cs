@@ -136,7 +136,7 @@ namespace DorveLor.Core.PageModels
                     // SeperateQuestionnaire*Dependants collections that the check reads.
                     await LoadQuestionnaireVisibilityDependants(questionnaireCategoryIds);
 
-                    var excludeBasedOnDependants = await QuestionnaireGroup.GetVisibleCategoriesBasedOnDependants(_repo,
+                    var excludeBasedOnDependants = await QuestionnaireGroup.GetExcludedBasedOnDependants(_repo,
                                                                                                                    null,
                                                                                                                    SeperateQuestionnaireCategoriesDependants,
                                                                                                                    SeperateQuestionnaireGroupDependants,

@@ -32,22 +32,22 @@ namespace DorveLor.Core.PageModels
         #region Questionnaire visibility
         public Dictionary<Guid, List<QuestionnaireDependant>> SeperateQuestionnaireCategoriesDependants
         {
-            get => dzb;
+            get => _seperateQuestionnaireCategoriesDependants;
             set
             {
                 if (Equals(SeperateQuestionnaireCategoriesDependants, value)) return;
-                dzb = value;
+                _seperateQuestionnaireCategoriesDependants = value;
                 RaisePropertyChanged(nameof(SeperateQuestionnaireCategoriesDependants));
             }
         }
 
         public Dictionary<Guid, List<QuestionnaireDependant>> SeperateQuestionnaireGroupDependants
         {
-            get => dzc;
+            get => _seperateQuestionnaireGroupDependants;
             set
             {
                 if (Equals(SeperateQuestionnaireGroupDependants, value)) return;
-                dzc = value;
+                _seperateQuestionnaireGroupDependants = value;
                 RaisePropertyChanged(nameof(SeperateQuestionnaireGroupDependants));
             }
         }
@@ -59,7 +59,7 @@ namespace DorveLor.Core.PageModels
         /// </summary>
         public async Task<bool> RefreshQuestionnaireVisibility()
         {
-            var dependantsToShow = await QuestionnaireGroup.GetVisibleCategoriesBasedOnDependants(_repo,
+            var excludedByDependants = await QuestionnaireGroup.GetExcludedBasedOnDependants(_repo,
                 null,
                 SeperateQuestionnaireCategoriesDependants,
                 SeperateQuestionnaireGroupDependants,
@@ -77,8 +77,8 @@ namespace DorveLor.Core.PageModels
                 // An entry is hidden when either its category id or its group id appears in the
                 // result, and it is shown otherwise. The ids are cast to Guid? so they can be
                 // compared with the nullable ids on the entry.
-                if (dependantsToShow.CategoryIds.Select(o => (Guid?)o).ToList().Contains(toSho.QuestionnaireCategoryId) ||
-                    dependantsToShow.GroupIds.Select(o => (Guid?)o).ToList().Contains(toSho.QuestionnaireGroupId))
+                if (excludedByDependants.CategoryIds.Select(o => (Guid?)o).ToList().Contains(toSho.QuestionnaireCategoryId) ||
+                    excludedByDependants.GroupIds.Select(o => (Guid?)o).ToList().Contains(toSho.QuestionnaireGroupId))
                     toSho.IsHidden = true;
                 else
                     toSho.IsHidden = false;
@@ -432,12 +432,12 @@ namespace DorveLor.Core.PageModels
         #region PatientName
         public string PatientName
         {
-            get => dzd;
+            get => _patientName;
             set
             {
-                if (string.Equals(dzd, value, StringComparison.Ordinal))
+                if (string.Equals(_patientName, value, StringComparison.Ordinal))
                     return;
-                dzd = value;
+                _patientName = value;
                 RaisePropertyChanged(nameof(PatientName));
             }
         }

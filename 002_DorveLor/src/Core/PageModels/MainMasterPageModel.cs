@@ -72,9 +72,9 @@ namespace DorveLor.Core.PageModels
         private string _userName;
         private ICommand _signOutCommand;
         private DBUser _currentUser;
-        private Dictionary<Guid, List<QuestionnaireDependant>> dzb;
-        private Dictionary<Guid, List<QuestionnaireDependant>> dzc;
-        private string dzd;
+        private Dictionary<Guid, List<QuestionnaireDependant>> _seperateQuestionnaireCategoriesDependants;
+        private Dictionary<Guid, List<QuestionnaireDependant>> _seperateQuestionnaireGroupDependants;
+        private string _patientName;
 
         public MainMasterPageModel(IShellMasterDetailContainer shell,
                                    ICyvovanRepo cyvovanRepo,

@@ -257,7 +257,7 @@ namespace DorveLor.Core.PageModels
             // category buttons share it.
             Consultation consultation = await _repo.Database.Table<Consultation>().Where(q => q.ConsultationTypeId == consultationTypeId && q.PatientId == _patientCreds.SelectedPatientId).FirstOrDefaultAsync();
 
-            excludeBasedOnDependants = await QuestionnaireGroup.GetVisibleCategoriesBasedOnDependants(_repo, SeperateQuestionnaireCategories, SeperateQuestionnaireCategoriesDependants, SeperateQuestionnaireGroupDependants, _patientCreds.SelectedPatientId, consultation?.Id, _cred.UserId, _patientCreds.IsPatientApp);
+            excludeBasedOnDependants = await QuestionnaireGroup.GetExcludedBasedOnDependants(_repo, SeperateQuestionnaireCategories, SeperateQuestionnaireCategoriesDependants, SeperateQuestionnaireGroupDependants, _patientCreds.SelectedPatientId, consultation?.Id, _cred.UserId, _patientCreds.IsPatientApp);
 
 
 

@@ -254,7 +254,7 @@ namespace CYVOVAN.Core.Models.Mobile
             }
         }
 
-        public static async Task<ExcludeBasedOnDependants> GetVisibleCategoriesBasedOnDependants(IRepoService<SQLiteAsyncConnection> _repo, 
+        public static async Task<ExcludeBasedOnDependants> GetExcludedBasedOnDependants(IRepoService<SQLiteAsyncConnection> _repo, 
             List<SeperateQuestionnaireCategories> seperateQuestionnaireCategories,
             Dictionary<Guid, List<QuestionnaireDependant>> seperateQuestionnaireCategoriesDependants,
             Dictionary<Guid, List<QuestionnaireDependant>> seperateQuestionnaireGroupDependants,
