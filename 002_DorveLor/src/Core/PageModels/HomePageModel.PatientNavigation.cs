@@ -164,33 +164,33 @@ namespace DorveLor.Core.PageModels
 
         public ObservableCollection<HomeItem> HomeItems
         {
-            get { return ddi; }
+            get { return _homeItems; }
             set
             {
                 if (Equals(HomeItems, value)) return;
-                ddi = value;
+                _homeItems = value;
                 RaisePropertyChanged(nameof(HomeItems));
             }
         }
 
         public bool ShowQRCodePopup
         {
-            get => ddj;
+            get => _showQRCodePopup;
             set
             {
-                if (ddj == value) return;
-                ddj = value;
+                if (_showQRCodePopup == value) return;
+                _showQRCodePopup = value;
                 RaisePropertyChanged(nameof(ShowQRCodePopup));
             }
         }
 
         public string QRCodeValue
         {
-            get => ddk;
+            get => _qrCodeValue;
             set
             {
-                if (string.Equals(ddk, value, StringComparison.Ordinal)) return;
-                ddk = value;
+                if (string.Equals(_qrCodeValue, value, StringComparison.Ordinal)) return;
+                _qrCodeValue = value;
                 RaisePropertyChanged(nameof(QRCodeValue));
             }
         }

@@ -41,9 +41,9 @@ namespace DorveLor.Core.PageModels
         private HomeItemGroup consultationsGroup = new HomeItemGroup(Repository.Models.ViewModels.Group.Consultation, "Care Plan Options");
         private HomeItemGroup settingsGroup = new HomeItemGroup(Repository.Models.ViewModels.Group.Settings, "Other");
 
-        private ObservableCollection<HomeItem> ddi;
-        private bool ddj;
-        private string ddk;
+        private ObservableCollection<HomeItem> _homeItems;
+        private bool _showQRCodePopup;
+        private string _qrCodeValue;
 
         // Running sequence for the home groups that InitLoad builds, one per distinct header.
         private int currentGroupingSequence;

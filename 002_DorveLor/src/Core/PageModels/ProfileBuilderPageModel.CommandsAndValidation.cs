@@ -1149,24 +1149,24 @@ namespace DorveLor.Core.PageModels
 
         public List<string> DirtyControls
         {
-            get => gha;
+            get => _dirtyControls;
             set
             {
-                if (Equals(gha, value))
+                if (Equals(_dirtyControls, value))
                     return;
-                gha = value;
+                _dirtyControls = value;
                 RaisePropertyChanged();
             }
         }
 
         public Dictionary<string, Func<object, Task<bool>>> ContextFunctions
         {
-            get => ghb;
+            get => _contextFunctions;
             set
             {
-                if (Equals(ghb, value))
+                if (Equals(_contextFunctions, value))
                     return;
-                ghb = value;
+                _contextFunctions = value;
                 RaisePropertyChanged();
             }
         }
@@ -1226,12 +1226,12 @@ namespace DorveLor.Core.PageModels
 
         public bool SetupControlActionsInit
         {
-            get { return ghc; }
+            get { return _setupControlActionsInit; }
             set
             {
-                if (ghc == value)
+                if (_setupControlActionsInit == value)
                     return;
-                ghc = value;
+                _setupControlActionsInit = value;
                 RaisePropertyChanged();
             }
         }

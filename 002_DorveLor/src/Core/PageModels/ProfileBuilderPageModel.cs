@@ -236,9 +236,9 @@ namespace DorveLor.Core.PageModels
             MasterLoading = true;
         }
 
-        private List<string> gha = new List<string>();
-        private Dictionary<string, Func<object, Task<bool>>> ghb = new Dictionary<string, Func<object, Task<bool>>>();
-        private bool ghc;
+        private List<string> _dirtyControls = new List<string>();
+        private Dictionary<string, Func<object, Task<bool>>> _contextFunctions = new Dictionary<string, Func<object, Task<bool>>>();
+        private bool _setupControlActionsInit;
 
         private bool _isButtonsEnabled = false;
         public bool IsButtonsEnabled

@@ -324,10 +324,10 @@ namespace DorveLor.Core.PageModels
         ICommand _cancelItem;
         ICommand _closeCommand;
         int count = 0;
-        List<Guid> hml;
-        int? hmm;
-        QuestionnaireGroup hmn;
-        object hmo;
+        List<Guid> _spAppReviewItemPropertyItemIds;
+        int? _spAppReviewHours;
+        QuestionnaireGroup _questionnaireGroup;
+        object _currentItem;
 
         /// <summary>
         /// Hides every ModalRepeater control and clears its value, so no modal popup is left open.
@@ -578,36 +578,36 @@ namespace DorveLor.Core.PageModels
 
         public List<Guid> SpAppReviewItemPropertyItemIds
         {
-            get { return hml; }
+            get { return _spAppReviewItemPropertyItemIds; }
             set
             {
                 if (Equals(SpAppReviewItemPropertyItemIds, value)) return;
 
-                hml = value;
+                _spAppReviewItemPropertyItemIds = value;
                 RaisePropertyChanged(nameof(SpAppReviewItemPropertyItemIds));
             }
         }
 
         public int? SpAppReviewHours
         {
-            get { return hmm; }
+            get { return _spAppReviewHours; }
             set
             {
                 if (Equals(SpAppReviewHours, value)) return;
 
-                hmm = value;
+                _spAppReviewHours = value;
                 RaisePropertyChanged(nameof(SpAppReviewHours));
             }
         }
 
         public QuestionnaireGroup QuestionnaireGroup
         {
-            get { return hmn; }
+            get { return _questionnaireGroup; }
             set
             {
-                if (Equals(hmn, value)) return;
+                if (Equals(_questionnaireGroup, value)) return;
 
-                hmn = value;
+                _questionnaireGroup = value;
                 RaisePropertyChanged(nameof(QuestionnaireGroup));
             }
         }
@@ -633,12 +633,12 @@ namespace DorveLor.Core.PageModels
 
         public object CurrentItem
         {
-            get => hmo;
+            get => _currentItem;
             set
             {
-                if (Equals(hmo, value)) return;
+                if (Equals(_currentItem, value)) return;
 
-                hmo = value;
+                _currentItem = value;
                 RaisePropertyChanged(nameof(CurrentItem));
             }
         }

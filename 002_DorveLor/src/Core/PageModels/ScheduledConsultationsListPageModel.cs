@@ -286,15 +286,15 @@ namespace DorveLor.Core.PageModels
             }
         }
 
-        bool gtr;
+        bool _gettingThingsReady;
         public bool GettingThingsReady
         {
-            get { return gtr; }
+            get { return _gettingThingsReady; }
             set
             {
-                if (gtr == value) return;
+                if (_gettingThingsReady == value) return;
 
-                gtr = value;
+                _gettingThingsReady = value;
                 RaisePropertyChanged(nameof(GettingThingsReady));
             }
         }
@@ -353,15 +353,15 @@ namespace DorveLor.Core.PageModels
             }
         }
 
-        bool sni;
+        bool _noItems;
         public bool NoItems
         {
-            get { return sni; }
+            get { return _noItems; }
             set
             {
-                if (sni == value) return;
+                if (_noItems == value) return;
 
-                sni = value;
+                _noItems = value;
                 RaisePropertyChanged(nameof(NoItems));
             }
         }

@@ -40,178 +40,178 @@ namespace DorveLor.Core.PageModels
 
         public List<SeperateQuestionnaireCategories> SeperateQuestionnaireCategories
         {
-            get => joc;
+            get => _seperateQuestionnaireCategories;
             set
             {
                 // Equals on lists compares references, so a new list with the same contents still
                 // raises a change. Mutating the current list raises none.
                 if (Equals(SeperateQuestionnaireCategories, value)) return;
-                joc = value;
+                _seperateQuestionnaireCategories = value;
                 RaisePropertyChanged(nameof(SeperateQuestionnaireCategories));
             }
         }
 
         public List<SeperateQuestionnaireCategories> SeperatePatientCategories
         {
-            get => jod;
+            get => _seperatePatientCategories;
             set
             {
                 if (Equals(SeperatePatientCategories, value)) return;
-                jod = value;
+                _seperatePatientCategories = value;
                 RaisePropertyChanged(nameof(SeperatePatientCategories));
             }
         }
 
         public List<Guid?> SeperateGroupIds
         {
-            get => joe;
+            get => _seperateGroupIds;
             set
             {
                 if (Equals(SeperateGroupIds, value)) return;
-                joe = value;
+                _seperateGroupIds = value;
                 RaisePropertyChanged(nameof(SeperateGroupIds));
             }
         }
 
         public List<int> ActiveWorkflows
         {
-            get => jof;
+            get => _activeWorkflows;
             set
             {
                 if (Equals(ActiveWorkflows, value)) return;
-                jof = value;
+                _activeWorkflows = value;
                 RaisePropertyChanged(nameof(ActiveWorkflows));
             }
         }
 
         public List<Guid> SingleInstances
         {
-            get => jog;
+            get => _singleInstances;
             set
             {
                 if (Equals(SingleInstances, value)) return;
-                jog = value;
+                _singleInstances = value;
                 RaisePropertyChanged(nameof(SingleInstances));
             }
         }
 
         public Dictionary<Guid, bool> QuestionnaireCategories
         {
-            get => joh;
+            get => _questionnaireCategories;
             set
             {
                 if (Equals(QuestionnaireCategories, value)) return;
-                joh = value;
+                _questionnaireCategories = value;
                 RaisePropertyChanged(nameof(QuestionnaireCategories));
             }
         }
 
         public List<ConsultationType> ConsultationTypes
         {
-            get => joi;
+            get => _consultationTypes;
             set
             {
                 if (Equals(ConsultationTypes, value)) return;
-                joi = value;
+                _consultationTypes = value;
                 RaisePropertyChanged(nameof(ConsultationTypes));
             }
         }
 
         public List<MultiInstanceGroupWithIdentifier> MultiInstanceGroupWithIdentifier
         {
-            get => joj;
+            get => _multiInstanceGroupWithIdentifier;
             set
             {
                 if (Equals(this.MultiInstanceGroupWithIdentifier, value)) return;
-                joj = value;
+                _multiInstanceGroupWithIdentifier = value;
                 RaisePropertyChanged("MultiInstanceGroupWithIdentifier");
             }
         }
 
         public List<HomeItemGroup> SeperateQuestionnaireCategoriesHomeGroups
         {
-            get => jok;
+            get => _seperateQuestionnaireCategoriesHomeGroups;
             set
             {
                 if (Equals(SeperateQuestionnaireCategoriesHomeGroups, value)) return;
-                jok = value;
+                _seperateQuestionnaireCategoriesHomeGroups = value;
                 RaisePropertyChanged(nameof(SeperateQuestionnaireCategoriesHomeGroups));
             }
         }
 
         public List<Guid?> LookupGroupsToLoad
         {
-            get => jol;
+            get => _lookupGroupsToLoad;
             set
             {
                 if (Equals(LookupGroupsToLoad, value)) return;
-                jol = value;
+                _lookupGroupsToLoad = value;
                 RaisePropertyChanged(nameof(LookupGroupsToLoad));
             }
         }
 
         public List<Guid> SpAppReviewGroupIds
         {
-            get => jom;
+            get => _spAppReviewGroupIds;
             set
             {
                 if (Equals(SpAppReviewGroupIds, value)) return;
-                jom = value;
+                _spAppReviewGroupIds = value;
                 RaisePropertyChanged(nameof(SpAppReviewGroupIds));
             }
         }
 
         public List<Tuple<Guid, int>> SpAppReviewHoursPerGroup
         {
-            get => jon;
+            get => _spAppReviewHoursPerGroup;
             set
             {
                 if (Equals(SpAppReviewHoursPerGroup, value)) return;
-                jon = value;
+                _spAppReviewHoursPerGroup = value;
                 RaisePropertyChanged(nameof(SpAppReviewHoursPerGroup));
             }
         }
 
         public List<Guid> SpAppReviewItemIds
         {
-            get => joo;
+            get => _spAppReviewItemIds;
             set
             {
                 if (Equals(SpAppReviewItemIds, value)) return;
-                joo = value;
+                _spAppReviewItemIds = value;
                 RaisePropertyChanged(nameof(SpAppReviewItemIds));
             }
         }
 
         public List<Guid> SpAppReviewItemPropertyItemIds
         {
-            get => jop;
+            get => _spAppReviewItemPropertyItemIds;
             set
             {
                 if (Equals(SpAppReviewItemPropertyItemIds, value)) return;
-                jop = value;
+                _spAppReviewItemPropertyItemIds = value;
                 RaisePropertyChanged(nameof(SpAppReviewItemPropertyItemIds));
             }
         }
 
         public Dictionary<Guid, List<QuestionnaireDependant>> SeperateQuestionnaireCategoriesDependants
         {
-            get => joq;
+            get => _seperateQuestionnaireCategoriesDependants;
             set
             {
                 if (Equals(SeperateQuestionnaireCategoriesDependants, value)) return;
-                joq = value;
+                _seperateQuestionnaireCategoriesDependants = value;
                 RaisePropertyChanged(nameof(SeperateQuestionnaireCategoriesDependants));
             }
         }
 
         public Dictionary<Guid, List<QuestionnaireDependant>> SeperateQuestionnaireGroupDependants
         {
-            get => jor;
+            get => _seperateQuestionnaireGroupDependants;
             set
             {
                 if (Equals(SeperateQuestionnaireGroupDependants, value)) return;
-                jor = value;
+                _seperateQuestionnaireGroupDependants = value;
                 RaisePropertyChanged(nameof(SeperateQuestionnaireGroupDependants));
             }
         }
@@ -328,35 +328,35 @@ namespace DorveLor.Core.PageModels
 
         public ObservableCollection<HomeItem> HomeItems
         {
-            get => jot;
+            get => _homeItems;
             set
             {
                 if (Equals(HomeItems, value)) return;
-                jot = value;
+                _homeItems = value;
                 RaisePropertyChanged(nameof(HomeItems));
             }
         }
 
         public bool ShowQRCodePopup
         {
-            get => jou;
+            get => _showQRCodePopup;
             set
             {
-                if (jou == value) return;
-                jou = value;
+                if (_showQRCodePopup == value) return;
+                _showQRCodePopup = value;
                 RaisePropertyChanged(nameof(ShowQRCodePopup));
             }
         }
 
         public string QRCodeValue
         {
-            get => jov;
+            get => _qrCodeValue;
             set
             {
                 // Ordinal comparison, so values differing only by case or culture still count as a
                 // change.
-                if (string.Equals(jov, value, StringComparison.Ordinal)) return;
-                jov = value;
+                if (string.Equals(_qrCodeValue, value, StringComparison.Ordinal)) return;
+                _qrCodeValue = value;
                 RaisePropertyChanged(nameof(QRCodeValue));
             }
         }

@@ -73,20 +73,20 @@ namespace DorveLor.Core.PageModels
         private HomeItemGroup consultationsGroup;
         private HomeItemGroup settingsGroup;
 
-        private List<SeperateQuestionnaireCategories> joc, jod;
-        private List<Guid?> joe, jol;
-        private List<int> jof;
-        private List<Guid> jog, jom, joo, jop;
-        private Dictionary<Guid, bool> joh;
-        private List<ConsultationType> joi;
-        private List<MultiInstanceGroupWithIdentifier> joj;
-        private List<HomeItemGroup> jok;
-        private List<Tuple<Guid, int>> jon;
-        private Dictionary<Guid, List<QuestionnaireDependant>> joq, jor;
+        private List<SeperateQuestionnaireCategories> _seperateQuestionnaireCategories, _seperatePatientCategories;
+        private List<Guid?> _seperateGroupIds, _lookupGroupsToLoad;
+        private List<int> _activeWorkflows;
+        private List<Guid> _singleInstances, _spAppReviewGroupIds, _spAppReviewItemIds, _spAppReviewItemPropertyItemIds;
+        private Dictionary<Guid, bool> _questionnaireCategories;
+        private List<ConsultationType> _consultationTypes;
+        private List<MultiInstanceGroupWithIdentifier> _multiInstanceGroupWithIdentifier;
+        private List<HomeItemGroup> _seperateQuestionnaireCategoriesHomeGroups;
+        private List<Tuple<Guid, int>> _spAppReviewHoursPerGroup;
+        private Dictionary<Guid, List<QuestionnaireDependant>> _seperateQuestionnaireCategoriesDependants, _seperateQuestionnaireGroupDependants;
         private ObservableCollection<DorveLor.Core.Providers.Banner> _banners;
-        private ObservableCollection<HomeItem> jot;
-        private bool jou;
-        private string jov;
+        private ObservableCollection<HomeItem> _homeItems;
+        private bool _showQRCodePopup;
+        private string _qrCodeValue;
 
         // Running sequence for the home groups that InitLoad builds, one per distinct header.
         private int currentGroupingSequence;

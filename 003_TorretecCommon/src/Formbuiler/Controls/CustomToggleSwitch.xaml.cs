@@ -12,7 +12,7 @@ namespace Torretec.Common.Formbuiler.Controls {
     }
 
     ITorretecFormBuilderContext MainContext;
-    TorretecControl bnj;
+    TorretecControl _torretecControl;
 
     public CustomToggleSwitch(TorretecControl control, ITorretecFormBuilderContext context)
     {
@@ -84,12 +84,12 @@ namespace Torretec.Common.Formbuiler.Controls {
 
     public TorretecControl TorretecControl
     {
-        get { return bnj; }
+        get { return _torretecControl; }
         set
         {
-            if (Equals(bnj, value))
+            if (Equals(_torretecControl, value))
                 return;
-            bnj = value;
+            _torretecControl = value;
             OnPropertyChanged(nameof(TorretecControl));
         }
     }	

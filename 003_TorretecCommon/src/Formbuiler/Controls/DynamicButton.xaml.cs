@@ -11,7 +11,7 @@ namespace Torretec.Common.Formbuiler.Controls
     public partial class DynamicButton : ContentView
     {
         #region Fields 
-        TorretecControl bop;
+        TorretecControl _torretecControl;
         #endregion
 
         #region Constructors
@@ -53,16 +53,16 @@ namespace Torretec.Common.Formbuiler.Controls
         #region Properties
         public TorretecControl TorretecControl
         {
-            get => bop;
+            get => _torretecControl;
             set
             {
                 // An equal value raises no PropertyChanged.
-                if (object.Equals(bop, value))
+                if (object.Equals(_torretecControl, value))
                 {
                     return;
                 }
 
-                bop = value;
+                _torretecControl = value;
                 OnPropertyChanged();
             }
         }

@@ -98,19 +98,19 @@ namespace Torretec.Common.Formbuiler.Controls
             }
             txtEditor.IsEnabled = !value;
         }
-        private TorretecControl bpt;
+        private TorretecControl _torretecControl;
         public TorretecControl TorretecControl
         {
-            get => bpt;
+            get => _torretecControl;
             set
             {
                 // Equal definitions raise no change notification.
-                if (object.Equals(bpt, value))
+                if (object.Equals(_torretecControl, value))
                 {
                     return;
                 }
 
-                bpt = value;
+                _torretecControl = value;
                 OnPropertyChanged();
             }
         }

@@ -148,20 +148,20 @@ namespace Torretec.Common.Formbuiler.Controls
 
             }
         }
-        private TorretecControl bpv;
+        private TorretecControl _torretecControl;
 
         public TorretecControl TorretecControl
         {
-            get => bpv;
+            get => _torretecControl;
             set
             {
                 // Equal definitions raise no change notification.
-                if (object.Equals(bpv, value))
+                if (object.Equals(_torretecControl, value))
                 {
                     return;
                 }
 
-                bpv = value;
+                _torretecControl = value;
                 OnPropertyChanged();
             }
         }

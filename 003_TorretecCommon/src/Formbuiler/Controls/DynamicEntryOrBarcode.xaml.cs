@@ -162,17 +162,17 @@ namespace Torretec.Common.Formbuiler.Controls
 
         public TorretecControl TorretecControl
         {
-            get => bpx;
+            get => _torretecControl;
             set
             {
                 // Skips the change notification when the same control is assigned again.
-                if (object.Equals(bpx, value))
+                if (object.Equals(_torretecControl, value))
                     return;
-                bpx = value;
+                _torretecControl = value;
                 OnPropertyChanged("TorretecControl");
             }
         }
-        TorretecControl bpx;
+        TorretecControl _torretecControl;
         public bool IsDisabled
         {
             get { return (bool)GetValue(IsDisabledProperty); }

@@ -11,7 +11,7 @@ namespace Torretec.Common.Formbuiler.Controls
     {
         ITorretecFormBuilderContext MainContext;
         public GenericFormBuilder.Domain.Controls.CustomControls.EntryLookupBinding _picker;
-        TorretecControl bud;
+        TorretecControl _torretecControl;
         public DynamicLookup(TorretecControl control, ITorretecFormBuilderContext context)
         {
             InitializeComponent();
@@ -37,11 +37,11 @@ namespace Torretec.Common.Formbuiler.Controls
 
         public TorretecControl TorretecControl
         {
-            get => bud;
+            get => _torretecControl;
             set
             {
-                if (Equals(bud, value)) return;
-                bud = value;
+                if (Equals(_torretecControl, value)) return;
+                _torretecControl = value;
                 OnPropertyChanged();
             }
         }

@@ -195,18 +195,18 @@ namespace Torretec.Common.Formbuiler.Controls
             }
         }
 
-        TorretecControl bue;
+        TorretecControl _torretecControl;
 
         public TorretecControl TorretecControl
         {
-            get { return bue; }
+            get { return _torretecControl; }
             set
             {
-                if (Equals(bue, value))
+                if (Equals(_torretecControl, value))
                 {
                     return;
                 }
-                bue = value;
+                _torretecControl = value;
                 OnPropertyChanged();
             }
         }

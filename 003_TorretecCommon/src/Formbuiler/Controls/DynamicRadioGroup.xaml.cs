@@ -116,24 +116,24 @@ namespace Torretec.Common.Formbuiler.Controls
             this.MainContext.FormBuilder.IsDirty = true;
         }
 
-        TorretecControl bxi;
+        TorretecControl _torretecControl;
 
         public TorretecControl TorretecControl
         {
             get
             {
-                return this.bxi;
+                return this._torretecControl;
             }
 
             set
             {
                 // Assigning an equal control raises no change notification.
-                if (object.Equals(this.bxi, value))
+                if (object.Equals(this._torretecControl, value))
                 {
                     return;
                 }
 
-                this.bxi = value;
+                this._torretecControl = value;
 
                 OnPropertyChanged("TorretecControl");
             }

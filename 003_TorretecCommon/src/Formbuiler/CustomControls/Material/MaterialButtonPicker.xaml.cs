@@ -142,17 +142,17 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
                 OnPropertyChanged();
             }
         }
-        private StackLayout bfp;
+        private StackLayout _publicMainStack;
         public StackLayout PublicMainStack
         {
-            get => bfp;
+            get => _publicMainStack;
             set
             {
-                if (bfp == value)
+                if (_publicMainStack == value)
                 {
                     return;
                 }
-                bfp = value;
+                _publicMainStack = value;
                 OnPropertyChanged();
             }
         }
