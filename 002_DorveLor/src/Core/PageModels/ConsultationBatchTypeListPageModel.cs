@@ -247,27 +247,27 @@ namespace DorveLor.Core.PageModels
 		{
 			var answers = await _repo.Database.Table<QuestionnaireGroupAnswer>().Where(s => s.ConsultationBatchId == listItem.BatchId).ToListAsync();
 			var qgaAnswers = answers.Select(s => s.Id).ToList();
-			var poo = await _repo.Database.Table<QuestionnaireItemPropertyItemAnswer>().Where(qg => qgaAnswers.Contains(qg.QuestionnaireGroupAnswerId)).ToListAsync();
-			var jj = poo.Select(s => s.QuestionnaireItemPropertyItemId).ToList();
-			var items = await _repo.Database.Table<QuestionnaireItemPropertyItem>().Where(d => jj.Contains(d.Id)).ToListAsync();
-			var items2 = await _repo.Database.Table<QuestionnaireItemPropertyItem>().Where(d => jj.Contains(d.Id)).ToListAsync();
+			var propertyItemAnswers = await _repo.Database.Table<QuestionnaireItemPropertyItemAnswer>().Where(qg => qgaAnswers.Contains(qg.QuestionnaireGroupAnswerId)).ToListAsync();
+			var propertyItemIds = propertyItemAnswers.Select(s => s.QuestionnaireItemPropertyItemId).ToList();
+			var items = await _repo.Database.Table<QuestionnaireItemPropertyItem>().Where(d => propertyItemIds.Contains(d.Id)).ToListAsync();
+			var items2 = await _repo.Database.Table<QuestionnaireItemPropertyItem>().Where(d => propertyItemIds.Contains(d.Id)).ToListAsync();
 			var qiIds = items2.Select(d => d.QuestionnaireItemId).ToList();
-			var q = await _repo.Database.Table<QuestionnaireItem>().Where(s => qiIds.Contains(s.Id)).ToListAsync();
-			var ii = await _repo.Database.Table<QuestionnaireItemPropertyItemSetting>().Where(s => jj.Contains(s.QuestionnaireItemPropertyItemId) && s.Name == "menuDescriptionItem").ToListAsync();
+			var questionnaireItems = await _repo.Database.Table<QuestionnaireItem>().Where(s => qiIds.Contains(s.Id)).ToListAsync();
+			var menuDescriptionSettings = await _repo.Database.Table<QuestionnaireItemPropertyItemSetting>().Where(s => propertyItemIds.Contains(s.QuestionnaireItemPropertyItemId) && s.Name == "menuDescriptionItem").ToListAsync();
 			// Only settings whose value parses as an integer are kept, sorted by that number. For
 			// example, values "2", "1" and "x" give the order 1, then 2, and "x" is dropped.
-			var z = ii.Where(sp => int.TryParse(sp.Value, out int res)).OrderBy(kl => int.Parse(kl.Value));
-			var possum = 0;
-			foreach (var setting in z)
+			var orderedSettings = menuDescriptionSettings.Where(sp => int.TryParse(sp.Value, out int res)).OrderBy(kl => int.Parse(kl.Value));
+			var position = 0;
+			foreach (var setting in orderedSettings)
 			{
 				// A failure on one setting skips only that setting; the remaining ones are still
 				// processed.
 				try
 				{
 
-					var answer = poo.Where(j => j.QuestionnaireItemPropertyItemId == setting.QuestionnaireItemPropertyItemId).FirstOrDefault();
+					var answer = propertyItemAnswers.Where(j => j.QuestionnaireItemPropertyItemId == setting.QuestionnaireItemPropertyItemId).FirstOrDefault();
 					var qipi = items.Where(j => j.Id == setting.QuestionnaireItemPropertyItemId).FirstOrDefault();
-					var qg = q.Where(s => s.Id == qipi.QuestionnaireItemId).FirstOrDefault();
+					var questionnaireItem = questionnaireItems.Where(s => s.Id == qipi.QuestionnaireItemId).FirstOrDefault();
 					var value = "";
 					// For this type the stored string is a lookup id. If it does not parse as a
 					// Guid, or no lookup matches, the value stays empty or null.
@@ -276,8 +276,8 @@ namespace DorveLor.Core.PageModels
 						Guid btnVal;
 						if (Guid.TryParse(answer.StringValue, out btnVal))
 						{
-							var nam = await _repo.Database.Table<QuestionnaireLookupValue>().Where(s => s.QuestionnaireLookupValueId == btnVal).FirstOrDefaultAsync();
-							value = nam?.Name;
+							var lookupValue = await _repo.Database.Table<QuestionnaireLookupValue>().Where(s => s.QuestionnaireLookupValueId == btnVal).FirstOrDefaultAsync();
+							value = lookupValue?.Name;
 						}
 
 					}
@@ -309,15 +309,15 @@ namespace DorveLor.Core.PageModels
 					}
 					// The first setting in sort order becomes the heading. Each later one adds a
 					// summary answer whose third field is its position, starting at 1.
-					if (possum == 0)
+					if (position == 0)
 					{
 						listItem.Header = value;
 					}
 					else
-						listItem.ItemAnswers.Add(new Tuple<string, string, int>(qg.Name, value, possum));
+						listItem.ItemAnswers.Add(new Tuple<string, string, int>(questionnaireItem.Name, value, position));
 					// The counter advances only after a setting succeeds, so a failed setting does
 					// not leave a gap in the positions.
-					possum++;
+					position++;
 				}
 				catch (Exception onug)
 				{

@@ -406,12 +406,12 @@ namespace DorveLor.Core.PageModels
             foreach (var item in ControlValues.ToList())
             {
                 var controlId = new Guid(item.Key);
-                Model.ConsultationVital personMedicalHistoryPropertyItem;
+                Model.ConsultationVital vital;
                 if (dictCurrentItem.ContainsKey(controlId))
-                    personMedicalHistoryPropertyItem = dictCurrentItem[controlId];
+                    vital = dictCurrentItem[controlId];
                 else
                 {
-                    personMedicalHistoryPropertyItem = new Model.ConsultationVital
+                    vital = new Model.ConsultationVital
                     {
                         Id = Guid.NewGuid(),
                         VitalId = controlId,
@@ -419,12 +419,12 @@ namespace DorveLor.Core.PageModels
                         DateStamp = DateTime.Now,
                         ChangedBy = _cred.UserId
                     };
-                    ((List<Model.ConsultationVital>)CurrentItem).Add(personMedicalHistoryPropertyItem);
+                    ((List<Model.ConsultationVital>)CurrentItem).Add(vital);
                 }
 
                 if (setValues)
-                    SetValue(personMedicalHistoryPropertyItem, controlsDictionary[controlId], item.Value);
-                else GetValue(personMedicalHistoryPropertyItem, controlsDictionary[controlId]);
+                    SetValue(vital, controlsDictionary[controlId], item.Value);
+                else GetValue(vital, controlsDictionary[controlId]);
             }
         }
 

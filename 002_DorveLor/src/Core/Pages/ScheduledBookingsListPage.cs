@@ -4,7 +4,7 @@ namespace DorveLor.Core.Pages {
 	using Xamarin.Forms;
 
 	public partial class ScheduledBookingsListPage : global::Xamarin.Forms.ContentPage {
-		private sealed partial class aio {
+		private sealed partial class BookingCellTemplate {
 		internal object[] parentValues;
 
 		/// <summary>

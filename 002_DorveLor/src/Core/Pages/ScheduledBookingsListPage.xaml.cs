@@ -28,7 +28,7 @@ namespace DorveLor.Core.Pages
         {
             Resources = new ResourceDictionary();
             Resources.Add("DisplayFormatConverter", new GroupHeaderDisplayFormatConverter());
-            Resources.Add("ListViewItemTemplate", new DataTemplate(new aio().LoadDataTemplate));
+            Resources.Add("ListViewItemTemplate", new DataTemplate(new BookingCellTemplate().LoadDataTemplate));
             Resources.Add("ListViewGroupHeaderTemplate", new DataTemplate(LoadGroupHeaderTemplate));
 
             Title = "Scheduled Bookings";

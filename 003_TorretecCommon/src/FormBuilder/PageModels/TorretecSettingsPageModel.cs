@@ -377,8 +377,8 @@ namespace Torretec.Common.FormBuilder.PageModels
         public void MapValues(bool setValues = false)
         {
             // ToDictionary throws on a duplicate Id or ControlId.
-            var dictFormGroupItems = ((List<MDBTorretecSettings>)CurrentItem).ToDictionary(o => o.Id, i => i);
-            var dictFormGroupControls = this.FormBuilder.Controls.ToDictionary(o => o.ControlId, i => i);
+            var settingsById = ((List<MDBTorretecSettings>)CurrentItem).ToDictionary(o => o.Id, i => i);
+            var controlsById = this.FormBuilder.Controls.ToDictionary(o => o.ControlId, i => i);
 
             // ToList takes a snapshot because GetValue writes into ControlValues. Changing a
             // dictionary while enumerating it would throw.
@@ -386,21 +386,21 @@ namespace Torretec.Common.FormBuilder.PageModels
             {
                 // Every key must parse as a Guid and match both a row and a control. Otherwise
                 // this throws FormatException or KeyNotFoundException.
-                var personFormGroupLookId = new Guid(entry.Key);
-                var personMedicalHistoryPropertyItem = dictFormGroupItems[personFormGroupLookId];
+                var controlId = new Guid(entry.Key);
+                var setting = settingsById[controlId];
 
                 if (setValues)
                 {
                     this.SetValue(
-                        personMedicalHistoryPropertyItem,
-                        dictFormGroupControls[personFormGroupLookId],
+                        setting,
+                        controlsById[controlId],
                         entry.Value);
                 }
                 else
                 {
                     this.GetValue(
-                        personMedicalHistoryPropertyItem,
-                        dictFormGroupControls[personFormGroupLookId]);
+                        setting,
+                        controlsById[controlId]);
                 }
             }
 

@@ -29,7 +29,7 @@ namespace Torretec.Common.Formbuiler.Controls
                 OnPropertyChanged(nameof(IsToggled));
             }
         }
-        TorretecControl bnl; 
+        TorretecControl _torretecControl; 
 
 
         /// <summary>
@@ -37,15 +37,15 @@ namespace Torretec.Common.Formbuiler.Controls
         /// </summary>
         private static void ItemsChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var mylabel = bindable as CustomToggleSwitchWithDetail;
-            if (mylabel == null)
+            var toggleSwitch = bindable as CustomToggleSwitchWithDetail;
+            if (toggleSwitch == null)
             {
                 return;
             }
             bool valor = (bool)newValue;
-            mylabel.ToggleImageOff.IsVisible = !valor;
-            mylabel.ToggleImageOn.IsVisible = valor;
-            mylabel.DetailsIsVisible = valor;
+            toggleSwitch.ToggleImageOff.IsVisible = !valor;
+            toggleSwitch.ToggleImageOn.IsVisible = valor;
+            toggleSwitch.DetailsIsVisible = valor;
         }
         public CustomToggleSwitchWithDetail()
         {
@@ -95,13 +95,13 @@ namespace Torretec.Common.Formbuiler.Controls
 
         public TorretecControl TorretecControl
         {
-            get { return bnl;}
+            get { return _torretecControl;}
             set {
-                if (Object.Equals(bnl, value))
+                if (Object.Equals(_torretecControl, value))
                 {
                     return;
                 }
-                bnl = value;
+                _torretecControl = value;
                 OnPropertyChanged(nameof(TorretecControl));
             }
         } 

@@ -179,25 +179,25 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
 		public static BindableProperty SelectedValueProperty = BindableProperty.Create("SelectedValue",
 			typeof(string), typeof(MaterialPicker), null, defaultBindingMode: BindingMode.TwoWay, propertyChanged: (bindable, oldValue, newValue) =>
 			{
-				var materialDatePicker = bindable as MaterialPicker;
-				if(materialDatePicker.ItemsSource == null) return;
+				var picker = bindable as MaterialPicker;
+				if(picker.ItemsSource == null) return;
 
 				// A null value clears the selection only for text-valued fields, or when neither
 				// the int nor the Guid value holds anything. That way, resetting the string
 				// binding does not drop a numeric or GUID selection.
 				if (newValue == null)
 					{
-					if (materialDatePicker.IsStringValue)
+					if (picker.IsStringValue)
 						{
-						materialDatePicker.SelectedItem = null;
+						picker.SelectedItem = null;
 						}
 					else
 						{
-						if (!materialDatePicker.SelectedIntValue.HasValue)
+						if (!picker.SelectedIntValue.HasValue)
 							{
 
-							if (!materialDatePicker.SelectedGuidValue.HasValue)
-								materialDatePicker.SelectedItem = null;
+							if (!picker.SelectedGuidValue.HasValue)
+								picker.SelectedItem = null;
 
 							return;
 							}
@@ -210,28 +210,28 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
 
 				// Uses the same case-insensitive match and the same two list types as the Guid
 				// handler.
-				if (materialDatePicker.SelectedItem == null || ((ControlLookup)materialDatePicker.SelectedItem).Id.ToLower() != newValue.ToString().ToLower())
+				if (picker.SelectedItem == null || ((ControlLookup)picker.SelectedItem).Id.ToLower() != newValue.ToString().ToLower())
 				{
 
-					if (materialDatePicker.ItemsSource is List<ControlLookup> list)
+					if (picker.ItemsSource is List<ControlLookup> list)
 						{
 						var obj = list.FirstOrDefault(o =>
 							{
 							return o.Id.ToLower() == newValue.ToString().ToLower();
 							});
-						materialDatePicker.SelectedItem = obj;
+						picker.SelectedItem = obj;
 
 
 						}
 					else
 						{
-						if (materialDatePicker.ItemsSource is ObservableCollection<ControlLookup> collection)
+						if (picker.ItemsSource is ObservableCollection<ControlLookup> collection)
 							{
 							var obj = collection.FirstOrDefault(o =>
 							{
 								return o.Id.ToLower() == newValue.ToString().ToLower();
 							});
-							materialDatePicker.SelectedItem = obj;
+							picker.SelectedItem = obj;
 							}
 						}
 				}
@@ -292,9 +292,9 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
 
 		static void OnSelectedGuidItemChanged(BindableObject bindable, object oldValue, object newValue)
 		{
-			var materialDatePicker = bindable as MaterialPicker;
+			var picker = bindable as MaterialPicker;
 
-			if (materialDatePicker.ItemsSource == null) return;
+			if (picker.ItemsSource == null) return;
 
 			// Boxed values compare by reference here, so this only stops null-to-null or the very
 			// same box. Equal values set through the property are already filtered by the setter's
@@ -307,8 +307,8 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
 			if (newValue == null)
 			{
 
-				if(!materialDatePicker.SelectedIntValue.HasValue)
-					materialDatePicker.SelectedItem = null; 
+				if(!picker.SelectedIntValue.HasValue)
+					picker.SelectedItem = null; 
 
 				return;
 			}
@@ -318,27 +318,27 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
 			// Ids are compared lower-cased so a GUID matches whatever case its Id is stored in,
 			// since Guid.ToString always gives lower case. Only a List or an ObservableCollection
 			// of ControlLookup is searched; any other IList leaves the selection as it is.
-			if (materialDatePicker.SelectedItem == null || ((ControlLookup)materialDatePicker.SelectedItem).Id.ToLower() != newValue.ToString().ToLower())
+			if (picker.SelectedItem == null || ((ControlLookup)picker.SelectedItem).Id.ToLower() != newValue.ToString().ToLower())
 			{
-				if (materialDatePicker.ItemsSource is List<ControlLookup> list)
+				if (picker.ItemsSource is List<ControlLookup> list)
 				{
 					var obj = list.FirstOrDefault(o =>
 					{
 					return o.Id.ToLower() == newValue.ToString().ToLower();
 					});
-					materialDatePicker.SelectedItem = obj;
+					picker.SelectedItem = obj;
 
 
 				}
 				else
 				{
-					if (materialDatePicker.ItemsSource is ObservableCollection<ControlLookup> collection)
+					if (picker.ItemsSource is ObservableCollection<ControlLookup> collection)
 					{
 					var obj = collection.FirstOrDefault(o =>
 					{
 					return o.Id.ToLower() == newValue.ToString().ToLower();
 					});
-					materialDatePicker.SelectedItem = obj;
+					picker.SelectedItem = obj;
 					}
 				}
 
@@ -368,9 +368,9 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
 
 		static void OnSelectedIntItemChanged(BindableObject bindable, object oldValue, object newValue)
 		{
-			var materialDatePicker = bindable as MaterialPicker;
+			var picker = bindable as MaterialPicker;
 
-			if (materialDatePicker.ItemsSource == null) return;
+			if (picker.ItemsSource == null) return;
 
 			if (oldValue == newValue) return;
 
@@ -380,8 +380,8 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
 			if (newValue == null)
 				{
 
-				if(!materialDatePicker.SelectedGuidValue.HasValue && (materialDatePicker.SelectedItem == null || ((ControlLookup)materialDatePicker.SelectedItem).Id == oldValue?.ToString()))
-					materialDatePicker.SelectedItem = null; 
+				if(!picker.SelectedGuidValue.HasValue && (picker.SelectedItem == null || ((ControlLookup)picker.SelectedItem).Id == oldValue?.ToString()))
+					picker.SelectedItem = null; 
 
 				return;
 				}
@@ -390,10 +390,10 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
 
 			// Unlike the Guid and string paths, this match is exact and ordinal, so an Id of "007"
 			// does not match 7. Every item in ItemsSource must be a ControlLookup or Cast throws.
-			if (materialDatePicker.SelectedItem == null || ((ControlLookup)materialDatePicker.SelectedItem).Id != newValue.ToString())
+			if (picker.SelectedItem == null || ((ControlLookup)picker.SelectedItem).Id != newValue.ToString())
 			{
-				var obj = materialDatePicker.ItemsSource.Cast<ControlLookup>().FirstOrDefault(o => o.Id == newValue.ToString());
-				materialDatePicker.SelectedItem = obj;
+				var obj = picker.ItemsSource.Cast<ControlLookup>().FirstOrDefault(o => o.Id == newValue.ToString());
+				picker.SelectedItem = obj;
 
 			}
 		}

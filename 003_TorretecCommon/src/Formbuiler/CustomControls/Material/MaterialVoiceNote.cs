@@ -95,15 +95,15 @@ propertyChanged: (a, e, newVal) =>
                 // A new Command is built on every read of the property. The parameter is the note
                 // when a list button is tapped. The add button's tap recognizer passes no
                 // parameter, so the popup opens with no note loaded.
-                return new Command(async (img) =>
+                return new Command(async (note) =>
                 {
                     VoiceNotePopup popup = new VoiceNotePopup();
 
-                    if (img != null)
+                    if (note != null)
                     {
-                        if (img is VoiceNoteModelItem imageModelItem)
+                        if (note is VoiceNoteModelItem voiceNote)
                         {
-                            popup.Init(imageModelItem);
+                            popup.Init(voiceNote);
                         }
                     }
                     popup.OnClose += (sender, e) =>
