@@ -550,8 +550,8 @@ namespace Torretec.Common.FormBuilder
 									   Requirements = z.ToList()
 								   }).ToList();
 					bool currentVisibiltyState = false;
-					List<bool> d = new List<bool>();
-					List<Tuple<string, int, string, bool>> dic = new List<Tuple<string, int, string, bool>>();
+					List<bool> visibilityResults = new List<bool>();
+					List<Tuple<string, int, string, bool>> setValueResults = new List<Tuple<string, int, string, bool>>();
 					foreach (var res in calcRes.Where(o => o.Requirements.Count > 0))
 					{
 						foreach (var group in res.Requirements.GroupBy(o => o.DependentGroup).Select(o => new { Group = o.Key, DGroup = o }).ToList())
@@ -559,18 +559,18 @@ namespace Torretec.Common.FormBuilder
 							var controlDependents = group.DGroup.Where(o => !o.SetValue && o.IsVisibilityCheck).ToList();
 							if (controlDependents.Count > 0)
 							{
-								d.Add(CalcVisibility(controlDependents));
+								visibilityResults.Add(CalcVisibility(controlDependents));
 							}
 
 							var setValueControls = group.DGroup.Where(o => o.SetValue || (o.DependantType == DependantType.AfterSave)).ToList();
 							if (setValueControls.Count > 0)
 							{
-								dic.AddRange(CalcSetValue(setValueControls, dependentControl.Key, afterSave, controls));
+								setValueResults.AddRange(CalcSetValue(setValueControls, dependentControl.Key, afterSave, controls));
 							}
 						}
 					}
 
-					if (d.Any(o => o == true))
+					if (visibilityResults.Any(o => o == true))
 					{
 						currentVisibiltyState = true;
 					}
@@ -578,7 +578,7 @@ namespace Torretec.Common.FormBuilder
 					// Visibility is written only when the control has at least one visibility
 					// rule; controls with only set-value rules keep their visibility. Writing only
 					// on change avoids a redundant change event.
-					if (d.Count > 0)
+					if (visibilityResults.Count > 0)
 					{
 						if (MainContext.ControlVisibility.ContainsKey(dependentControl.Key) && MainContext.ControlVisibility[dependentControl.Key] != currentVisibiltyState)
 						{
@@ -588,14 +588,14 @@ namespace Torretec.Common.FormBuilder
 						this.HideGroupsIfAllControlsHidden();
 					}
 
-					if (dic.Count > 0)
+					if (setValueResults.Count > 0)
 					{
 						// A (target, group) pair applies only when every rule in it was met, and
 						// it contributes its first non-null value. Per target, the first non-null
 						// value among the applying groups wins. If no group applies, the target is
 						// left untouched. For example, group 1 met with "A" and group 2 not met
 						// with "B" gives "A".
-						var forUpdating = dic.GroupBy(o => new { ControlId = o.Item1, DependentGroup = o.Item2 }).Select(o => new { ItemToSet = o.Key.ControlId, Dependent = o.Key.DependentGroup, Val = o.FirstOrDefault(q => q.Item3 != null)?.Item3, AllSame = o.All(q => q.Item4) }).Where(o => o.AllSame).GroupBy(o => o.ItemToSet).Select(o => new { Key = o.Key, Val = o.FirstOrDefault(q => q.Val != null)?.Val }).ToList();
+						var forUpdating = setValueResults.GroupBy(o => new { ControlId = o.Item1, DependentGroup = o.Item2 }).Select(o => new { ItemToSet = o.Key.ControlId, Dependent = o.Key.DependentGroup, Val = o.FirstOrDefault(q => q.Item3 != null)?.Item3, AllSame = o.All(q => q.Item4) }).Where(o => o.AllSame).GroupBy(o => o.ItemToSet).Select(o => new { Key = o.Key, Val = o.FirstOrDefault(q => q.Val != null)?.Val }).ToList();
 						Console.Write(JsonConvert.SerializeObject(forUpdating));
 						foreach (var res in forUpdating)
 						{
@@ -1074,9 +1074,9 @@ namespace Torretec.Common.FormBuilder
 			return ret;
 		}
 
-		private object ConvertToCorrectType(TorretecControl control, object vy, PropertyInfo propertyToSet)
+		private object ConvertToCorrectType(TorretecControl control, object value, PropertyInfo propertyToSet)
 		{
-			object val = vy;
+			object val = value;
 			// Image values are stored as their file path; other values go through
 			// Convert.ChangeType.
 			if (control.ControlType == TorretecControlType.Image)
@@ -1122,11 +1122,9 @@ namespace Torretec.Common.FormBuilder
 			}
 		}
 
-		private object ConvertToCorrectTypeInverse(TorretecControl control, object vy, PropertyInfo propertyToSet)
+		private object ConvertToCorrectTypeInverse(TorretecControl control, object value, PropertyInfo propertyToSet)
 		{
-			object val = vy;
-
-			return val;
+			return value;
 		}
 
 		/**

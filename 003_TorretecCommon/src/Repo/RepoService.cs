@@ -413,7 +413,7 @@ namespace Torretec.Common.Repo
             DateTime OneDay = DateTime.Now.AddDays(-1);
 
             var messages = await Database.Table<SyncAction>()
-                .Where(o => o.Processed == false && (o.FailedCount < 10 || (o.FailedCount >= 10 && o.LastFail <= OneDay))) // take each one a time
+                .Where(o => o.Processed == false && (o.FailedCount < SyncDataProvider.MaxFailedCount || (o.FailedCount >= SyncDataProvider.MaxFailedCount && o.LastFail <= OneDay))) // take each one a time
                 .OrderBy(o => o.Priority).OrderBy(o => o.DateAdded).ToListAsync();
 
             return messages;
@@ -430,7 +430,7 @@ namespace Torretec.Common.Repo
             DateTime OneDay = DateTime.Now.AddDays(-1);
 
             var messages = await Database.Table<SyncAction>()
-                .Where(o => o.Id == syncAction.Id && o.Processed == false && (o.FailedCount < 10 || (o.FailedCount >= 10 && o.LastFail <= OneDay))) // take each one a time
+                .Where(o => o.Id == syncAction.Id && o.Processed == false && (o.FailedCount < SyncDataProvider.MaxFailedCount || (o.FailedCount >= SyncDataProvider.MaxFailedCount && o.LastFail <= OneDay))) // take each one a time
                 .OrderBy(o => o.Priority).OrderBy(o => o.DateAdded).CountAsync();
 
             return messages > 0;

@@ -55,7 +55,7 @@ namespace DorveLor.Core.Controls
                 // set or this throws.
                 var selectedItem = ItemsSource.FirstOrDefault(o => o.Id == SelectedValue);
 
-                SetValue(SelectedDisplayProperty, (string)(selectedItem?.DisplayText));
+                SetValue(SelectedDisplayProperty, selectedItem?.DisplayText);
                 OnPropertyChanged();
             }
         }

@@ -414,7 +414,7 @@ public class ScheduledBookingsListPageModel : FreshBasePageModel
                             // profile page is opened. The consultation is not selected directly.
                             _selectedUser.PendingConsultationToOpen = new SelectedConsultationModel(newPatientId, consultation.Id, value.ConsultationTypeId, consultation, null, null);
 
-                            MessagingCenter.Instance.Send("PatientSelectedMessage", "OpenPatientProfile", (Guid)newPatientId);
+                            MessagingCenter.Instance.Send("PatientSelectedMessage", "OpenPatientProfile", newPatientId);
                         });
                       
                     }
@@ -707,7 +707,7 @@ public class ScheduledBookingsListPageModel : FreshBasePageModel
         {
             var today = DateTime.Now.Date;
             var list = (await _repo.Database.Table<ScheduledBooking>().Where(o => 
-                o.Status == 1 && o.StartTime >= today && o.AppId == App.SelectedProjectId 
+                o.Status == ScheduledBooking.BookingStatusEnum.Booked && o.StartTime >= today && o.AppId == App.SelectedProjectId 
 			    && ((SelectedPracticeId == null || SelectedPracticeId == Guid.Empty) || (o.FacilityId == this.SelectedPracticeId))).OrderBy(o => o.StartTime).Take(100).ToListAsync()).ToList();
 
             var consultationTypeIds = list.Select(o => o.ConsultationTypeId).Distinct().ToList();
@@ -739,8 +739,7 @@ public class ScheduledBookingsListPageModel : FreshBasePageModel
                               (p.IdentificationNo != null && p.IdentificationNo.ToLower().Contains(val))))
                               .Select(p => p.Id).ToList();
 
-            List<Guid> final = new List<Guid>(list.ToList());
-            return final;
+            return list;
         }
     }
 }

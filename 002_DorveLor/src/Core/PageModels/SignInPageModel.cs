@@ -976,8 +976,7 @@ namespace DorveLor.Core.PageModels
                 AccessToken: _tokenResponse.AccessToken,
                 RefreshToken: _tokenResponse.RefreshToken);
 
-            var result = new LoginResult(true, true);
-            return result;
+            return new LoginResult(true, true);
         }
 
 

@@ -205,13 +205,13 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
             {
                 double parsedValue;
                 if (control.MinValue != null)
-                    if (control.Text != null && double.TryParse(control.Text.ToString(), out parsedValue))
+                    if (control.Text != null && double.TryParse(control.Text, out parsedValue))
                         if (parsedValue < control.MinValue)
                             result += string.IsNullOrEmpty(control.MinValueMessage)
                                 ? $"Minimum value is {control.MinValue}. "
                                 : control.MinValueMessage;
                 if (control.MaxValue != null)
-                    if (control.Text != null && double.TryParse(control.Text.ToString(), out parsedValue))
+                    if (control.Text != null && double.TryParse(control.Text, out parsedValue))
                         if (parsedValue > control.MaxValue)
                             result += string.IsNullOrEmpty(control.MaxValueMessage)
                                 ? $"Maximum value is {control.MaxValue}. "

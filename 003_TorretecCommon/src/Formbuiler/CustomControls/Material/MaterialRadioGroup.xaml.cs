@@ -236,17 +236,15 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
             if (MRSG.SelectedItem == null || ((ControlLookup)MRSG.SelectedItem).Id.ToLower() != newValue.ToString().ToLower())
             {
                 // ItemsSource types other than these two leave SelectedItem unchanged.
-                if (MRSG.ItemsSource as List<ControlLookup> is List<ControlLookup> DATA)
+                if (MRSG.ItemsSource is List<ControlLookup> DATA)
                 {
-                    ControlLookup dfff = DATA.FirstOrDefault(p => p.Id.ToLower() == newValue.ToString().ToLower());
-                    MRSG.SelectedItem = dfff;
+                    MRSG.SelectedItem = DATA.FirstOrDefault(p => p.Id.ToLower() == newValue.ToString().ToLower());
                     return;
 
                 }
-                if (MRSG.ItemsSource as ObservableCollection<ControlLookup> is ObservableCollection<ControlLookup> Datax)
+                if (MRSG.ItemsSource is ObservableCollection<ControlLookup> Datax)
                 {
-                    ControlLookup dfffx = Datax.FirstOrDefault(p => p.Id.ToLower() == newValue.ToString().ToLower());
-                    MRSG.SelectedItem = dfffx;
+                    MRSG.SelectedItem = Datax.FirstOrDefault(p => p.Id.ToLower() == newValue.ToString().ToLower());
                 }
 
 
@@ -289,17 +287,15 @@ namespace Torretec.Common.Formbuiler.CustomControls.Material
             // stored in upper case.
             if (MRSG.SelectedItem == null || ((ControlLookup)MRSG.SelectedItem).Id.ToLower() != newValue.ToString().ToLower())
             {
-                if (MRSG.ItemsSource as List<ControlLookup> is List<ControlLookup> DATA)
+                if (MRSG.ItemsSource is List<ControlLookup> DATA)
                 {
-                    ControlLookup dfff = DATA.FirstOrDefault(p => p.Id.ToLower() == newValue.ToString().ToLower());
-                    MRSG.SelectedItem = dfff;
+                    MRSG.SelectedItem = DATA.FirstOrDefault(p => p.Id.ToLower() == newValue.ToString().ToLower());
                     return;
 
                 }
-                if (MRSG.ItemsSource as ObservableCollection<ControlLookup> is ObservableCollection<ControlLookup> Datax)
+                if (MRSG.ItemsSource is ObservableCollection<ControlLookup> Datax)
                 {
-                    ControlLookup dfffx = Datax.FirstOrDefault(p => p.Id.ToLower() == newValue.ToString().ToLower());
-                    MRSG.SelectedItem = dfffx;
+                    MRSG.SelectedItem = Datax.FirstOrDefault(p => p.Id.ToLower() == newValue.ToString().ToLower());
                 }
 
 

@@ -201,8 +201,7 @@ namespace Torretec.Common.Formbuiler.Controls
         {
             get
             {
-                var item = GetValue(SelectedItemIdProperty);
-                return item;
+                return GetValue(SelectedItemIdProperty);
             }
             set
             {
@@ -239,8 +238,7 @@ namespace Torretec.Common.Formbuiler.Controls
         {
             get
             {
-                bool item = (bool)GetValue(IsRequiredProperty);
-                return item;
+                return (bool)GetValue(IsRequiredProperty);
             }
             set
             {
