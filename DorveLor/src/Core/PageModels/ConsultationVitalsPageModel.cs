@@ -429,13 +429,13 @@ namespace DorveLor.Core.PageModels
         }
 
 
-        private void GetValue(Model.ConsultationVital personMedicalHistoryPropertyItem, TorretecControl control)
+        private void GetValue(Model.ConsultationVital vital, TorretecControl control)
         {
             object value = null;
             switch (control.ValueType)
             {
                 case TorretecValueType.Decimal:
-                    value = personMedicalHistoryPropertyItem.Value;
+                    value = vital.Value;
                     break;
             }
 
@@ -443,14 +443,14 @@ namespace DorveLor.Core.PageModels
                 ControlValues[control.ControlId.ToString()] = value;
         }
 
-        private void SetValue(Model.ConsultationVital personMedicalHistoryPropertyItem, TorretecControl control, object value)
+        private void SetValue(Model.ConsultationVital vital, TorretecControl control, object value)
         {
             switch (control.ValueType)
             {
                 case TorretecValueType.Decimal:
                     {
-                        if (value != null && decimal.TryParse(value.ToString(), out decimal valueAsDecimal)) personMedicalHistoryPropertyItem.Value = valueAsDecimal;
-                        else personMedicalHistoryPropertyItem.Value = null;
+                        if (value != null && decimal.TryParse(value.ToString(), out decimal valueAsDecimal)) vital.Value = valueAsDecimal;
+                        else vital.Value = null;
                         break;
                     }
             }

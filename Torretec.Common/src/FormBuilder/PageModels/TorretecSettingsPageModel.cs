@@ -407,7 +407,7 @@ namespace Torretec.Common.FormBuilder.PageModels
         }
 
         private void SetValue(
-            MDBTorretecSettings personMedicalHistoryPropertyItem,
+            MDBTorretecSettings setting,
             TorretecControl control,
             object value)
         {
@@ -418,11 +418,11 @@ namespace Torretec.Common.FormBuilder.PageModels
                     // "" or null clear IntValue to null.
                     if (value != null && int.TryParse(value.ToString(), out var i))
                     {
-                        personMedicalHistoryPropertyItem.IntValue = i;
+                        setting.IntValue = i;
                     }
                     else
                     {
-                        personMedicalHistoryPropertyItem.IntValue = null;
+                        setting.IntValue = null;
                     }
 
                     break;
@@ -431,37 +431,37 @@ namespace Torretec.Common.FormBuilder.PageModels
                     // clears BitValue to null.
                     if (value != null && bool.TryParse(value.ToString(), out var b))
                     {
-                        personMedicalHistoryPropertyItem.BitValue = b;
+                        setting.BitValue = b;
                     }
                     else
                     {
-                        personMedicalHistoryPropertyItem.BitValue = null;
+                        setting.BitValue = null;
                     }
 
                     break;
                 default:
                     // A null value stays null rather than becoming an empty string.
-                    personMedicalHistoryPropertyItem.StringValue = value?.ToString();
+                    setting.StringValue = value?.ToString();
                     break;
             }
         }
 
         private void GetValue(
-            MDBTorretecSettings personMedicalHistoryPropertyItem,
+            MDBTorretecSettings setting,
             TorretecControl control)
         {
             object value = null;
             switch (control.ValueType)
             {
                 case TorretecValueType.Int:
-                    value = personMedicalHistoryPropertyItem.IntValue;
+                    value = setting.IntValue;
                     break;
                 case TorretecValueType.Bool:
-                    value = personMedicalHistoryPropertyItem.BitValue;
+                    value = setting.BitValue;
 
                     break;
                 default:
-                    value = personMedicalHistoryPropertyItem.StringValue;
+                    value = setting.StringValue;
                     break;
             }
 
