@@ -116,9 +116,7 @@ namespace DorveLor.Core.PageModels
                                 var riskFactor = -1.00;
                                 // Answers are visited from highest to lowest Sequence of their
                                 // related item, so the highest-sequence answer is applied first.
-                                // For example, answers at Sequence 1 and 3 apply the one at 3. An
-                                // answer whose item is not in the related list sorts with a null
-                                // key.
+                                // For example, answers at Sequence 1 and 3 apply the one at 3.
                                 foreach (var a in conditionalAnswers.OrderByDescending(j => linkedAnswersModel.RelatedQuestionnaireItemPropertyItems.FirstOrDefault(s => s.Id == j.QuestionnaireItemPropertyItemId)?.Sequence))
                                 {
                                     if (a.BitValue == true)
