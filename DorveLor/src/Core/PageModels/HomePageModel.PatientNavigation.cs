@@ -227,8 +227,7 @@ namespace DorveLor.Core.PageModels
         {
             Task.Factory.StartNew(async() =>
             {
-                var banners = new ObservableCollection<Banner>(await _patientCreds.GetBanners(_repo));
-                Device.BeginInvokeOnMainThread(() => Banners = banners);
+                await LoadBannersOnMainThread();
             });
         }
 

@@ -453,16 +453,14 @@ namespace DorveLor.Core.PageModels
             // Banners load first and InitLoad runs after, inside the same background task.
             Task.Factory.StartNew(async () =>
             {
-                var banners = new ObservableCollection<Banner>(await _patientCreds.GetBanners(_repo));
-                Device.BeginInvokeOnMainThread(() => Banners = banners);
+                await LoadBannersOnMainThread();
                 // This subscription is made on each Init call and is never removed here; every
                 // banner update reloads the full banner list.
                 _patientCreds.OnBannersUpdated += (e, o) =>
                 {
                     Task.Factory.StartNew(async () =>
                     {
-                        var updatedBanners = new ObservableCollection<Banner>(await _patientCreds.GetBanners(_repo));
-                        Device.BeginInvokeOnMainThread(() => Banners = updatedBanners);
+                        await LoadBannersOnMainThread();
                     });
                 };
                 await InitLoad();
@@ -722,6 +720,13 @@ namespace DorveLor.Core.PageModels
         }
 
         private ObservableCollection<Banner> _Banners = new ObservableCollection<Banner>();
+
+        // The banners are fetched on the caller's thread and set on the main thread, where the bound views read them.
+        private async Task LoadBannersOnMainThread()
+        {
+            var banners = new ObservableCollection<Banner>(await _patientCreds.GetBanners(_repo));
+            Device.BeginInvokeOnMainThread(() => Banners = banners);
+        }
 
         public ObservableCollection<Banner> Banners
         {

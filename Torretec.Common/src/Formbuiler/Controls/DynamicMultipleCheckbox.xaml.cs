@@ -36,12 +36,7 @@ namespace Torretec.Common.Formbuiler.Controls
                       {
                           foreach (var item in control.ControlLookups.Where(q => q.Checked).ToList())
                           {
-                              item.Checked = false;
-                              var index = control.ControlLookups.IndexOf(item);
-                              if (index >= 0 && index < control.InstanceStack.Children.Count
-                                  && control.InstanceStack.Children[index] is StackLayout row
-                                  && row.Children.FirstOrDefault() is RadCheckBox box)
-                                  box.IsChecked = false;
+                              SetChecked(control, item, false);
                           }
                       }
                   }
@@ -56,19 +51,22 @@ namespace Torretec.Common.Formbuiler.Controls
                               // match.
                               var found = control.ControlLookups.FirstOrDefault(p => p.Id.ToLower() == check.ToString().ToLower());
                               if (found != null)
-                              {
-                                  found.Checked = true;
-                                  // Rows are built in the same order as ControlLookups, so the shown
-                                  // checkbox is ticked to match the model.
-                                  var index = control.ControlLookups.IndexOf(found);
-                                  if (index >= 0 && index < control.InstanceStack.Children.Count
-                                      && control.InstanceStack.Children[index] is StackLayout row
-                                      && row.Children.FirstOrDefault() is RadCheckBox box)
-                                      box.IsChecked = true;
-                              }
+                                  SetChecked(control, found, true);
                           }
                   }
               }, defaultBindingMode: BindingMode.OneWay);
+
+        // Sets the option's Checked flag and the shown checkbox with it: rows are built in the same
+        // order as ControlLookups, so the option's index finds its row.
+        static void SetChecked(DynamicMultipleCheckbox control, ControlLookup item, bool isChecked)
+        {
+            item.Checked = isChecked;
+            var index = control.ControlLookups.IndexOf(item);
+            if (index >= 0 && index < control.InstanceStack.Children.Count
+                && control.InstanceStack.Children[index] is StackLayout row
+                && row.Children.FirstOrDefault() is RadCheckBox box)
+                box.IsChecked = isChecked;
+        }
 
         public static BindableProperty ControlLookupsProperty =
             BindableProperty.Create(nameof(ControlLookups), typeof(ObservableCollection<ControlLookup>), typeof(ControlLookup),
