@@ -99,19 +99,25 @@ namespace DorveLor.Tests
         static string[] Row(IXLWorksheet sheet, string patientId) =>
             Enumerable.Range(1, 10).Select(c => sheet.RowsUsed().Single(r => r.Cell(1).GetString() == patientId).Cell(c).GetString()).ToArray();
 
-        static void SaveSambaSettings(string password)
+        // The share's settings as the Samba settings page saves them.
+        static async Task SaveSambaSettings(string password)
         {
-            Preferences.Set("EnableLocalApi", false);
-            Preferences.Set("Samba_AnonymousLogin", false);
-            Preferences.Set("Samba_Username", "dorvelor");
-            Preferences.Set("Samba_Password", password);
+            var type = typeof(SetupCustomUploadSyncActions).Assembly.GetType("DorveLor.Core.PageModels.SambaSettingsPageModel");
+            var model = FreshIOC.Container.Resolve(type);
+            foreach (var (name, value) in new (string, object)[] { ("AnonymousLogin", false), ("Username", "dorvelor"), ("Password", password), ("EnableLocalApi", false) })
+                type.GetProperty(name).SetValue(model, value);
+            var toasts = UserDialogs.Toasts.Count;
+            ((Command)type.GetProperty("SaveCommand").GetValue(model)).Execute(null);
+            for (var end = DateTime.Now.AddSeconds(10); UserDialogs.Toasts.Count == toasts && DateTime.Now < end; await Task.Delay(50)) { }
         }
 
         // The first export of the day starts the file from the template.
         [Fact]
         public async Task SavedPatientsWorklistActionWritesTheirRowOnTheShare()
         {
-            SaveSambaSettings("dorvelor");
+            await SaveSambaSettings("dorvelor");
+            // The password is kept in secure storage, not with the plain preferences.
+            Assert.Null(Preferences.Get("Samba_Password", (string)null));
             OnShare(delete: true);
             var publicId = "W" + Guid.NewGuid().ToString("N").Substring(0, 8);
             var patient = new Patient { Id = Guid.NewGuid(), FirstName = "Anna", LastName = "Smith", PublicIdentifier = publicId,
@@ -133,7 +139,7 @@ namespace DorveLor.Tests
         [Fact]
         public async Task WorklistActionForAMissingPatientFailsAndStaysQueued()
         {
-            SaveSambaSettings("dorvelor");
+            await SaveSambaSettings("dorvelor");
             await _repo.Insert(new SyncAction { CustomSyncType = "TTExcelModality", AffectedId = Guid.NewGuid(), ExtraData = "Patient", Priority = 2, AllowOffline = true }, false, false);
 
             await _sync.SyncData();

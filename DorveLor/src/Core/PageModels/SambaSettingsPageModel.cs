@@ -81,7 +81,7 @@ namespace DorveLor.Core.PageModels
             AnonymousLogin = Preferences.Get("Samba_AnonymousLogin", AnonymousLogin);
             DomainName = Preferences.Get("Samba_DomainName", DomainName);
             Username = Preferences.Get("Samba_Username", Username);
-            Password = Preferences.Get("Samba_Password", Password);
+            Password = SecureStorage.GetAsync("Samba_Password").Result ?? Password;
             ClearfileDaily = Preferences.Get("Samba_ClearfileDaily", ClearfileDaily);
             TimeOutSeconds = Preferences.Get("Samba_TimeOutSeconds", TimeOutSeconds);
             EnableLocalApi = Preferences.Get("EnableLocalApi", EnableLocalApi);
@@ -273,7 +273,7 @@ namespace DorveLor.Core.PageModels
                     Preferences.Set("Samba_AnonymousLogin", AnonymousLogin);
                     Preferences.Set("Samba_DomainName", DomainName);
                     Preferences.Set("Samba_Username", Username);
-                    Preferences.Set("Samba_Password", Password);
+                    await SecureStorage.SetAsync("Samba_Password", Password ?? string.Empty);
                     Preferences.Set("Samba_ClearfileDaily", ClearfileDaily);
                     Preferences.Set("Samba_TimeOutSeconds", TimeOutSeconds);
                     Preferences.Set("EnableLocalApi", EnableLocalApi);
