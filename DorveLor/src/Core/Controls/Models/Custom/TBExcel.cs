@@ -532,7 +532,7 @@ namespace DorveLor.Core.Controls.Models.Custom
                     SetFileTime timeInf = ((FileBasicInformation)fileBasicInformation).LastWriteTime;
 
                     //backup the file and delete the rolled over workbook and return a new handle
-                    if (timeInf.Time < DateTime.Now.Date)
+                    if (timeInf.Time?.ToLocalTime() < DateTime.Now.Date)
                     {
                         // The data is read before the handle is closed. This read is needed
                         // because the audit copy has to hold the full contents of the workbook as
