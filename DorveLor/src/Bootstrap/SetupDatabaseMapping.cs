@@ -181,7 +181,8 @@ namespace DorveLor.Bootstrap
 					}
 					catch (System.Exception e)
 					{
-
+						// The download fails, so a document without its file is not stored.
+						throw;
 					}
 				}
 				return doc;

@@ -123,10 +123,10 @@ namespace DorveLor.Core.PageModels
                         // empty record until the load completes.
                         var e = await _repo.Database.GetWithChildrenAsync<CYVOVAN.Core.Models.Mobile.DigitalCabinet>(docId.Item2);
                         DigitalCabinet = e;
-                        // This makes both properties refer to the same instance, so any field
-                        // written in both blocks of CreateDigitalCabinet keeps whichever value was
-                        // written last.
-                        DigitalCabinetPatient = DigitalCabinet;
+                        // In patient context the loaded record is the patient's, so both
+                        // properties refer to it; a consultation's record keeps its own patient copy.
+                        if (!IsConsultationContext)
+                            DigitalCabinetPatient = DigitalCabinet;
                         // Buttons are disabled only for a read-only consultation. Patient context
                         // always enables them.
                         IsButtonsEnabled = IsConsultationContext ? !_patientCreds.ConsultationReadOnly : true ;
