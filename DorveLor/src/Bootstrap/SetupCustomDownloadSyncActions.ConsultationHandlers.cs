@@ -191,7 +191,7 @@ namespace DorveLor.Bootstrap
                         {
                             var woundCareDigitalCabinets = await comms.GetAsync<List<DigitalCabinet>>("api/DigitalCabinet/ByReference/" + woundcareWoundProgres);
 
-                            foreach (var digitalCabinet in woundCareDigitalCabinets.Data)
+                            foreach (var digitalCabinet in woundCareDigitalCabinets.Data ?? new List<DigitalCabinet>())
                             {
                                 digitalCabinet.ServerCreated = true;
                                 await repoProvider.InsertOrUpdate(digitalCabinet);
@@ -206,9 +206,8 @@ namespace DorveLor.Bootstrap
                     // Get the images
                     var consultationDigitalCabinets = await comms.GetAsync<List<DigitalCabinet>>($"api/DigitalCabinet/ByReference/{o.AffectedId}");
 
-                    // If the request returns no data, this loop throws and the catch reports
-                    // failure. By then the consultation rows are already saved.
-                    foreach (var digitalCabinet in consultationDigitalCabinets.Data)
+                    // A request that returns no data adds no documents.
+                    foreach (var digitalCabinet in consultationDigitalCabinets.Data ?? new List<DigitalCabinet>())
                     {
                         digitalCabinet.ServerCreated = true;
                         await repoProvider.InsertOrUpdate(digitalCabinet);

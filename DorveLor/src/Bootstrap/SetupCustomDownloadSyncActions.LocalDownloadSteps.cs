@@ -308,7 +308,7 @@ namespace DorveLor.Bootstrap
             // Project and organisation headers limit the list to the current context.
             localStep
                 .MakeCustomDownloadWithPriority(
-                    name: Constants.Constants.CustomSyncActions.ScheduledBooking,
+                    name: Constants.Constants.CustomSyncActions.ScheduledBookingsForUser,
                     function: async (o) =>
                     {
                         // only download the bookings where the user is involved, all else can be downloaded individually

@@ -215,7 +215,7 @@ namespace DorveLor.Bootstrap
 
                     var docsToDownload = new List<Guid>();
                     var patientCabinets = await _comms.GetAsync<List<DigitalCabinet>>("api/DigitalCabinet/ByReference/" + o.AffectedId.ToString(), "", false, false, null, null);
-                    foreach (var digitalCabinet in patientCabinets.Data)
+                    foreach (var digitalCabinet in patientCabinets.Data ?? new List<DigitalCabinet>())
                     {
                         digitalCabinet.ServerCreated = true;
                         var exist = await _repoProvider.Database.Table<DigitalCabinet>().Where(q => q.Id == digitalCabinet.Id).FirstOrDefaultAsync();

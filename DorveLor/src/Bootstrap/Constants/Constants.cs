@@ -100,6 +100,7 @@ namespace DorveLor.Bootstrap.Constants
             public const string LookupValues_First = "LookupValues-First";
             public const string ConsultationType = "ConsultationType";
             public const string ScheduledBooking = "ScheduledBooking";
+            public const string ScheduledBookingsForUser = "ScheduledBookingsForUser";
             public const string Sla = "Sla";
             public const string Facilities = "Facilities";
             public const string Provider = "Provider";
