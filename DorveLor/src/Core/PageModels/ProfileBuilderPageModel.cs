@@ -469,7 +469,7 @@ namespace DorveLor.Core.PageModels
                         // empty so form bindings never meet null.
                         this.CurrentItem = new Patient
                         {
-                            Id = (_selectedUser.SelectedPatientId.Value == Guid.Empty) ? Guid.NewGuid() : _selectedUser.SelectedPatientId.Value,
+                            Id = ((_selectedUser.SelectedPatientId ?? Guid.Empty) == Guid.Empty) ? Guid.NewGuid() : _selectedUser.SelectedPatientId.Value,
                             ProjectId = App.SelectedProjectId,
                             Addresses = new List<Address>(),
                             ContactDetails = new List<ContactDetail>(),
@@ -568,9 +568,8 @@ namespace DorveLor.Core.PageModels
 
                         try
                         {
-                            // Mapping uses currentPatient, the item captured before the reload. It
-                            // must be non-null here.
-                            await qGroupAnswer.MapValues((ITorretecFormBuilderContext)this, this._repo, this._cred, currentPatient.Id, true, false, true);
+                            // Mapping uses the patient loaded above.
+                            await qGroupAnswer.MapValues((ITorretecFormBuilderContext)this, this._repo, this._cred, ((Patient)CurrentItem).Id, true, false, true);
                         }
                         catch (Exception e)
                         {
@@ -649,15 +648,15 @@ namespace DorveLor.Core.PageModels
                     }
                     else
                     {
-                        // This takes the latest progress of the consultation. It is dereferenced
-                        // below, so an existing wound requires at least one progress row.
+                        // This takes the latest progress of the consultation; without one the
+                        // wound gets an empty progress below.
                         var assessment = (await _repo.Database.GetAllWithChildrenAsync<WoundcareProgres>(o => o.WoundcareAssessmentId == _selectedUser.ConsultationId)).OrderByDescending(o => o.Datestamp).FirstOrDefault();
                         // Re-read without children, which replaces the item loaded above.
                         CurrentItem = await _repo.Database.Table<WoundcareWound>().FirstOrDefaultAsync(o => o.Id == this.CurrentItemId);
 
                         ((WoundcareWound)CurrentItem).FirstWoundcareWoundProgress = new WoundcareWoundProgres();
                         var dependency = (WoundcareWound)CurrentItem;
-                        dependency.FirstWoundcareWoundProgress = (
+                        dependency.FirstWoundcareWoundProgress = assessment == null ? null : (
                                     await _repo.Database.GetAllWithChildrenAsync<WoundcareWoundProgres>(
                                         o => o.WoundcareProgressId == assessment.Id && o.WoundcareWoundId == this.CurrentItemId))
                                         .FirstOrDefault();
@@ -917,10 +916,10 @@ namespace DorveLor.Core.PageModels
                 {
                     // An empty id means no patient was chosen. The context property is set to true
                     // only when the host context is the patient's IsAtRisk flag, and to false for
-                    // any other non-blank context.
+                    // any other non-blank context; a form not built yet has no context.
                     if (i == Guid.Empty)
                     {
-                        if (!string.IsNullOrWhiteSpace(FormBuilder.Context.Host.ContextBy))
+                        if (!string.IsNullOrWhiteSpace(FormBuilder?.Context.Host.ContextBy))
                         {
                             if (FormBuilder.Context.Host.ContextBy == $"{nameof(Patient)}{nameof(Patient.IsAtRisk)}")
                                 ControlValues[FormBuilder.Context.Host.ContextPropertyId.ToString()] = true;
@@ -948,6 +947,9 @@ namespace DorveLor.Core.PageModels
             {
                 Device.BeginInvokeOnMainThread(async delegate
                 {
+                    // An empty id clears the selection and names no patient to load.
+                    if (i == Guid.Empty)
+                        return;
                     CurrentItem = await _repo.Master.GetAsync<Patient>(o => o.Id == i);
                     CurrentItemId = ((Patient)CurrentItem).Id;
                 });
