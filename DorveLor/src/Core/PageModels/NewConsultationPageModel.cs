@@ -165,7 +165,7 @@ namespace DorveLor.Core.PageModels
                         if(PatientFamily.Count != familyList.Count)
                             PatientFamily = new ObservableCollection<ControlLookup>(familyList);
 
-                        SelectedPatientFamilyId = PatientFamily.FirstOrDefault(o => o.Id == currentPerson.Id.ToString())?.Id ?? _cred.UserId.ToString();
+                        SelectedPatientFamilyId = PatientFamily.FirstOrDefault(o => o.Id == SelectedPatientFamilyId)?.Id ?? PatientFamily.FirstOrDefault(o => o.Id == currentPerson.Id.ToString())?.Id ?? _cred.UserId.ToString();
                     }
                     catch
                     {
@@ -262,6 +262,7 @@ namespace DorveLor.Core.PageModels
             // a return from the camera or checkout keep the current draft.
             var setupResult = await _cyvovanRepo.SetupConsultation(_selectedUser, NavigatedExternallyForFiles);
             ConsultancyMetaData = setupResult.Item1;
+            CurrentConsultationId = ConsultancyMetaData.Id;
 
             if (setupResult.Item2)
                 await LoadDocuments();
