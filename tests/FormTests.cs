@@ -83,7 +83,8 @@ namespace DorveLor.Tests
             await Finds("Blood pressure: 120", i => i.Type != null);
             await Do("pick \"Reading date\" 2026-11-03");
             await Do("tap Save");
-            await Finds("03 Nov 2026", i => i.Tap != null);
+            // A date picked alone is at midnight, on a 24-hour clock.
+            await Finds("03 Nov 2026 - 00:00", i => i.Tap != null);
             await Do("tap \"01 Nov 2026\"");
             await Do("answer \"Delete Readings\"");
             Assert.True(await AndroidHost.Host.WaitFor(s => s.Find("01 Nov 2026", i => true) == null && s.Find("03 Nov 2026", i => true) != null));

@@ -163,8 +163,8 @@ namespace DorveLor.Core.PageModels
                 var date = answerGroup.Where(q => q.QuestionnaireItemPropertyItemId == Guid.Parse("93ec4601-cca8-4b2e-b20e-9216682d83f8")).FirstOrDefault();
 
                 // With no date answer, or a date answer with no value, the title is null. Format
-                // example: 14 Mar 2024 - 03:05. hh is a 12-hour clock with no AM/PM marker.
-                items.Add(new ListItemDisplay { Id = d.Id, Title = date?.DateValue?.ToString("dd MMM yyyy - hh:mm"), Instance = d.Instance });
+                // example: 14 Mar 2024 - 15:05, on a 24-hour clock.
+                items.Add(new ListItemDisplay { Id = d.Id, Title = date?.DateValue?.ToString("dd MMM yyyy - HH:mm"), Instance = d.Instance });
             }
             Items = new ObservableCollection<ListItemDisplay>(items);
         }

@@ -233,48 +233,48 @@ namespace DorveLor.Core.PageModels
 
                             try
                             {
-                                if (!CYVOVAN.Core.Models.Mobile.Patient.SpApp_Login())
+                                // A failed login is tried once more.
+                                var loggedin = CYVOVAN.Core.Models.Mobile.Patient.SpApp_Login();
+                                if (!loggedin)
+                                    loggedin = CYVOVAN.Core.Models.Mobile.Patient.SpApp_Login();
+
+                                if (loggedin)
                                 {
-                                    var loggedin = CYVOVAN.Core.Models.Mobile.Patient.SpApp_Login();
+                                    var repo = DependencyService.Get<IRepoService<SQLite.SQLiteAsyncConnection>>(Xamarin.Forms.DependencyFetchTarget.NewInstance);
+                                    var groups = await repo.Database.GetAllWithChildrenAsync<QuestionnaireGroupAnswer>(o => o.ConsultationId == _patientCreds.SelectedConsultation.Id, recursive: true);
+                                    //Get the outgoing review...
 
-                                    if (loggedin)
+                                    GetQuestionnaireGroupAnswerChildrenRecursive(groups, out items);
+
+                                    var i = items.Where(o => o.Item != null ? o.Item.Name == "SPAPP_AUTO_PUBLISH" : false).FirstOrDefault();
+
+                                    if (i != null)
                                     {
-                                        var repo = DependencyService.Get<IRepoService<SQLite.SQLiteAsyncConnection>>(Xamarin.Forms.DependencyFetchTarget.NewInstance);
-                                        var groups = await repo.Database.GetAllWithChildrenAsync<QuestionnaireGroupAnswer>(o => o.ConsultationId == _patientCreds.SelectedConsultation.Id, recursive: true);
-                                        //Get the outgoing review...
-
-                                        GetQuestionnaireGroupAnswerChildrenRecursive(groups, out items);
-
-                                        var i = items.Where(o => o.Item != null ? o.Item.Name == "SPAPP_AUTO_PUBLISH" : false).FirstOrDefault();
-
-                                        if (i != null)
+                                        if (i.BitValue.HasValue)
                                         {
-                                            if (i.BitValue.HasValue)
+                                            if (i.BitValue.Value)
                                             {
-                                                if (i.BitValue.Value)
+                                                //Auto publish the review...
+                                                var i2 = items.Where(o => o.Item != null ? o.Item.Name == "SPAPP_OUTGOING_REVIEW" : false).FirstOrDefault();
+
+                                                if (i2 != null)
                                                 {
-                                                    //Auto publish the review...
-                                                    var i2 = items.Where(o => o.Item != null ? o.Item.Name == "SPAPP_OUTGOING_REVIEW" : false).FirstOrDefault();
-
-                                                    if (i2 != null)
+                                                    if (!string.IsNullOrWhiteSpace(i2.StringValue))
                                                     {
-                                                        if (!string.IsNullOrWhiteSpace(i2.StringValue))
-                                                        {
-                                                            //Save the review to Spapp
-                                                            var r = new CYVOVAN.Core.Models.Mobile.DocServiceReview();
-                                                            r.ReviewText = i2.StringValue;
-                                                            r.Rating = 1;//1unsatisfied, 2neutral, 3satisified, 4very satisfied
+                                                        //Save the review to Spapp
+                                                        var r = new CYVOVAN.Core.Models.Mobile.DocServiceReview();
+                                                        r.ReviewText = i2.StringValue;
+                                                        r.Rating = 1;//1unsatisfied, 2neutral, 3satisified, 4very satisfied
 
-                                                            var settings = await repo.GetSettings();
+                                                        var settings = await repo.GetSettings();
 
 #if DEBUG
-                                                            r.ServiceId = "YOUR_SPAPP_SERVICE_ID";
+                                                        r.ServiceId = "YOUR_SPAPP_SERVICE_ID";
 #else
-                                                            r.ServiceId = settings.SPAppServiceId; 
+                                                        r.ServiceId = settings.SPAppServiceId; 
 #endif
 
-                                                            var resp = await CYVOVAN.Core.Models.Mobile.Patient.SpApp_PublishReview(_patientCreds.SelectedPatient.Email, _patientCreds.SelectedPatient.Firstname + " " + _patientCreds.SelectedPatient.Lastname, r, _patientCreds.SelectedPatient.Cellphone);
-                                                        }
+                                                        var resp = await CYVOVAN.Core.Models.Mobile.Patient.SpApp_PublishReview(_patientCreds.SelectedPatient.Email, _patientCreds.SelectedPatient.Firstname + " " + _patientCreds.SelectedPatient.Lastname, r, _patientCreds.SelectedPatient.Cellphone);
                                                     }
                                                 }
                                             }
@@ -366,7 +366,7 @@ namespace DorveLor.Core.PageModels
                     IsBusy = false;
 
 
-                });
+                }).Unwrap();
 
                 return runTask;
             }

@@ -691,7 +691,7 @@ namespace DorveLor.Core.PageModels
                                 (afterSave == false && o.DependantType != DependantType.PatientKnowledgeBase)).ToList())).ToList();
 
             // add groups with inner controls to dependent controls
-            dependentControls.AddRange(FormBuilder.Controls.Where(o => o.InnerControls != null && o.InnerControls.Any(i => i.ControlVisibilityDependents != null)).SelectMany(o => o.InnerControls)
+            dependentControls.AddRange(FormBuilder.Controls.Where(o => o.InnerControls != null && o.InnerControls.Any(i => i.ControlVisibilityDependents != null)).SelectMany(o => o.InnerControls.Where(i => i.ControlVisibilityDependents != null))
                 .Select(q => (q.BindingControlId, q.Text, q.ControlVisibilityDependents
                     .Where(o => (o.DependantType == DependantType.PatientKnowledgeBase && afterSave == true) ||
                                 (afterSave == false && o.DependantType != DependantType.PatientKnowledgeBase)).ToList())).ToList());
