@@ -9,12 +9,6 @@ namespace CYVOVAN.Core.Models.Mobile {
 	public class Employee : IGuidPrimaryKey, ISyncTable {
 		[SQLite.PrimaryKey]
 		public Guid Id { get; set; }
-		/// <summary>
-		/// With this second PrimaryKey attribute, Status is also marked as a key column; SQLite-net
-		/// builds tables around a single primary key, so changing either attribute changes how rows
-		/// are keyed.
-		/// </summary>
-		[SQLite.PrimaryKey]
 		public byte Status { get; set; }
 		public DateTime Datestamp { get; set; }
 		public Guid ChangedById { get; set; }

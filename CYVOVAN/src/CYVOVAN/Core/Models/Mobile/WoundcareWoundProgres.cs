@@ -133,7 +133,7 @@ namespace CYVOVAN.Core.Models.Mobile
 
 		/// <summary>
 		/// Any cabinet row for this entry whose document id is not among the photos still on the
-		/// form counts as removed. Its document rows are deleted first, and then the link itself.
+		/// form counts as removed. Its document rows are deleted first, and then every link to it.
 		/// </summary>
 		private async Task RemoveDeletedDocs(List<Tuple<PhotoPageModelItem, Position>> photos, Guid referenceId, IRepoService<SQLiteAsyncConnection> _repo)
 		{
@@ -146,6 +146,9 @@ namespace CYVOVAN.Core.Models.Mobile
 				var otherCabinetsWithFile = await _repo.Database.Table<DigitalCabinetDocument>().Where(o => o.Id == deletedDoc.DigitalCabinetDocumentId).ToListAsync();
 				foreach (var otherCabinetWithFile in otherCabinetsWithFile)
 					await _repo.Delete(otherCabinetWithFile, otherCabinetWithFile.ServerCreated, otherCabinetWithFile.ServerCreated);
+				// The patient and consultation links that CreateDigitalCabinet made with it go too.
+				foreach (var linkToFile in await _repo.Database.Table<DigitalCabinet>().Where(o => o.DigitalCabinetDocumentId == deletedDoc.DigitalCabinetDocumentId && o.Id != deletedDoc.Id).ToListAsync())
+					await _repo.Delete(linkToFile);
 				await _repo.Delete(deletedDoc);
 			}
 		}
