@@ -12,8 +12,8 @@ namespace DorveLor.Core.Converters
             if (value == null)
                 return new Thickness(0);
 
-            // Any bool, true or false, indents by 50 on the left; other types get no indent.
-            if (value is bool boolValue)
+            // True indents by 50 on the left; false and other types get no indent.
+            if (value is bool boolValue && boolValue)
             {
                 return new Thickness(50, 0, 0, 0);
             }

@@ -38,8 +38,9 @@ namespace DorveLor.Core.Pages
                         StackLayout sTest = new StackLayout();
                         FormBuilder f = new FormBuilder(sTest, (ITorretecFormBuilderContext)this.BindingContext, null);
                         f.BuildForm(((ConsultationVitalsPageModel)context).TorretecControls);
-                        // Changes to MainStack's children must run on the main thread, so only the
-                        // swap is marshalled there.
+                        // Changes to MainStack's children, and the values set on the controls in it,
+                        // must run on the main thread, so the swap and then the mapping are
+                        // marshalled there.
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             MainStack.Children.Clear();
@@ -47,8 +48,11 @@ namespace DorveLor.Core.Pages
                         });
                         ((ITorretecFormBuilderContext)this.BindingContext).FormBuilder = f;
                         ConsultationVitalsPageModel m = (ConsultationVitalsPageModel)context;
-                        m.MapValues(false);
-                        m.SetupControlValues();
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            m.MapValues(false);
+                            m.SetupControlValues();
+                        });
 
                     });
                 }
@@ -66,8 +70,11 @@ namespace DorveLor.Core.Pages
                         });
                         ((ITorretecFormBuilderContext)this.BindingContext).FormBuilder = f;
                         ConsultationVitalsPageModel m = (ConsultationVitalsPageModel)context;
-                        m.MapValues(false);
-                        m.SetupControlValues();
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            m.MapValues(false);
+                            m.SetupControlValues();
+                        });
 
                     });
                 }

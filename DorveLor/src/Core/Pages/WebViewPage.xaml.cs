@@ -23,8 +23,8 @@ namespace DorveLor.Core.Pages
             {
                 if (await Xamarin.Essentials.Launcher.CanOpenAsync(e.Url))
                 {
-                    await Xamarin.Essentials.Launcher.OpenAsync(e.Url);
                     e.Cancel = true;
+                    await Xamarin.Essentials.Launcher.OpenAsync(e.Url);
                     return;
                 }
             }
