@@ -81,7 +81,7 @@ namespace DorveLor.Core.PageModels
             AnonymousLogin = Preferences.Get("Samba_AnonymousLogin", AnonymousLogin);
             DomainName = Preferences.Get("Samba_DomainName", DomainName);
             Username = Preferences.Get("Samba_Username", Username);
-            Password = SecureStorage.GetAsync("Samba_Password").Result ?? Password;
+            Password = SecureStorage.GetAsync("Samba_Password").Result ?? Preferences.Get("Samba_Password", Password);
             ClearfileDaily = Preferences.Get("Samba_ClearfileDaily", ClearfileDaily);
             TimeOutSeconds = Preferences.Get("Samba_TimeOutSeconds", TimeOutSeconds);
             EnableLocalApi = Preferences.Get("EnableLocalApi", EnableLocalApi);
@@ -274,6 +274,7 @@ namespace DorveLor.Core.PageModels
                     Preferences.Set("Samba_DomainName", DomainName);
                     Preferences.Set("Samba_Username", Username);
                     await SecureStorage.SetAsync("Samba_Password", Password ?? string.Empty);
+                    Preferences.Remove("Samba_Password");
                     Preferences.Set("Samba_ClearfileDaily", ClearfileDaily);
                     Preferences.Set("Samba_TimeOutSeconds", TimeOutSeconds);
                     Preferences.Set("EnableLocalApi", EnableLocalApi);

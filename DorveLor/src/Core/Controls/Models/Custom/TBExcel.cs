@@ -82,7 +82,7 @@ namespace DorveLor.Core.Controls.Models.Custom
             this.AnonymousLogin = Preferences.Get("Samba_AnonymousLogin", this.AnonymousLogin);
             this.DomainName = Preferences.Get("Samba_DomainName", this.DomainName);
             this.Username = Preferences.Get("Samba_Username", this.Username);
-            this.Password = SecureStorage.GetAsync("Samba_Password").Result ?? this.Password;
+            this.Password = SecureStorage.GetAsync("Samba_Password").Result ?? Preferences.Get("Samba_Password", this.Password);
             this.TimeOutSeconds = Preferences.Get("Samba_TimeOutSeconds", this.TimeOutSeconds);
             this.SelectedUser = FreshMvvm.FreshIOC.Container.Resolve<ISelectedUser>();
         }

@@ -45,7 +45,7 @@ namespace DorveLor.Core.Controls.Models.Custom
             AnonymousLogin = Xamarin.Essentials.Preferences.Get("Samba_AnonymousLogin", AnonymousLogin);
             DomainName = Xamarin.Essentials.Preferences.Get("Samba_DomainName", DomainName);
             Username = Xamarin.Essentials.Preferences.Get("Samba_Username", Username);
-            Password = Xamarin.Essentials.SecureStorage.GetAsync("Samba_Password").Result ?? Password;
+            Password = Xamarin.Essentials.SecureStorage.GetAsync("Samba_Password").Result ?? Xamarin.Essentials.Preferences.Get("Samba_Password", Password);
 
             ExcelIdentifier = "Audit Excel";
             ErrorIdentifier = 885;

@@ -31,7 +31,7 @@ namespace DorveLor.Core.Controls.Models.Custom
             AnonymousLogin = Preferences.Get($"Samba_AnonymousLogin", AnonymousLogin);
             DomainName = Preferences.Get($"Samba_DomainName", DomainName);
             Username = Preferences.Get($"Samba_Username", Username);
-            Password = SecureStorage.GetAsync("Samba_Password").Result ?? Password;
+            Password = SecureStorage.GetAsync($"Samba_Password").Result ?? Preferences.Get($"Samba_Password", Password);
 
             ExcelIdentifier = "Worklist Excel";
             ErrorIdentifier = 882;
