@@ -547,11 +547,11 @@ namespace DorveLor.Core.Controls.Models.Custom
                         // dropped. For example, "PATINFBUP\a\b" gives "a\b\ddMMyyyy\".
                         if (test.Length > 1)
                         {
-                            auditDirectory = string.Join(@"\", this.AuditShareName.Split(@"\").ToList().Skip(1)) + @"\" + timeInf.Time.Value.ToString("ddMMyyyy") + @"\";
+                            auditDirectory = string.Join(@"\", this.AuditShareName.Split(@"\").ToList().Skip(1)) + @"\" + timeInf.Time.Value.ToLocalTime().ToString("ddMMyyyy") + @"\";
                         }
                         else
                         {
-                            auditDirectory = timeInf.Time.Value.ToString("ddMMyyyy") + @"\";
+                            auditDirectory = timeInf.Time.Value.ToLocalTime().ToString("ddMMyyyy") + @"\";
                         }
 
                         // The audit copy goes through LoadShare, so it lands on ShareName, which
