@@ -191,6 +191,8 @@ namespace DorveLor.Bootstrap
                         {
                             var woundCareDigitalCabinets = await comms.GetAsync<List<DigitalCabinet>>("api/DigitalCabinet/ByReference/" + woundcareWoundProgres);
 
+                            if (!woundCareDigitalCabinets.Success)
+                                return new SyncActionWithData { Success = false };
                             foreach (var digitalCabinet in woundCareDigitalCabinets.Data ?? new List<DigitalCabinet>())
                             {
                                 digitalCabinet.ServerCreated = true;
@@ -206,7 +208,9 @@ namespace DorveLor.Bootstrap
                     // Get the images
                     var consultationDigitalCabinets = await comms.GetAsync<List<DigitalCabinet>>($"api/DigitalCabinet/ByReference/{o.AffectedId}");
 
-                    // A request that returns no data adds no documents.
+                    // A failed request fails the action; one that returns no data adds no documents.
+                    if (!consultationDigitalCabinets.Success)
+                        return new SyncActionWithData { Success = false };
                     foreach (var digitalCabinet in consultationDigitalCabinets.Data ?? new List<DigitalCabinet>())
                     {
                         digitalCabinet.ServerCreated = true;

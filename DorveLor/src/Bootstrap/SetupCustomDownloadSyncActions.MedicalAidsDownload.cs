@@ -215,6 +215,8 @@ namespace DorveLor.Bootstrap
 
                     var docsToDownload = new List<Guid>();
                     var patientCabinets = await _comms.GetAsync<List<DigitalCabinet>>("api/DigitalCabinet/ByReference/" + o.AffectedId.ToString(), "", false, false, null, null);
+                    if (!patientCabinets.Success)
+                        return new SyncActionWithData { Success = false };
                     foreach (var digitalCabinet in patientCabinets.Data ?? new List<DigitalCabinet>())
                     {
                         digitalCabinet.ServerCreated = true;
