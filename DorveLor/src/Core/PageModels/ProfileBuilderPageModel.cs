@@ -395,8 +395,6 @@ namespace DorveLor.Core.PageModels
 
                 if (CurrentItem is Patient)
                 {
-                    var currentPatient = CurrentItem as Patient;
-
                     // Guid.Empty marks a request for a brand-new patient, so no lookup is
                     // attempted.
                     if (_selectedUser.SelectedPatientId == Guid.Empty)

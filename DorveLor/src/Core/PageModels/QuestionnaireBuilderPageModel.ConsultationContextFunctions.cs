@@ -366,9 +366,9 @@ namespace DorveLor.Core.PageModels
                     IsBusy = false;
 
 
-                }).Unwrap();
+                });
 
-                return runTask;
+                return runTask.Unwrap();
             }
 
             ContextFunctions.Add("CompleteConsultation", async (o) => 
