@@ -99,15 +99,21 @@ namespace DorveLor.Tests
         static string[] Row(IXLWorksheet sheet, string patientId) =>
             Enumerable.Range(1, 10).Select(c => sheet.RowsUsed().Single(r => r.Cell(1).GetString() == patientId).Cell(c).GetString()).ToArray();
 
-        // The share's settings as the Samba settings page saves them.
-        static async Task SaveSambaSettings(string password)
+        // A command of the Samba settings page, with these values entered on it.
+        static Command SambaSettingsCommand(string command, params (string Name, object Value)[] entries)
         {
             var type = typeof(SetupCustomUploadSyncActions).Assembly.GetType("DorveLor.Core.PageModels.SambaSettingsPageModel");
             var model = FreshIOC.Container.Resolve(type);
-            foreach (var (name, value) in new (string, object)[] { ("AnonymousLogin", false), ("Username", "dorvelor"), ("Password", password), ("EnableLocalApi", false) })
+            foreach (var (name, value) in entries)
                 type.GetProperty(name).SetValue(model, value);
+            return (Command)type.GetProperty(command).GetValue(model);
+        }
+
+        // The share's settings as the Samba settings page saves them.
+        static async Task SaveSambaSettings(string password)
+        {
             var toasts = UserDialogs.Toasts.Count;
-            ((Command)type.GetProperty("SaveCommand").GetValue(model)).Execute(null);
+            SambaSettingsCommand("SaveCommand", ("AnonymousLogin", false), ("Username", "dorvelor"), ("Password", password), ("EnableLocalApi", false)).Execute(null);
             for (var end = DateTime.Now.AddSeconds(10); UserDialogs.Toasts.Count == toasts && DateTime.Now < end; await Task.Delay(50)) { }
         }
 
@@ -155,13 +161,8 @@ namespace DorveLor.Tests
         [InlineData("wrong-password", "Authentication failed using  | dorvelor")]
         public async Task SambaSettingsTestConnectsOnlyWithTheRightPassword(string password, string expectedTitle)
         {
-            var type = typeof(SetupCustomUploadSyncActions).Assembly.GetType("DorveLor.Core.PageModels.SambaSettingsPageModel");
-            var model = FreshIOC.Container.Resolve(type);
-            foreach (var (name, value) in new (string, object)[] { ("IPAddress", new Uri(TestSetup.Server).Host), ("ShareLocation", "DCMWL"), ("AnonymousLogin", false),
-                ("DomainName", ""), ("Username", "dorvelor"), ("Password", password), ("ClearfileDaily", true) })
-                type.GetProperty(name).SetValue(model, value);
-
-            ((Command)type.GetProperty("TestCommand").GetValue(model)).Execute(null);
+            SambaSettingsCommand("TestCommand", ("IPAddress", new Uri(TestSetup.Server).Host), ("ShareLocation", "DCMWL"), ("AnonymousLogin", false),
+                ("DomainName", ""), ("Username", "dorvelor"), ("Password", password), ("ClearfileDaily", true)).Execute(null);
 
             (await TestSetup.Dialog(expectedTitle)).Answer("Ok");
             if (password == "dorvelor")
