@@ -684,10 +684,9 @@ namespace CYVOVAN.Core.Models.Mobile
 
                                                 QuestionnaireItemPropertyItemAnswers.Add(currentQuestionnaireItemPropertyItemAnswer);
                                             }
-                                            // The row's Data must contain a key for every inner
-                                            // control id, otherwise the indexer throws and the
-                                            // whole grid is skipped by the catch below.
-                                            SetValue(currentQuestionnaireItemPropertyItemAnswer, innerControl, multi.Data[innerControl.ControlId.ToString()], context, _repo, selectedPatientId, saveDocuments);
+                                            // An inner control id missing from the row's Data is
+                                            // saved as an empty answer.
+                                            SetValue(currentQuestionnaireItemPropertyItemAnswer, innerControl, multi.Data.TryGetValue(innerControl.ControlId.ToString(), out var cellValue) ? cellValue : null, context, _repo, selectedPatientId, saveDocuments);
                                         }
                                     }
                                     // Answers for instance numbers no longer present are removed
