@@ -96,12 +96,11 @@ namespace DorveLor.Core.PageModels {
                         if(b.FirstWoundcareWoundProgress == null) {
                             b.FirstWoundcareWoundProgress = new WoundcareWoundProgres();
                         }
-                        // This captures delete entries whose Id is not the ItemId of any current
-                        // item. It must run before the RemoveAll below, which drops those same
-                        // entries. For example, with delete entries {A, B} and item ItemIds {A},
-                        // this yields {B} and the delete list becomes {A}.
+                        // This captures delete entries whose Id is the ItemId of a current item.
+                        // For example, with delete entries {A, B} and item ItemIds {A}, this
+                        // yields {A}, the delete list becomes {A} and item A is removed below.
                         var deletedItems = b.FirstWoundcareWoundProgress.WoundcareWoundStockOrderDeleteInstances
-                            .Where(c => !b.FirstWoundcareWoundProgress.WoundcareWoundStockOrderItemsInstances.Select(g => g.ItemId).Contains(c.Id))
+                            .Where(c => b.FirstWoundcareWoundProgress.WoundcareWoundStockOrderItemsInstances.Select(g => g.ItemId).Contains(c.Id))
                             .ToList();
 
                         // After this, the delete list holds only entries whose Id is the ItemId of
@@ -129,7 +128,7 @@ namespace DorveLor.Core.PageModels {
                     if(!string.IsNullOrEmpty(b.Name) && b.FirstWoundcareWoundProgress != null) {
                         try {
                             var deletedItems = b.FirstWoundcareWoundProgress.WoundcareWoundPhotosDeleteInstances
-                            .Where(c => !b.FirstWoundcareWoundProgress.WoundcareWoundPhotosInstances.Select(g => g.ItemId).Contains(c.Id))
+                            .Where(c => b.FirstWoundcareWoundProgress.WoundcareWoundPhotosInstances.Select(g => g.ItemId).Contains(c.Id))
                             .ToList();
 
                             b.FirstWoundcareWoundProgress.WoundcareWoundPhotosDeleteInstances.RemoveAll(c => !b.FirstWoundcareWoundProgress.WoundcareWoundPhotosInstances.Select(g => g.ItemId).Contains(c.Id));
