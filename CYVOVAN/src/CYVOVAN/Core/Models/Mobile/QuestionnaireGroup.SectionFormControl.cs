@@ -18,7 +18,7 @@ namespace CYVOVAN.Core.Models.Mobile
 
         /// <summary>
         /// Builds the whole section as one Form control whose children are one collapsible
-        /// container per questionnaire item. Only patientControls and permissions are read here;
+        /// container per group name of its items. Only patientControls and permissions are read here;
         /// the remaining ids, the repository, the selected user and idsToExclude are accepted but
         /// not used in this body.
         /// </summary>
@@ -85,10 +85,10 @@ namespace CYVOVAN.Core.Models.Mobile
 
             #endregion
 
-            // The container takes its ControlId and settings from the item's first property item.
-            // An item with no property items gets an empty ControlId. ToDictionary throws if that
-            // property item has two settings with the same Name.
-            var controls = this.QuestionnaireItems.Select(o => new TorretecControl
+            // One container per group name, which takes its ControlId and settings from the first
+            // item's first property item. An item with no property items gets an empty ControlId.
+            // ToDictionary throws if that property item has two settings with the same Name.
+            var controls = this.QuestionnaireItems.GroupBy(o => o.GroupName).Select(g => g.First()).Select(o => new TorretecControl
             {
                 ControlId = o.QuestionnaireItemPropertyItems.FirstOrDefault()?.Id ?? Guid.Empty,
                 ClassName = o.ClassName,
