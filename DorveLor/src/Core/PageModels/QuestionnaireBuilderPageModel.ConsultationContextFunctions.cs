@@ -48,43 +48,40 @@ namespace DorveLor.Core.PageModels
 
                         if (cons != null)
                         {
-                            if (cons.TheConsultationWorkflows != null)
+                            var con = cons.TheConsultationWorkflows?.Where(o => o.WorkflowWorkflowNodeId == item.Id).FirstOrDefault();
+
+                            var workflowItem = await QuestionnaireGroupAnswer.GetWorkflowItem(repo, item, "WorkflowWorkflowNodeId");
+
+                            if (workflowItem != null)
                             {
-                                var con = cons.TheConsultationWorkflows.Where(o => o.WorkflowWorkflowNodeId == item.Id).FirstOrDefault();
-
-                                var workflowItem = await QuestionnaireGroupAnswer.GetWorkflowItem(repo, item, "WorkflowWorkflowNodeId");
-
-                                if (workflowItem != null)
+                                //Check if the item is accessible
+                                if (WorkflowWorkflowNode.IsWorkflowWorkflowNodeAccessible(workflowItem))
                                 {
-                                    //Check if the item is accessible
-                                    if (WorkflowWorkflowNode.IsWorkflowWorkflowNodeAccessible(workflowItem))
+                                    if (con == null)
                                     {
-                                        if (con == null)
-                                        {
-                                            var p = await repo.Database.GetAsync<Models.Mobile.Patient>(creds.SelectedPatientId);
-                                            var ch = new TheConsultationWorkflow();
-                                            ch.WorkflowWorkflowNodeId = item.Id;
-                                            ch.StatusId = WorkflowStatus.CheckedIn;
-                                            ch.ChildPatientMedicalProfessionalId = creds.SelectedUserId;
-                                            ch.ChildPatientMedicalProfessionalType = Models.Common.Enum.PatientMedicalProfessionalType.Other;
-                                            ch.ChildPatientId = p?.Id;
+                                        var p = await repo.Database.GetAsync<Models.Mobile.Patient>(creds.SelectedPatientId);
+                                        var ch = new TheConsultationWorkflow();
+                                        ch.WorkflowWorkflowNodeId = item.Id;
+                                        ch.StatusId = WorkflowStatus.CheckedIn;
+                                        ch.ChildPatientMedicalProfessionalId = creds.SelectedUserId;
+                                        ch.ChildPatientMedicalProfessionalType = Models.Common.Enum.PatientMedicalProfessionalType.Other;
+                                        ch.ChildPatientId = p?.Id;
 
-                                            if (cons.TheConsultationWorkflows == null)
-                                                cons.TheConsultationWorkflows = new System.Collections.Generic.List<TheConsultationWorkflow>() { ch };
-                                            else
-                                                cons.TheConsultationWorkflows.Add(ch);
-
-                                            await cons.SaveAsync(repo);
-                                        }
+                                        if (cons.TheConsultationWorkflows == null)
+                                            cons.TheConsultationWorkflows = new System.Collections.Generic.List<TheConsultationWorkflow>() { ch };
                                         else
-                                        {
-                                            //We need to update it
-                                            con.StatusId = WorkflowStatus.CheckedIn;
-                                            con.ChildPatientMedicalProfessionalId = creds.SelectedUserId;
-                                            con.ChildPatientMedicalProfessionalType = Models.Common.Enum.PatientMedicalProfessionalType.Other;
+                                            cons.TheConsultationWorkflows.Add(ch);
 
-                                            await con.SaveAsync(repo);
-                                        }
+                                        await cons.SaveAsync(repo);
+                                    }
+                                    else
+                                    {
+                                        //We need to update it
+                                        con.StatusId = WorkflowStatus.CheckedIn;
+                                        con.ChildPatientMedicalProfessionalId = creds.SelectedUserId;
+                                        con.ChildPatientMedicalProfessionalType = Models.Common.Enum.PatientMedicalProfessionalType.Other;
+
+                                        await con.SaveAsync(repo);
                                     }
                                 }
                             }
@@ -420,18 +417,17 @@ namespace DorveLor.Core.PageModels
                                 await CyvovanInitializer.MakeDoctorAvailable();
                             }
 
-                            await Device.InvokeOnMainThreadAsync(async () =>
+                            return await Device.InvokeOnMainThreadAsync(async () =>
                             {
                                 try
                                 {
                                     await NavigationService.PushModal<VirtualConsultationRequest>();
+                                    return true;
                                 }
-                                catch { }
+                                catch { return false; }
                             });
                         }
-                        catch { }
-
-                        return true;
+                        catch { return false; }
                     });
                     return runTask.Unwrap();
                 }
