@@ -119,9 +119,9 @@ namespace DorveLor.Core.PageModels
 
         private int getIdentifierOrDefault(Patient o)
         {
-            // The project prefix and dash are stripped and the rest is parsed. int.Parse throws
-            // when the remainder is not a number.
-            return int.Parse(o.PublicIdentifier.Replace(_cred.UniquePerProjectIdentifier + "-", ""));
+            // The project prefix and dash are stripped and the rest is parsed. A remainder that
+            // is not a number, such as A1-2 of another prefix, gives 0.
+            return int.TryParse(o.PublicIdentifier.Replace(_cred.UniquePerProjectIdentifier + "-", ""), out var number) ? number : 0;
         }
 
         public ICommand AddNewItemCommand

@@ -498,7 +498,7 @@ namespace DorveLor.Core.PageModels
                             // example, with the offset is 7. An identifier whose
                             // suffix is not an integer, such as A1-2 of another prefix, counts
                             // as 0.
-                            offset = existingIds.Select(o => int.TryParse(o.PublicIdentifier.Replace(this._cred.UniquePerProjectIdentifier + "-", ""), out var number) ? number : 0).OrderByDescending(o => o).FirstOrDefault();
+                            offset = existingIds.Select(getIdentifierOrDefault).OrderByDescending(o => o).FirstOrDefault();
                         }
                         catch { }
                         // The stored project offset is a floor. With offset 7 and
